@@ -1,0 +1,42 @@
+using System;
+using System.IO;
+using _3S.CoDeSys.Core.Components;
+using Seldelio.AP.Common.ProjectTemplates;
+
+namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.ProjectTemplateSvc {
+    public class ProjectTemplateSvcFactory : IProjectTemplateSvcFactory, IDisposable {
+        IProjectTemplateService projectTemplateService = null;
+
+        public IProjectTemplateService CreateProjectTemplateService() {
+            if(projectTemplateService == null) {
+                projectTemplateService = new ProjectTemplateService(GetTemplateFolder(), new ProjectDefaultLocation());
+            }
+            return projectTemplateService;
+        }
+
+        string GetTemplateFolder() {
+            string retValue = null;
+            string str = ComponentManager.Singleton.CommonFolder;
+            // Whole path is lowercased before replacing, e.g. "C:\Tool\Common" becomes
+            // "c:\tool\templates".
+            var templateFolder = str.ToLowerInvariant().Replace(@"common", @"templates");
+            if(Directory.Exists(templateFolder + @"\seldelio")) {
+                retValue = templateFolder + @"\seldelio";
+            }
+            // Null when the vendor subfolder is absent; the service receives it unchanged.
+            return retValue;
+        }
+        public void Dispose() {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+        protected virtual void Dispose(bool b) {
+            if(projectTemplateService != null) {
+                ((IDisposable)projectTemplateService).Dispose();
+                // Cleared so a second Dispose does nothing and a later request builds a fresh
+                // service.
+                projectTemplateService = null;
+            }
+        }
+    }
+}

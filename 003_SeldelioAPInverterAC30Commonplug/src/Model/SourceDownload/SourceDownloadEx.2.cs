@@ -1,0 +1,253 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Seldelio.AP.Common;
+using Seldelio.AP.Common.ProjectArchiveSvc;
+using Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.Factory;
+using Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.Http;
+using _3S.CoDeSys.DeviceObject;
+using _3S.CoDeSys.Core.Online;
+using _3S.CoDeSys.DeviceObject.DeviceIdentification;
+using _3S.CoDeSys;
+using _3S.CoDeSys.Core;
+using _3S.CoDeSys.Core.SourceDownload;
+using _3S.Telerik.Controls.Wizard;
+using Seldelio.AP.Inverter.AC30Common.plugin.View.Pages;
+using Seldelio.AP.Inverter.AC30Common.plugin.View.Windows;
+using System.Windows;
+using Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.Http.Response;
+
+namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.SourceDownload
+{
+    /// <summary>
+    /// Downloads the project source files to a connected drive, one archive call per target folder,
+    /// after checking that the drive's device type and signatures match the compiled application.
+    /// </summary>
+    public class SourceDownloadEx
+    {
+
+        private IInverterDrive driveData;
+        private IDeviceObject deviceObject;
+        protected IOnlineDevice onlineDevice;
+
+        public SourceDownloadEx(IInverterDrive driveData, IDeviceObject deviceObject, Guid appObjectGuid)
+        {
+            this.driveData = driveData;
+            this.deviceObject = deviceObject;
+        }
+
+        /// <summary>
+        /// Any exception is caught and shown as an error message, so callers never see it thrown.
+        /// </summary>
+        public void DownloadToSelectedDevice(IOnlineDevice2 onlineDevice, bool onlyTheSelectedApplication, bool loginWasDone)
+        {
+            ISourceDownloadBASICParametersEx sourceDownloadParameters = null;
+            this.onlineDevice = onlineDevice;
+            try
+            {
+                bool _isInStateBrowseMode;
+                // The device type and both compiled signatures must match the drive before
+                // anything is sent.
+                if (!IsCorrectDeviceWithSameAppSignature())
+                {
+                    SystemInstances.Engine.MessageService.Error(Locale.Localize("STR_WRONG_DEVICE_ID_FOR_SOURCE_DOWNLOAD",
+                        "Cannot download Project source to the connected device.\nThe connected device is not compatible with the Project source."));
+                    return;
+                }
+
+                IEnumerable<string> uploadedSourceFileList;
+                IEnumerable<string> subFoldersToCreate;
+                
+                GetListOfSourceFilesAndFolders(deviceObject, out uploadedSourceFileList, out subFoldersToCreate);
+                IDictionary<string, IEnumerable<string>> sourceFilesGroupedByFolder =
+                    MakeFilesListIntoDictionary(uploadedSourceFileList, subFoldersToCreate);
+
+
+                // The 30000 ms timeout is applied to the shared default parameter object for each
+                // folder's download.
+                sourceDownloadParameters = SystemInstances.SourceDownloadMgr.DefaultSourceDownloadParameters;
+                sourceDownloadParameters.TimeoutInMs = 30000;
+                // The flag starts true and stays false once any folder download fails.
+                _isInStateBrowseMode = true;
+                foreach (var item  in sourceFilesGroupedByFolder)
+                {
+                    bool temp = SystemInstances.SourceDownloadMgr.PerformSourceDownload(this, onlineDevice,
+                                                                                        item,
+                                                                                        sourceDownloadParameters);
+                    if (temp == false)
+                    {
+                        _isInStateBrowseMode = false;
+                    }
+                }
+                // On AC30D drives the file share is released and the drive marked as having none.
+                if (driveData.DriveTypeEnum == InverterType.AC30D)
+                {
+                    //Destroy the file share object, we no longer need it
+                    if (Common.FileShareService != null)
+                    {
+                        Common.FileShareService.DestroyFileShare(driveData.DeviceId, driveData.DriveAddress,
+                                                                 driveData.FileShareService.FileShareId);
+                    }
+                    driveData.FileShareService = null;
+                    driveData.IsFileShareServiceAvailable = false;
+                }
+                // Set whether or not every folder downloaded.
+                driveData.SDCardReady = true; // ready for drives with reset after flash access
+                // A differing target serial means the downloaded drive is not the recorded one, so
+                // the recorded serial is updated to match.
+                bool isInSerialNumberMode = (driveData.TargetDriveSerialNumberValue != driveData.DriveDepTgtSerial);
+                if (isInSerialNumberMode)
+                {
+                    UpdateConnectedDrive();
+                }
+
+                // The signatures are refreshed from the engine only when the caller reports that a
+                // login happened.
+                if (loginWasDone == true)
+                {
+                    driveData.CodeSignatureGuid = Common.Engine.GetLanguageCodeSignatureGuid();
+                    driveData.DataSignatureGuid = Common.Engine.GetLanguageDataSignatureGuid();
+                }
+            }
+            catch (Exception ex)
+            {
+                SystemInstances.Engine.MessageService.Error(ex.Message);
+            }            
+        }
+
+        /// <summary>
+        /// Returns true only when the device identification is of the expected type, an online
+        /// device is set, the device type equals the drive type, the drive has an application
+        /// signature, and the drive's code and data signatures both equal the compiled ones.
+        /// </summary>
+        bool IsCorrectDeviceWithSameAppSignature()
+        {
+            if (deviceObject != null && deviceObject.DeviceIdentification != null && deviceObject.DeviceIdentification is DeviceIdentificationSeldelioDevice3)
+            {
+
+                var deviceid = (DeviceIdentificationSeldelioDevice3)deviceObject.DeviceIdentification;
+                if (deviceid != null && onlineDevice != null)
+                {
+                    if (deviceid.deviceType == (int)driveData.DriveTypeEnum)
+                    {
+                        if (driveData.ApplicationSignatureGuid != Guid.Empty &&
+                            deviceObject.ApplicationObject != null && deviceObject.ApplicationObject.MetaObject != null)
+                        {
+                            Guid appObjectGuid = deviceObject.ApplicationObject.MetaObject.ObjectGuid;
+                            Guid compiledCodeSignature;
+                            Guid compiledDataSignature;
+
+                            SystemInstances.LanguageModelMgr.GetCompiledIds(appObjectGuid, out compiledCodeSignature, out compiledDataSignature);
+                            bool isCodeSignatureGuid = driveData.CodeSignatureGuid.Equals(compiledCodeSignature);
+                            bool isDataSignatureGuid = driveData.DataSignatureGuid.Equals(compiledDataSignature);
+                            if (isCodeSignatureGuid && isDataSignatureGuid)
+                                return true;
+                        }
+                        
+                    }
+                }
+            }
+
+            return false;
+
+        }
+
+        /// <summary>
+        /// When the source directory is missing, an error is shown and both out lists are empty, so
+        /// no download runs.
+        /// </summary>
+        void GetListOfSourceFilesAndFolders(IDeviceObject device, out IEnumerable<string> uploadedSourceFileList, out IEnumerable<string> subFoldersToCreate)
+        {
+            Guid appObjectGuid = device.ApplicationObject.MetaObject.ObjectGuid;
+            Guid compiledCodeSignature;
+            Guid compiledDataSignature;
+            SystemInstances.LanguageModelMgr.GetCompiledIds(appObjectGuid, out compiledCodeSignature, out compiledDataSignature);
+
+            // The file list comes from the mapping, not from the directory scan, so a file must be
+            // in the mapping to be sent.
+            string fileDir = SystemInstances.SourceDownloadMgr.GetSourceFileDir(appObjectGuid);
+
+            if (!Directory.Exists(fileDir))
+            {
+                SystemInstances.Engine.MessageService.Error(Locale.Localize("STR_NO_SOURCE_FILES",
+                    "No source files found in the indicated location. Cannot download project source to the connected device."));
+                uploadedSourceFileList = new List<string>();
+                subFoldersToCreate = new List<string>();
+            }
+            else
+            {
+                IEnumerable<string> deviceSourceFileList;
+                IDictionary<string, IEnumerable<string>> mapping;
+                List<string> sourceFileList = new List<string>();
+                mapping = SystemInstances.SourceDownloadMgr.MapProjectSourceFilesToTargetArchiveFilenames(appObjectGuid, compiledCodeSignature);
+
+                foreach (var kvp in mapping)
+                {
+                    sourceFileList.AddRange(kvp.Value);
+                }
+
+                string[] sourceFilenames = Directory.GetFiles(fileDir, "*.???", SearchOption.AllDirectories);
+                deviceSourceFileList = SystemInstances.SourceDownloadMgr.OrderSourceFileListAccordingToDeviceUpload(sourceFilenames);
+                uploadedSourceFileList = sourceFileList;
+                subFoldersToCreate = mapping.Keys;
+            }
+        }
+        private IDictionary<string, IEnumerable<string>> MakeFilesListIntoDictionary(
+        IEnumerable<string> uploadedSourceFileList, IEnumerable<string> subFoldersToCreate)
+        {
+            // Groups the mapped files by folder by substring match, so a file whose path holds
+            // several folder names lands in each of them.
+            Dictionary<string, IEnumerable<string>> d = new Dictionary<string, IEnumerable<string>>();
+            List<string> temp = new List<string>();
+            
+            //Filter the source files to only those necessary for setting up the file folder structure.
+            foreach (string s in subFoldersToCreate)
+            {
+                foreach (var l in uploadedSourceFileList)
+                {
+                    if (l.Contains(s))
+                    {
+                        temp.Add(l);
+                    }
+                }
+
+                // Add throws on a duplicate folder key, which the outer catch reports as an error.
+                d.Add(s, temp.AsEnumerable());
+                temp = new List<string>();
+            }
+
+            SetOrderFilesInDict(ref d);
+           
+
+            return d;
+        }
+        /// <summary>
+        /// Rebuilds each entry with paths joined to their folder key; ToList snapshots the pairs so
+        /// the dictionary can be changed in the loop.
+        /// </summary>
+        private void SetOrderFilesInDict(ref Dictionary<string,IEnumerable<string>> dict)
+        {
+            List<string> tempList = new List<string>();
+
+            foreach (KeyValuePair<string, IEnumerable<string>> kvp in dict.ToList())
+            {
+                foreach (string s in kvp.Value)
+                {
+                    tempList.Add(Util.ByteBuffer.ByteBuffer.PathCombineString(kvp.Key, s));
+                }
+
+                dict.Remove(kvp.Key);
+                dict.Add(kvp.Key, tempList.AsEnumerable());
+                tempList = new List<string>();
+            }
+        }
+        private void UpdateConnectedDrive()
+        {      
+            driveData.DriveDepTgtSerial = driveData.TargetDriveSerialNumberValue;
+        }
+       
+        
+    }
+}
