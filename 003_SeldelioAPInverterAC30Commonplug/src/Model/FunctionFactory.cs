@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Linq.Expressions;
+using System.Linq.Dynamic.Core.Parser;
 
 namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
 {
@@ -23,7 +24,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
             ParameterExpression[] argumentExpressions = argumentTypes.Select((t, i) =>
                 argumentNames == null ? Expression.Parameter(t) : Expression.Parameter(t, argumentNames[i])).ToArray();
 
-            ExpressionParser expressionParser = new ExpressionParser(argumentExpressions, expression, null);
+            ExpressionParser expressionParser = new ExpressionParser(argumentExpressions, expression, null, null);
             Expression body = expressionParser.Parse(returnType);
 
             // An Int32 result is turned into a boolean "greater than zero" test and converted to

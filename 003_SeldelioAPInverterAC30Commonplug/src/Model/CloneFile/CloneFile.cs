@@ -1,6 +1,5 @@
 using System;
 using Seldelio.AP.Common.AC30CloneFile;
-using Seldelio.AP.Common.ActiveParameters;
 
 namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.CloneFile
 {

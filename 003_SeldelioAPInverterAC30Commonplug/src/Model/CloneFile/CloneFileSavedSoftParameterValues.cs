@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using Seldelio.AP.Common.AC30CloneFile;
-using Seldelio.AP.Common.ActiveParameters;
 
 namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.CloneFile
 {
