@@ -16,5 +16,16 @@ namespace Seldelio.Tests.Common
             rule.Tokens[0].ExpressionValue = "3";
             Assert.False(rule.Valid);
         }
+
+        [Fact]
+        public void TokeniserReadsParametersHexAndOperators()
+        {
+            var tokens = new ValidityRuleTokeniser().GetValues("(T12 & 0x1F) != 3 || flag");
+
+            Assert.Equal(new[] { "OpenBracket", "Parameter", "BitwiseAnd", "Integer", "CloseBracket", "NotEquals", "Integer", "ConditionalOr", "Variable" },
+                tokens.ConvertAll(t => t.Name));
+            Assert.Equal("12", tokens[1].Value);
+            Assert.Equal("31", tokens[3].Value);
+        }
     }
 }
