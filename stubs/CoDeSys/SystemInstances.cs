@@ -1,11 +1,16 @@
 // Stand-in for the host IDE's SDK (_3S.CoDeSys.Core.SystemInstances): the host's single instances
 // of its managers, as the stand-in host sets them up.
 using _3S.CoDeSys.Core.LanguageModel;
+using _3S.CoDeSys.Core.Objects;
 
 namespace _3S.CoDeSys.Core
 {
-    public static class SystemInstances
+    public static partial class SystemInstances
     {
+        public static IEngine Engine { get; } = new HostEngine();
+
+        public static IObjectManager ObjectMgr { get; } = new ObjectManager();
+
         public static ILanguageModelManager LanguageModelMgr { get; } = new LanguageModelManager();
     }
 }

@@ -130,15 +130,15 @@ namespace Seldelio.Tests.Common
         [Fact]
         public void SignatureIsTheCrc32OfTypeLimitsNameAndUnit()
         {
-            var element = new DataElement { BaseType = "WORD", MinValue = "1", MaxValue = "65535", VisibleName = "Ramp", Unit = "s" };
+            var parameter = new Parameter { Id = 7, BaseType = "WORD", MinValue = "1", MaxValue = "65535", VisibleName = "Ramp", Unit = "s", Value = "1" };
             var layout = new byte[] { (byte)ParameterTypes.UnsignedInt16, 0, 0, 0, 1, 0, 0, 0xFF, 0xFF }
                 .Concat(Encoding.UTF8.GetBytes("Ramps")).ToArray();
 
-            uint signature = Validator(element).ParameterSignatureInTool(new Node());
+            var node = new DataElementNode(parameter, new DataElementNodeValidatorFactory(), null);
 
-            Assert.Equal(System.IO.Hashing.Crc32.HashToUInt32(layout), signature);
-            element.Unit = "ms";
-            Assert.NotEqual(signature, Validator(element).ParameterSignatureInTool(new Node()));
+            Assert.Equal(System.IO.Hashing.Crc32.HashToUInt32(layout), node.ParameterSignatureInTool);
+            parameter.Unit = "ms";
+            Assert.NotEqual(System.IO.Hashing.Crc32.HashToUInt32(layout), node.ParameterSignatureInTool);
         }
 
         [Fact]
@@ -146,17 +146,6 @@ namespace Seldelio.Tests.Common
         {
             var converter = (IParameterValueConverter)Validator(new DataElement { BaseType = "DINT" });
             Assert.Equal(-2, converter.BytesToObjectValue(new byte[] { 0xFF, 0xFF, 0xFF, 0xFE }));
-        }
-
-        /// <summary>A parameter that is neither a bit field nor an IP address.</summary>
-        private class Node : IDataElementNode6
-        {
-            public IDataElement2 DataElement => null;
-            public object Value { get; set; }
-            public int? Precision => null;
-            public object ValueToWrite { get; set; }
-            public bool IsBitfield => false;
-            public bool IsIpAddress => false;
         }
     }
 }

@@ -2,8 +2,6 @@ using Seldelio.AP.Inverter.AC30Common.plugin.Model.Factories;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Controls;
-using Seldelio.AP.Inverter.AC30Common.plugin.Views;
-using Seldelio.AP.Inverter.AC30Common.plugin.Model.AC30CommsStructs;
 using Seldelio.AP.Common;
 using _3S.CoDeSys.DeviceObject;
 

@@ -16,11 +16,8 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using _3S.CoDeSys.ApplicationObject;
 using _3S.CoDeSys.CFCObject;
-using _3S.CoDeSys.Commands;
-using _3S.CoDeSys.DeviceIdentification;
 using _3S.CoDeSys.DeviceObject;
 using _3S.CoDeSys.LibManObject;
-using _3S.CoDeSys.OnlineCommands;
 using _3S.CoDeSys.ToolBox;
 using _3S.CoDeSys.VarDeclObject;
 

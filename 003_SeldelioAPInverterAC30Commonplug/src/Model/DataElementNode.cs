@@ -1,13 +1,11 @@
 using _3S.CoDeSys.Core;
 using _3S.CoDeSys.Core.LanguageModel;
 using _3S.CoDeSys.Core.Online;
-using _3S.CoDeSys.Core.SystemInstances;
+using static _3S.CoDeSys.Core.SystemInstances;
 using _3S.CoDeSys.DeviceObject;
 using Seldelio.AP.Common;
 using Seldelio.AP.Common.SoftParameters;
 using Seldelio.AP.Inverter.AC30Common.plugin.Model.DataElementNodeValidators;
-using Seldelio.AP.Inverter.AC30Common.plugin.SoftParameter;
-using Seldelio.Common.WpfCustomControls;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -77,3 +77,47 @@ namespace Seldelio.AP.Common
         StackDependent = STACKDEPENDENT,
     }
 }
+
+namespace Seldelio.AP.Common
+{
+    /// <summary>
+    /// The operator level from which a parameter is shown. Parsed from the upper-cased XML text.
+    /// </summary>
+    public enum ViewLevel
+    {
+        NONE = 0,
+        BASIC = 1,
+        ADVANCED = 2,
+        Advanced = ADVANCED,
+    }
+
+    /// <summary>Where a parameter's value is saved. Parsed from the upper-cased XML text.</summary>
+    public enum SaveLevel
+    {
+        PARAMETERS = 0,
+        NONE = 1,
+    }
+
+    /// <summary>How a parameter's value is brought in line with the drive's.</summary>
+    public enum ParameterSyncMode
+    {
+        CompareLast,
+        CompareCurrent,
+        CompareDefault,
+        SetToDefault,
+        Always,
+        WriteOnSelect,
+        SameAsDrive,
+        SameAsProject,
+        NewSavedToProject,
+        NewProjectToDrive,
+    }
+
+    /// <summary>How the tool shows an array or a bit field.</summary>
+    public enum ArrayBitFieldDisplayMode
+    {
+        Expanded,
+        Bitfield,
+        Bitfield_Or_ArrayElements,
+    }
+}

@@ -27,6 +27,8 @@ namespace Seldelio.AP.Common
     {
         int Id { get; }
 
+        string IdString { get; set; }
+
         string Name { get; set; }
 
         string expression { get; set; }

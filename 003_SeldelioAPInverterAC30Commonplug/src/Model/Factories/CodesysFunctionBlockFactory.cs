@@ -297,7 +297,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.Factories
             // case-insensitively; a bitfield child with no visible name is skipped.
             if (!isChildElement)
             {
-                paramName = Seldelio.AP.Common.ParameterNameGenerator.GetName(param.VisibleName);
+                paramName = Seldelio.AP.Inverter.AC30Common.plugin.Model.ParameterNameGenerator.GetName(param.VisibleName);
                 var baseParamName = paramName;
                 int counter = 1;
                 while (usedParameterNames.Contains(paramName.ToLowerInvariant()))
@@ -312,7 +312,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.Factories
                 {
                     if (!string.IsNullOrEmpty(param.VisibleName))
                     {
-                        paramName = Seldelio.AP.Common.ParameterNameGenerator.GetName(param.VisibleName);
+                        paramName = Seldelio.AP.Inverter.AC30Common.plugin.Model.ParameterNameGenerator.GetName(param.VisibleName);
                     }
                 }
                 else

@@ -2,8 +2,6 @@ using _3S.CoDeSys.CFCObject;
 using _3S.CoDeSys.Core;
 using _3S.CoDeSys.Core.LanguageModel;
 using _3S.CoDeSys.Core.Objects;
-using _3S.CoDeSys.Core.OnlineObjects;
-using _3S.CoDeSys.Engine;
 using _3S.CoDeSys.POUObject;
 using _3S.CoDeSys.VarDeclObject;
 using Seldelio.AP.Common.PouTreeBrowser;

@@ -1,0 +1,30 @@
+namespace Seldelio.Common.Localisation
+{
+    /// <summary>
+    /// The localised texts of the tool, from Strings.resx.
+    /// </summary>
+    public class Strings
+    {
+        private static global::System.Resources.ResourceManager resourceMan;
+
+        public static global::System.Resources.ResourceManager ResourceManager
+        {
+            get
+            {
+                if (resourceMan == null)
+                {
+                    resourceMan = new global::System.Resources.ResourceManager("Seldelio.Common.Localisation.Strings", typeof(Strings).Assembly);
+                }
+                return resourceMan;
+            }
+        }
+
+        public static global::System.Globalization.CultureInfo Culture { get; set; }
+
+        public static string NotAValidNumber => ResourceManager.GetString("NotAValidNumber", Culture);
+
+        public static string OutOfLimits => ResourceManager.GetString("OutOfLimits", Culture);
+
+        public static string TimeFormatError => ResourceManager.GetString("TimeFormatError", Culture);
+    }
+}
