@@ -298,8 +298,11 @@ namespace _3S.CoDeSys.DeviceObject
             throw new InvalidOperationException("The device is not online.");
         }
 
-        /// <summary>The type name of the device description: an enumeration's type, else the base type.</summary>
+        /// <summary>The type as the tool shows it, when it differs from the base type.</summary>
         public string TypeName { get; set; }
+
+        /// <summary>The type as the device description names it.</summary>
+        public string ParamType { get; set; }
 
         public string GetTypeString()
         {
@@ -370,7 +373,6 @@ namespace _3S.CoDeSys.DeviceObject
 
         public long IndexInDevDesc { get; set; }
 
-        public string ParamType => GetTypeString();
 
         public IParameterSection Section { get; set; }
 

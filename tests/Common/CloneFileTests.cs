@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using Seldelio.AP.Common;
 using Seldelio.AP.Inverter.AC30Common.plugin.Model.CloneFile;
 using Xunit;
 
@@ -45,14 +46,15 @@ namespace Seldelio.Tests.Common
         private static byte[] BigEndian(uint value) => BitConverter.GetBytes(value).Reverse().ToArray();
 
         [Fact]
-        public void ReadsHeaderSectionsAndParameterRecords()
+        public void ReadsHeaderSectionsAndParameterRecordsThroughTheParameterSet()
         {
-            var soft = new byte[] { 2, 0x01, 0x2C, 0xDE, 0xAD, 0xBE, 0xEF, 0x00, 0x05 };
-            var current = new byte[] { 2, 0x01, 0x2C, 1, 0x00, 0x05, 4, 0x00, 0x10, 0, 0x3F, 0x80, 0, 0 };
+            var provider = Host.Provider(Host.OpenProjectWithDevice());
+            var soft = new byte[] { 2, 0x03, 0xD0, 0xDE, 0xAD, 0xBE, 0xEF, 0x00, 0x01 };
+            var current = new byte[] { 2, 0x03, 0xD0, 1, 0x00, 0x01, 2, 0x00, 0x01, 0, 0xFF, 0xF6, 4, 0x27, 0x0F, 0, 0x3F, 0x80, 0, 0 };
             var application = Enumerable.Range(0, 16).Select(i => (byte)i).ToArray();
             var bytes = MakeCloneFile(soft, current, application);
 
-            var cloneFile = new CloneFileReadWriteFactory().CreateCloneFileReader(null).ReadCloneFile(bytes);
+            var cloneFile = new CloneFileReadWriteFactory().CreateCloneFileReader(provider).ReadCloneFile(bytes);
 
             Assert.Equal("AC30 CLONE", cloneFile.Header.CloneDescriptor);
             Assert.Equal("01-02-00-00", cloneFile.Header.CloneFileVersion);
@@ -62,18 +64,26 @@ namespace Seldelio.Tests.Common
             Assert.Equal((uint)bytes.Length, cloneFile.Header.FileLength);
             Assert.Equal("SECTIONS", cloneFile.SectionPointers.FileDescription);
             Assert.Equal(application, cloneFile.ApplicationBinary);
-
-            var softInfo = Assert.Single(cloneFile.SavedSoftParameterValues.SoftParameterInfos);
-            Assert.Equal(300, softInfo.ParameterTag);
-            Assert.Equal(0xDEADBEEF, softInfo.ParameterSignature);
+            Assert.Equal(0xDEADBEEF, Assert.Single(cloneFile.SavedSoftParameterValues.SoftParameterInfos).ParameterSignature);
 
             var values = cloneFile.CurrentParameterValues.CloneParameterInfosAll;
-            Assert.Equal(new long[] { 300, 16 }, values.Select(v => v.ParameterTag));
-            Assert.Equal(0xDEADBEEF, values[0].ParameterSignature);
-            Assert.Equal(0u, values[1].ParameterSignature);
-            Assert.Equal("0005", values[0].ParameterValueString);
-            Assert.Equal("3F800000", values[1].ParameterValueString);
+            Assert.Equal(new long[] { 976, 1, 9999 }, values.Select(v => v.ParameterTag));
+            Assert.Equal(new[] { "Motor Type", "Trim", "Parameter Name Found" }, values.Select(v => v.ParameterName));
+            Assert.Equal(new[] { CloneCategory.EXCLUDE, CloneCategory.NORMAL, CloneCategory.CloneNone }, values.Select(v => v.ParameterCloneCategory).ToArray());
+            Assert.Equal(new[] { "1", "-10", null }, values.Select(v => v.ParameterValueString));
+            Assert.Equal(new uint[] { 0xDEADBEEF, 0, 0 }, values.Select(v => v.ParameterSignature));
             Assert.Equal(1, values[0].ParameterValueNotDefault);
+        }
+
+        [Fact]
+        public void WithoutAParameterSetValuesAreShownAsHex()
+        {
+            var bytes = MakeCloneFile(new byte[0], new byte[] { 4, 0x00, 0x10, 0, 0x3F, 0x80, 0, 0 }, new byte[0]);
+
+            var value = Assert.Single(new CloneFileReadWriteFactory().CreateCloneFileReader(null).ReadCloneFile(bytes).CurrentParameterValues.CloneParameterInfosAll);
+
+            Assert.Equal("3F800000", value.ParameterValueString);
+            Assert.Null(value.ParameterName);
         }
 
         [Fact]

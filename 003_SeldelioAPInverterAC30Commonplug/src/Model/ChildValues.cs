@@ -256,8 +256,10 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                 {
                     TimeSpan result = TimeSpan.Zero;
                     // "m" is rewritten to "min" so it cannot clash with the "ms" suffix. "ms" is
-                    // hidden behind "x" first and restored afterwards.
+                    // hidden behind "x" first and restored afterwards, and "time" is shortened to
+                    // "t" first so that its "m" is not widened.
                     var temp = iecTime.ToLowerInvariant().Replace("ms", "x");
+                    temp = temp.Replace("time", "t");
                     temp = temp.Replace("m", "min");
                     temp = temp.Replace("x", "ms");
                     // The regex is not anchored, so any text containing "t#" matches even when no

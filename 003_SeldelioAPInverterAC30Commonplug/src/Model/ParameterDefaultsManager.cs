@@ -755,6 +755,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
             {
                 // Remove the 'ms' instances, otherwise the call to replace 'm' with 'min' will also alter 'ms'
                 string iecTimeString = iecDateTime.ToLowerInvariant().Replace("ms", "x");
+                iecTimeString = iecTimeString.Replace("time", "t");
                 iecTimeString = iecTimeString.Replace("m", "min");
                 iecTimeString = iecTimeString.Replace("x", "ms");
 
