@@ -64,6 +64,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
 
         private IParameterChangeManager parameterChangeManager;
         private IParameterDefaultsManager parameterDefaultsManager;
+        private IParameterGroupManager parameterGroupManager;
         private IParameterMenuManager parameterMenuManager;
         private IValidityRuleManager validityRuleManager;
         private IViewLevelManager viewLevelManager;
@@ -162,8 +163,8 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
         /// </summary>
         public IParameterGroupManager ParameterGroupManager
         {
-            // Group management is not supported and reading this property always throws.
-            get { throw new NotSupportedException(); }
+            // The groups are read from the device on first use.
+            get { return parameterGroupManager ?? (parameterGroupManager = new ParameterGroupManager(this)); }
         }
 
         /// <summary>
@@ -249,6 +250,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
             parameterChangeManager = new ParameterChangeManager((IParameterSetProvider)this);
             parameterDefaultsManager = new ParameterDefaultsManager(this);
             parameterMenuManager = new ParameterMenuManager(this);
+            menuChildrenVisibilityModifier.SetParameterMenuManager((IParameterMenuManager2)parameterMenuManager);
             wizardPageManager = new WizardPageManager(this);
         }
 

@@ -23,7 +23,17 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
         }
 
         /// <summary>
-        /// Initialize is not called by any code here, and parameterMenuManager is never assigned.
+        /// Joins the modifier to the menu manager of its parameter set, which the parameter set
+        /// creates after the modifier.
+        /// </summary>
+        public void SetParameterMenuManager(IParameterMenuManager2 parameterMenuManager)
+        {
+            this.parameterMenuManager = parameterMenuManager;
+            Initialize();
+        }
+
+        /// <summary>
+        /// Watches the nodes of the menu manager's parameter menu items.
         /// </summary>
         private void Initialize()
         {

@@ -113,6 +113,14 @@ namespace Seldelio.AP.Common
         NewProjectToDrive,
     }
 
+    /// <summary>Where the values of a drive list come from.</summary>
+    public enum DriveSyncMode
+    {
+        Project,
+        InverterList,
+        DriveList,
+    }
+
     /// <summary>How the tool shows an array or a bit field.</summary>
     public enum ArrayBitFieldDisplayMode
     {

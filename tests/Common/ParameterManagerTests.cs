@@ -1,0 +1,89 @@
+using System.Collections.Generic;
+using System.Linq;
+using Seldelio.AP.Common;
+using Seldelio.AP.Inverter.AC30Common.plugin.Model;
+using Xunit;
+
+namespace Seldelio.Tests.Common
+{
+    public class ParameterManagerTests
+    {
+        [Fact]
+        public void ParentParameterSetsTheDefaultsOfItsChildren()
+        {
+            var provider = Host.Provider(Host.OpenProjectWithDevice());
+            var defaults = new ParameterDefaultsManager(provider);
+            var changes = new List<ChildDefaultValueChangedEventArgs>();
+            defaults.ChildDefaultValuesChanged += (sender, e) => changes.Add(e);
+
+            provider.GetDataElement(976).Value = "PMAC";
+
+            Assert.Equal((short)20, provider.GetDataElement(1).Value);
+            Assert.Equal("2.50", provider.GetDataElement(2).Value);
+            Assert.Equal("20", provider.GetDataElement(1).DataElement.DefaultValue);
+            var change = Assert.Single(changes);
+            Assert.False(change.NonDefaultValueSetByUser);
+            Assert.Equal(976, change.ParentParameter.ParameterId);
+            Assert.Equal(new long[] { 1, 2 }, change.ChildDefaultChangeList.Select(c => c.ParameterId));
+        }
+
+        [Fact]
+        public void AChildTheUserChangedKeepsItsValue()
+        {
+            var provider = Host.Provider(Host.OpenProjectWithDevice());
+            var defaults = new ParameterDefaultsManager(provider);
+            ChildDefaultValueChangedEventArgs change = null;
+            defaults.ChildDefaultValuesChanged += (sender, e) => change = e;
+            provider.GetDataElement(1).Value = "30";
+
+            provider.GetDataElement(976).Value = "PMAC";
+
+            Assert.Equal((short)30, provider.GetDataElement(1).Value);
+            Assert.Equal("2.50", provider.GetDataElement(2).Value);
+            Assert.True(change.NonDefaultValueSetByUser);
+        }
+
+        [Fact]
+        public void LowerViewLevelHidesAdvancedParameters()
+        {
+            var provider = Host.Provider(Host.OpenProjectWithDevice());
+
+            provider.ViewLevelManager.SelectedOperatorLevel = ViewLevel.BASIC;
+
+            Assert.False(provider.GetDataElement(2).IsVisible);
+            Assert.True(provider.GetDataElement(976).IsVisible);
+            Assert.True(provider.GetDataElement(1).IsVisible);
+            provider.ViewLevelManager.SelectedOperatorLevel = ViewLevel.ADVANCED;
+            Assert.True(provider.GetDataElement(2).IsVisible);
+        }
+
+        [Fact]
+        public void ValidityRuleFollowsTheParameterItNames()
+        {
+            var provider = Host.Provider(Host.OpenProjectWithDevice());
+            var enable = provider.GetDataElement(3);
+            Assert.False(enable.IsVisible);
+
+            provider.GetDataElement(1090).Value = "1";
+            Assert.True(enable.IsVisible);
+
+            provider.GetDataElement(1090).Value = "2";
+            Assert.False(enable.IsVisible);
+        }
+
+        [Fact]
+        public void WizardPagesAndGroupsHoldTheirParameters()
+        {
+            var provider = Host.Provider(Host.OpenProjectWithDevice());
+
+            var page = Assert.Single(new WizardPageManager(provider).WizardPages);
+            Assert.Equal("Motor", page.Name);
+            Assert.Equal(new long[] { 1, 976 }, page.Parameters.Select(p => p.ParameterId));
+
+            var groups = provider.ParameterGroupManager.ParameterGroups;
+            Assert.Equal(new[] { "Application", "Motor Data" }, groups.Select(g => g.Name));
+            ((IDownloadToDrive)groups[1]).DownloadToDrive = false;
+            Assert.Equal(new bool?[] { false, false, false, null }, new long[] { 976, 1, 2, 3 }.Select(id => ((IDownloadToDrive)provider.GetDataElement(id)).DownloadToDrive));
+        }
+    }
+}
