@@ -18,6 +18,17 @@ namespace Seldelio.Tests.Common
         }
 
         [Fact]
+        public void AnIntegerRuleHoldsWhenAboveZero()
+        {
+            var rule = new ValidityRule { expression = "((1 << T1090) & 6)" };
+
+            rule.Tokens.Find(t => t.Name == "Parameter").ExpressionValue = "1";
+            Assert.True(rule.Valid);
+            rule.Tokens.Find(t => t.Name == "Parameter").ExpressionValue = "0";
+            Assert.False(rule.Valid);
+        }
+
+        [Fact]
         public void TokeniserReadsParametersHexAndOperators()
         {
             var tokens = new ValidityRuleTokeniser().GetValues("(T12 & 0x1F) != 3 || flag");

@@ -25,7 +25,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                 argumentNames == null ? Expression.Parameter(t) : Expression.Parameter(t, argumentNames[i])).ToArray();
 
             ExpressionParser expressionParser = new ExpressionParser(argumentExpressions, expression, null, null);
-            Expression body = expressionParser.Parse(returnType);
+            Expression body = expressionParser.Parse(null);
 
             // An Int32 result is turned into a boolean "greater than zero" test and converted to
             // the return type, so 5 becomes true and 0 or -3 become false.

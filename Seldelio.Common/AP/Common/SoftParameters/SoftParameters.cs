@@ -4,21 +4,22 @@ namespace Seldelio.AP.Common.SoftParameters
 {
     /// <summary>
     /// When a parameter may be written. Parsed from the upper-cased XML text; the mixed-case names
-    /// are the same levels. Each level's upper-case name stands where its text is read back.
+    /// are the same levels. A level's text is read back, so it must be its upper-case name: the
+    /// order of the names below is the one that gives that name as the text.
     /// </summary>
     public enum WriteLevel
     {
-        ReadOnly = 0,
-        READONLY = ReadOnly,
-        NoWriteLevelCheck = 1,
-        INVERTER_ENABLED = NoWriteLevelCheck,
-        INVERTER_DISABLED = 2,
-        MustBeStopped = INVERTER_DISABLED,
-        MustBeInConfiguration = 3,
-        CONFIGURATION = MustBeInConfiguration,
+        READONLY = 0,
+        ReadOnly = READONLY,
+        INVERTER_ENABLED = 1,
+        NoWriteLevelCheck = INVERTER_ENABLED,
+        MustBeStopped = 2,
+        INVERTER_DISABLED = MustBeStopped,
+        CONFIGURATION = 3,
+        MustBeInConfiguration = CONFIGURATION,
         CYCLIC_WRITE = 4,
-        Appl = 5,
-        APPL = Appl,
+        APPL = 5,
+        Appl = APPL,
     }
 
     /// <summary>The menus of the tool that soft menus are grafted into.</summary>
