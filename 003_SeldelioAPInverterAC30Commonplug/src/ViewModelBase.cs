@@ -4,8 +4,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Reflection;
 using Seldelio.AP.Common;
-using Seldelio.AP.Common.Models;
-using Seldelio.AP.Common.Models.DtoModels;
 using System.IO.Ports;
 using System.Windows;
 using System.Windows.Controls;

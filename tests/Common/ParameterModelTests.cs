@@ -16,7 +16,7 @@ namespace Seldelio.Tests.Common
 
             var nodes = provider.GetDataElements();
 
-            Assert.Equal(new long[] { 976, 1, 2, 3, 1090, 5, 6, 697, 8 }, nodes.Select(n => n.ParameterId));
+            Assert.Equal(new long[] { 976, 1, 2, 3, 1090, 5, 6, 697, 8, 55, 120 }, nodes.Select(n => n.ParameterId));
             var motorType = provider.GetDataElement(976);
             Assert.True(motorType.IsEnum);
             Assert.Equal(new[] { "INDUCTION", "PMAC" }, motorType.EnumerationValues.Select(v => v.VisibleName));

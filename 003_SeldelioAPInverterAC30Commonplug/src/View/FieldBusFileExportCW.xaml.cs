@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Seldelio.AP.Common.ViewModels;
 using Seldelio.AP.Inverter.AC30Common.plugin;
 
 

@@ -88,9 +88,8 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.FieldbusFileGenerator
             file.AppendLine("ModifiedBy=Example Drive Systems Inc");
             file.AppendLine("Description=AC30");
             file.Append("CreationTime=");
-            // The creation time uses a 24-hour hour with an AM/PM marker, while the modification
-            // time below uses a 12-hour hour.
-            file.AppendLine(DateTime.Now.ToString("HH:mmtt"));
+            // Both times use a 12-hour hour with an AM/PM marker.
+            file.AppendLine(DateTime.Now.ToString("hh:mmtt"));
             file.Append("CreationDate=");
             file.AppendLine(DateTime.Now.ToString("MM-dd-yyyy"));
             file.Append("ModificationTime=");

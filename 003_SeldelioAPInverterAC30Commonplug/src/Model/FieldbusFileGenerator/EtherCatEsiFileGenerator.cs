@@ -72,7 +72,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.FieldbusFileGenerator
             EtherCatEsiEntries writeMappings = new EtherCatEsiEntries(parameterSetProvider, 120);
             EtherCatObjectDictionary objectDictionary = new EtherCatObjectDictionary(parameterSetProvider);
 
-            string esiFileContents = Resources.EtherCatEsiFileTemplate_xml;
+            string esiFileContents = Properties.Resources.EtherCatEsiFileTemplate_xml;
             esiFileContents = esiFileContents.Replace("{REVISION}", revision);
             esiFileContents = esiFileContents.Replace("{VERSION}", version);
             // Read mapping 55 fills the RX entries and write mapping 120 fills the TX entries.

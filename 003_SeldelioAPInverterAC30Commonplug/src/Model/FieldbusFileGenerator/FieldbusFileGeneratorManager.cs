@@ -16,7 +16,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.FieldbusFileGenerator
 
         /// <summary>
         /// Opens the modal export window offering the EtherCAT generator first and then the CANopen
-        /// one, both sharing the same parameter set.
+        /// one, both sharing the same parameter set, and writes the chosen file when confirmed.
         /// </summary>
         internal void Show()
         {
@@ -26,7 +26,10 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.FieldbusFileGenerator
             availableGenerators.Add(new CanOpenEdsFileGenerator(parameterSetProvider));
             FieldbusFileExportVM viewModel = new FieldbusFileExportVM(availableGenerators);
             fieldBusFileExportCW.DataContext = viewModel;
-            fieldBusFileExportCW.ShowDialog();
+            if (fieldBusFileExportCW.ShowDialog() == true)
+            {
+                viewModel.Generate();
+            }
         }
     }
 }
