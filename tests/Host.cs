@@ -5,7 +5,10 @@ using System.Reflection;
 
 using System.Xml.Linq;
 using _3S.CoDeSys.Core;
+using _3S.CoDeSys.ApplicationObject;
 using _3S.CoDeSys.Core.Objects;
+using _3S.CoDeSys.Core.Online;
+using Seldelio.Common.Constants;
 using _3S.CoDeSys.DeviceObject;
 using Seldelio.AP.Common;
 using Seldelio.AP.Inverter.AC30Common.plugin.Model;
@@ -24,9 +27,34 @@ namespace Seldelio.Tests
         public static DeviceObject OpenProjectWithDevice(string description = "AC30.devdesc.xml")
         {
             ((ProjectManager)SystemInstances.Engine.Projects).CreatePrimaryProject("Test.project");
-            var device = DeviceObject.Load("AC30", XElement.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", description)));
-            ((ObjectManager)SystemInstances.ObjectMgr).AddObject(SystemInstances.Engine.Projects.PrimaryProject.Handle, Guid.Empty, Guid.NewGuid(), device, device.Name);
+            ((OnlineManager)SystemInstances.OnlineMgr).Network.Clear();
+            var device = Load("AC30", description);
+            var objects = (ObjectManager)SystemInstances.ObjectMgr;
+            int project = SystemInstances.Engine.Projects.PrimaryProject.Handle;
+            objects.AddObject(project, Guid.Empty, Guid.NewGuid(), device, device.Name);
+            objects.AddObject(project, device.MetaObject.ObjectGuid, Guid.NewGuid(), new ApplicationObject(), "Application");
             return device;
+        }
+
+        private static DeviceObject Load(string name, string description)
+        {
+            return DeviceObject.Load(name, XElement.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", description)));
+        }
+
+        /// <summary>A drive on the network, with the parameters of the test device description.</summary>
+        public static NetworkDevice AddDrive(string name, string address, int type)
+        {
+            var drive = new NetworkDevice(name, address, type, 0x16290001, 0x01070400, Load(name, "AC30.devdesc.xml").DeviceParameterSet) { OperatingStateTag = Tag.DriveOperatingState };
+            ((OnlineManager)SystemInstances.OnlineMgr).Network.Add(drive);
+            return drive;
+        }
+
+        /// <summary>Points the device at a drive and logs in to its application.</summary>
+        public static IOnlineDevice2 Login(DeviceObject device, NetworkDevice drive)
+        {
+            device.CommunicationSettings.Address = drive.Address;
+            var application = SystemInstances.ObjectMgr.GetMetaObjectStub(device.MetaObject.ProjectHandle, device.MetaObject.ObjectGuid).SubObjectGuids[0];
+            return (IOnlineDevice2)((OnlineManager)SystemInstances.OnlineMgr).Login(device.MetaObject.ObjectGuid, application).OnlineDevice;
         }
 
         /// <summary>

@@ -76,6 +76,8 @@ namespace _3S.CoDeSys.Core
 
         void TaskProgress(string message, int progress);
 
+        void TaskProgress(string message);
+
         void Finish();
     }
 
@@ -87,6 +89,9 @@ namespace _3S.CoDeSys.Core
         string Id { get; }
 
         bool Dirty { get; }
+
+        /// <summary>Whether the project is a library.</summary>
+        bool Library { get; }
 
         void SetDirty();
 
@@ -106,11 +111,16 @@ namespace _3S.CoDeSys.Core
     public partial interface IMessageService
     {
         void Error(string message);
+
+        void Information(string message);
     }
 
     public partial interface IEngine
     {
         IMessageService MessageService { get; }
+
+        /// <summary>The host's main window, or null when the host shows none.</summary>
+        Views.IFrame Frame { get; }
 
         IProjectManager Projects { get; }
 
@@ -124,6 +134,8 @@ namespace _3S.CoDeSys.Core
         public string Id { get; set; }
 
         public bool Dirty { get; set; }
+
+        public bool Library => false;
 
         public void SetDirty()
         {
@@ -160,6 +172,8 @@ namespace _3S.CoDeSys.Core
     {
         public IMessageService MessageService { get; } = new HostMessageService();
 
+        public Views.IFrame Frame => null;
+
         public IProjectManager Projects { get; } = new ProjectManager();
 
         /// <summary>Keeps the messages shown to the user, and writes them to the trace.</summary>
@@ -170,6 +184,14 @@ namespace _3S.CoDeSys.Core
             public void Error(string message)
             {
                 Errors.Add(message);
+                System.Diagnostics.Trace.WriteLine(message);
+            }
+
+            public List<string> Informations { get; } = new List<string>();
+
+            public void Information(string message)
+            {
+                Informations.Add(message);
                 System.Diagnostics.Trace.WriteLine(message);
             }
         }
@@ -190,6 +212,11 @@ namespace _3S.CoDeSys.Core
             }
 
             public void TaskProgress(string message, int progress)
+            {
+                System.Diagnostics.Trace.WriteLine(message);
+            }
+
+            public void TaskProgress(string message)
             {
                 System.Diagnostics.Trace.WriteLine(message);
             }

@@ -35,6 +35,8 @@ namespace _3S.CoDeSys.DeviceObject
 
         public IParameterSet DeviceParameterSet => Parameters;
 
+        public ICommunicationSettings CommunicationSettings { get; } = new CommunicationSettings();
+
         public GenericObject CustomItems { get; } = new GenericObject();
 
         public ITypeDefinitions TypeDefinitions { get; } = new TypeDefinitions();
@@ -88,7 +90,7 @@ namespace _3S.CoDeSys.DeviceObject
                 else if (child.Name == "Parameter")
                 {
                     var parameter = new Parameter { Id = (long)child.Attribute("id"), Section = section, IndexInDevDesc = index++ };
-                    Fill(parameter, child);
+                    Fill(parameter, child, parameter.Id);
                     AccessRight access;
                     if (Enum.TryParse((string)child.Attribute("access"), out access))
                     {
@@ -100,8 +102,10 @@ namespace _3S.CoDeSys.DeviceObject
         }
 
         /// <summary>Gives a data element its type, limits, values and sub-elements.</summary>
-        private void Fill(DataElement dataElement, XElement element)
+        private void Fill(DataElement dataElement, XElement element, long parameterId)
         {
+            dataElement.Device = this;
+            dataElement.ParameterId = parameterId;
             string type = (string)element.Attribute("type") ?? string.Empty;
             dataElement.Identifier = (string)element.Attribute("name");
             dataElement.VisibleName = (string)element.Attribute("name") ?? string.Empty;
@@ -131,7 +135,7 @@ namespace _3S.CoDeSys.DeviceObject
             foreach (var subElement in element.Elements("Element"))
             {
                 var child = new DataElement();
-                Fill(child, subElement);
+                Fill(child, subElement, parameterId);
                 dataElement.Elements.Add(child);
             }
             if (dataElement.HasSubElements && dataElement.TypeName == null && !element.Elements("Custom").Elements().Any(c => (string)c.Attribute("isBitfield") == "true"))

@@ -224,9 +224,26 @@ namespace _3S.CoDeSys.DeviceObject
         ITypeRange AddRangeType(string nameSpace, string name, string baseType);
     }
 
+    /// <summary>Where the device is reached: the gateway and the address behind it.</summary>
+    public interface ICommunicationSettings
+    {
+        Guid Gateway { get; set; }
+
+        IDeviceAddress Address { get; set; }
+    }
+
+    public class CommunicationSettings : ICommunicationSettings
+    {
+        public Guid Gateway { get; set; }
+
+        public IDeviceAddress Address { get; set; }
+    }
+
     public interface IDeviceObject : IObject
     {
         string Name { get; }
+
+        ICommunicationSettings CommunicationSettings { get; }
 
         IDeviceIdentification DeviceIdentification { get; }
 
@@ -291,11 +308,21 @@ namespace _3S.CoDeSys.DeviceObject
 
         public ICustomItemList CustomItems => Items;
 
-        public virtual bool CanWatch => false;
+        /// <summary>The device the element belongs to, and the parameter it is (part of).</summary>
+        public DeviceObject Device { get; set; }
 
-        public virtual IOnlineVarRef CreateWatch()
+        public long ParameterId { get; set; }
+
+        private OnlineDevice OnlineDevice => Device?.MetaObject == null ? null : Core.SystemInstances.OnlineMgr.GetOnlineDevice(Device.MetaObject.ObjectGuid) as OnlineDevice;
+
+        /// <summary>An element can be watched while its device is connected.</summary>
+        public bool CanWatch => OnlineDevice?.IsConnected == true;
+
+        public IOnlineVarRef CreateWatch()
         {
-            throw new InvalidOperationException("The device is not online.");
+            if (!CanWatch)
+                throw new InvalidOperationException("The device is not online.");
+            return OnlineDevice.CreateVarRef(ParameterId, this);
         }
 
         /// <summary>The type as the tool shows it, when it differs from the base type.</summary>
@@ -311,7 +338,7 @@ namespace _3S.CoDeSys.DeviceObject
 
         public long GetBitSize()
         {
-            if (HasSubElements)
+            if (!HasBaseType)
                 return Elements.Sum(e => e.GetBitSize());
             switch ((BaseType ?? string.Empty).ToUpperInvariant())
             {

@@ -191,6 +191,10 @@ namespace _3S.CoDeSys.Core.LanguageModel
         IVariable[] Temps { get; }
 
         IVariable[] Outputs { get; }
+
+        ISignature[] SubSignatures { get; }
+
+        string LibraryPath { get; }
     }
 
     public interface ICompileContextCommon
@@ -210,6 +214,8 @@ namespace _3S.CoDeSys.Core.LanguageModel
         IPreCompileContext[] LibraryContexts { get; }
 
         ISignature[] FindSignature(string name);
+
+        ISignature GetSignature(Guid objectGuid);
     }
 
     public interface ILanguageModelManager
@@ -221,6 +227,8 @@ namespace _3S.CoDeSys.Core.LanguageModel
         IPreCompileContext GetPrecompileContext(Guid applicationGuid);
 
         object ConvertRaw(byte[] bytes, ICompiledType type, Guid applicationGuid, ByteOrder byteOrder);
+
+        IPreCompileContext[] AllPreCompileContexts(bool includeLibraries, bool includeHidden);
     }
 
     public interface ILanguageModelManager18 : ILanguageModelManager
@@ -260,6 +268,11 @@ namespace _3S.CoDeSys.Core.LanguageModel
         }
 
         public IPreCompileContext[] LibraryContexts => new IPreCompileContext[0];
+
+        public IPreCompileContext[] AllPreCompileContexts(bool includeLibraries, bool includeHidden)
+        {
+            return new IPreCompileContext[0];
+        }
 
         public int PendingLibrariesInLoadQueue => 0;
 

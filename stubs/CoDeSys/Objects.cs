@@ -17,6 +17,12 @@ namespace _3S.CoDeSys.ApplicationObject
     {
         Guid ApplicationGuid { get; }
     }
+
+    /// <summary>The stand-in host's application object of a device.</summary>
+    public class ApplicationObject : HostObject, IApplicationObject5
+    {
+        public Guid ApplicationGuid => MetaObject.ObjectGuid;
+    }
 }
 
 namespace _3S.CoDeSys.TextDocument

@@ -2,6 +2,8 @@
 // of its managers, as the stand-in host sets them up.
 using _3S.CoDeSys.Core.LanguageModel;
 using _3S.CoDeSys.Core.Objects;
+using _3S.CoDeSys.Core.Online;
+using _3S.CoDeSys.Core.Options;
 
 namespace _3S.CoDeSys.Core
 {
@@ -12,5 +14,11 @@ namespace _3S.CoDeSys.Core
         public static IObjectManager ObjectMgr { get; } = new ObjectManager();
 
         public static ILanguageModelManager LanguageModelMgr { get; } = new LanguageModelManager();
+
+        public static IOnlineManager OnlineMgr { get; } = new OnlineManager();
+
+        public static IOnlineManager OnlineMgrOrNull => OnlineMgr;
+
+        public static IOptionStorage OptionStorage { get; } = new Options.OptionStorage();
     }
 }

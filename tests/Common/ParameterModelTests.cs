@@ -16,7 +16,7 @@ namespace Seldelio.Tests.Common
 
             var nodes = provider.GetDataElements();
 
-            Assert.Equal(new long[] { 976, 1, 2, 3, 1090, 5, 6, 697, 8, 55, 120 }, nodes.Select(n => n.ParameterId));
+            Assert.Equal(new long[] { 976, 1, 2, 3, 1090, 5, 6, 697, 8, 1222, 1206, 1205, 1223, 1224, 55, 120 }, nodes.Select(n => n.ParameterId));
             var motorType = provider.GetDataElement(976);
             Assert.True(motorType.IsEnum);
             Assert.Equal(new[] { "INDUCTION", "PMAC" }, motorType.EnumerationValues.Select(v => v.VisibleName));
@@ -33,7 +33,7 @@ namespace Seldelio.Tests.Common
 
             var errorStatus = provider.GetDataElement(697);
             Assert.True(errorStatus.IsBitfield);
-            Assert.Equal(new[] { "Over Current", "Over Voltage", "Under Voltage" }, errorStatus.Children.Select(c => c.VisibleName));
+            Assert.Equal(new[] { "Over Current", "Over Voltage", "Under Voltage", "" }, errorStatus.Children.Select(c => c.VisibleName));
             Assert.Equal(5u, errorStatus.DefaultValue);
 
             var table = provider.GetDataElement(8);

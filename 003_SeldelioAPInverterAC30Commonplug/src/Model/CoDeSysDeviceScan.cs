@@ -12,8 +12,6 @@ using System.Net;
 using System.Globalization;
 using System.Diagnostics;
 using _3S.CoDeSys.Core.Components;
-using _3S.CoDeSys.OptionStorage;
-using _3S.CoDeSys.Commands;
 using System.IO.Ports;
 
 namespace Seldelio.AP.Inverter.AC30Common.plugin.Model

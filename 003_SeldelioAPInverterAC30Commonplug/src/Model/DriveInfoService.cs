@@ -207,9 +207,8 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
 
             foreach (IOnlineApplication app in applications)
             {
-                // Both sides read the same property, so the first logged-in application is always
-                // returned whatever device it belongs to.
-                if (((IOnlineDevice10)app.OnlineDevice).DeviceObjectGuid == ((IOnlineDevice10)app.OnlineDevice).DeviceObjectGuid)
+                // Only an application of this service's device is taken.
+                if (((IOnlineDevice10)app.OnlineDevice).DeviceObjectGuid == ((IOnlineDevice10)onlineDevice).DeviceObjectGuid)
                 {
                     return app as IOnlineApplication19;
                 }

@@ -2,7 +2,6 @@ using _3S.CoDeSys.Core;
 using _3S.CoDeSys.Core.Online;
 using _3S.CoDeSys.DeviceObject;
 using Seldelio.AP.Common;
-using Seldelio.AP.Common.Helpers;
 using Seldelio.AP.Inverter.AC30Common.plugin.View.Windows;
 using Seldelio.Common.Constants;
 using System;

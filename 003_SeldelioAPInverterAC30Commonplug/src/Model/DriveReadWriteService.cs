@@ -306,15 +306,6 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                                 }
 
                                 var node = dataElementNodes.ElementAt(subIndex) as IDataElementNode5;
-                                if (node.IsBitfield)
-                                {
-                                    // A hidden bitfield child, one with no visible name, gets no
-                                    // value and is not counted as complete.
-                                    if (string.IsNullOrEmpty(node.VisibleName)) // then it's a hidden 'Bit Fields' child
-                                    {
-                                        continue;
-                                    }
-                                }
 
                                 var bytesToRead = node.MaxBytes;
 
@@ -324,10 +315,20 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                                     bytesToRead = 4;
                                 }
 
-                                // The data bytes are consumed before the error bit is checked, so
-                                // the next entry is read from the right position even after a
-                                // failure.
+                                // The data bytes are consumed before the error bit is checked, and
+                                // before a hidden entry is skipped, so the next entry is read from
+                                // the right position.
                                 var bytes = tagView.ReadBytes(bytesToRead);
+
+                                if (node.IsBitfield)
+                                {
+                                    // A hidden bitfield child, one with no visible name, gets no
+                                    // value and is not counted as complete.
+                                    if (string.IsNullOrEmpty(node.VisibleName)) // then it's a hidden 'Bit Fields' child
+                                    {
+                                        continue;
+                                    }
+                                }
 
                                 // Error occured, if upper bit (0x8000) of subIndex is set.
                                 // To mute the bit, subIndexErrBit has to be 0x7fff.

@@ -19,7 +19,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
     /// Coordinates reads and writes of drive parameters, gating writes on the drive's stopped or
     /// configuration state and keeping local change tracking in step with what was written.
     /// </summary>
-    public class UploadDownloadManager : IUploadDownloadManager7, IDisposable
+    public partial class UploadDownloadManager : IUploadDownloadManager7, IDisposable
     {
         private IDriveReadWriteService5 driveReadWriteService;
         private IOnlineDevice2 onlineDevice;

@@ -396,12 +396,10 @@ namespace Seldelio.AP.Common
 
         string Value { get; }
 
-        byte[] RawValue { get; set; }
-    }
+        ushort MaxBytes { get; }
 
-    /// <summary>An AC30 drive on the network.</summary>
-    public interface IInverterDrive
-    {
-        IBasicParameterInfo GetBasicParameterInfo(int parameterTag);
+        byte[] RawValue { get; set; }
+
+        string Error { get; set; }
     }
 }

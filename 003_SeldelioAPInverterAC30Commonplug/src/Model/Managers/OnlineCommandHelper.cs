@@ -1,15 +1,10 @@
 using _3S.CoDeSys.Core;
-using _3S.CoDeSys.OnlineUI;
 using System;
 using System.Collections;
 using System.Collections.Specialized;
 using _3S.CoDeSys.Core.Views;
-using _3S.CoDeSys.OnlineCommands;
-using _3S.CoDeSys.OnlineCommands.Nodes;
 using _3S.CoDeSys.ApplicationObject;
-using _3S.CoDeSys.Controls;
 using _3S.CoDeSys.DeviceObject;
-using _3S.CoDeSys.Core.Targeting;
 using _3S.CoDeSys.Core.LanguageModel;
 using _3S.CoDeSys.Core.Objects;
 using _3S.CoDeSys.Core.Online;

@@ -1,0 +1,91 @@
+// Stand-in for the host IDE's SDK (_3S.CoDeSys.Core.Views and the online parts of the editors):
+// the frame's editor views and their online mode, with the members the plug-ins call.
+using System;
+using _3S.CoDeSys.Core.LanguageModel;
+using _3S.CoDeSys.Core.Objects;
+using _3S.CoDeSys.Core.Online;
+
+namespace _3S.CoDeSys.Core.Views
+{
+    /// <summary>Which application, and which instance of the object, an editor shows online.</summary>
+    public struct OnlineState
+    {
+        public Guid OnlineApplication;
+
+        public string InstancePath;
+    }
+
+    public interface IEditor
+    {
+        Guid ObjectGuid { get; }
+    }
+
+    public interface IEditorView
+    {
+        IEditor Editor { get; }
+    }
+
+    public interface IHasOnlineMode
+    {
+        OnlineState OnlineState { get; set; }
+    }
+
+    public interface IHasOnlineMode2 : IHasOnlineMode
+    {
+        bool NotifyOnly();
+    }
+
+    public interface IHasOnlineMode3 : IHasOnlineMode2
+    {
+        bool FlowControlEnabled { get; set; }
+    }
+
+    /// <summary>The host's main window and its editor views.</summary>
+    public interface IFrame
+    {
+        IEditorView EditorViewInFront { get; }
+
+        IEditorView[] GetEditorViews();
+
+        IEditorView[] GetEditorViews(IMetaObjectStub metaObjectStub);
+    }
+}
+
+namespace _3S.CoDeSys.Core.Online
+{
+    public interface IOnlineApplication12 : IOnlineApplication
+    {
+        bool FlowControlEnabled { get; }
+    }
+
+    /// <summary>An object of the project that is an application on a device.</summary>
+    public interface IOnlineApplicationObject : IObject
+    {
+        Guid ApplicationGuid { get; }
+
+        Guid ParentApplicationGuid { get; }
+    }
+}
+
+namespace _3S.CoDeSys.Core.LanguageModel
+{
+    /// <summary>The compiled signatures of an application.</summary>
+    public interface ICompileContext : ICompileContextCommon
+    {
+        string[] InstancePaths(ISignature signature, out IVariable[] variables, out ISignature[] signatures);
+    }
+
+    public interface ILanguageModelManager2 : ILanguageModelManager
+    {
+        ICompileContext GetReferenceContextIfAvailable(Guid applicationGuid);
+    }
+}
+
+namespace _3S.CoDeSys.DeviceCommunicationEditor
+{
+    /// <summary>Finds the address behind a gateway of a device with a given IP address.</summary>
+    public interface IDeviceAddressHandler2
+    {
+        IDeviceAddress GetDeviceAddressForIPAddress(System.Net.IPAddress ipAddress, int port, IGateway gateway);
+    }
+}
