@@ -39,6 +39,8 @@ namespace Seldelio.Tests.Common
             Assert.Equal(InverterType.AC30, drive.DriveTypeEnum);
             Assert.Equal("1629 0001", drive.DeviceIdent.TargetId);
             Assert.Equal((pump.CodeId, pump.DataId), (drive.CodeSignatureGuid, drive.DataSignatureGuid));
+            Assert.True(new DriveReadWriteService(null, SystemInstances.Engine.MessageService).FlashDriveGKP(drive));
+            Assert.Equal(1, pump.KeypadFlashes);
         }
 
         [Fact]
