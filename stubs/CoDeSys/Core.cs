@@ -644,7 +644,20 @@ namespace _3S.CoDeSys.Core.Components
             }
         }
 
-        internal IEnumerable<Type> Types => assemblies.SelectMany(a => a.GetTypes()).Where(t => t.IsClass && !t.IsAbstract);
+        internal IEnumerable<Type> Types => assemblies.SelectMany(LoadableTypes).Where(t => t.IsClass && !t.IsAbstract);
+
+        /// <summary>The types of an assembly that load; a type that needs a missing assembly is passed over.</summary>
+        private static IEnumerable<Type> LoadableTypes(Assembly assembly)
+        {
+            try
+            {
+                return assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                return e.Types.Where(t => t != null);
+            }
+        }
 
         public T CreateInstance<T>(Guid typeGuid)
         {

@@ -73,3 +73,24 @@ namespace _3S.CoDeSys.Core.Options
         }
     }
 }
+
+namespace _3S.CoDeSys.Core.Options
+{
+    /// <summary>A page of the host's options dialog.</summary>
+    public interface IOptionEditor
+    {
+        string Name { get; }
+
+        string Description { get; }
+
+        System.Drawing.Icon SmallIcon { get; }
+
+        System.Drawing.Icon LargeIcon { get; }
+
+        OptionRoot OptionRoot { get; }
+
+        System.Windows.Forms.Control CreateControl();
+
+        bool Save(System.Windows.Forms.Control control, ref string stMessage, ref System.Windows.Forms.Control failedControl);
+    }
+}
