@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Data;
 using Seldelio.AP.Common;
-using Seldelio.AP.Parameters;
 using System.Timers;
 
 namespace Seldelio.AP.Inverter.AC30Common.plugin.View
