@@ -24,11 +24,11 @@ namespace Seldelio.Tests
     /// </summary>
     internal static class Host
     {
-        public static DeviceObject OpenProjectWithDevice(string description = "AC30.devdesc.xml")
+        public static DeviceObject OpenProjectWithDevice(string description = "AC30.devdesc.xml", Action<XElement> edit = null)
         {
             ((ProjectManager)SystemInstances.Engine.Projects).CreatePrimaryProject("Test.project");
             ((OnlineManager)SystemInstances.OnlineMgr).Network.Clear();
-            var device = Load("AC30", description);
+            var device = Load("AC30", description, edit);
             var objects = (ObjectManager)SystemInstances.ObjectMgr;
             int project = SystemInstances.Engine.Projects.PrimaryProject.Handle;
             objects.AddObject(project, Guid.Empty, Guid.NewGuid(), device, device.Name);
@@ -36,9 +36,11 @@ namespace Seldelio.Tests
             return device;
         }
 
-        private static DeviceObject Load(string name, string description)
+        public static DeviceObject Load(string name, string description, Action<XElement> edit = null)
         {
-            return DeviceObject.Load(name, XElement.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", description)));
+            var xml = XElement.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", description));
+            edit?.Invoke(xml);
+            return DeviceObject.Load(name, xml);
         }
 
         /// <summary>A drive on the network, with the parameters of the test device description.</summary>

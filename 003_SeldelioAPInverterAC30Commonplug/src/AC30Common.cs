@@ -16,7 +16,6 @@ using _3S.CoDeSys.Core.Commands;
 using _3S.CoDeSys.Core.Compiler;
 using _3S.CoDeSys.Core.Components;
 using _3S.CoDeSys.Core.Device;
-using _3S.CoDeSys.Core.DiagLog;
 using _3S.CoDeSys.Core.LanguageModel;
 using _3S.CoDeSys.Core.Objects;
 using _3S.CoDeSys.Core.Online;
@@ -25,7 +24,6 @@ using _3S.CoDeSys.Device;
 using _3S.CoDeSys.DeviceEditor;
 using _3S.CoDeSys.DeviceObject;
 using _3S.CoDeSys.DUTObject;
-using _3S.CoDeSys.Engine;
 using _3S.CoDeSys.GVLObject;
 using _3S.CoDeSys.LibManObject;
 using Seldelio.AP.Common;
@@ -412,7 +410,6 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin
                     IParameterSetProvider foundParameterSetProvider = this.parameterSetProviderDictionary[deviceObjectGuid];
 
                     if (foundParameterSetProvider.GetDevice(false) == null) {
-                        System.Windows.MessageBox.Show("foundParameterSetProvider.GetDevice(false) == null in AC30 CreateParameterSetProvider line 224");
                         foundParameterSetProvider = new DeviceParameterSetProvider(deviceEditorFrame, hostDeviceObject);
                     }
 

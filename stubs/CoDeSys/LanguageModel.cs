@@ -237,6 +237,8 @@ namespace _3S.CoDeSys.Core.LanguageModel
 
         int PendingLibrariesInLoadQueue { get; }
 
+        event EventHandler AfterLazyLibraryLoad;
+
         void ProcessQueuedLibraryPreCompileContexts(bool wait);
     }
 

@@ -13,7 +13,7 @@ namespace _3S.CoDeSys.Core
 
         public static IObjectManager ObjectMgr { get; } = new ObjectManager();
 
-        public static ILanguageModelManager LanguageModelMgr { get; } = new LanguageModelManager();
+        public static ILanguageModelManager22 LanguageModelMgr { get; } = new LanguageModelManager();
 
         public static IOnlineManager OnlineMgr { get; } = new OnlineManager();
 

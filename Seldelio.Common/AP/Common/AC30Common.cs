@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
 using Seldelio.AP.Common.SoftParameters;
+using _3S.CoDeSys.Core;
+using _3S.CoDeSys.Core.Objects;
+using _3S.CoDeSys.Core.Online;
 
 namespace Seldelio.AP.Common
 {
@@ -15,65 +18,73 @@ namespace Seldelio.AP.Common
     /// <summary>
     /// The services of the AC30 common plug-in. The numbered interfaces are its later versions.
     /// </summary>
-    public interface IAC30Common
+    public partial interface IAC30Common
     {
         ISoftParameterRepository GetSoftParameterRepository(IParameterSetProvider parameterSetProvider);
     }
 
-    public interface IAC30Common2 : IAC30Common
+    public partial interface IAC30Common2 : IAC30Common
     {
-    }
-
-    public interface IAC30Common3 : IAC30Common2
-    {
-    }
-
-    public interface IAC30Common4 : IAC30Common3
-    {
-    }
-
-    public interface IAC30Common5 : IAC30Common4
-    {
-        IParameterSetProvider CreateParameterSetProvider(bool compact);
-
         IParameterSetProvider CreateParameterSetProvider(_3S.CoDeSys.DeviceEditor.IDeviceEditorFrame deviceEditorFrame, _3S.CoDeSys.DeviceObject.IDeviceObject hostDeviceObject);
     }
 
-    public interface IAC30Common6 : IAC30Common5
+    public partial interface IAC30Common3 : IAC30Common2
     {
     }
 
-    public interface IAC30Common7 : IAC30Common6
+    public partial interface IAC30Common4 : IAC30Common3
+    {
+    }
+
+    public partial interface IAC30Common5 : IAC30Common4
+    {
+        IParameterSetProvider CreateParameterSetProvider(bool forceNew);
+
+        IDriveNetwork CreateDriveNetwork(IOnlineManager onlineManager, IObjectManager objectManager, IMessageService messageService, IEngine engine, IParameterSetProvider parameterSetProvider, IFirmwareVersionManager firmwareVersionManager);
+
+        IDriveNetwork4 GetDriveNetwork(_3S.CoDeSys.DeviceObject.IDeviceObject deviceObject);
+
+        IFirmwareVersionManager CreateFirmwareVersionManager(System.IO.Stream resourceStream);
+
+        IUploadDownloadManager CreateUploadDownloadManager(IDriveNetwork4 driveNetwork, IMessageService messageService, IEngine engine, IParameterChangeManager parameterChangeManager, IParameterDefaultsManager parameterDefaultsManager);
+    }
+
+    public partial interface IAC30Common6 : IAC30Common5
+    {
+    }
+
+    public partial interface IAC30Common7 : IAC30Common6
     {
         IDriveCustomization GetDriveCustomization(IParameterSetProvider parameterSetProvider);
     }
 
-    public interface IAC30Common8 : IAC30Common7
+    public partial interface IAC30Common8 : IAC30Common7
     {
     }
 
-    public interface IAC30Common9 : IAC30Common8
+    public partial interface IAC30Common9 : IAC30Common8
     {
     }
 
-    public interface IAC30Common10 : IAC30Common9
+    public partial interface IAC30Common10 : IAC30Common9
+    {
+        bool FirmwareSupportsFeature(string firmwareVersion, string featureName);
+    }
+
+    public partial interface IAC30Common11 : IAC30Common10
     {
     }
 
-    public interface IAC30Common11 : IAC30Common10
-    {
-    }
-
-    public interface IAC30Common12 : IAC30Common11
+    public partial interface IAC30Common12 : IAC30Common11
     {
         event EventHandler AC30Common_AfterLazyLibraryLoaded;
     }
 
-    public interface IAC30Common13 : IAC30Common12
+    public partial interface IAC30Common13 : IAC30Common12
     {
     }
 
-    public interface IAC30Common14 : IAC30Common13
+    public partial interface IAC30Common14 : IAC30Common13
     {
     }
 
@@ -84,6 +95,21 @@ namespace Seldelio.AP.Common
     }
 
     public interface IDriveCustomization1 : IDriveCustomization
+    {
+    }
+
+    /// <summary>The editor of a device's drive customisation, which holds its soft parameter repository.</summary>
+    public interface IDriveCustomizationEditor
+    {
+    }
+
+    public interface IDriveCustomizationEditor2 : IDriveCustomizationEditor
+    {
+        void RegenerateSoftParametersInDevice();
+    }
+
+    /// <summary>Marks the maker's plug-in classes, by which the installed plug-ins are listed.</summary>
+    public interface IAmSeldelio
     {
     }
 }
