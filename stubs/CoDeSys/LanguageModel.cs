@@ -11,39 +11,41 @@ namespace _3S.CoDeSys.Core.LanguageModel
 {
     /// <summary>
     /// The class of an IEC type. The plug-ins spell several classes in more than one way; the
-    /// spellings of one class share its value.
+    /// spellings of one class share its value. Each class has a member named as its IEC type, and
+    /// the members are declared in the order that makes ToString give that name (Mono picks the
+    /// name by a binary search over the values in declaration order).
     /// </summary>
     public enum TypeClass
     {
-        T_BOOL = 0, BOOL = T_BOOL, Bool = T_BOOL, TCDTBOOL = T_BOOL,
-        T_BIT = 1,
-        T_BYTE = 2,
-        T_WORD = 3,
-        T_DWORD = 4,
-        T_LWORD = 5,
-        T_SINT = 6,
-        T_INT = 7,
-        T_DINT = 8,
-        T_LINT = 9,
-        T_USINT = 10,
-        T_UINT = 11,
-        T_UDINT = 12, TCDTUDINT = T_UDINT,
-        T_ULINT = 13,
-        T_REAL = 14, REAL = T_REAL, Real = T_REAL,
-        T_LREAL = 15, LREAL = T_LREAL, LReal = T_LREAL,
+        T_BOOL = 0, Bool = T_BOOL, TCDTBOOL = T_BOOL, BOOL = T_BOOL,
+        T_BIT = 1, BIT = T_BIT,
+        BYTE = 2, T_BYTE = BYTE,
+        WORD = 3, T_WORD = WORD,
+        DWORD = 4, T_DWORD = DWORD,
+        LWORD = 5, T_LWORD = LWORD,
+        SINT = 6, T_SINT = SINT,
+        T_INT = 7, INT = T_INT,
+        T_DINT = 8, DINT = T_DINT,
+        T_LINT = 9, LINT = T_LINT,
+        T_USINT = 10, USINT = T_USINT,
+        UINT = 11, T_UINT = UINT,
+        UDINT = 12, T_UDINT = UDINT, TCDTUDINT = UDINT,
+        ULINT = 13, T_ULINT = ULINT,
+        REAL = 14, T_REAL = REAL, Real = REAL,
+        T_LREAL = 15, LReal = T_LREAL, LREAL = T_LREAL,
         T_STRING = 16, STRING = T_STRING, String = T_STRING,
-        T_WSTRING = 17, WSTRING = T_WSTRING, WString = T_WSTRING,
-        T_TIME = 18, TIME = T_TIME, Time = T_TIME,
+        WSTRING = 17, T_WSTRING = WSTRING, WString = WSTRING,
+        T_TIME = 18, Time = T_TIME, TIME = T_TIME,
         T_TOD = 19, TOD = T_TOD, TimeOfDay = T_TOD, TCDTTOD = T_TOD,
-        T_DATE = 20, DATE = T_DATE, Date = T_DATE,
-        T_DATE_AND_TIME = 21, DT = T_DATE_AND_TIME, DateAndTime = T_DATE_AND_TIME, TCDTDATE_AND_TIME = T_DATE_AND_TIME,
-        T_LTIME = 22, LTIME = T_LTIME, LTime = T_LTIME,
-        T_POINTER = 23, TCDTPOINTER = T_POINTER,
-        T_REFERENCE = 24, TCDTREF = T_REFERENCE,
-        T_ARRAY = 25,
+        DATE = 20, T_DATE = DATE, Date = DATE,
+        T_DATE_AND_TIME = 21, DateAndTime = T_DATE_AND_TIME, DT = T_DATE_AND_TIME, TCDTDATE_AND_TIME = T_DATE_AND_TIME,
+        T_LTIME = 22, LTime = T_LTIME, LTIME = T_LTIME,
+        T_POINTER = 23, POINTER = T_POINTER, TCDTPOINTER = T_POINTER,
+        T_REFERENCE = 24, REFERENCE = T_REFERENCE, TCDTREF = T_REFERENCE,
+        ARRAY = 25, T_ARRAY = ARRAY,
         T_STRUCT = 26, STRUCT = T_STRUCT,
         T_ENUM = 27, ENUM = T_ENUM,
-        T_USERDEF = 28,
+        USERDEF = 28, T_USERDEF = USERDEF,
     }
 
     public enum ByteOrder
