@@ -249,8 +249,8 @@ namespace _3S.CoDeSys.Core.LanguageModel
 
     /// <summary>
     /// The stand-in host's language model: a scanner over structured text, a parser of type
-    /// declarations and operands, and raw value conversion. No application has been compiled in the
-    /// stand-in host, so it knows no precompile contexts.
+    /// declarations and operands, raw value conversion, and the precompile contexts of the
+    /// applications and the loaded libraries (PrecompileContext.cs).
     /// </summary>
     public partial class LanguageModelManager : ILanguageModelManager22
     {
@@ -266,14 +266,14 @@ namespace _3S.CoDeSys.Core.LanguageModel
 
         public IPreCompileContext GetPrecompileContext(Guid applicationGuid)
         {
-            return null;
+            return ApplicationContext(applicationGuid);
         }
 
-        public IPreCompileContext[] LibraryContexts => new IPreCompileContext[0];
+        public IPreCompileContext[] LibraryContexts => libraries.ToArray();
 
         public IPreCompileContext[] AllPreCompileContexts(bool includeLibraries, bool includeHidden)
         {
-            return new IPreCompileContext[0];
+            return AllContexts(includeLibraries);
         }
 
         public int PendingLibrariesInLoadQueue => 0;
@@ -284,7 +284,7 @@ namespace _3S.CoDeSys.Core.LanguageModel
 
         public ISignature[] AllPrecompiledSignatures(bool includeLibraries, bool includeHidden)
         {
-            return new ISignature[0];
+            return AllSignatures(includeLibraries, includeHidden);
         }
 
         /// <summary>The value of the raw bytes of a variable of the given type.</summary>
