@@ -324,7 +324,10 @@ namespace _3S.CoDeSys.Core.LanguageModel
             public string Text { get; set; }
         }
 
-        /// <summary>Reads structured text into whitespace, comments, identifiers, literals and operators.</summary>
+        /// <summary>
+        /// Reads structured text into whitespace, comments, identifiers, literals and operators; the
+        /// keywords of the declarations are operators.
+        /// </summary>
         private class Scanner : IScanner
         {
             private static readonly Regex TokenPattern = new Regex(
@@ -341,6 +344,10 @@ namespace _3S.CoDeSys.Core.LanguageModel
                 {
                     var kind = new[] { TokenType.Whitespace, TokenType.Comment, TokenType.Literal, TokenType.Identifier, TokenType.Operator }
                         .First(k => match.Groups[k.ToString()].Success);
+                    if (kind == TokenType.Identifier && Keywords.Contains(match.Value.ToUpperInvariant()))
+                    {
+                        kind = TokenType.Operator;
+                    }
                     tokens.Add(new Token { Type = kind, SourceLine = line, SourceOffset = match.Index, Length = match.Length, Text = match.Value });
                     line += match.Value.Count(c => c == '\n');
                 }

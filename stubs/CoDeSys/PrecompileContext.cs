@@ -19,6 +19,14 @@ namespace _3S.CoDeSys.Core.LanguageModel
 {
     public partial class LanguageModelManager
     {
+        /// <summary>The keywords that the scanner reads as operators.</summary>
+        private static readonly HashSet<string> Keywords = new HashSet<string>
+        {
+            "PROGRAM", "FUNCTION", "FUNCTION_BLOCK", "END_PROGRAM", "END_FUNCTION", "END_FUNCTION_BLOCK", "TYPE", "END_TYPE", "STRUCT", "END_STRUCT",
+            "VAR", "VAR_GLOBAL", "VAR_INPUT", "VAR_OUTPUT", "VAR_IN_OUT", "VAR_TEMP", "VAR_STAT", "VAR_INST", "VAR_EXTERNAL", "VAR_CONFIG", "END_VAR",
+            "RETAIN", "PERSISTENT", "CONSTANT",
+        };
+
         private readonly List<IPreCompileContext> libraries = new List<IPreCompileContext>();
 
         /// <summary>

@@ -1,0 +1,87 @@
+using System;
+using System.Linq;
+using _3S.CoDeSys.Core;
+using _3S.CoDeSys.Core.Components;
+using _3S.CoDeSys.Core.LanguageModel;
+using _3S.CoDeSys.Core.Objects;
+using _3S.CoDeSys.DUTObject;
+using _3S.CoDeSys.GVLObject;
+using _3S.CoDeSys.POUObject;
+using _3S.CoDeSys.STObject;
+using _3S.CoDeSys.VarDeclObject;
+using Seldelio.AP.Inverter.AC30Common.plugin.Model;
+using Seldelio.AP.Inverter.AC30Common.plugin.Model.CodeSys;
+using Seldelio.AP.Inverter.AC30Common.plugin.Model.Factories;
+using Xunit;
+
+namespace Seldelio.Tests.Common
+{
+    /// <summary>
+    /// The DSE code of the CFC toolbox, below CFCCustomToolBoxManager (whose constructor needs the
+    /// common plug-in's hub): the device's toolbox items, their function block, its instance.
+    /// </summary>
+    public class CfcToolBoxTests
+    {
+        private static Guid Application(_3S.CoDeSys.DeviceObject.DeviceObject device)
+        {
+            return SystemInstances.ObjectMgr.GetMetaObjectStub(device.MetaObject.ProjectHandle, device.MetaObject.ObjectGuid).SubObjectGuids[0];
+        }
+
+        [Fact]
+        public void DseBoxBecomesAFunctionBlockWithItsPinsAndAnInstance()
+        {
+            var device = Host.OpenProjectWithDevice();
+            var items = new DseToolBoxItemManager(Host.Provider(device));
+            var application = Application(device);
+            var dse = CodesysFunctionBlockFactory.CreateFolder(application, "DSE");
+            var types = CodesysFunctionBlockFactory.CreateFolder(dse.ObjectGuid, "Types");
+            var enums = CodesysFunctionBlockFactory.CreateFolder(dse.ObjectGuid, "Enums");
+            var instances = CodesysFunctionBlockFactory.CreateFolder(dse.ObjectGuid, "Instances");
+            var motorType = ComponentManager.Singleton.CreateInstance<IDUTObject>(CodesysObjectHelper.GUID_DUTOBJECT);
+            ((ITextVarDeclObject)motorType.Interface).TextDocument.Text = "TYPE MotorType :\r\n(\r\n\tINDUCTION := 0,\r\n\tPMAC := 1\r\n) UINT;\r\nEND_TYPE\r\n";
+            enums.AddObject(Guid.NewGuid(), motorType, "MotorType", -1);
+
+            var group = Assert.Single(items.TopLevelDseToolBoxItems);
+            Assert.Equal(new[] { "Speed Loop", "PID" }, group.Children.Select(c => c.Name));
+            var block = new ToolBoxFunctionBlock(group.Children[0]);
+            CodesysFunctionBlockFactory.AddSTFBPOU(types, CodesysFunctionBlockFactory.CreateSTFBPOU(block, enums), block.FunctionBlockType);
+            CodesysFunctionBlockFactory.AddSTFBInstance("speed_loop_1", block.FunctionBlockType, block.Description, instances);
+            CodesysFunctionBlockFactory.AddSTFBInstance("speed_loop_1", block.FunctionBlockType, block.Description, instances);
+
+            var context = SystemInstances.LanguageModelMgr.GetPrecompileContext(application);
+            var signature = context.FindSignature("Speed_Loop").Single();
+            Assert.Equal(Operator.FunctionBlock, signature.POUType);
+            Assert.Equal(new[] { "Trim_ : INT", "Ramp_Time : REAL", "Motor_Type : MotorType", "Drive_Name : STRING", "Over_Current : BOOL", "Over_Voltage : BOOL", "Under_Voltage : BOOL", "Trim : INT" },
+                signature.All.Select(v => v.Name + " : " + v.Type));
+            Assert.Equal(TypeClass.T_ENUM, context.FindSignature("MotorType").Single().All[1].Type.Class);
+            var pou = (IPOUObject)SystemInstances.ObjectMgr.GetObjectToRead(device.MetaObject.ProjectHandle, signature.ObjectGuid).Object;
+            string body = ((ISTImplementationObject)pou.Implementation).TextDocument.Text;
+            Assert.StartsWith("sync_INT(1, ADR(Trim), ADR(Trim_));", body);
+            Assert.Contains("Motor_Type := ParamGetUint(976);", body);
+            Assert.Contains("Drive_Name := ParamGetString(5);", body);
+            Assert.Contains("Under_Voltage := ParamGetBool(700);", body);
+            var gvl = Assert.Single(context.GVLSignatures);
+            Assert.Equal("DSE_speed_loop_1", gvl.Name);
+            var instance = Assert.Single(gvl.All);
+            Assert.Equal("speed_loop_1 : Speed_Loop // Speed loop set-up", instance.Name + " : " + instance.Type + " // " + instance.Comment);
+        }
+
+        [Fact]
+        public void GlobalVariablesAreDeclaredWithIecTypesOnce()
+        {
+            var device = Host.OpenProjectWithDevice();
+            var application = Application(device);
+            int project = device.MetaObject.ProjectHandle;
+
+            Assert.True(CodesysObjectHelper.AddVariableToGVL("Counters", TypeClass.TCDTUDINT, "Count", true, application, project));
+            Assert.True(CodesysObjectHelper.AddVariableToGVL("Counters", TypeClass.Bool, "Flag", false, application, project));
+            Assert.False(CodesysObjectHelper.AddVariableToGVL("counters", TypeClass.T_INT, "count", false, application, project));
+
+            var gvl = CodesysObjectHelper.GetGvlObject("Counters", application, project);
+            Assert.Equal("VAR_GLOBAL RETAIN\r\n\tCount:UDINT;\r\nEND_VAR\r\n\nVAR_GLOBAL\r\n\tFlag:BOOL;\r\nEND_VAR\r\n".Replace("\r\n", Environment.NewLine),
+                ((ITextVarDeclObject)gvl.Interface).TextDocument.Text);
+            var count = SystemInstances.LanguageModelMgr.GetPrecompileContext(application).GVLSignatures.Single().All[0];
+            Assert.True(count.GetFlag(VarFlag.retain));
+        }
+    }
+}
