@@ -73,6 +73,24 @@ namespace Seldelio.Tests
             return provider;
         }
 
+        /// <summary>
+        /// The CFC toolbox provider (or a class over it) as the host makes it outside PDQ. Its
+        /// constructor sets its fields and then reads the path of the entry assembly, which the test
+        /// runner has not: the constructor is run on the object up to that read.
+        /// </summary>
+        public static T ToolBoxProvider<T>() where T : Seldelio.AP.Inverter.AC30Common.plugin.CustomToolBoxItemProvider
+        {
+            var provider = (T)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(T));
+            try
+            {
+                typeof(T).GetConstructor(Type.EmptyTypes).Invoke(provider, null);
+            }
+            catch (TargetInvocationException e) when (e.InnerException is NullReferenceException && Assembly.GetEntryAssembly() == null)
+            {
+            }
+            return provider;
+        }
+
         private static void SetField(object target, string name, object value)
         {
             target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);

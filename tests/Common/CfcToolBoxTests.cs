@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using _3S.CoDeSys.Core;
 using _3S.CoDeSys.Core.Components;
+using _3S.CoDeSys.Core.Device;
 using _3S.CoDeSys.Core.LanguageModel;
 using _3S.CoDeSys.Core.Objects;
 using _3S.CoDeSys.DUTObject;
@@ -9,6 +10,7 @@ using _3S.CoDeSys.GVLObject;
 using _3S.CoDeSys.POUObject;
 using _3S.CoDeSys.STObject;
 using _3S.CoDeSys.VarDeclObject;
+using Seldelio.AP.Inverter.AC30Common.plugin;
 using Seldelio.AP.Inverter.AC30Common.plugin.Model;
 using Seldelio.AP.Inverter.AC30Common.plugin.Model.CodeSys;
 using Seldelio.AP.Inverter.AC30Common.plugin.Model.Factories;
@@ -25,6 +27,32 @@ namespace Seldelio.Tests.Common
         private static Guid Application(_3S.CoDeSys.DeviceObject.DeviceObject device)
         {
             return SystemInstances.ObjectMgr.GetMetaObjectStub(device.MetaObject.ProjectHandle, device.MetaObject.ObjectGuid).SubObjectGuids[0];
+        }
+
+        /// <summary>The toolbox provider, asked whether the selection belongs to a device it serves.</summary>
+        private class SelectionCheck : CustomToolBoxItemProvider
+        {
+            public bool ForSeldelioDevice()
+            {
+                return SelectedPOUIsForSeldelioDevice(out _);
+            }
+        }
+
+        [Theory]
+        [InlineData(4455, "1.7.0.0", true)]
+        [InlineData(4456, "1.10", true)]
+        [InlineData(4455, "1.6.9", false)]
+        [InlineData(1234, "1.7.0.0", false)]
+        public void ToolBoxServesListedDevicesFromFirmware17(int type, string version, bool served)
+        {
+            var device = Host.OpenProjectWithDevice();
+            device.DeviceIdentification = new DeviceIdentification { Type = type, Version = version };
+            var application = Application(device);
+            var folder = CodesysFunctionBlockFactory.CreateFolder(application, "Logic");
+            var project = SystemInstances.Engine.Projects.PrimaryProject;
+            project.SelectedSVNodes = new[] { SystemInstances.ObjectMgr.GetStructuredView(project.Handle, Guid.Empty).GetNode(folder.ObjectGuid) };
+
+            Assert.Equal(served, Host.ToolBoxProvider<SelectionCheck>().ForSeldelioDevice());
         }
 
         [Fact]
