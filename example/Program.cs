@@ -1,0 +1,112 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using System.Xml.Linq;
+using _3S.CoDeSys.ApplicationObject;
+using _3S.CoDeSys.CFCObject;
+using _3S.CoDeSys.Core;
+using _3S.CoDeSys.Core.Components;
+using _3S.CoDeSys.Core.Objects;
+using _3S.CoDeSys.Core.Options;
+using _3S.CoDeSys.DeviceObject;
+
+namespace Seldelio.Example
+{
+    /// <summary>
+    /// The start: does the host's part for the plug-ins and no more. It opens a project holding an
+    /// AC30 device (from AC30.devdesc.xml beside it), registers the plug-in assemblies, creates their
+    /// classes by [TypeGuid] as the host does and performs the host action named on its command line.
+    /// </summary>
+    internal static class Program
+    {
+        private static readonly Guid CustomToolBoxItemProviderGuid = new Guid("{833EDF87-4119-4C73-8FEF-DD8D6063F561}");
+        private static readonly Guid AC30OptionEditorGuid = new Guid("{D4E407B8-6F22-42E2-8C86-9ED8ADD3A2D3}");
+
+        private static int Main(string[] args)
+        {
+            if (args.Length == 0)
+            {
+                Console.WriteLine("usage: Seldelio.Example.exe toolbox | options");
+                return 1;
+            }
+            ComponentManager.Singleton.RegisterAssembly(typeof(Seldelio.AP.Common.SeldelioSystemInstance).Assembly);
+            ComponentManager.Singleton.RegisterAssembly(typeof(Seldelio.AP.Inverter.AC30Common.plugin.CustomToolBoxItemProvider).Assembly);
+            DeviceObject device = OpenProject();
+            switch (args[0])
+            {
+                case "toolbox":
+                    return ReadToolBox(device);
+                case "options":
+                    return ShowOptions();
+                default:
+                    Console.WriteLine("unknown action: " + args[0]);
+                    return 1;
+            }
+        }
+
+        /// <summary>A new primary project with the AC30 device, its application active and selected.</summary>
+        private static DeviceObject OpenProject()
+        {
+            ((ProjectManager)SystemInstances.Engine.Projects).CreatePrimaryProject("Example.project");
+            IProject project = SystemInstances.Engine.Projects.PrimaryProject;
+            DeviceObject device = DeviceObject.Load("AC30", XElement.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AC30.devdesc.xml")));
+            var objects = (ObjectManager)SystemInstances.ObjectMgr;
+            objects.AddObject(project.Handle, Guid.Empty, Guid.NewGuid(), device, device.Name);
+            Guid application = Guid.NewGuid();
+            objects.AddObject(project.Handle, device.MetaObject.ObjectGuid, application, new ApplicationObject(), "Application");
+            project.ActiveApplication = application;
+            project.SelectedSVNodes = new[] { SystemInstances.ObjectMgr.GetStructuredView(project.Handle, Guid.Empty).GetNode(application) };
+            return device;
+        }
+
+        /// <summary>The CFC editor asks for its toolbox: the items, then the objects they made in the project.</summary>
+        private static int ReadToolBox(DeviceObject device)
+        {
+            var provider = (ICFCCustomToolBoxItemProvider)ComponentManager.Singleton.CreateInstance(CustomToolBoxItemProviderGuid);
+            ICFCCustomToolBoxItem[] items = provider.CustomToolBoxItems;
+            Console.WriteLine("toolbox items: " + items.Length);
+            foreach (ICFCCustomToolBoxItem item in items)
+            {
+                Console.WriteLine("  " + item.Name);
+            }
+            Console.WriteLine("project objects:");
+            PrintTree(device.MetaObject.ProjectHandle, device.MetaObject.ObjectGuid, "  ");
+            return 0;
+        }
+
+        private static void PrintTree(int projectHandle, Guid objectGuid, string indent)
+        {
+            IMetaObjectStub stub = SystemInstances.ObjectMgr.GetMetaObjectStub(projectHandle, objectGuid);
+            Console.WriteLine(indent + stub.Name + " (" + stub.ObjectType.Name + ")");
+            foreach (Guid child in stub.SubObjectGuids)
+            {
+                PrintTree(projectHandle, child, indent + "  ");
+            }
+        }
+
+        /// <summary>The host's options dialog with the AC30 page; closing the window saves the page.</summary>
+        private static int ShowOptions()
+        {
+            var editor = (IOptionEditor)ComponentManager.Singleton.CreateInstance(AC30OptionEditorGuid);
+            using (var form = new Form { Text = editor.Name, Width = 400, Height = 160 })
+            {
+                Control page = editor.CreateControl();
+                page.Dock = DockStyle.Fill;
+                form.Controls.Add(page);
+                Application.Run(form);
+                string message = null;
+                Control failedControl = null;
+                Console.WriteLine("saved: " + editor.Save(page, ref message, ref failedControl));
+            }
+            using (Control stored = editor.CreateControl())
+            {
+                foreach (CheckBox option in stored.Controls.OfType<CheckBox>())
+                {
+                    Console.WriteLine(option.Text + ": " + option.Checked);
+                }
+            }
+            return 0;
+        }
+    }
+}
