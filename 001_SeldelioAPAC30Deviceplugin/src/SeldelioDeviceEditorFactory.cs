@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using _3S.CoDeSys.Core.Components;
-using _3S.CoDeSys.DeviceIdentification;
 
 
 
@@ -14,11 +13,27 @@ namespace Seldelio.AP.AC30Device.plugin
         #region IDeviceEditorFactory Members
         /// <summary>
         /// Maps each device object GUID to its editor, so each device in the project has at most
-        /// one editor. The dictionary is null here and is never assigned in this class, so the
-        /// handlers and Create dereference it without a null check.
+        /// one editor.
         /// </summary>
         private Dictionary<Guid, SeldelioDeviceEditor> seldelioDeviceEditorDictionary = null;
         private Seldelio.AP.Common.ISeldelioSystemInstance seldelioSystemInstance;
+
+        /// <summary>
+        /// The host creates the factory once; it follows the closing of device editor views and
+        /// the saving and closing of projects for the editors it made.
+        /// </summary>
+        public SeldelioDeviceEditorFactory()
+        {
+            seldelioDeviceEditorDictionary = new Dictionary<Guid, SeldelioDeviceEditor>();
+            seldelioSystemInstance = ComponentManager.Singleton.InstanceFactory.GetSystemInstance<Seldelio.AP.Common.ISeldelioSystemInstance>();
+            if (_3S.CoDeSys.Core.SystemInstances.Engine.Frame != null)
+            {
+                _3S.CoDeSys.Core.SystemInstances.Engine.Frame.ViewClosing += new EventHandler<_3S.CoDeSys.Core.Views.ViewCancelEventArgs>(DeviceEditor_ViewClosing);
+            }
+            _3S.CoDeSys.Core.SystemInstances.ObjectMgr.ProjectSaving += new EventHandler<_3S.CoDeSys.Core.Objects.ProjectSavingEventArgs>(ObjectMgr_ProjectSaving);
+            _3S.CoDeSys.Core.SystemInstances.ObjectMgr.ProjectClosing += new EventHandler<_3S.CoDeSys.Core.Objects.ProjectClosingEventArgs>(ObjectMgr_ProjectClosing);
+            _3S.CoDeSys.Core.SystemInstances.ObjectMgr.ProjectClosed += new EventHandler<_3S.CoDeSys.Core.Objects.ProjectClosedEventArgs>(ObjectMgr_ProjectClosed);
+        }
 
         public Seldelio.AP.Common.IAC30Common2 Common
         {

@@ -451,7 +451,7 @@ namespace _3S.CoDeSys.Core.Objects
             }
         }
 
-        private class Entry
+        private partial class Entry
         {
             public int ProjectHandle;
             public Guid ObjectGuid;
@@ -461,7 +461,7 @@ namespace _3S.CoDeSys.Core.Objects
             public List<Guid> Children = new List<Guid>();
         }
 
-        private class MetaObject : IMetaObject
+        private partial class MetaObject : IMetaObject
         {
             private readonly Entry entry;
 
@@ -622,7 +622,7 @@ namespace _3S.CoDeSys.Core.Components
     /// The host's component manager: it creates the classes of the registered assemblies by their
     /// [TypeGuid] and hands out one instance of each system interface.
     /// </summary>
-    public class ComponentManager
+    public partial class ComponentManager
     {
         private readonly List<Assembly> assemblies = new List<Assembly> { typeof(ComponentManager).Assembly };
 

@@ -1,6 +1,5 @@
 // Stand-in for the host IDE's SDK (_3S.CoDeSys.DeviceEditor): the frame that hosts a device
 // editor's pages, with the members the plug-ins call.
-using _3S.CoDeSys.Core.Objects;
 using _3S.CoDeSys.DeviceObject;
 
 namespace _3S.CoDeSys.DeviceEditor
@@ -8,15 +7,11 @@ namespace _3S.CoDeSys.DeviceEditor
     /// <summary>The editor of the device object that the frame shows.</summary>
     public partial interface IDeviceEditor
     {
-        IMetaObject GetObjectToModify();
-
         void Save(bool commit);
     }
 
     public partial interface IDeviceEditorFrame
     {
-        IDeviceEditor Editor { get; }
-
         IDeviceObject GetDeviceObject(bool toModify);
     }
 }

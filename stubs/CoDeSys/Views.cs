@@ -15,12 +15,12 @@ namespace _3S.CoDeSys.Core.Views
         public string InstancePath;
     }
 
-    public interface IEditor
+    public partial interface IEditor
     {
         Guid ObjectGuid { get; }
     }
 
-    public interface IEditorView
+    public partial interface IEditorView
     {
         IEditor Editor { get; }
     }
@@ -41,7 +41,7 @@ namespace _3S.CoDeSys.Core.Views
     }
 
     /// <summary>The host's main window and its editor views.</summary>
-    public interface IFrame
+    public partial interface IFrame
     {
         IEditorView EditorViewInFront { get; }
 

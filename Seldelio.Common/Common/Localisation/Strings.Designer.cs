@@ -21,9 +21,15 @@ namespace Seldelio.Common.Localisation
 
         public static global::System.Globalization.CultureInfo Culture { get; set; }
 
+        public static string Motor => ResourceManager.GetString("Motor", Culture);
+
         public static string NotAValidNumber => ResourceManager.GetString("NotAValidNumber", Culture);
 
         public static string OutOfLimits => ResourceManager.GetString("OutOfLimits", Culture);
+
+        public static string SeldelioEditor_PageName => ResourceManager.GetString("SeldelioEditor_PageName", Culture);
+
+        public static string SeldelioFennotor => ResourceManager.GetString("SeldelioFennotor", Culture);
 
         public static string TimeFormatError => ResourceManager.GetString("TimeFormatError", Culture);
     }

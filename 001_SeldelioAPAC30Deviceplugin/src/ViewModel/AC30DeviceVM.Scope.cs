@@ -1,0 +1,42 @@
+using Seldelio.AP.AC30Device.plugin.Model.Scope;
+using Seldelio.AP.Common;
+using Seldelio.AP.Common.ProjectArchiveSvc;
+using Seldelio.AP.Common.Scope;
+using Seldelio.AP.Inverter.AC30Common.plugin;
+
+namespace Seldelio.AP.AC30Device.plugin.ViewModel
+{
+    public partial class AC30DeviceVM
+    {
+        private DriveScopeVM driveScope;
+
+        /// <summary>
+        /// The drive scope of the selected drive.
+        /// </summary>
+        public ViewModelBase DriveScope
+        {
+            get { return driveScope; }
+        }
+
+        partial void CreateDriveScope()
+        {
+            IInverterDrive drive = driveNetwork.SelectedDrive;
+            IProjectArchiveSvcFactory3 factory = common.GetProjectArchiveSvcFactory() as IProjectArchiveSvcFactory3;
+            IUploadDownloadManager4 uploadDownloadManager = common.CreateUploadDownloadManager(driveNetwork, messageService, engine,
+                driveNetwork.ParameterChangeManager, driveNetwork.ParameterDefaultsManager) as IUploadDownloadManager4;
+            IDriveScope4 scope = factory.CreateDriveScopeCodesys(0, drive != null ? drive.Name : null, parameterSetProvider,
+                uploadDownloadManager, drive != null ? drive.IPAddress : null) as IDriveScope4;
+            driveScope = new DriveScopeVM(scope, onlineManager, new PrintAndExportService(), appGuid, driveNetwork.DriveConnected);
+            OnPropertyChanged("DriveScope");
+        }
+
+        partial void DisposeDriveScope()
+        {
+            if (driveScope != null)
+            {
+                driveScope.Dispose();
+                driveScope = null;
+            }
+        }
+    }
+}
