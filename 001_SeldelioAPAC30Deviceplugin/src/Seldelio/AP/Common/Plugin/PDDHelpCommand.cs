@@ -78,10 +78,10 @@ namespace Seldelio.AP.Common.Plugin
             comFolder = comFolder.Parent;
 
             // does the PDD manual folder exist?
-            if (File.Exists(comFolder.FullName + "\\Seldelio PDD manual\\default.html"))
+            if (File.Exists(Path.Combine(comFolder.FullName, "Seldelio PDD manual", "default.html")))
             {
                 // open default.html, takes the user to the correct page
-                System.Diagnostics.Process.Start(comFolder.FullName + "\\Seldelio PDD manual\\default.html");
+                System.Diagnostics.Process.Start(Path.Combine(comFolder.FullName, "Seldelio PDD manual", "default.html"));
             }
             else
             {

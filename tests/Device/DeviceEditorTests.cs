@@ -1,0 +1,114 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using _3S.CoDeSys.Core;
+using _3S.CoDeSys.Core.Components;
+using _3S.CoDeSys.Core.Objects;
+using _3S.CoDeSys.DeviceEditor;
+using _3S.CoDeSys.DeviceObject;
+using Seldelio.AP.AC30Device.plugin;
+using Seldelio.AP.AC30Motor.plugin;
+using Seldelio.AP.Common;
+using Seldelio.AP.Common.Plugin;
+using Xunit;
+
+namespace Seldelio.Tests.Device
+{
+    public class DeviceEditorTests
+    {
+        /// <summary>The factory as the host creates it, by its type GUID.</summary>
+        private static T Create<T>()
+        {
+            ComponentManager.Singleton.RegisterAssembly(typeof(SeldelioSystemInstance).Assembly);
+            ComponentManager.Singleton.RegisterAssembly(typeof(T).Assembly);
+            var guid = ((TypeGuidAttribute)typeof(T).GetCustomAttributes(typeof(TypeGuidAttribute), false)[0]).Guid;
+            return ComponentManager.Singleton.CreateInstance<T>(guid);
+        }
+
+        private static DeviceObject DeviceOfType(int type)
+        {
+            return Host.OpenProjectWithDevice(edit: x => x.Element("DeviceIdentification").SetAttributeValue("type", type));
+        }
+
+        [Fact]
+        public void DeviceEditorFactoryMatchesListedDeviceTypesOnly()
+        {
+            var factory = Create<SeldelioDeviceEditorFactory>();
+
+            Assert.Equal(1000, factory.GetMatch(DeviceOfType(4455)));
+            Assert.Equal(1000, factory.GetMatch(DeviceOfType(4456)));
+            Assert.Equal(-1, factory.GetMatch(DeviceOfType(4457)));
+        }
+
+        [Fact]
+        public void MotorEditorFactoryMatchesTheMotorDeviceTypeOnly()
+        {
+            var factory = Create<SeldelioMotorEditorFactory>();
+
+            Assert.Equal(1000, factory.GetMatch(DeviceOfType(4457)));
+            Assert.Equal(-1, factory.GetMatch(DeviceOfType(4455)));
+        }
+
+        /// <summary>
+        /// The editor's Save: the provider the editor holds has the editor's frame, so the values go
+        /// into the device object the frame hands out to modify, and the frame commits it.
+        /// </summary>
+        [Fact]
+        public void EditorSaveCommitsValuesThroughItsFrame()
+        {
+            var device = Host.OpenProjectWithDevice();
+            var provider = Host.Provider(device);
+            provider.DeviceEditorFrame = new DeviceEditorFrame(device);
+            provider.GetDataElement(1).Value = "42";
+            ((Project)SystemInstances.Engine.Projects.PrimaryProject).SetDirty();
+
+            provider.Save();
+
+            Assert.False(device.MetaObject.IsToModify);
+            Assert.Equal("42", device.DeviceParameterSet.GetParameter(1).UserComment);
+            Assert.Equal((short)42, Host.Provider(device).GetDataElement(1).Value);
+        }
+
+        private static string ManualFolder()
+        {
+            string root = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            ComponentManager.Singleton.CommonFolder = Path.Combine(root, "Common");
+            Directory.CreateDirectory(ComponentManager.Singleton.CommonFolder);
+            return Path.Combine(root, "Seldelio PDD manual");
+        }
+
+        [Fact]
+        public void PddManualOpensDefaultHtml()
+        {
+            // The manual's start page is a script here, so that starting it leaves a mark.
+            string manual = ManualFolder();
+            string mark = Path.Combine(manual, "opened");
+            Directory.CreateDirectory(manual);
+            string page = Path.Combine(manual, "default.html");
+            File.WriteAllText(page, "#!/bin/sh\necho opened > \"" + mark + "\"\n");
+            Process.Start("chmod", "+x \"" + page + "\"").WaitForExit();
+            var command = new PDDHelpCommand();
+
+            command.ExecuteBatch(command.CreateBatchArguments());
+
+            for (int i = 0; i < 50 && !File.Exists(mark); i++)
+            {
+                System.Threading.Thread.Sleep(100);
+            }
+            Assert.True(File.Exists(mark));
+        }
+
+        [Fact]
+        public void PddManualMissingSaysSo()
+        {
+            ManualFolder();
+            var messages = (HostEngine.HostMessageService)SystemInstances.Engine.MessageService;
+            messages.Informations.Clear();
+
+            new PDDHelpCommand().ExecuteBatch(new[] { "PDD Manual" });
+
+            Assert.Equal("PDD Manual files not found", messages.Informations.Single());
+        }
+    }
+}
