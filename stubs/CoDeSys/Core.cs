@@ -172,7 +172,7 @@ namespace _3S.CoDeSys.Core
     {
         public IMessageService MessageService { get; } = new HostMessageService();
 
-        public Views.IFrame Frame => null;
+        public Views.IFrame Frame { get; } = new Views.Frame();
 
         public IProjectManager Projects { get; } = new ProjectManager();
 
@@ -205,6 +205,8 @@ namespace _3S.CoDeSys.Core
         private class ProgressCallback : IProgressCallback
         {
             public bool Abortable { get; set; }
+
+            public bool Aborting => false;
 
             public void NextTask(string task, int steps, string detail)
             {
@@ -484,6 +486,8 @@ namespace _3S.CoDeSys.Core.Objects
             public IObject Object => entry.Object;
 
             public bool IsToModify { get; }
+
+            public Guid[] SubObjectGuids => entry.Children.ToArray();
         }
 
         private class MetaObjectStub : IMetaObjectStub
@@ -506,6 +510,8 @@ namespace _3S.CoDeSys.Core.Objects
             public Type ObjectType => entry.Object.GetType();
 
             public Guid[] SubObjectGuids => entry.Children.ToArray();
+
+            public Type[] EmbeddedObjectTypes => Type.EmptyTypes;
         }
 
         private class StructuredView : IStructuredView
@@ -622,7 +628,7 @@ namespace _3S.CoDeSys.Core.Components
     /// The host's component manager: it creates the classes of the registered assemblies by their
     /// [TypeGuid] and hands out one instance of each system interface.
     /// </summary>
-    public class ComponentManager
+    public partial class ComponentManager
     {
         private readonly List<Assembly> assemblies = new List<Assembly> { typeof(ComponentManager).Assembly };
 
@@ -662,7 +668,7 @@ namespace _3S.CoDeSys.Core.Components
         }
     }
 
-    public class InstanceFactory
+    public partial class InstanceFactory
     {
         private readonly ComponentManager componentManager;
         private readonly Dictionary<Type, object> systemInstances = new Dictionary<Type, object>();

@@ -25,7 +25,7 @@ using _3S.CoDeSys.Core.Objects;
 namespace _3S.CoDeSys.DeviceObject
 {
     /// <summary>The stand-in host's device object.</summary>
-    public class DeviceObject : HostObject, IDeviceObject14
+    public partial class DeviceObject : HostObject, IDeviceObject14
     {
         public string Name { get; set; }
 
@@ -48,7 +48,7 @@ namespace _3S.CoDeSys.DeviceObject
         {
             var device = new DeviceObject { Name = name };
             var identification = description.Element("DeviceIdentification");
-            device.DeviceIdentification = new DeviceIdentification
+            device.DeviceIdentification = new DeviceIdentification.DeviceIdentificationSeldelioDevice3
             {
                 Type = (int?)identification?.Attribute("type") ?? 0,
                 Id = (string)identification?.Attribute("id"),

@@ -239,7 +239,7 @@ namespace _3S.CoDeSys.DeviceObject
         public IDeviceAddress Address { get; set; }
     }
 
-    public interface IDeviceObject : IObject
+    public partial interface IDeviceObject : IObject
     {
         string Name { get; }
 

@@ -218,7 +218,7 @@ namespace _3S.CoDeSys.Core.LanguageModel
         ISignature GetSignature(Guid objectGuid);
     }
 
-    public interface ILanguageModelManager
+    public partial interface ILanguageModelManager
     {
         IScanner CreateScanner(string text, bool b1, bool b2, bool b3, bool b4);
 

@@ -191,7 +191,7 @@ namespace _3S.CoDeSys.Core.Online
         IServiceReader ExecuteService(ITaggedServiceWriter service);
     }
 
-    public interface IOnlineDevice2 : IOnlineDevice
+    public partial interface IOnlineDevice2 : IOnlineDevice
     {
         IOnlineVarRef[] PreparedVarRefs { get; }
 
@@ -207,7 +207,7 @@ namespace _3S.CoDeSys.Core.Online
     {
     }
 
-    public interface IOnlineApplication
+    public partial interface IOnlineApplication
     {
         Guid ApplicationGuid { get; }
 

@@ -17,7 +17,7 @@ namespace _3S.CoDeSys.Core.Online
     /// One drive on the network: its identity, its parameter definitions and raw values (big-endian,
     /// as the drive sends them), its memory and its application.
     /// </summary>
-    public class NetworkDevice
+    public partial class NetworkDevice
     {
         public NetworkDevice(string name, string address, int type, int id, long version, IParameterSet definitions)
         {
@@ -392,7 +392,7 @@ namespace _3S.CoDeSys.Core.Online
     }
 
     /// <summary>The connection to one drive; it answers services from the drive's state.</summary>
-    public class OnlineDevice : IOnlineDevice17
+    public partial class OnlineDevice : IOnlineDevice17
     {
         private readonly OnlineManager manager;
         private readonly List<OnlineVarRef> varRefs = new List<OnlineVarRef>();
@@ -564,7 +564,7 @@ namespace _3S.CoDeSys.Core.Online
     }
 
     /// <summary>A logged-in application on a drive.</summary>
-    public class OnlineApplication : IOnlineApplication19
+    public partial class OnlineApplication : IOnlineApplication19
     {
         private readonly OnlineManager manager;
         private readonly OnlineDevice device;

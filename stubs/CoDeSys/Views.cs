@@ -20,7 +20,7 @@ namespace _3S.CoDeSys.Core.Views
         Guid ObjectGuid { get; }
     }
 
-    public interface IEditorView
+    public partial interface IEditorView
     {
         IEditor Editor { get; }
     }
@@ -41,9 +41,9 @@ namespace _3S.CoDeSys.Core.Views
     }
 
     /// <summary>The host's main window and its editor views.</summary>
-    public interface IFrame
+    public partial interface IFrame
     {
-        IEditorView EditorViewInFront { get; }
+        IEditorView EditorViewInFront { get; set; }
 
         IEditorView[] GetEditorViews();
 

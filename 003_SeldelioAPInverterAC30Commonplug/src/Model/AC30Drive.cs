@@ -54,9 +54,25 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
 
         public string FirmwareVersion { get; private set; }
 
-        public Guid CodeSignatureGuid { get; private set; }
+        public Guid CodeSignatureGuid { get; set; }
 
-        public Guid DataSignatureGuid { get; private set; }
+        public Guid DataSignatureGuid { get; set; }
+
+        public bool Port8080Enabled { get; set; } = true;
+
+        public bool ProjectArchivePresent { get; set; }
+
+        public bool ProjectArchivePresentInternalFlash { get; set; }
+
+        public bool SDCardReady { get; set; } = true;
+
+        public uint TargetDriveSerialNumberValue { get; set; }
+
+        public uint DriveDepTgtSerial { get; set; }
+
+        public Seldelio.AP.Common.ProjectArchiveSvc.IFileTransfer FileShareService { get; set; }
+
+        public bool IsFileShareServiceAvailable { get; set; }
 
         public bool IsSelected
         {

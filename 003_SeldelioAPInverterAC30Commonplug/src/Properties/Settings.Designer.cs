@@ -46,5 +46,16 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Properties
                 return ((global::System.Collections.Specialized.StringCollection)(this["DeviceDeviceTypeIdentification"]));
             }
         }
+
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("<?xml version=\"1.0\" encoding=\"utf-16\"?>\r\n<ArrayOfString xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\">\r\n  <string>1629 0001</string>\r\n  <string>1629 0002</string>\r\n</ArrayOfString>")]
+        public global::System.Collections.Specialized.StringCollection DeviceDeviceDeviceId
+        {
+            get
+            {
+                return ((global::System.Collections.Specialized.StringCollection)(this["DeviceDeviceDeviceId"]));
+            }
+        }
     }
 }

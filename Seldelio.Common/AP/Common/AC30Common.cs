@@ -32,7 +32,7 @@ namespace Seldelio.AP.Common
     {
     }
 
-    public interface IAC30Common5 : IAC30Common4
+    public partial interface IAC30Common5 : IAC30Common4
     {
         IParameterSetProvider CreateParameterSetProvider(bool compact);
 
@@ -52,11 +52,11 @@ namespace Seldelio.AP.Common
     {
     }
 
-    public interface IAC30Common9 : IAC30Common8
+    public partial interface IAC30Common9 : IAC30Common8
     {
     }
 
-    public interface IAC30Common10 : IAC30Common9
+    public partial interface IAC30Common10 : IAC30Common9
     {
     }
 

@@ -137,15 +137,14 @@ namespace Seldelio.AP.Common
 
     public interface IInverterDrive9 : IInverterDrive8
     {
+        Guid CodeSignatureGuid { get; set; }
+
+        Guid DataSignatureGuid { get; set; }
     }
 
-    public interface IInverterDrive10 : IInverterDrive9
+    public partial interface IInverterDrive10 : IInverterDrive9
     {
         InverterType DriveTypeEnum { get; }
-
-        Guid CodeSignatureGuid { get; }
-
-        Guid DataSignatureGuid { get; }
     }
 
     /// <summary>Finds the drives on the host's gateways.</summary>

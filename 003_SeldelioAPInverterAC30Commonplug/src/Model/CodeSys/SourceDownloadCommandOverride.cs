@@ -8,6 +8,7 @@ using _3S.CoDeSys.Core.Online;
 using Seldelio.AP.Common;
 using _3S.CoDeSys.Core.SourceDownload;
 using Seldelio.AP.Inverter.AC30Common.plugin.Model.SourceDownload;
+using Seldelio.AP.Inverter.AC30Common.plugin.Model.Commands;
 
 namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.CodeSys
 {

@@ -7,11 +7,10 @@ using System.IO;
 using System.Windows.Forms;
 using System.Windows;
 using Seldelio.AP.Inverter.AC30Common.plugin.ViewModel;
-using _3S.CoDeSys.Common.Framework;
-using __3S.CoDeSys.Common;
+using _3S.CoDeSys.Common;
 using System.Collections.Generic;
-using Seldelio.AP.Common.AC30Settings;
 using Seldelio.AP.Common.ProjectArchiveSvc;
+using Seldelio.AP.Inverter.AC30Common.plugin.Model.Commands;
 using Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.Factory;
 using Seldelio.AP.Inverter.AC30Common.plugin.Model.ProjectTemplateSvc;
 using Seldelio.AP.Inverter.AC30Common.plugin.View.Windows;
@@ -134,7 +133,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.CodeSys
                             // Set before extraction, so it holds the path even when extraction
                             // fails.
                             this.Returnvalue = iecPathName;
-                            if (archiveService.ExtractArchiveFile(readFileStream, iecPathName, projectArchiveItems, deviceParams, new NotifyHandler()))
+                            if (archiveService.ExtractArchiveFile(readFileStream, iecPathName, projectArchiveItems, deviceParams, new SourceUpload.SourceUploadSeldelio.NotifyHandler()))
                             {
                                 if ((iecPathName != null) && (SystemInstances.Engine.CommandManager is ICommandManager2))
                                 {

@@ -6,18 +6,13 @@ using System.Windows.Forms;
 using Seldelio.AP.Common;
 using Seldelio.AP.Common.ProjectArchiveSvc;
 using Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.Factory;
-using Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.Http;
 using _3S.CoDeSys.DeviceObject;
 using _3S.CoDeSys.Core.Online;
 using _3S.CoDeSys.DeviceObject.DeviceIdentification;
 using _3S.CoDeSys;
 using _3S.CoDeSys.Core;
 using _3S.CoDeSys.Core.SourceDownload;
-using _3S.Telerik.Controls.Wizard;
-using Seldelio.AP.Inverter.AC30Common.plugin.View.Pages;
-using Seldelio.AP.Inverter.AC30Common.plugin.View.Windows;
 using System.Windows;
-using Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.Http.Response;
 
 namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.SourceDownload
 {
@@ -25,16 +20,16 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.SourceDownload
     /// Downloads the project source files to a connected drive, one archive call per target folder,
     /// after checking that the drive's device type and signatures match the compiled application.
     /// </summary>
-    public class SourceDownloadEx
+    internal partial class SourceDownloadEx
     {
 
-        private IInverterDrive driveData;
+        private IInverterDrive10 driveData;
         private IDeviceObject deviceObject;
         protected IOnlineDevice onlineDevice;
 
         public SourceDownloadEx(IInverterDrive driveData, IDeviceObject deviceObject, Guid appObjectGuid)
         {
-            this.driveData = driveData;
+            this.driveData = driveData as IInverterDrive10;
             this.deviceObject = deviceObject;
         }
 
@@ -85,10 +80,9 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.SourceDownload
                 if (driveData.DriveTypeEnum == InverterType.AC30D)
                 {
                     //Destroy the file share object, we no longer need it
-                    if (Common.FileShareService != null)
+                    if (projectArchiveSvcFactory != null)
                     {
-                        Common.FileShareService.DestroyFileShare(driveData.DeviceId, driveData.DriveAddress,
-                                                                 driveData.FileShareService.FileShareId);
+                        projectArchiveSvcFactory.DestroyFileTransfer();
                     }
                     driveData.FileShareService = null;
                     driveData.IsFileShareServiceAvailable = false;
@@ -107,8 +101,10 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.SourceDownload
                 // login happened.
                 if (loginWasDone == true)
                 {
-                    driveData.CodeSignatureGuid = Common.Engine.GetLanguageCodeSignatureGuid();
-                    driveData.DataSignatureGuid = Common.Engine.GetLanguageDataSignatureGuid();
+                    Guid codeSignature, dataSignature;
+                    SystemInstances.LanguageModelMgr.GetCompiledIds(deviceObject.ApplicationObject.MetaObject.ObjectGuid, out codeSignature, out dataSignature);
+                    driveData.CodeSignatureGuid = codeSignature;
+                    driveData.DataSignatureGuid = dataSignature;
                 }
             }
             catch (Exception ex)
@@ -132,7 +128,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.SourceDownload
                 {
                     if (deviceid.deviceType == (int)driveData.DriveTypeEnum)
                     {
-                        if (driveData.ApplicationSignatureGuid != Guid.Empty &&
+                        if (driveData.CodeSignatureGuid != Guid.Empty &&
                             deviceObject.ApplicationObject != null && deviceObject.ApplicationObject.MetaObject != null)
                         {
                             Guid appObjectGuid = deviceObject.ApplicationObject.MetaObject.ObjectGuid;

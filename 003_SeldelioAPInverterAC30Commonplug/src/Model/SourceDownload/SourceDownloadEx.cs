@@ -9,11 +9,7 @@ using _3S.CoDeSys.Core;
 using _3S.CoDeSys.Core.Components;
 using _3S.CoDeSys.Core.Online;
 using _3S.CoDeSys.Core.Objects;
-using _3S.CoDeSys.Core.Engine;
-using _3S.CoDeSys.Core.Messages;
-using _3S.CoDeSys.Core.Devices;
-using _3S.CoDeSys.Core.Dependencies;
-using _3S.CoDeSys.Core.Projects;
+using _3S.CoDeSys.Core.SourceDownload;
 using _3S.CoDeSys.Core.TargetSettings;
 
 using Seldelio.AP.Common;
@@ -21,7 +17,7 @@ using Seldelio.AP.Common.ProjectArchiveSvc;
 
 namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.SourceDownload
 {
-    internal partial class SourceDownloadEx
+    internal partial class SourceDownloadEx : ISourceDownload
     {
         private const string ARCHIVE_FILENAME = "Archive.prj";
         private static readonly Guid GUID_PAC_OPTIONS = new Guid("{9A035D59-E636-4a81-AF5D-B193334740A9}");
@@ -64,6 +60,8 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.SourceDownload
             this.drive = drive;
             this.activeDevice = activeDevice;
             this.appGuid = appGuid;
+            this.driveData = drive;
+            this.deviceObject = activeDevice;
             projectArchiveSvcFactory = AC30Common.GetProjectArchiveSvcFactory();
         }
 
@@ -312,11 +310,11 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.SourceDownload
                 // call does not take a disk.
                 if (drive.Port8080Enabled)
                 {
-                    ftpService.WriteToDrive(IPAddress.Parse(drive.IPAddress), DestinationDisk, buffer, ARCHIVE_FILENAME);
+                    ftpService.WriteToDrive(drive.IPAddress, DestinationDisk, buffer, ARCHIVE_FILENAME);
                 }
                 else
                 {
-                    ftpService.WriteToDriveUsingPort80(IPAddress.Parse(drive.IPAddress), buffer, ARCHIVE_FILENAME);
+                    ftpService.WriteToDriveUsingPort80(drive.IPAddress, buffer, ARCHIVE_FILENAME);
                 }
 
                 // We have to keep the thread alive until download is complete, otherwise the download process will end (no event callback).
@@ -377,17 +375,17 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.SourceDownload
 
                 // Delete file version 2
                 string name = string.Format(baseName, "_2");
-                fileServ.DeleteFile(IPAddress.Parse(drive.IPAddress), DestinationDisk, name);
+                fileServ.DeleteFile(drive.IPAddress, DestinationDisk, name);
 
                 // Copy file version 1 to version 2
                 name = string.Format(baseName, "_1");
                 string newName = string.Format(baseName, "_2");
-                fileServ.RenameFileOrFolder(IPAddress.Parse(drive.IPAddress), DestinationDisk, name, newName);
+                fileServ.RenameFileOrFolder(drive.IPAddress, DestinationDisk, name, newName);
 
                 // Copy file version 0 to version 1
                 name = string.Format(baseName, "");
                 newName = string.Format(baseName, "_1");
-                fileServ.RenameFileOrFolder(IPAddress.Parse(drive.IPAddress), DestinationDisk, name, newName);
+                fileServ.RenameFileOrFolder(drive.IPAddress, DestinationDisk, name, newName);
             }
             catch
             {

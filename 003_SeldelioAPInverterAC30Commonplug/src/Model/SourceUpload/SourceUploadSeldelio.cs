@@ -5,10 +5,9 @@ using System.Net;
 using System.Windows.Forms;
 
 using _3S.CoDeSys.Core;
+using _3S.CoDeSys.Core.Commands;
 using _3S.CoDeSys.Core.Components;
 using _3S.CoDeSys.Core.Online;
-using _3S.CoDeSys.IECChecker;
-using _3S.CoDeSys.LanguageModelIO;
 using _3S.CoDeSys.ProjectArchive;
 
 namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.SourceUpload
@@ -257,7 +256,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.SourceUpload
 
 
 
-        private class NotifyHandler : IExtractProjectArchiveNotifyHandler
+        internal class NotifyHandler : IExtractProjectArchiveNotifyHandler
         {
             private string _stStoredResultKey = Guid.NewGuid().ToString("B");
 

@@ -1,0 +1,115 @@
+// Stand-in for the host IDE's SDK (_3S.CoDeSys.Core.Views, _3S.CoDeSys.NavigatorControl): the
+// host's main window with its open editor views and navigator views, kept in memory.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using _3S.CoDeSys.Core.Objects;
+
+namespace _3S.CoDeSys.Core.Views
+{
+    /// <summary>A view of the main window (an editor or a navigator).</summary>
+    public interface IView
+    {
+    }
+
+    public partial interface IEditorView : IView
+    {
+    }
+
+    public interface IViewFactoryManager
+    {
+        Guid GetDefaultEditorViewFactory(Type objectType, Type[] embeddedObjectTypes);
+    }
+
+    public partial interface IFrame
+    {
+        IViewFactoryManager ViewFactoryManager { get; }
+
+        IView[] GetViews();
+
+        IEditorView OpenEditorView(IMetaObjectStub metaObjectStub, Guid factoryGuid, string documentName);
+    }
+
+    /// <summary>An editor the frame shows for one object.</summary>
+    public class EditorView : IEditorView, IEditor
+    {
+        public EditorView(Guid objectGuid, Guid factoryGuid)
+        {
+            ObjectGuid = objectGuid;
+            FactoryGuid = factoryGuid;
+        }
+
+        public IEditor Editor => this;
+
+        public Guid ObjectGuid { get; }
+
+        public Guid FactoryGuid { get; }
+    }
+
+    /// <summary>The main window: its views, the editor in front, and the editor factories by object type.</summary>
+    public class Frame : IFrame, IViewFactoryManager
+    {
+        public List<IView> Views { get; } = new List<IView>();
+
+        /// <summary>The editor factory of each object type; the first assignable type wins.</summary>
+        public Dictionary<Type, Guid> EditorFactories { get; } = new Dictionary<Type, Guid>();
+
+        public IEditorView EditorViewInFront { get; set; }
+
+        public IViewFactoryManager ViewFactoryManager => this;
+
+        public IView[] GetViews()
+        {
+            return Views.ToArray();
+        }
+
+        public IEditorView[] GetEditorViews()
+        {
+            return Views.OfType<IEditorView>().ToArray();
+        }
+
+        public IEditorView[] GetEditorViews(IMetaObjectStub metaObjectStub)
+        {
+            return GetEditorViews().Where(v => v.Editor.ObjectGuid == metaObjectStub.ObjectGuid).ToArray();
+        }
+
+        public IEditorView OpenEditorView(IMetaObjectStub metaObjectStub, Guid factoryGuid, string documentName)
+        {
+            var view = new EditorView(metaObjectStub.ObjectGuid, factoryGuid);
+            Views.Add(view);
+            EditorViewInFront = view;
+            return view;
+        }
+
+        public Guid GetDefaultEditorViewFactory(Type objectType, Type[] embeddedObjectTypes)
+        {
+            return EditorFactories.Where(f => f.Key.IsAssignableFrom(objectType)).Select(f => f.Value).FirstOrDefault();
+        }
+    }
+}
+
+namespace _3S.CoDeSys.NavigatorControl
+{
+    /// <summary>A navigator view of a structured view of the project (for instance the devices tree).</summary>
+    public interface INavigatorControl3 : Core.Views.IView
+    {
+        Guid StructuredViewGuid { get; }
+
+        ISVNode[] AllSVNodes { get; }
+
+        ISVNode[] SelectedSVNodes { get; set; }
+    }
+}
+
+namespace _3S.CoDeSys.Core.Objects
+{
+    public partial interface IMetaObjectStub
+    {
+        Type[] EmbeddedObjectTypes { get; }
+    }
+
+    public partial interface IMetaObject
+    {
+        Guid[] SubObjectGuids { get; }
+    }
+}
