@@ -244,7 +244,7 @@ namespace _3S.CoDeSys.Core.Commands
             return new string[0];
         }
 
-        public void ExecuteBatch(string[] arguments)
+        public virtual void ExecuteBatch(string[] arguments)
         {
             string path = fromTemplate ? Path.Combine(arguments[2], arguments[1] + ".project") : arguments[0];
             if (fromTemplate)
@@ -252,6 +252,24 @@ namespace _3S.CoDeSys.Core.Commands
                 File.Copy(Path.ChangeExtension(arguments[0], ".project"), path);
             }
             ((ProjectManager)SystemInstances.Engine.Projects).CreatePrimaryProject(path);
+        }
+    }
+
+    /// <summary>The host's "object edit": opens each selected object in its default editor.</summary>
+    public class EditObjectCommand : OpenProjectCommand
+    {
+        public EditObjectCommand() : base(new[] { "object", "edit" }, false)
+        {
+        }
+
+        public override void ExecuteBatch(string[] arguments)
+        {
+            var frame = SystemInstances.Engine.Frame;
+            foreach (var node in SystemInstances.Engine.Projects.PrimaryProject.SelectedSVNodes)
+            {
+                var stub = node.GetMetaObjectStub();
+                frame.OpenEditorView(stub, frame.ViewFactoryManager.GetDefaultEditorViewFactory(stub.ObjectType, stub.EmbeddedObjectTypes), null);
+            }
         }
     }
 }
@@ -276,6 +294,7 @@ namespace _3S.CoDeSys.Core
     {
         private static readonly Guid GUID_FILENEWCOMMAND = new Guid("{142063FF-039A-46ff-AFD8-16C0C4AFAACD}");
         private static readonly Guid GUID_FILEOPENCOMMAND = new Guid("{9D09E965-6254-46fd-9C21-B27FD2E97B52}");
+        private static readonly Guid GUID_EDITOBJECTCOMMAND = new Guid("{42F6ACB9-BD6E-42e7-94BB-6E2A03973B83}");
 
         private Commands.CommandManager commandManager;
 
@@ -289,6 +308,7 @@ namespace _3S.CoDeSys.Core
                     commandManager = new Commands.CommandManager();
                     commandManager.Add(GUID_FILENEWCOMMAND, new Commands.OpenProjectCommand(new[] { "file", "new" }, true));
                     commandManager.Add(GUID_FILEOPENCOMMAND, new Commands.OpenProjectCommand(new[] { "file", "open" }, false));
+                    commandManager.Add(GUID_EDITOBJECTCOMMAND, new Commands.EditObjectCommand());
                 }
                 return commandManager;
             }

@@ -650,7 +650,34 @@ namespace _3S.CoDeSys.Core.Components
             }
         }
 
-        internal IEnumerable<Type> Types => assemblies.SelectMany(a => a.GetTypes()).Where(t => t.IsClass && !t.IsAbstract);
+        internal IEnumerable<Type> Types => assemblies.SelectMany(LoadableTypes).Where(t => t.IsClass && !t.IsAbstract && Loads(t));
+
+        /// <summary>The assembly's types that load here (under Mono, those over WPF types do not).</summary>
+        private static IEnumerable<Type> LoadableTypes(Assembly assembly)
+        {
+            try
+            {
+                return assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException ex)
+            {
+                return ex.Types.Where(t => t != null);
+            }
+        }
+
+        /// <summary>Whether the class loads with its fields (under Mono, one with a WPF-typed field does not).</summary>
+        private static bool Loads(Type type)
+        {
+            try
+            {
+                typeof(IDisposable).IsAssignableFrom(type);
+                return true;
+            }
+            catch (TypeLoadException)
+            {
+                return false;
+            }
+        }
 
         public T CreateInstance<T>(Guid typeGuid)
         {

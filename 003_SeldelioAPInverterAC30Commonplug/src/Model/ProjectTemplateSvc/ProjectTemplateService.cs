@@ -199,7 +199,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.ProjectTemplateSvc
                         Version tempVersion;
                         // Only the first two numeric groups are used to build the version. When a
                         // name does not match, TryParse leaves the version null.
-                        Regex versionRex = new Regex(@"\w*(\d+).(\d+).*(\d*)");	//for FWTemplates types 0000.xx.xx.xx or Vxx.00.00
+                        Regex versionRex = new Regex(@"\D*(\d+).(\d+).*(\d*)");	//for FWTemplates types 0000.xx.xx.xx or Vxx.00.00
                         Match versionMatch = versionRex.Match(version.Name);
                         Version.TryParse(versionMatch.Groups[1].Value + '.' + versionMatch.Groups[2].Value, out tempVersion);
 

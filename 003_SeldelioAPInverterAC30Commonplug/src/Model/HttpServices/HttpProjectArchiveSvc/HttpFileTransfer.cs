@@ -226,7 +226,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.HttpProjectA
         {
             sourceFolder = sourceFolder != "/" ? "/" + sourceFolder.Trim('/') + "/" : string.Empty;
             // Makes sure there is exactly one backslash between the folder and the file name.
-            destinationFolder = destinationFolder.TrimEnd('\\') + "\\";
+            destinationFolder = destinationFolder.TrimEnd('\\') + Path.DirectorySeparatorChar;
             webClient = HttpFactory.CreateWebClient();
             webClient.DownloadProgressChanged += WebClient_DownloadProgressChanged;
             webClient.DownloadFileCompleted += WebClient_DownloadFileCompleted;
@@ -238,7 +238,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.HttpProjectA
         public void GetFromDriveUsingPort80(IPAddress ipaddress, string sourceFolder, string destinationFolder, string sourceFilename, string destinationFilename)
         {
             sourceFolder = sourceFolder != "/" ? "/" + sourceFolder.Trim('/') + "/" : string.Empty;
-            destinationFolder = destinationFolder.TrimEnd('\\') + "\\";
+            destinationFolder = destinationFolder.TrimEnd('\\') + Path.DirectorySeparatorChar;
             webClient = HttpFactory.CreateWebClient();
             webClient.DownloadProgressChanged += WebClient_DownloadProgressChanged;
             webClient.DownloadFileCompleted += WebClient_DownloadFileCompleted;

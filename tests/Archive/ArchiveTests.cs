@@ -1,0 +1,246 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Reflection;
+using System.Threading;
+using _3S.CoDeSys.ApplicationObject;
+using _3S.CoDeSys.Core;
+using _3S.CoDeSys.Core.Components;
+using _3S.CoDeSys.Core.Objects;
+using _3S.CoDeSys.Core.Online;
+using _3S.CoDeSys.Core.Views;
+using _3S.CoDeSys.ProjectArchive;
+using Seldelio.AP.Common;
+using Seldelio.AP.Common.ProjectArchiveSvc;
+using Seldelio.AP.Common.ProjectTemplates;
+using Seldelio.AP.Inverter.AC30Common.plugin.Model;
+using Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.Factory;
+using Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.HttpProjectArchiveSvc;
+using Seldelio.AP.Inverter.AC30Common.plugin.Model.ProjectTemplateSvc;
+using Seldelio.AP.Inverter.AC30Common.plugin.Model.SourceDownload;
+using Seldelio.AP.Inverter.AC30Common.plugin.ViewModel;
+using Seldelio.Common.Constants;
+using Seldelio.Stubs.Drive;
+using Xunit;
+
+namespace Seldelio.Tests.Archive
+{
+    /// <summary>
+    /// Project archives to and from the stand-in drive (listening on 127.0.0.1:8080 and :80),
+    /// templates and command overrides. The archive and template factories are handed out by
+    /// AC30Common; these tests hand the classes below it the plain factory of the test instead.
+    /// </summary>
+    public class ArchiveTests : IDisposable
+    {
+        private static readonly Guid EditObject = new Guid("{42F6ACB9-BD6E-42e7-94BB-6E2A03973B83}");
+        private readonly Drive drive = new Drive("127.0.0.1", 8080, 80);
+        private readonly string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+
+        public ArchiveTests()
+        {
+            drive.Start();
+            Directory.CreateDirectory(folder);
+            ComponentManager.Singleton.RegisterAssembly(typeof(SourceDownloadEx).Assembly);
+        }
+
+        public void Dispose()
+        {
+            drive.Dispose();
+            Directory.Delete(folder, true);
+        }
+
+        [Fact]
+        public void SourceDownloadWritesTheArchiveToTheDriveAndKeepsTheLastOneAsBackup()
+        {
+            var device = Host.OpenProjectWithDevice();
+            var networkDrive = Host.AddDrive("Pump", "0301.A8C0", 4455);
+            networkDrive.Values[Tag.IPAddress] = new byte[] { 127, 0, 0, 1 };
+            networkDrive.Write(Tag.FirmwareVersion, "'2.12.1'");
+            Guid application = device.ApplicationObject.MetaObject.ObjectGuid;
+            SystemInstances.LanguageModelMgr.GenerateCode(application, false, false);
+            SystemInstances.LanguageModelMgr.GetCompiledIds(application, out Guid code, out Guid data);
+            (networkDrive.CodeId, networkDrive.DataId) = (code, data);
+            string sources = SystemInstances.SourceDownloadMgr.GetSourceFileDir(application);
+            Directory.CreateDirectory(sources);
+            File.WriteAllText(Path.Combine(sources, "PLC_PRG.st"), "x := 1;");
+            var scan = new CoDeSysDeviceScan(Host.Provider(device), SystemInstances.OnlineMgr, SystemInstances.Engine.MessageService);
+            scan.StartDeviceDetection(null, null, null);
+            var ac30 = (AC30Drive)scan.FoundDrives[0];
+            scan.GetDriveInfo(ac30);
+            var online = Host.Login(device, networkDrive);
+
+            SourceDownload(ac30, device, application).DownloadToSelectedDevice(online, true, false);
+            byte[] first = drive.Files["c:/Archive.prj"];
+            SourceDownload(ac30, device, application).DownloadToSelectedDevice(online, true, false);
+
+            Assert.DoesNotContain(((HostEngine.HostMessageService)SystemInstances.Engine.MessageService).Errors, e => e.Contains("source"));
+            Assert.Contains("ProjectArchive", System.Text.Encoding.UTF8.GetString(first));
+            Assert.Equal(first, drive.Files["c:/Archive_1.prj"]);
+            Assert.True(drive.Files.ContainsKey("c:/Archive.prj"));
+        }
+
+        /// <summary>
+        /// The batch upload command names its WPF dialog, so it cannot be compiled under Mono: this
+        /// follows its steps from the view model that fetches the archive.
+        /// </summary>
+        [Fact]
+        public void ArchiveFetchedFromTheDriveIsExtractedOverAnOlderProjectWithTheUploadsNotifyHandler()
+        {
+            string source = Path.Combine(folder, "Line.project");
+            File.WriteAllText(source, "line");
+            var project = ((ProjectManager)SystemInstances.Engine.Projects).CreatePrimaryProject(source);
+            var service = (IProjectArchiveService)ComponentManager.Singleton.CreateInstance(new Guid("{F23B52AD-F5EC-4785-BC13-F1FB7F998DB5}"));
+            var archive = new MemoryStream();
+            service.SaveArchiveFile(project.Handle, archive, new IProjectArchiveItem[0], false);
+            drive.Files["c:/Archive.prj"] = archive.ToArray();
+            string fetched = Path.Combine(folder, "ArchiveUpload.prj");
+            var viewModel = new ProjectArchivesVM(new ArchiveFactory(), fetched);
+
+            Assert.False(viewModel.OpenArchive("127.0.0.1", "a:/", "Archive.prj"));
+            Assert.Contains("File not found", viewModel.Error);
+            Assert.True(viewModel.OpenArchive("127.0.0.1", "c:/", "Archive.prj"), viewModel.Error);
+            string extractFolder = Path.Combine(folder, "extract");
+            Directory.CreateDirectory(extractFolder);
+            OptionsHelperProjectArchive.ExtractProjectLocation = extractFolder;
+            File.WriteAllText(Path.Combine(extractFolder, "Line.project"), "older");
+            service.LoadArchiveFile(File.OpenRead(fetched), out string name, out var items, out var categories, out string hint);
+            service.SelectArchiveContentsToExtract(null, name, items, categories, hint, out string destination, out var selected, out var folders);
+
+            Assert.False(service.ExtractArchiveFile(File.OpenRead(fetched), destination, selected, folders, new Seldelio.AP.Inverter.AC30Common.plugin.Model.CodeSys.NotifyHandler()));
+            Assert.True(service.ExtractArchiveFile(File.OpenRead(fetched), destination, selected, folders, new Seldelio.AP.Inverter.AC30Common.plugin.Model.SourceUpload.SourceUploadSeldelio.NotifyHandler()));
+            Assert.Equal("line", File.ReadAllText(destination));
+        }
+
+        [Fact]
+        public void TransferAndBrowserReachTheDriveOnBothPorts()
+        {
+            var local = IPAddress.Loopback;
+
+            Assert.Null(Transfer(t => t.WriteToDrive(local, "A", new byte[] { 1, 2, 3 }, "/projects/one.prj")));
+            Assert.Null(Transfer(t => t.WriteToDriveUsingPort80(local, new byte[] { 4 }, "two.txt")));
+            Assert.Null(Transfer(t => t.GetFromDrive(local, "a", "projects", folder, "one.prj", "copy.prj")));
+            Assert.Contains("File not found", Transfer(t => t.GetFromDrive(local, "a", "/", folder, "missing.prj", "none.prj")));
+
+            Assert.Equal(new byte[] { 1, 2, 3 }, drive.Files["a:/projects/one.prj"]);
+            Assert.Equal(new byte[] { 4 }, drive.Files["c:/two.txt"]);
+            Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine(folder, "copy.prj")));
+            var listing = new HttpFileBrowser().GetFiles(local, "A", "/");
+            Assert.Equal(new[] { "projects" }, listing.Select(f => f.FileOrFolderName));
+            Assert.True(listing[0].IsFolder);
+        }
+
+        /// <summary>Runs one transfer on a new instance and waits for its end: null, or its error.</summary>
+        private static string Transfer(Action<HttpFileTransfer> start)
+        {
+            var transfer = new HttpFileTransfer();
+            var done = new ManualResetEvent(false);
+            string error = "no answer";
+            transfer.UploadCompleted += (s, e) => { error = e.Success ? null : e.Error; done.Set(); };
+            transfer.DownloadCompleted += (s, e) => { error = e.Success ? null : e.Error; done.Set(); };
+            start(transfer);
+            done.WaitOne(10000);
+            return error;
+        }
+
+        [Fact]
+        public void TemplatesAreListedWithTheirVersionsAndAFreeProjectName()
+        {
+            string templates = Path.Combine(folder, "templates", "ac30", "v12.03", "basic");
+            Directory.CreateDirectory(templates);
+            File.WriteAllText(Path.Combine(templates, "basic.project"), "template");
+            File.WriteAllText(Path.Combine(templates, "basic.template"), "<ProjectTemplate><Description DefaultString=\"Speed control\" /></ProjectTemplate>");
+            File.WriteAllText(Path.Combine(folder, "basic_1.project"), "taken");
+
+            var viewModel = new ProjectTemplatesVM(new ArchiveFactory(Path.Combine(folder, "templates")), Path.Combine(folder, "new.project"));
+            viewModel.SelectedProjectTemplate = viewModel.ProjectTemplates.Single();
+
+            var template = (IProjectTypeWrapper)viewModel.SelectedProjectTemplate;
+            Assert.Equal(new Version(12, 3), template.FwVersion);
+            Assert.Equal("Speed control", template.Description);
+            Assert.Equal(Path.Combine(templates, "basic.template"), template.TemplatePath);
+            Assert.Equal(folder, viewModel.ProjectFolder);
+            Assert.Equal("basic_2", viewModel.SelectedTemplateNewFileName);
+        }
+
+        [Fact]
+        public void EditObjectBringsAnOpenCustomisationEditorToTheFrontElseOpensIt()
+        {
+            var device = Host.OpenProjectWithDevice();
+            var objects = (ObjectManager)SystemInstances.ObjectMgr;
+            var project = SystemInstances.Engine.Projects.PrimaryProject;
+            Guid customisation = Guid.NewGuid();
+            objects.AddObject(project.Handle, device.MetaObject.ObjectGuid, customisation, new Customisation(), "Project_Config");
+            ((Project)project).SelectedSVNodes = new[] { SystemInstances.ObjectMgr.GetStructuredView(project.Handle, Guid.Empty).GetNode(customisation) };
+            var frame = (Frame)SystemInstances.Engine.Frame;
+            frame.Views.Clear();
+
+            ((_3S.CoDeSys.Core.Commands.ICommandManager2)SystemInstances.Engine.CommandManager).ExecuteCommand(EditObject, new string[0]);
+            var opened = frame.EditorViewInFront;
+            frame.EditorViewInFront = null;
+            ((_3S.CoDeSys.Core.Commands.ICommandManager2)SystemInstances.Engine.CommandManager).ExecuteCommand(EditObject, new string[0]);
+
+            Assert.Equal(customisation, opened.Editor.ObjectGuid);
+            Assert.Single(frame.Views);
+            Assert.Same(opened, frame.EditorViewInFront);
+        }
+
+        private SourceDownloadEx SourceDownload(AC30Drive ac30, _3S.CoDeSys.DeviceObject.IDeviceObject device, Guid application)
+        {
+            var download = (SourceDownloadEx)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(SourceDownloadEx));
+            foreach (var field in new (string, object)[] { ("drive", ac30), ("driveData", ac30), ("activeDevice", device), ("deviceObject", device), ("appGuid", application), ("projectArchiveSvcFactory", new ArchiveFactory()) })
+            {
+                typeof(SourceDownloadEx).GetField(field.Item1, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(download, field.Item2);
+            }
+            return download;
+        }
+
+        /// <summary>A drive customisation object of the project.</summary>
+        private class Customisation : HostObject, IDriveCustomization
+        {
+            public System.Collections.Generic.IEnumerable<AP.Common.SoftParameters.ISoftParameter> SoftParameters => new AP.Common.SoftParameters.ISoftParameter[0];
+        }
+
+        /// <summary>The archive and template services as AC30Common's factories hand them out.</summary>
+        private class ArchiveFactory : IProjectArchiveSvcFactory, IProjectArchiveSvcFactoryProvider, IProjectTemplateSvcFactory, IProjectTemplateSvcFactoryProvider
+        {
+            private readonly string templateFolder;
+
+            /// <param name="templateFolder">The templates folder; the product's own factory finds it beside the host's common folder, by a Windows path.</param>
+            public ArchiveFactory(string templateFolder = null)
+            {
+                this.templateFolder = templateFolder;
+            }
+
+            public IProjectArchiveSvcFactory ProjectArchiveSvcFactory => this;
+
+            public IProjectTemplateSvcFactory ProjectTemplateSvcFactory => this;
+
+            public IProjectTemplateService CreateProjectTemplateService() => new ProjectTemplateService(templateFolder, new ProjectDefaultLocation());
+
+            public IFileTransfer CreateFileTransfer() => new HttpFileTransfer();
+
+            public IFileBrowser CreateFileBrowser() => new HttpFileBrowser();
+
+            public void DestroyFileTransfer()
+            {
+            }
+
+            public void DestroyFileBrowser()
+            {
+            }
+
+            public void ProjectArchiveSvcFactoryDispose()
+            {
+            }
+
+            public void ProjectTemplateSvcFactoryDispose()
+            {
+            }
+
+            public void Dispose()
+            {
+            }
+        }
+    }
+}
