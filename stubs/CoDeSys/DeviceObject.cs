@@ -136,11 +136,11 @@ namespace _3S.CoDeSys.DeviceObject
         IParameterSection Section { get; }
     }
 
-    public interface IParameterSection3 : IParameterSection
+    public partial interface IParameterSection3 : IParameterSection
     {
     }
 
-    public interface IParameterSet : IEnumerable
+    public partial interface IParameterSet : IEnumerable
     {
         IParameter GetParameter(long id);
 
@@ -387,7 +387,7 @@ namespace _3S.CoDeSys.DeviceObject
         }
     }
 
-    public class Parameter : DataElement, IParameter10
+    public partial class Parameter : DataElement, IParameter10
     {
         public long Id { get; set; }
 
@@ -411,7 +411,7 @@ namespace _3S.CoDeSys.DeviceObject
         }
     }
 
-    public class ParameterSection : IParameterSection3
+    public partial class ParameterSection : IParameterSection3
     {
         public string Name { get; set; }
 
@@ -420,7 +420,7 @@ namespace _3S.CoDeSys.DeviceObject
         public IParameterSection Section { get; set; }
     }
 
-    public class ParameterSet : IParameterSet
+    public partial class ParameterSet : IParameterSet
     {
         private readonly List<Parameter> parameters = new List<Parameter>();
 

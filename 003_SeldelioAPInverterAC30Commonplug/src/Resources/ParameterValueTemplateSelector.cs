@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Seldelio.AP.Common;
 using _3S.CoDeSys.DeviceObject;
-using _3S.CoDeSys.NavigatorControl;
 
 namespace Seldelio.AP.Inverter.AC30Common.plugin.Resources
 {

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Seldelio.AP.Common.ViewModels;
 using Seldelio.AP.Inverter.AC30Common.plugin;
 
 namespace Seldelio.AP.Inverter.AC30Common.plugin.View

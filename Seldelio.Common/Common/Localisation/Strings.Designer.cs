@@ -21,6 +21,12 @@ namespace Seldelio.Common.Localisation
 
         public static global::System.Globalization.CultureInfo Culture { get; set; }
 
+        public static string AddParameterMapping => ResourceManager.GetString("AddParameterMapping", Culture);
+
+        public static string Close => ResourceManager.GetString("Close", Culture);
+
+        public static string DeleteAreYouSure => ResourceManager.GetString("DeleteAreYouSure", Culture);
+
         public static string NotAValidNumber => ResourceManager.GetString("NotAValidNumber", Culture);
 
         public static string OutOfLimits => ResourceManager.GetString("OutOfLimits", Culture);
