@@ -1,0 +1,48 @@
+using System.Linq;
+using Seldelio.AP.Common.ParameterTreeBrowser;
+using Seldelio.AP.Inverter.AC30Common.plugin.ViewModel;
+using Xunit;
+
+namespace Seldelio.Tests.Common
+{
+    public class BrowserTests
+    {
+        private static ITreeNode Node(ITreeNode parent, string name) => parent.Children.Single(n => n.Name == name);
+
+        [Fact]
+        public void ParameterTreeShowsSectionsAndFilters()
+        {
+            var provider = Host.Provider(Host.OpenProjectWithDevice("Browser.devdesc.xml"));
+
+            var tree = new ParameterTreeBrowserVM(provider, 2);
+
+            Assert.Equal(new[] { "Setup", "Communications", "Application" }, tree.Children.Select(n => n.Name));
+            var setup = Node(tree, "Setup");
+            Assert.Equal(new[] { "Motor", "Drive Name", "Operating State" }, setup.Children.Select(n => n.Name));
+            var motor = Node(setup, "Motor");
+            Assert.Equal(new[] { 1, 2, 976 }, motor.Children.Select(n => n.Id));
+            var trim = (IParameterTreeNode)Node(motor, "Trim");
+            Assert.Equal(("5", "INT", "%"), (trim.ParameterDefault, trim.ParameterType, trim.ParameterUnits));
+            Assert.Equal("ENUM", ((IParameterTreeNode)Node(motor, "Motor Type")).ParameterType);
+            Assert.Equal(2, tree.SelectedItem.Id);
+            Assert.True(motor.IsExpanded && setup.IsExpanded);
+
+            tree.SearchText = "ramp";
+            Assert.Equal(new[] { 2 }, motor.Children.Where(n => n.ShowTreeItem).Select(n => n.Id));
+            Assert.False(Node(tree, "Communications").ShowTreeItem);
+            tree.SearchText = "12";
+            Assert.Equal(new[] { "Drive Name", "Operating State" }, setup.Children.Where(n => n.ShowTreeItem).Select(n => n.Name));
+
+            tree.ApplicationParameterFilter = true;
+            Assert.Equal(new[] { "Application" }, tree.Children.Where(n => n.ShowTreeItem).Select(n => n.Name));
+            Assert.True(Node(Node(tree, "Application"), "App Value").ShowTreeItem);
+
+            var readOnlyHidden = new ParameterTreeBrowserVM(provider, false, true, false);
+            Assert.Equal(new[] { "Motor" }, Node(readOnlyHidden, "Setup").Children.Select(n => n.Name));
+            Assert.Equal(new[] { 55, 697 }, Node(readOnlyHidden, "Communications").Children.Select(n => n.Id));
+            var modbus = new ParameterTreeBrowserVM(provider, false, false, true);
+            Assert.Equal(new[] { "Motor", "Drive Name", "Operating State" }, Node(modbus, "Setup").Children.Select(n => n.Name));
+            Assert.Equal(new[] { 697 }, Node(modbus, "Communications").Children.Select(n => n.Id));
+        }
+    }
+}
