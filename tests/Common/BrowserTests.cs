@@ -1,5 +1,13 @@
+using System;
 using System.Linq;
+using _3S.CoDeSys.ApplicationObject;
+using _3S.CoDeSys.Core;
+using _3S.CoDeSys.GVLObject;
+using _3S.CoDeSys.VarDeclObject;
 using Seldelio.AP.Common.ParameterTreeBrowser;
+using Seldelio.AP.Common.Plugin.DriveCustomization.ViewModels;
+using Seldelio.AP.Inverter.AC30Common.plugin.Model.CodeSys;
+using Seldelio.AP.Inverter.AC30Common.plugin.Model.PouTreeBrowser;
 using Seldelio.AP.Inverter.AC30Common.plugin.ViewModel;
 using Xunit;
 
@@ -43,6 +51,35 @@ namespace Seldelio.Tests.Common
             var modbus = new ParameterTreeBrowserVM(provider, false, false, true);
             Assert.Equal(new[] { "Motor", "Drive Name", "Operating State" }, Node(modbus, "Setup").Children.Select(n => n.Name));
             Assert.Equal(new[] { 697 }, Node(modbus, "Communications").Children.Select(n => n.Id));
+        }
+
+        [Fact]
+        public void GlobalVariablesAreAddedCheckedAndDeleted()
+        {
+            var device = Host.OpenProjectWithDevice();
+            int project = device.MetaObject.ProjectHandle;
+            Guid app = SystemInstances.ObjectMgr.GetMetaObjectStub(project, device.MetaObject.ObjectGuid).SubObjectGuids[0];
+            var browser = new PouTreeBrowserFactory().CreatePouTreeBrowser((IApplicationObject)SystemInstances.ObjectMgr.GetObjectToRead(project, app).Object);
+            Guid gvl = CodesysObjectHelper.CreateGVL("Speeds", app, project);
+            var speeds = (GVLWrapper)CodesysObjectHelper.GetGlobalVarSignatures(app).Single();
+
+            var limit = new GlobalVariableVM(speeds, browser, "Limit") { InitialValue = "12", Comment = "upper limit" };
+            Assert.True(limit.AddVariable());
+
+            string text = ((ITextVarDeclObject)((IGVLObject)SystemInstances.ObjectMgr.GetObjectToRead(project, gvl).Object).Interface).TextDocument.Text;
+            Assert.Contains("Limit : INT := 12;", text);
+            Assert.Contains("upper limit", text);
+            speeds = (GVLWrapper)CodesysObjectHelper.GetGlobalVarSignatures(app).Single();
+            Assert.Equal("Limit", speeds.Items.Single().InstanceName);
+            Assert.False(new GlobalVariableVM(speeds, browser, "").IsValid);
+            Assert.False(new GlobalVariableVM(speeds, browser, "1st").IsValid);
+            Assert.False(new GlobalVariableVM(speeds, browser, "LIMIT").IsValid);
+            Assert.True(new GlobalVariableVM(speeds, browser, "Other").IsValid);
+
+            CodesysObjectHelper.DeleteVariable("Limit", gvl);
+            Assert.Empty(CodesysObjectHelper.GetGlobalVarSignatures(app).Single().Items);
+            CodesysObjectHelper.DeleteGVL("Speeds", app, project);
+            Assert.Empty(CodesysObjectHelper.GetGlobalVarSignatures(app));
         }
     }
 }
