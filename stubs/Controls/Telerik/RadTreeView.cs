@@ -52,6 +52,27 @@ namespace Telerik.Windows.Controls
         protected override bool IsItemItsOwnContainerOverride(object item) => item is RadTreeViewItem;
 
         /// <inheritdoc/>
+        protected override void PrepareContainerForItemOverride(DependencyObject element, object item)
+        {
+            base.PrepareContainerForItemOverride(element, item);
+            this.Prepare((RadTreeViewItem)element, item);
+        }
+
+        /// <summary>
+        /// Joins a new container to the tree and selects it when it holds the selected item.
+        /// </summary>
+        internal void Prepare(RadTreeViewItem container, object item)
+        {
+            container.Tree = this;
+            if (item != null && Equals(item, this.SelectedItem))
+            {
+                this.syncing = true;
+                container.IsSelected = true;
+                this.syncing = false;
+            }
+        }
+
+        /// <inheritdoc/>
         protected override void OnSelectedItemChanged(RoutedPropertyChangedEventArgs<object> e)
         {
             if (!this.syncing && !Equals(e.NewValue, this.SelectedItem))
@@ -135,6 +156,16 @@ namespace Telerik.Windows.Controls
     /// </summary>
     public class RadTreeViewItem : TreeViewItem
     {
+        /// <summary>Gets the tree the item stands in.</summary>
+        internal RadTreeView Tree { get; set; }
+
+        /// <inheritdoc/>
+        protected override void PrepareContainerForItemOverride(DependencyObject element, object item)
+        {
+            base.PrepareContainerForItemOverride(element, item);
+            this.Tree?.Prepare((RadTreeViewItem)element, item);
+        }
+
         /// <inheritdoc/>
         protected override DependencyObject GetContainerForItemOverride() => new RadTreeViewItem();
 
