@@ -19,11 +19,40 @@ namespace _3S.CoDeSys.Core.Views
     public interface IViewFactoryManager
     {
         Guid GetDefaultEditorViewFactory(Type objectType, Type[] embeddedObjectTypes);
+
+        IEditorViewFactory GetEditorViewFactory(Guid factoryGuid);
+    }
+
+    /// <summary>A plug-in's editor kind, created by the host from its type GUID.</summary>
+    public interface IEditorViewFactory
+    {
+    }
+
+    public interface IModelessEditorViewFactory : IEditorViewFactory
+    {
+        IEditorView Create();
+    }
+
+    /// <summary>A view about to close; a handler may keep it open.</summary>
+    public class ViewCancelEventArgs : EventArgs
+    {
+        public ViewCancelEventArgs(IView view)
+        {
+            View = view;
+        }
+
+        public IView View { get; }
+
+        public bool Cancel { get; set; }
     }
 
     public partial interface IFrame
     {
+        event EventHandler<ViewCancelEventArgs> ViewClosing;
+
         IViewFactoryManager ViewFactoryManager { get; }
+
+        void CloseView(IView view);
 
         IView[] GetViews();
 
@@ -41,7 +70,17 @@ namespace _3S.CoDeSys.Core.Views
 
         public IEditor Editor => this;
 
-        public Guid ObjectGuid { get; }
+        public Guid ObjectGuid { get; private set; }
+
+        public IMetaObject GetObjectToRead()
+        {
+            return SystemInstances.ObjectMgr.GetObjectToRead(SystemInstances.Engine.Projects.PrimaryProject.Handle, ObjectGuid);
+        }
+
+        public void SetObject(int projectHandle, Guid objectGuid)
+        {
+            ObjectGuid = objectGuid;
+        }
 
         public Guid FactoryGuid { get; }
     }
@@ -56,7 +95,24 @@ namespace _3S.CoDeSys.Core.Views
 
         public IEditorView EditorViewInFront { get; set; }
 
+        public event EventHandler<ViewCancelEventArgs> ViewClosing;
+
         public IViewFactoryManager ViewFactoryManager => this;
+
+        /// <summary>Closes a view unless a handler keeps it open.</summary>
+        public void CloseView(IView view)
+        {
+            var args = new ViewCancelEventArgs(view);
+            ViewClosing?.Invoke(this, args);
+            if (!args.Cancel)
+            {
+                Views.Remove(view);
+                if (EditorViewInFront == view)
+                {
+                    EditorViewInFront = null;
+                }
+            }
+        }
 
         public IView[] GetViews()
         {
@@ -84,6 +140,14 @@ namespace _3S.CoDeSys.Core.Views
         public Guid GetDefaultEditorViewFactory(Type objectType, Type[] embeddedObjectTypes)
         {
             return EditorFactories.Where(f => f.Key.IsAssignableFrom(objectType)).Select(f => f.Value).FirstOrDefault();
+        }
+
+        /// <summary>The editor factory of a registered plug-in class with this type GUID, or null.</summary>
+        public IEditorViewFactory GetEditorViewFactory(Guid factoryGuid)
+        {
+            return Components.ComponentManager.Singleton.Types.Any(t => t.GetCustomAttributes(typeof(Components.TypeGuidAttribute), false).Cast<Components.TypeGuidAttribute>().Any(a => a.Guid == factoryGuid))
+                ? Components.ComponentManager.Singleton.CreateInstance(factoryGuid) as IEditorViewFactory
+                : null;
         }
     }
 }

@@ -11,6 +11,7 @@ namespace _3S.CoDeSys.ApplicationObject
 {
     public partial interface IApplicationObject : IObject
     {
+        Guid DeviceGuid { get; }
     }
 
     public partial interface IApplicationObject5 : IApplicationObject
@@ -22,6 +23,20 @@ namespace _3S.CoDeSys.ApplicationObject
     public class ApplicationObject : HostObject, IApplicationObject5
     {
         public Guid ApplicationGuid => MetaObject.ObjectGuid;
+
+        /// <summary>The device above the application in the project.</summary>
+        public Guid DeviceGuid
+        {
+            get
+            {
+                var stub = Core.SystemInstances.ObjectMgr.GetMetaObjectStub(MetaObject.ProjectHandle, MetaObject.ParentObjectGuid);
+                while (stub != null && !typeof(DeviceObject.IDeviceObject).IsAssignableFrom(stub.ObjectType))
+                {
+                    stub = Core.SystemInstances.ObjectMgr.GetMetaObjectStub(stub.ProjectHandle, stub.ParentObjectGuid);
+                }
+                return stub == null ? Guid.Empty : stub.ObjectGuid;
+            }
+        }
     }
 }
 

@@ -18,6 +18,10 @@ namespace _3S.CoDeSys.Core.Views
     public interface IEditor
     {
         Guid ObjectGuid { get; }
+
+        IMetaObject GetObjectToRead();
+
+        void SetObject(int projectHandle, Guid objectGuid);
     }
 
     public partial interface IEditorView

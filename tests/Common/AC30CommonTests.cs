@@ -85,7 +85,7 @@ namespace Seldelio.Tests.Common
 
         private static void SoftParameter(XElement description)
         {
-            description.Add(new XElement("Parameter", new XAttribute("id", 1800), new XAttribute("name", "Soft"), new XAttribute("type", "std:INT"), new XAttribute("default", "0")));
+            description.Element("Section").Add(new XElement("Parameter", new XAttribute("id", 1800), new XAttribute("name", "Soft"), new XAttribute("type", "std:INT"), new XAttribute("default", "0")));
         }
 
         [Fact]
@@ -95,7 +95,7 @@ namespace Seldelio.Tests.Common
             var common = OpenWithActiveDevice(out device, SoftParameter);
             var provider = Manage(common, device);
             var repository = new SoftParameterRepository();
-            SystemInstances.ObjectMgr.AddObject(device.MetaObject.ProjectHandle, device.MetaObject.ObjectGuid, Guid.NewGuid(), repository, "Drive Customization");
+            ((ObjectManager)SystemInstances.ObjectMgr).AddObject(device.MetaObject.ProjectHandle, device.MetaObject.ObjectGuid, Guid.NewGuid(), repository, "Drive Customization");
             Assert.NotNull(provider.GetDataElement(1800));
 
             SystemInstances.ObjectMgr.RemoveObject(device.MetaObject.ProjectHandle, repository.MetaObject.ObjectGuid);
@@ -153,7 +153,7 @@ namespace Seldelio.Tests.Common
             libMan.Libraries.Add(new PlaceholderLibManItem(libMan, "CmpIecTask", "CmpIecTask, 3.3.2.30 (System)"));
             libMan.Libraries.Add(new PlaceholderLibManItem(libMan, "Util", "Util, 3.5.4.0 (System)"));
             var application = SystemInstances.ObjectMgr.GetMetaObjectStub(device.MetaObject.ProjectHandle, device.MetaObject.ObjectGuid).SubObjectGuids[0];
-            SystemInstances.ObjectMgr.AddObject(device.MetaObject.ProjectHandle, application, Guid.NewGuid(), libMan, "Library Manager");
+            ((ObjectManager)SystemInstances.ObjectMgr).AddObject(device.MetaObject.ProjectHandle, application, Guid.NewGuid(), libMan, "Library Manager");
             bool loaded = false;
             ((IAC30Common12)common).AC30Common_AfterLazyLibraryLoaded += (s, e) => loaded = true;
             OptionsHelperSeldelio.ManagePlaceholderVersions = true;

@@ -42,6 +42,7 @@ namespace Seldelio.AP.Common
 
     public interface IParameterSetProvider4 : IParameterSetProvider3
     {
+        bool UseCompactParameterSet();
     }
 
     public interface IParameterChangeManagerFactory
