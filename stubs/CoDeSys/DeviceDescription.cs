@@ -81,6 +81,7 @@ namespace _3S.CoDeSys.DeviceObject
         private void LoadSection(XElement element, IParameterSection parent, ref int index)
         {
             var section = new ParameterSection { Name = (string)element.Attribute("name"), Description = (string)element.Attribute("description"), Section = parent };
+            (parent as ParameterSection)?.SubSections.Add(section);
             foreach (var child in element.Elements())
             {
                 if (child.Name == "Section")

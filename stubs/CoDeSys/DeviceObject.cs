@@ -120,7 +120,7 @@ namespace _3S.CoDeSys.DeviceObject
         long IndexInDevDesc { get; }
     }
 
-    public interface IParameter10 : IParameter6
+    public interface IParameter10 : IParameter9
     {
         /// <summary>The parameter's type as the device description names it.</summary>
         string ParamType { get; }
@@ -136,7 +136,7 @@ namespace _3S.CoDeSys.DeviceObject
         IParameterSection Section { get; }
     }
 
-    public interface IParameterSection3 : IParameterSection
+    public partial interface IParameterSection3 : IParameterSection
     {
     }
 
@@ -411,7 +411,7 @@ namespace _3S.CoDeSys.DeviceObject
         }
     }
 
-    public class ParameterSection : IParameterSection3
+    public partial class ParameterSection : IParameterSection3
     {
         public string Name { get; set; }
 

@@ -24,5 +24,8 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Properties
 
         /// <summary>The EtherCAT ESI file with the placeholders the generator fills.</summary>
         internal static string EtherCatEsiFileTemplate_xml => ResourceManager.GetString("EtherCatEsiFileTemplate_xml", Culture);
+
+        /// <summary>The special scope variables: drive values the scope records that are no parameters.</summary>
+        internal static string SpecialScopeVariables_xml => ResourceManager.GetString("SpecialScopeVariables_xml", Culture);
     }
 }

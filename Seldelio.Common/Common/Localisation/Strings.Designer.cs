@@ -25,6 +25,8 @@ namespace Seldelio.Common.Localisation
 
         public static string OutOfLimits => ResourceManager.GetString("OutOfLimits", Culture);
 
+        public static string Scope => ResourceManager.GetString("Scope", Culture);
+
         public static string TimeFormatError => ResourceManager.GetString("TimeFormatError", Culture);
     }
 }
