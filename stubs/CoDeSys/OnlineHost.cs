@@ -17,7 +17,7 @@ namespace _3S.CoDeSys.Core.Online
     /// One drive on the network: its identity, its parameter definitions and raw values (big-endian,
     /// as the drive sends them), its memory and its application.
     /// </summary>
-    public class NetworkDevice
+    public partial class NetworkDevice
     {
         public NetworkDevice(string name, string address, int type, int id, long version, IParameterSet definitions)
         {
@@ -85,7 +85,7 @@ namespace _3S.CoDeSys.Core.Online
                 source = BitConverter.GetBytes(Signature(Definitions.GetParameter(address - 8192))).Reverse().ToArray();
             else if (!Values.TryGetValue(address, out source))
             {
-                var area = Memory.FirstOrDefault(m => address >= m.Key && address < m.Key + m.Value.Length);
+                var area = Memory.Concat(TraceMemory).FirstOrDefault(m => address >= m.Key && address < m.Key + m.Value.Length);
                 if (area.Value == null)
                     return false;
                 index += address - area.Key;
@@ -261,6 +261,7 @@ namespace _3S.CoDeSys.Core.Online
             var application = new OnlineApplication(this, applicationGuid, onlineDevice);
             applications[applicationGuid] = application;
             AfterDeviceLogin?.Invoke(this, new OnlineEventArgs(deviceObjectGuid));
+            AfterApplicationLogin?.Invoke(this, new OnlineEventArgs(applicationGuid));
             return application;
         }
 
@@ -269,6 +270,7 @@ namespace _3S.CoDeSys.Core.Online
         {
             foreach (var application in applications.Values.Where(a => ((OnlineDevice)a.OnlineDevice).DeviceObjectGuid == deviceObjectGuid).ToList())
             {
+                BeforeApplicationLogout?.Invoke(this, new OnlineCancelEventArgs(application.ApplicationGuid));
                 applications.Remove(application.ApplicationGuid);
             }
             GetOnlineDevice(deviceObjectGuid)?.Disconnect();

@@ -2,8 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows.Input;
-using Seldelio.Common.ViewModels;
-using Seldelio.Common.View;
 using Seldelio.Common.Command;
 using Seldelio.AP.Common.Scope;
 using SciChart.Charting.Visuals;
@@ -18,7 +16,6 @@ using SciChart.Charting.Visuals.Events;
 using System.Xml.Serialization;
 using SciChart.Charting.Visuals.PointMarkers;
 using System.Windows.Controls;
-using SciChart.Charting.Numerics.CoordinateCalculators;
 
 
 namespace Seldelio.AP.AC30Device.plugin.ViewModel

@@ -11,6 +11,7 @@ using _3S.CoDeSys.Core.Online;
 using Seldelio.AP.AC30Device.plugin.Model.Scope;
 using Seldelio.AP.AC30Device.plugin.View;
 using Seldelio.AP.Common.Scope;
+using Seldelio.AP.Inverter.AC30Common.plugin;
 using Seldelio.Common.Command;
 using Seldelio.Common.Localisation;
 

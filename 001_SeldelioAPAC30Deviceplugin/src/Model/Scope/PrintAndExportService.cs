@@ -197,8 +197,8 @@ namespace Seldelio.AP.AC30Device.plugin.Model.Scope
                         double yScale = capabilities.PageImageableArea.ExtentWidth / rtb.Width;
                         double xScale = capabilities.PageImageableArea.ExtentHeight / rtb.Height;
                         drawingContext.DrawImage(rtb, new Rect(20, 20,
-                            (rtb.Width * (yScale / rtb.Width)) - 40,
-                            (rtb.Height * (xScale / rtb.Height)) - 40));
+                            (rtb.Width * yScale) - 40,
+                            (rtb.Height * xScale) - 40));
                     }
                     pDialog.PrintVisual(drawingVisual, "AC30 Scope Print");
                 }
