@@ -97,7 +97,7 @@ namespace Seldelio.Tests.Common
         }
 
         /// <summary>The drive network's part that the manager uses: the selected drive and its online device.</summary>
-        private class SelectedDriveNetwork : IDriveNetwork5
+        internal class SelectedDriveNetwork : IDriveNetwork5
         {
             public SelectedDriveNetwork(IInverterDrive drive, IOnlineDevice2 onlineDevice)
             {

@@ -16,7 +16,8 @@ namespace Seldelio.Tests.Common
 
             var nodes = provider.GetDataElements();
 
-            Assert.Equal(new long[] { 976, 1, 2, 3, 1090, 5, 6, 697, 8, 1222, 1206, 1205, 1223, 1224, 55, 120 }, nodes.Select(n => n.ParameterId));
+            Assert.Equal(new long[] { 976, 1, 2, 3, 1090, 5, 6, 697, 8, 1222, 1206, 1205, 1223, 1224, 55, 120,
+                412, 1144, 1145, 1146, 1147, 1156, 1165, 1166, 1167, 1168, 1169, 1170, 1171, 1172, 1662, 1688, 1755 }, nodes.Select(n => n.ParameterId));
             var motorType = provider.GetDataElement(976);
             Assert.True(motorType.IsEnum);
             Assert.Equal(new[] { "INDUCTION", "PMAC" }, motorType.EnumerationValues.Select(v => v.VisibleName));
