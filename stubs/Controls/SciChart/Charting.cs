@@ -54,7 +54,7 @@ namespace SciChart.Charting.Visuals.Axes
     {
         private IRange visibleRange;
 
-        /// <summary>Raised when the visible range is set.</summary>
+        /// <summary>Raised when the visible range changes: a range of the same bounds is no change.</summary>
         public event EventHandler<VisibleRangeChangedEventArgs> VisibleRangeChanged;
 
         public string Id { get; set; }
@@ -81,7 +81,10 @@ namespace SciChart.Charting.Visuals.Axes
             {
                 var oldRange = visibleRange;
                 visibleRange = value;
-                VisibleRangeChanged?.Invoke(this, new VisibleRangeChangedEventArgs(oldRange, value));
+                if (oldRange == null || value == null || !Equals(oldRange.Min, value.Min) || !Equals(oldRange.Max, value.Max))
+                {
+                    VisibleRangeChanged?.Invoke(this, new VisibleRangeChangedEventArgs(oldRange, value));
+                }
             }
         }
     }
