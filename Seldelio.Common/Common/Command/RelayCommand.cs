@@ -10,14 +10,13 @@ namespace Seldelio.Common.Command
     {
         private readonly Action execute;
         private readonly Func<bool> canExecute;
+        private EventHandler canExecuteChanged;
 
         public RelayCommand(Action execute, Func<bool> canExecute = null)
         {
             this.execute = execute;
             this.canExecute = canExecute;
         }
-
-        private EventHandler canExecuteChanged;
 
         /// <summary>
         /// Raised by RaiseCanExecuteChanged, and whenever the WPF command manager suggests that
@@ -60,14 +59,13 @@ namespace Seldelio.Common.Command
     {
         private readonly Action<T> execute;
         private readonly Predicate<T> canExecute;
+        private EventHandler canExecuteChanged;
 
         public RelayCommand(Action<T> execute, Predicate<T> canExecute = null)
         {
             this.execute = execute;
             this.canExecute = canExecute;
         }
-
-        private EventHandler canExecuteChanged;
 
         /// <summary>
         /// Raised by RaiseCanExecuteChanged, and whenever the WPF command manager suggests that
