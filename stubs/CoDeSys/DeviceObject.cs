@@ -120,7 +120,7 @@ namespace _3S.CoDeSys.DeviceObject
         long IndexInDevDesc { get; }
     }
 
-    public interface IParameter10 : IParameter6
+    public interface IParameter10 : IParameter9
     {
         /// <summary>The parameter's type as the device description names it.</summary>
         string ParamType { get; }

@@ -23,6 +23,10 @@ namespace _3S.CoDeSys.DeviceObject
         int Id { get; }
     }
 
+    public interface IParameter9 : IParameter6
+    {
+    }
+
     public interface IParameter16 : IParameter10
     {
     }

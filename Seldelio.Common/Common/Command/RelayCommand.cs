@@ -10,6 +10,7 @@ namespace Seldelio.Common.Command
     {
         private readonly Action execute;
         private readonly Func<bool> canExecute;
+        private EventHandler canExecuteChanged;
 
         public RelayCommand(Action execute, Func<bool> canExecute = null)
         {
@@ -17,7 +18,23 @@ namespace Seldelio.Common.Command
             this.canExecute = canExecute;
         }
 
-        public event EventHandler CanExecuteChanged;
+        /// <summary>
+        /// Raised by RaiseCanExecuteChanged, and whenever the WPF command manager suggests that
+        /// commands query their state again.
+        /// </summary>
+        public event EventHandler CanExecuteChanged
+        {
+            add
+            {
+                canExecuteChanged += value;
+                CommandManager.RequerySuggested += value;
+            }
+            remove
+            {
+                canExecuteChanged -= value;
+                CommandManager.RequerySuggested -= value;
+            }
+        }
 
         public bool CanExecute(object parameter)
         {
@@ -31,7 +48,7 @@ namespace Seldelio.Common.Command
 
         public void RaiseCanExecuteChanged()
         {
-            CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+            canExecuteChanged?.Invoke(this, EventArgs.Empty);
         }
     }
 
@@ -42,6 +59,7 @@ namespace Seldelio.Common.Command
     {
         private readonly Action<T> execute;
         private readonly Predicate<T> canExecute;
+        private EventHandler canExecuteChanged;
 
         public RelayCommand(Action<T> execute, Predicate<T> canExecute = null)
         {
@@ -49,7 +67,23 @@ namespace Seldelio.Common.Command
             this.canExecute = canExecute;
         }
 
-        public event EventHandler CanExecuteChanged;
+        /// <summary>
+        /// Raised by RaiseCanExecuteChanged, and whenever the WPF command manager suggests that
+        /// commands query their state again.
+        /// </summary>
+        public event EventHandler CanExecuteChanged
+        {
+            add
+            {
+                canExecuteChanged += value;
+                CommandManager.RequerySuggested += value;
+            }
+            remove
+            {
+                canExecuteChanged -= value;
+                CommandManager.RequerySuggested -= value;
+            }
+        }
 
         public bool CanExecute(object parameter)
         {
@@ -63,7 +97,7 @@ namespace Seldelio.Common.Command
 
         public void RaiseCanExecuteChanged()
         {
-            CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+            canExecuteChanged?.Invoke(this, EventArgs.Empty);
         }
     }
 }
