@@ -49,7 +49,7 @@ namespace _3S.CoDeSys.DeviceObject
             var device = new DeviceObject { Name = name };
             var identification = description.Element("DeviceIdentification");
             device.DeviceInfo = new DeviceInfo { Name = (string)description.Element("DeviceInfo")?.Element("Name") ?? name };
-            device.DeviceIdentification = new DeviceIdentification
+            device.DeviceIdentification = new DeviceIdentification.DeviceIdentificationSeldelioDevice3
             {
                 Type = (int?)identification?.Attribute("type") ?? 0,
                 Id = (string)identification?.Attribute("id"),
@@ -82,6 +82,7 @@ namespace _3S.CoDeSys.DeviceObject
         private void LoadSection(XElement element, IParameterSection parent, ref int index)
         {
             var section = new ParameterSection { Name = (string)element.Attribute("name"), Description = (string)element.Attribute("description"), Section = parent };
+            Parameters.AddSection(section);
             foreach (var child in element.Elements())
             {
                 if (child.Name == "Section")

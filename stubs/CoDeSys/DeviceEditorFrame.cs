@@ -1,11 +1,10 @@
 // Stand-in for the host IDE's SDK (_3S.CoDeSys.DeviceEditor, _3S.CoDeSys.Core.Views,
 // _3S.CoDeSys.Core.Objects, _3S.CoDeSys.DeviceObject): the device editor frame that the host opens
-// for a device, with the editor and its pages, the frame's view-closing event, the project save
+// for a device, with the editor and its pages, the editors' object to modify, the project save
 // and close events, the object properties kept with an object and the device's device and driver
 // info.
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
 using System.Reflection;
@@ -63,8 +62,9 @@ namespace _3S.CoDeSys.DeviceEditor
 
     /// <summary>
     /// The host's editor view of one device: it opens the editor of the factory that matches the
-    /// device best and shows its pages; as the view's editor it hands out the device object to
-    /// modify and commits it on save.
+    /// device best, shows its pages and stands among the main window's views until the window
+    /// closes it; as the view's editor it hands out the device object to modify and commits it on
+    /// save.
     /// </summary>
     public class DeviceEditorFrame : IDeviceEditorFrame, IEditor
     {
@@ -95,9 +95,20 @@ namespace _3S.CoDeSys.DeviceEditor
                 return new IEditorPage[0];
             }
             DeviceEditor = factory.Create(deviceObject, null);
+            ((Frame)SystemInstances.Engine.Frame).Views.Add(this);
             DeviceEditor.DeviceEditorFrame = this;
             DeviceEditor.Reload();
             return DeviceEditor.Pages;
+        }
+
+        public IMetaObject GetObjectToRead()
+        {
+            return SystemInstances.ObjectMgr.GetObjectToRead(deviceObject.MetaObject.ProjectHandle, ObjectGuid);
+        }
+
+        /// <summary>The frame shows one device for its life.</summary>
+        public void SetObject(int projectHandle, Guid objectGuid)
+        {
         }
 
         public IDeviceObject GetDeviceObject(bool toModify)
@@ -134,20 +145,21 @@ namespace _3S.CoDeSys.Core.Views
         void Save(bool commit);
     }
 
-    /// <summary>A view about to close; a handler may cancel the closing.</summary>
-    public class ViewCancelEventArgs : CancelEventArgs
+    public partial class EditorView
     {
-        public ViewCancelEventArgs(IEditorView view)
+        public IMetaObject GetObjectToModify()
         {
-            View = view;
+            return SystemInstances.ObjectMgr.GetObjectToModify(SystemInstances.Engine.Projects.PrimaryProject.Handle, ObjectGuid);
         }
 
-        public IEditorView View { get; }
-    }
-
-    public partial interface IFrame
-    {
-        event EventHandler<ViewCancelEventArgs> ViewClosing;
+        public void Save(bool commit)
+        {
+            IMetaObject metaObject = GetObjectToRead();
+            if (metaObject != null && metaObject.IsToModify)
+            {
+                SystemInstances.ObjectMgr.SetObject(metaObject, commit, null);
+            }
+        }
     }
 }
 

@@ -1,50 +1,14 @@
 // Stand-in for the host IDE's SDK (_3S.CoDeSys.Core.Commands, _3S.CoDeSys.Core.Components): the
-// command interfaces and the command categories, and the component manager's common folder,
-// startup culture and plug-in cache (the registered assemblies, read by reflection).
+// command categories, and the component manager's startup culture and plug-in cache (the
+// registered assemblies, read by reflection).
 using System;
 using System.Collections.Generic;
-using System.Drawing;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 
 namespace _3S.CoDeSys.Core.Commands
 {
-    /// <summary>A command of the host's menus, that can also run as a batch command.</summary>
-    public interface ICommand
-    {
-        Guid Category { get; }
-
-        string Name { get; }
-
-        string Description { get; }
-
-        string ToolTipText { get; }
-
-        Icon SmallIcon { get; }
-
-        Icon LargeIcon { get; }
-
-        bool Enabled { get; }
-
-        string[] BatchCommand { get; }
-
-        bool IsVisible(bool bContextMenu);
-
-        void AddedToUI();
-
-        void RemovedFromUI();
-
-        void ExecuteBatch(string[] arguments);
-    }
-
-    /// <summary>A command whose arguments are asked from the user before it runs.</summary>
-    public interface IStandardCommand : ICommand
-    {
-        string[] CreateBatchArguments();
-    }
-
     /// <summary>The host's command categories.</summary>
     public static class CoDeSysGuids
     {
@@ -56,9 +20,6 @@ namespace _3S.CoDeSys.Core.Components
 {
     public partial class ComponentManager
     {
-        /// <summary>The host's common folder (beside it lie the templates and firmware folders).</summary>
-        public string CommonFolder { get; set; } = Path.Combine(Path.GetTempPath(), "Common");
-
         /// <summary>Whether the host was started in the culture of the operating system.</summary>
         public bool SameStartupCultureAsOS { get; set; } = true;
 

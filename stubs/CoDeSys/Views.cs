@@ -18,6 +18,10 @@ namespace _3S.CoDeSys.Core.Views
     public partial interface IEditor
     {
         Guid ObjectGuid { get; }
+
+        IMetaObject GetObjectToRead();
+
+        void SetObject(int projectHandle, Guid objectGuid);
     }
 
     public partial interface IEditorView
@@ -43,7 +47,7 @@ namespace _3S.CoDeSys.Core.Views
     /// <summary>The host's main window and its editor views.</summary>
     public partial interface IFrame
     {
-        IEditorView EditorViewInFront { get; }
+        IEditorView EditorViewInFront { get; set; }
 
         IEditorView[] GetEditorViews();
 

@@ -1,3 +1,4 @@
+using Seldelio.AP.Common;
 using Seldelio.AP.Common.ProjectArchiveSvc;
 using Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.Factory;
 using Seldelio.AP.Inverter.AC30Common.plugin.ViewModel;
@@ -26,7 +27,7 @@ namespace Seldelio.AP.AC30Device.plugin.ViewModel
             {
                 if (projectArchiveSvcFactory == null)
                 {
-                    projectArchiveSvcFactory = common.GetProjectArchiveSvcFactory();
+                    projectArchiveSvcFactory = ((IAC30Common9)common).GetProjectArchiveSvcFactory();
                 }
                 return projectArchiveSvcFactory;
             }

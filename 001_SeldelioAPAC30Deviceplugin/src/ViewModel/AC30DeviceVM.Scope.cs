@@ -21,7 +21,7 @@ namespace Seldelio.AP.AC30Device.plugin.ViewModel
         partial void CreateDriveScope()
         {
             IInverterDrive drive = driveNetwork.SelectedDrive;
-            IProjectArchiveSvcFactory3 factory = common.GetProjectArchiveSvcFactory() as IProjectArchiveSvcFactory3;
+            IProjectArchiveSvcFactory3 factory = ((IAC30Common9)common).GetProjectArchiveSvcFactory() as IProjectArchiveSvcFactory3;
             IUploadDownloadManager4 uploadDownloadManager = common.CreateUploadDownloadManager(driveNetwork, messageService, engine,
                 driveNetwork.ParameterChangeManager, driveNetwork.ParameterDefaultsManager) as IUploadDownloadManager4;
             IDriveScope4 scope = factory.CreateDriveScopeCodesys(0, drive != null ? drive.Name : null, parameterSetProvider,

@@ -21,11 +21,19 @@ namespace Seldelio.Common.Localisation
 
         public static global::System.Globalization.CultureInfo Culture { get; set; }
 
+        public static string AddParameterMapping => ResourceManager.GetString("AddParameterMapping", Culture);
+
+        public static string Close => ResourceManager.GetString("Close", Culture);
+
+        public static string DeleteAreYouSure => ResourceManager.GetString("DeleteAreYouSure", Culture);
+
         public static string Motor => ResourceManager.GetString("Motor", Culture);
 
         public static string NotAValidNumber => ResourceManager.GetString("NotAValidNumber", Culture);
 
         public static string OutOfLimits => ResourceManager.GetString("OutOfLimits", Culture);
+
+        public static string Scope => ResourceManager.GetString("Scope", Culture);
 
         public static string SeldelioEditor_PageName => ResourceManager.GetString("SeldelioEditor_PageName", Culture);
 
