@@ -3,14 +3,17 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using _3S.CoDeSys.Core;
+using _3S.CoDeSys.Core.Commands;
 using _3S.CoDeSys.Core.Components;
 using _3S.CoDeSys.Core.Objects;
 using _3S.CoDeSys.DeviceEditor;
 using _3S.CoDeSys.DeviceObject;
 using Seldelio.AP.AC30Device.plugin;
+using Seldelio.AP.AC30Device.plugin.Model.Services;
 using Seldelio.AP.AC30Motor.plugin;
 using Seldelio.AP.Common;
 using Seldelio.AP.Common.Plugin;
+using Seldelio.AP.Inverter.AC30Common.plugin.Model;
 using Xunit;
 
 namespace Seldelio.Tests.Device
@@ -70,6 +73,21 @@ namespace Seldelio.Tests.Device
             Assert.Equal((short)42, Host.Provider(device).GetDataElement(1).Value);
         }
 
+        /// <summary>
+        /// The firmware list the editor's Reload builds its drive network with: the embedded
+        /// FirmwareVersions.xml, read as AC30Common.CreateFirmwareVersionManager reads it.
+        /// </summary>
+        [Fact]
+        public void EditorFirmwareListNamesTheSupportedVersionsAndTheirProjects()
+        {
+            var manager = new FirmwareVersionManager(XmlResourceServices.GetResourceStreamByName("FirmwareVersions.xml"));
+
+            Assert.Equal("1.7.4.0", manager.DefaultFwVersion);
+            Assert.True(manager.IsFirmwareSupported("2.12.0.0"));
+            Assert.False(manager.IsFirmwareSupported("1.6.0.0"));
+            Assert.Equal("AC30 General Purpose", manager.GetDefaultProjectName("1.7.4.0"));
+        }
+
         private static string ManualFolder()
         {
             string root = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
@@ -106,7 +124,10 @@ namespace Seldelio.Tests.Device
             var messages = (HostEngine.HostMessageService)SystemInstances.Engine.MessageService;
             messages.Informations.Clear();
 
-            new PDDHelpCommand().ExecuteBatch(new[] { "PDD Manual" });
+            ComponentManager.Singleton.RegisterAssembly(typeof(PDDHelpCommand).Assembly);
+            var command = (IStandardCommand)ComponentManager.Singleton.InstanceFactory.GetSystemInstance<ICommandManager>().GetBatchCommand(new[] { "PDD Manual", "PDD Manual" });
+
+            command.ExecuteBatch(command.CreateBatchArguments());
 
             Assert.Equal("PDD Manual files not found", messages.Informations.Single());
         }
