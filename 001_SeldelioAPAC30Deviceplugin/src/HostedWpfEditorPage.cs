@@ -48,9 +48,9 @@ namespace Seldelio.AP.AC30Device.plugin
 
         public void Dispose()
         {
+            // The editor may have disposed the control already; disposing it again does nothing.
             if (this.elementHost != null)
             {
-                this.elementHost.Child = null;
                 this.elementHost.Dispose();
                 this.elementHost = null;
             }

@@ -9,6 +9,7 @@ namespace Seldelio.AP.AC30Device.plugin.ViewModel
     public partial class AC30DeviceVM
     {
         private DriveScopeVM driveScope;
+        private IUploadDownloadManager4 scopeUploadDownloadManager;
 
         /// <summary>
         /// The drive scope of the selected drive.
@@ -22,10 +23,12 @@ namespace Seldelio.AP.AC30Device.plugin.ViewModel
         {
             IInverterDrive drive = driveNetwork.SelectedDrive;
             IProjectArchiveSvcFactory3 factory = ((IAC30Common9)common).GetProjectArchiveSvcFactory() as IProjectArchiveSvcFactory3;
-            IUploadDownloadManager4 uploadDownloadManager = common.CreateUploadDownloadManager(driveNetwork, messageService, engine,
-                driveNetwork.ParameterChangeManager, driveNetwork.ParameterDefaultsManager) as IUploadDownloadManager4;
+            // The scope reads and writes through the selected drive's online device; it leaves the
+            // review of changed defaults to the editor's own transfers.
+            scopeUploadDownloadManager = common.CreateUploadDownloadManager(driveNetwork, messageService, engine,
+                driveNetwork.ParameterChangeManager, null) as IUploadDownloadManager4;
             IDriveScope4 scope = factory.CreateDriveScopeCodesys(0, drive != null ? drive.Name : null, parameterSetProvider,
-                uploadDownloadManager, drive != null ? drive.IPAddress : null) as IDriveScope4;
+                scopeUploadDownloadManager, drive != null ? drive.IPAddress : null) as IDriveScope4;
             driveScope = new DriveScopeVM(scope, onlineManager, new PrintAndExportService(), appGuid, driveNetwork.DriveConnected);
             OnPropertyChanged("DriveScope");
         }
@@ -36,6 +39,11 @@ namespace Seldelio.AP.AC30Device.plugin.ViewModel
             {
                 driveScope.Dispose();
                 driveScope = null;
+            }
+            if (scopeUploadDownloadManager != null)
+            {
+                scopeUploadDownloadManager.Dispose();
+                scopeUploadDownloadManager = null;
             }
         }
     }
