@@ -6,6 +6,7 @@ using System.Xml.Linq;
 using _3S.CoDeSys.ApplicationObject;
 using _3S.CoDeSys.CFCObject;
 using _3S.CoDeSys.Core;
+using _3S.CoDeSys.Core.Commands;
 using _3S.CoDeSys.Core.Components;
 using _3S.CoDeSys.Core.Objects;
 using _3S.CoDeSys.Core.Options;
@@ -27,7 +28,7 @@ namespace Seldelio.Example
         {
             if (args.Length == 0)
             {
-                Console.WriteLine("usage: Seldelio.Example.exe toolbox | options");
+                Console.WriteLine("usage: Seldelio.Example.exe toolbox | options | batch <command words> [-- <arguments>]");
                 return 1;
             }
             ComponentManager.Singleton.RegisterAssembly(typeof(Seldelio.AP.Common.SeldelioSystemInstance).Assembly);
@@ -39,6 +40,8 @@ namespace Seldelio.Example
                     return ReadToolBox(device);
                 case "options":
                     return ShowOptions();
+                case "batch":
+                    return RunBatchCommand(args.Skip(1).ToArray());
                 default:
                     Console.WriteLine("unknown action: " + args[0]);
                     return 1;
@@ -83,6 +86,30 @@ namespace Seldelio.Example
             {
                 PrintTree(projectHandle, child, indent + "  ");
             }
+        }
+
+        /// <summary>
+        /// A batch command as the host runs it from a script: found by its words through the command
+        /// manager (a plug-in's override in its original's place), then run with its arguments.
+        /// </summary>
+        private static int RunBatchCommand(string[] args)
+        {
+            string[] words = args.TakeWhile(a => a != "--").ToArray();
+            string[] arguments = args.SkipWhile(a => a != "--").Skip(1).ToArray();
+            var command = SystemInstances.Engine.CommandManager.GetBatchCommand(words) as IStandardCommand;
+            if (command == null)
+            {
+                Console.WriteLine("no batch command: " + string.Join(" ", words));
+                return 1;
+            }
+            Console.WriteLine("running " + command.Name);
+            command.ExecuteBatch(arguments);
+            var result = command as _3S.CoDeSys.Common.IHasReturnValue;
+            if (result != null)
+            {
+                Console.WriteLine("returned: " + result.Returnvalue);
+            }
+            return 0;
         }
 
         /// <summary>The host's options dialog with the AC30 page; closing the window saves the page.</summary>
