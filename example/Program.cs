@@ -103,7 +103,15 @@ namespace Seldelio.Example
                 return 1;
             }
             Console.WriteLine("running " + command.Name);
-            command.ExecuteBatch(arguments);
+            try
+            {
+                command.ExecuteBatch(arguments);
+            }
+            catch (TypeLoadException e)
+            {
+                Console.WriteLine("this command shows a WPF window, which Mono cannot load: " + e.Message);
+                return 1;
+            }
             var result = command as _3S.CoDeSys.Common.IHasReturnValue;
             if (result != null)
             {
