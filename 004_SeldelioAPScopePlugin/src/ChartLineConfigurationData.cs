@@ -1,5 +1,4 @@
 using Seldelio.AP.Common;
-using Seldelio.Common.WpfCustomControls;
 using Steema.TeeChart.WPF.Styles;
 using System;
 using System.ComponentModel;

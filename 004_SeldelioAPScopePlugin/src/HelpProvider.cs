@@ -10,6 +10,7 @@ using System.IO;
 using _3S.CoDeSys.Core;
 using _3S.CoDeSys.Core.Components;
 using System.Globalization;
+using Seldelio.AP.Inverter.AC30Common.plugin.Model.Help;
 
 namespace Seldelio.AP.Scope.Plugin
 {
@@ -163,7 +164,7 @@ namespace Seldelio.AP.Scope.Plugin
             // Culture names are cut at the first hyphen, e.g. "de-DE" gives the folder "de".
             String lang = ci.Name;
             String path = String.Empty;
-            if (lang != "zh-CHS)")
+            if (lang != "zh-CHS")
                 path = lang.Split('-')[0];
             else
                 path = lang;

@@ -13,6 +13,7 @@ using _3S.CoDeSys.Core.Components;
 using _3S.CoDeSys.DeviceObject;
 using _3S.CoDeSys.InputAssistant;
 using Seldelio.Common;
+using Seldelio.Common.Command;
 using _3S;
 using _3S.CoDeSys;
 using System.Collections.ObjectModel;
@@ -24,6 +25,7 @@ using System.Windows.Threading;
 using Steema.TeeChart.WPF.Styles;
 using Steema.TeeChart.WPF;
 using System.Text;
+using IToken = _3S.CoDeSys.Core.LanguageModel.IToken;
 
 namespace Seldelio.AP.Scope.Plugin
 {
@@ -132,6 +134,7 @@ namespace Seldelio.AP.Scope.Plugin
         {
             this.deviceObject = deviceObject;
             InitializeComponent();
+            HelpProvider.SetHelpKeyWord(this, "Chart");
             SetupAC30Common();
             
             this.ScopeChartUC.DataContext = this;
@@ -697,10 +700,10 @@ namespace Seldelio.AP.Scope.Plugin
                         }
                     }
 
-                    OnPropertyChanged("RightAxisMin");
-                    OnPropertyChanged("RightAxisMax");
-                    OnPropertyChanged("LeftAxisMin");
-                    OnPropertyChanged("LeftAxisMax");
+                    OnPropertyChanged("RightMin");
+                    OnPropertyChanged("RightMax");
+                    OnPropertyChanged("LeftMin");
+                    OnPropertyChanged("LeftMax");
                 }
                 );
 
@@ -876,7 +879,7 @@ namespace Seldelio.AP.Scope.Plugin
                 if (int.TryParse(((object)channelNode.Value).ToString(), out node))
                 {
                     // Get data from drive
-                    highSpeedDriveData.GetDataFromDrive(node, DriveNetwork.SelectedDrive.IPAddress, scopeLines);
+                    highSpeedDriveData.GetDataFromDrive(node, DriveNetwork.SelectedDrive.IPAddress.ToString(), scopeLines);
                 }
             }
         }

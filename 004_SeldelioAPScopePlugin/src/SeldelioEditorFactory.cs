@@ -20,6 +20,18 @@ namespace Seldelio.AP.Scope.Plugin
         Dictionary<System.Guid, SeldelioEditor> seldelioScopeEditorDictionary;
 
         /// <summary>
+        /// Creates the editor cache and drops an editor from it when its device editor frame closes.
+        /// </summary>
+        public SeldelioEditorFactory()
+        {
+            this.seldelioScopeEditorDictionary = new Dictionary<System.Guid, SeldelioEditor>();
+            if (SystemInstances.Engine.Frame != null)
+            {
+                SystemInstances.Engine.Frame.ViewClosing += new System.EventHandler<ViewCancelEventArgs>(this.DeviceEditor_ViewClosing);
+            }
+        }
+
+        /// <summary>
         /// Drops the cached editor for a device when its device editor frame closes.
         /// </summary>
         void DeviceEditor_ViewClosing(object sender, ViewCancelEventArgs e)

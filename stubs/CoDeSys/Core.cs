@@ -622,7 +622,7 @@ namespace _3S.CoDeSys.Core.Components
     /// The host's component manager: it creates the classes of the registered assemblies by their
     /// [TypeGuid] and hands out one instance of each system interface.
     /// </summary>
-    public class ComponentManager
+    public partial class ComponentManager
     {
         private readonly List<Assembly> assemblies = new List<Assembly> { typeof(ComponentManager).Assembly };
 

@@ -8,14 +8,13 @@ namespace _3S.CoDeSys.DeviceEditor
     /// <summary>The editor of the device object that the frame shows.</summary>
     public partial interface IDeviceEditor
     {
-        IMetaObject GetObjectToModify();
-
         void Save(bool commit);
     }
 
     public partial interface IDeviceEditorFrame
     {
-        IDeviceEditor Editor { get; }
+        /// <summary>The host's editor of the device object, which the frame shows.</summary>
+        Core.Views.IEditor Editor { get; }
 
         IDeviceObject GetDeviceObject(bool toModify);
     }

@@ -22,30 +22,32 @@ namespace _3S.CoDeSys.Core.LanguageModel
         BYTE = 2, T_BYTE = BYTE,
         WORD = 3, T_WORD = WORD,
         DWORD = 4, T_DWORD = DWORD,
-        LWORD = 5, T_LWORD = LWORD,
-        SINT = 6, T_SINT = SINT,
-        T_INT = 7, INT = T_INT,
-        T_DINT = 8, DINT = T_DINT,
-        T_LINT = 9, LINT = T_LINT,
-        T_USINT = 10, USINT = T_USINT,
+        T_LWORD = 5, LWORD = T_LWORD,
+        T_SINT = 6, SINT = T_SINT,
+        INT = 7, T_INT = INT,
+        DINT = 8, T_DINT = DINT,
+        LINT = 9, T_LINT = LINT,
+        USINT = 10, T_USINT = USINT,
         UINT = 11, T_UINT = UINT,
-        UDINT = 12, T_UDINT = UDINT, TCDTUDINT = UDINT,
+        T_UDINT = 12, UDINT = T_UDINT, TCDTUDINT = T_UDINT,
         ULINT = 13, T_ULINT = ULINT,
-        REAL = 14, T_REAL = REAL, Real = REAL,
-        T_LREAL = 15, LReal = T_LREAL, LREAL = T_LREAL,
-        T_STRING = 16, STRING = T_STRING, String = T_STRING,
+        T_REAL = 14, REAL = T_REAL, Real = T_REAL,
+        LREAL = 15, T_LREAL = LREAL, LReal = LREAL,
+        STRING = 16, T_STRING = STRING, String = STRING, TypeString = STRING,
         WSTRING = 17, T_WSTRING = WSTRING, WString = WSTRING,
         T_TIME = 18, Time = T_TIME, TIME = T_TIME,
         T_TOD = 19, TOD = T_TOD, TimeOfDay = T_TOD, TCDTTOD = T_TOD,
         DATE = 20, T_DATE = DATE, Date = DATE,
         T_DATE_AND_TIME = 21, DateAndTime = T_DATE_AND_TIME, DT = T_DATE_AND_TIME, TCDTDATE_AND_TIME = T_DATE_AND_TIME,
-        T_LTIME = 22, LTime = T_LTIME, LTIME = T_LTIME,
-        T_POINTER = 23, POINTER = T_POINTER, TCDTPOINTER = T_POINTER,
-        T_REFERENCE = 24, REFERENCE = T_REFERENCE, TCDTREF = T_REFERENCE,
-        ARRAY = 25, T_ARRAY = ARRAY,
-        T_STRUCT = 26, STRUCT = T_STRUCT,
-        T_ENUM = 27, ENUM = T_ENUM,
+        LTIME = 22, T_LTIME = LTIME, LTime = LTIME,
+        POINTER = 23, T_POINTER = POINTER, TCDTPOINTER = POINTER,
+        T_REFERENCE = 24, TCDTREF = T_REFERENCE, REFERENCE = T_REFERENCE,
+        T_ARRAY = 25, ARRAY = T_ARRAY,
+        STRUCT = 26, T_STRUCT = STRUCT,
+        ENUM = 27, T_ENUM = ENUM,
         USERDEF = 28, T_USERDEF = USERDEF,
+        /// <summary>A basic type that no other class names.</summary>
+        TypeBasic = 29,
     }
 
     public enum ByteOrder
@@ -62,6 +64,9 @@ namespace _3S.CoDeSys.Core.LanguageModel
         Identifier,
         Literal,
         Operator,
+        TtNull = EOF,
+        TtIdentifier = Identifier,
+        TtOperator = Operator,
     }
 
     /// <summary>The operators and keywords of structured text, and the kinds of POU.</summary>
@@ -78,6 +83,7 @@ namespace _3S.CoDeSys.Core.LanguageModel
         Program,
         FunctionBlock,
         Function,
+        Member = 162,
     }
 
     public enum SignatureFlag
@@ -133,7 +139,7 @@ namespace _3S.CoDeSys.Core.LanguageModel
         int Length { get; }
     }
 
-    public interface IScanner
+    public partial interface IScanner
     {
         TokenType GetNext(out IToken token);
 
@@ -174,7 +180,7 @@ namespace _3S.CoDeSys.Core.LanguageModel
     }
 
     /// <summary>The compiled interface of a POU, a DUT or a global variable list.</summary>
-    public interface ISignature
+    public partial interface ISignature
     {
         string Name { get; }
 
@@ -220,7 +226,7 @@ namespace _3S.CoDeSys.Core.LanguageModel
         ISignature GetSignature(Guid objectGuid);
     }
 
-    public interface ILanguageModelManager
+    public partial interface ILanguageModelManager
     {
         IScanner CreateScanner(string text, bool b1, bool b2, bool b3, bool b4);
 
@@ -368,6 +374,11 @@ namespace _3S.CoDeSys.Core.LanguageModel
                 return ((Token)token).Text;
             }
 
+            public string GetTokenText(IToken token)
+            {
+                return ((Token)token).Text;
+            }
+
             public Operator GetOperator(IToken token)
             {
                 switch (((Token)token).Text)
@@ -376,6 +387,7 @@ namespace _3S.CoDeSys.Core.LanguageModel
                     case ";": return Operator.Semicolon;
                     case ":=": return Operator.Assign;
                     case ",": return Operator.Comma;
+                    case ".": return Operator.Member;
                     default: return Operator.Other;
                 }
             }

@@ -227,7 +227,7 @@ namespace _3S.CoDeSys.Core.Online
         Guid DataId { get; }
     }
 
-    public interface IOnlineManager
+    public partial interface IOnlineManager
     {
         event EventHandler<OnlineEventArgs> AfterDeviceLogin;
 

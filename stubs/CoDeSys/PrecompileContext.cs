@@ -427,6 +427,8 @@ namespace _3S.CoDeSys.Core.LanguageModel
 
             public IVariable[] All => Variables.ToArray();
 
+            public IVariable this[string name] => Variables.FirstOrDefault(v => string.Equals(v.Name, name, StringComparison.OrdinalIgnoreCase));
+
             public IVariable[] Temps => TempVariables.ToArray();
 
             public IVariable[] Outputs => OutputVariables.ToArray();

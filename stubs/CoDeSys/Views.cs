@@ -15,7 +15,7 @@ namespace _3S.CoDeSys.Core.Views
         public string InstancePath;
     }
 
-    public interface IEditor
+    public partial interface IEditor
     {
         Guid ObjectGuid { get; }
     }
@@ -41,7 +41,7 @@ namespace _3S.CoDeSys.Core.Views
     }
 
     /// <summary>The host's main window and its editor views.</summary>
-    public interface IFrame
+    public partial interface IFrame
     {
         IEditorView EditorViewInFront { get; }
 
@@ -70,7 +70,7 @@ namespace _3S.CoDeSys.Core.Online
 namespace _3S.CoDeSys.Core.LanguageModel
 {
     /// <summary>The compiled signatures of an application.</summary>
-    public interface ICompileContext : ICompileContextCommon
+    public partial interface ICompileContext : ICompileContextCommon
     {
         string[] InstancePaths(ISignature signature, out IVariable[] variables, out ISignature[] signatures);
     }

@@ -176,6 +176,8 @@ namespace Seldelio.AP.Common
     {
         event EventHandler DriveSelected;
 
+        IOnlineDevice2 OnlineDevice { get; }
+
         ICoDeSysDeviceScan CodeSysDeviceScan { get; }
 
         IInverterDrive SelectedDrive { get; set; }
@@ -229,8 +231,6 @@ namespace Seldelio.AP.Common
 
     public interface IDriveNetwork4 : IDriveNetwork3
     {
-        IOnlineDevice2 OnlineDevice { get; }
-
         IFirmwareVersionManager1 FirmwareVersionManager { get; set; }
 
         void StartDriveDetection(DetectionStatusCallback statusCallback, DetectionCompleteCallback completeCallback, bool setActiveDeviceAfterScan);
@@ -310,6 +310,9 @@ namespace Seldelio.AP.Common
         void GetParameterValues(IEnumerable<IDataElementNode> dataElementCollection, bool confirmResetValues);
 
         void WriteParameterValue(IDataElementNode dataElementNode);
+
+        /// <summary>Writes the value to the drive even when it has not changed.</summary>
+        void ForceWriteParameterValue(IDataElementNode dataElementNode);
 
         void WriteParameterValues(IEnumerable<IDataElementNode> dataElementCollection);
 

@@ -21,6 +21,10 @@ namespace Seldelio.Common.Localisation
 
         public static global::System.Globalization.CultureInfo Culture { get; set; }
 
+        public static string Channel => ResourceManager.GetString("Channel", Culture);
+
+        public static string Enable => ResourceManager.GetString("Enable", Culture);
+
         public static string NotAValidNumber => ResourceManager.GetString("NotAValidNumber", Culture);
 
         public static string OutOfLimits => ResourceManager.GetString("OutOfLimits", Culture);
