@@ -128,7 +128,7 @@ namespace Steema.TeeChart.WPF.Styles
 
     /// <summary>
     /// A series of X/Y points. A value added without X gets the point's index as X. X values
-    /// are kept in the order the XValues list asks for.
+    /// are kept in the order the XValues list asks for, ascending unless set otherwise.
     /// </summary>
     public class Series
     {
@@ -137,6 +137,11 @@ namespace Steema.TeeChart.WPF.Styles
         private readonly SeriesMarks marks = new SeriesMarks();
         private object color;
         private object cursor;
+
+        public Series()
+        {
+            this.xValues.Order = ValueListOrder.Ascending;
+        }
 
         public Chart Chart { get; internal set; }
 

@@ -1,0 +1,71 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
+using _3S.CoDeSys.Core.Components;
+using _3S.CoDeSys.DeviceEditor;
+using Seldelio.AP.Scope.Plugin;
+using Steema.TeeChart.WPF.Styles;
+using Xunit;
+
+namespace Seldelio.Tests.Scope
+{
+    public class ScopeChartTests
+    {
+        [Fact]
+        public void ChartPageIsOfferedForAC30DevicesOnly()
+        {
+            ComponentManager.Singleton.RegisterAssembly(typeof(SeldelioEditorFactory).Assembly);
+            var factory = (IDeviceEditorFactory)ComponentManager.Singleton.CreateInstance(new Guid("{59CB4197-5C9B-4BBA-A895-609D3C30EE1A}"));
+
+            Assert.Equal(1000, factory.GetMatch(Host.OpenProjectWithDevice()));
+            Assert.Equal(-1, factory.GetMatch(Host.Load("Other", "AC30.devdesc.xml", x => x.Element("DeviceIdentification").SetAttributeValue("type", "4457"))));
+        }
+
+        /// <summary>
+        /// The drive's trace.bin holds records of a time and one value per channel, big-endian
+        /// floats; a record cut short still gives the channels read before the cut.
+        /// </summary>
+        [Fact]
+        public void TraceFromTheDriveFillsTheScopeLines()
+        {
+            var trace = new List<byte>();
+            foreach (float value in new[] { 0.25f, 1f, -2f, 0.5f, 3f, 4.5f, 0.75f, 6f })
+            {
+                trace.AddRange(BitConverter.GetBytes(value).Reverse());
+            }
+            var lines = new List<Line> { new Line(), new Line() };
+
+            int port = FreePort();
+            using (var drive = new HttpListener())
+            {
+                drive.Prefixes.Add("http://127.0.0.1:" + port + "/restricted/");
+                drive.Start();
+                Task answer = Task.Run(() =>
+                {
+                    HttpListenerContext context = drive.GetContext();
+                    context.Response.StatusCode = context.Request.Url.AbsolutePath == "/restricted/trace.bin" ? 200 : 404;
+                    context.Response.OutputStream.Write(trace.ToArray(), 0, trace.Count);
+                    context.Response.Close();
+                });
+                new HighSpeedDriveData().GetDataFromDrive(2, "127.0.0.1:" + port, lines);
+                answer.Wait();
+            }
+
+            Assert.Equal(new[] { 0.25, 0.5, 0.75 }, Enumerable.Range(0, lines[0].Count).Select(i => lines[0][i].X));
+            Assert.Equal(new[] { 1.0, 3.0, 6.0 }, Enumerable.Range(0, lines[0].Count).Select(i => lines[0][i].Y));
+            Assert.Equal(new[] { -2.0, 4.5 }, Enumerable.Range(0, lines[1].Count).Select(i => lines[1][i].Y));
+        }
+
+        private static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+    }
+}
