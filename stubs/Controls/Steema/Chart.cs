@@ -122,6 +122,7 @@ namespace Steema.TeeChart.WPF
         protected override void InsertItem(int index, Series item)
         {
             item.Chart = this.chart;
+            item.SetDefaultColor(index);
             base.InsertItem(index, item);
             this.chart.OnChanged();
         }

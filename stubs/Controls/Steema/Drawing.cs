@@ -34,16 +34,18 @@ namespace Steema.TeeChart.WPF.Drawing
 
         public double Width { get; set; }
 
-        /// <summary>Whether a colour has been set on this pen.</summary>
-        public bool HasColor
-        {
-            get { return this.color != null; }
-        }
+        /// <summary>Raised with the new colour when one is set.</summary>
+        internal event System.Action<object> ColorSet;
 
         public System.Windows.Media.Color Color
         {
             get { return this.color == null ? System.Windows.Media.Colors.Black : (System.Windows.Media.Color)this.color; }
-            set { this.color = value; }
+            set
+            {
+                this.color = value;
+                if (this.ColorSet != null)
+                    this.ColorSet(this.color);
+            }
         }
     }
 

@@ -183,6 +183,25 @@ namespace Steema.TeeChart.WPF.Styles
             set { this.color = value; this.OnChanged(); }
         }
 
+        /// <summary>Gives the series the chart palette's colour for its index, unless it has one.</summary>
+        internal void SetDefaultColor(int index)
+        {
+            System.Windows.Media.Color[] palette =
+            {
+                System.Windows.Media.Colors.Red, System.Windows.Media.Colors.Green, System.Windows.Media.Colors.Blue, System.Windows.Media.Colors.Orange,
+                System.Windows.Media.Colors.Purple, System.Windows.Media.Colors.Teal, System.Windows.Media.Colors.Brown, System.Windows.Media.Colors.Magenta
+            };
+            if (this.color == null)
+                this.color = palette[index % palette.Length];
+        }
+
+        /// <summary>Sets the colour from a pen of the series.</summary>
+        internal void SetColor(object value)
+        {
+            this.color = value;
+            this.OnChanged();
+        }
+
         public System.Windows.Input.Cursor Cursor
         {
             get { return (System.Windows.Input.Cursor)this.cursor; }
@@ -230,7 +249,7 @@ namespace Steema.TeeChart.WPF.Styles
         }
     }
 
-    /// <summary>A series drawn as a line through its points.</summary>
+    /// <summary>A series drawn as a line through its points; its pen's colour is the series' colour.</summary>
     public class Line : Series
     {
         private ChartPen linePen;
@@ -240,7 +259,10 @@ namespace Steema.TeeChart.WPF.Styles
             get
             {
                 if (this.linePen == null)
+                {
                     this.linePen = new ChartPen();
+                    this.linePen.ColorSet += this.SetColor;
+                }
                 return this.linePen;
             }
         }

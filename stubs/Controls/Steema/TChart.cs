@@ -169,9 +169,7 @@ namespace Steema.TeeChart.WPF
                 double yMin = axis.Minimum, yMax = axis.Maximum;
                 if (axis.Automatic)
                     this.YRange(axis, out yMin, out yMax);
-                Line line = series as Line;
-                Color colour = line != null && line.LinePen.HasColor ? line.LinePen.Color : series.Color;
-                Pen pen = new Pen(new SolidColorBrush(colour), 1);
+                Pen pen = new Pen(new SolidColorBrush(series.Color), 1);
                 for (int i = 1; i < series.Count; i++)
                 {
                     drawingContext.DrawLine(pen,
