@@ -1,8 +1,7 @@
-// Stand-in for the host IDE's SDK (_3S.CoDeSys.DeviceEditor and the closing of views in
-// _3S.CoDeSys.Core.Views): the editors and pages a device editor factory gives the frame, with the
-// members the plug-ins call.
+// Stand-in for the host IDE's SDK (_3S.CoDeSys.DeviceEditor, and the editor a device editor frame
+// shows in _3S.CoDeSys.Core.Views): the editors and pages a device editor factory gives the frame,
+// with the members the plug-ins call.
 using System;
-using System.ComponentModel;
 using _3S.CoDeSys.DeviceObject;
 
 namespace _3S.CoDeSys.DeviceEditor
@@ -50,18 +49,6 @@ namespace _3S.CoDeSys.DeviceEditor
 
 namespace _3S.CoDeSys.Core.Views
 {
-    /// <summary>A view that is closing; setting Cancel keeps it open.</summary>
-    public class ViewCancelEventArgs : CancelEventArgs
-    {
-        public ViewCancelEventArgs(object view)
-        {
-            View = view;
-        }
-
-        /// <summary>The closing view, for instance a device editor frame.</summary>
-        public object View { get; }
-    }
-
     public partial interface IEditor
     {
         _3S.CoDeSys.Core.Objects.IMetaObject GetObjectToModify();
@@ -69,18 +56,31 @@ namespace _3S.CoDeSys.Core.Views
         void Save(bool commit);
     }
 
-    public partial interface IFrame
+    public partial class EditorView
     {
-        /// <summary>Raised before a view of the frame closes.</summary>
-        event EventHandler<ViewCancelEventArgs> ViewClosing;
-    }
-}
+        private _3S.CoDeSys.Core.Objects.IMetaObject objectToModify;
 
-namespace _3S.CoDeSys.Core
-{
-    public static partial class SystemInstances
-    {
-        /// <summary>The host's main window, or null when the host shows none.</summary>
-        public static System.Windows.Forms.Form FrameForm => null;
+        /// <summary>The object this editor changes; the same one until the editor saves it.</summary>
+        public _3S.CoDeSys.Core.Objects.IMetaObject GetObjectToModify()
+        {
+            if (objectToModify == null)
+            {
+                objectToModify = SystemInstances.ObjectMgr.GetObjectToModify(SystemInstances.Engine.Projects.PrimaryProject.Handle, ObjectGuid);
+            }
+            return objectToModify;
+        }
+
+        /// <summary>Writes the changed object back to the project; a commit ends the change.</summary>
+        public void Save(bool commit)
+        {
+            if (objectToModify != null)
+            {
+                SystemInstances.ObjectMgr.SetObject(objectToModify, commit, null);
+                if (commit)
+                {
+                    objectToModify = null;
+                }
+            }
+        }
     }
 }

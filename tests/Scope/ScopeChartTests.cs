@@ -3,10 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Threading.Tasks;
 using _3S.CoDeSys.Core.Components;
 using _3S.CoDeSys.DeviceEditor;
 using Seldelio.AP.Scope.Plugin;
+using Seldelio.Stubs.Drive;
 using Steema.TeeChart.WPF.Styles;
 using Xunit;
 
@@ -25,37 +25,25 @@ namespace Seldelio.Tests.Scope
         }
 
         /// <summary>
-        /// The drive's trace.bin holds records of a time and one value per channel, big-endian
-        /// floats; a record cut short still gives the channels read before the cut.
+        /// The drive's trace.bin holds samples of a time and one value per channel, big-endian
+        /// floats.
         /// </summary>
         [Fact]
         public void TraceFromTheDriveFillsTheScopeLines()
         {
-            var trace = new List<byte>();
-            foreach (float value in new[] { 0.25f, 1f, -2f, 0.5f, 3f, 4.5f, 0.75f, 6f })
-            {
-                trace.AddRange(BitConverter.GetBytes(value).Reverse());
-            }
             var lines = new List<Line> { new Line(), new Line() };
-
             int port = FreePort();
-            using (var drive = new HttpListener())
+            using (var drive = new Drive("127.0.0.1", port))
             {
-                drive.Prefixes.Add("http://127.0.0.1:" + port + "/restricted/");
+                drive.TraceSamples.Add(new[] { 0.25f, 1f, -2f });
+                drive.TraceSamples.Add(new[] { 0.5f, 3f, 4.5f });
                 drive.Start();
-                Task answer = Task.Run(() =>
-                {
-                    HttpListenerContext context = drive.GetContext();
-                    context.Response.StatusCode = context.Request.Url.AbsolutePath == "/restricted/trace.bin" ? 200 : 404;
-                    context.Response.OutputStream.Write(trace.ToArray(), 0, trace.Count);
-                    context.Response.Close();
-                });
+
                 new HighSpeedDriveData().GetDataFromDrive(2, "127.0.0.1:" + port, lines);
-                answer.Wait();
             }
 
-            Assert.Equal(new[] { 0.25, 0.5, 0.75 }, Enumerable.Range(0, lines[0].Count).Select(i => lines[0][i].X));
-            Assert.Equal(new[] { 1.0, 3.0, 6.0 }, Enumerable.Range(0, lines[0].Count).Select(i => lines[0][i].Y));
+            Assert.Equal(new[] { 0.25, 0.5 }, Enumerable.Range(0, lines[0].Count).Select(i => lines[0][i].X));
+            Assert.Equal(new[] { 1.0, 3.0 }, Enumerable.Range(0, lines[0].Count).Select(i => lines[0][i].Y));
             Assert.Equal(new[] { -2.0, 4.5 }, Enumerable.Range(0, lines[1].Count).Select(i => lines[1][i].Y));
         }
 

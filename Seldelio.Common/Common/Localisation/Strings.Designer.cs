@@ -25,9 +25,17 @@ namespace Seldelio.Common.Localisation
 
         public static string Enable => ResourceManager.GetString("Enable", Culture);
 
+        public static string AddParameterMapping => ResourceManager.GetString("AddParameterMapping", Culture);
+
+        public static string Close => ResourceManager.GetString("Close", Culture);
+
+        public static string DeleteAreYouSure => ResourceManager.GetString("DeleteAreYouSure", Culture);
+
         public static string NotAValidNumber => ResourceManager.GetString("NotAValidNumber", Culture);
 
         public static string OutOfLimits => ResourceManager.GetString("OutOfLimits", Culture);
+
+        public static string Scope => ResourceManager.GetString("Scope", Culture);
 
         public static string TimeFormatError => ResourceManager.GetString("TimeFormatError", Culture);
     }
