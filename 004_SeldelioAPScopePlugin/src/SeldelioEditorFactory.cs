@@ -25,10 +25,7 @@ namespace Seldelio.AP.Scope.Plugin
         public SeldelioEditorFactory()
         {
             this.seldelioScopeEditorDictionary = new Dictionary<System.Guid, SeldelioEditor>();
-            if (SystemInstances.Engine.Frame != null)
-            {
-                SystemInstances.Engine.Frame.ViewClosing += new System.EventHandler<ViewCancelEventArgs>(this.DeviceEditor_ViewClosing);
-            }
+            SystemInstances.Engine.Frame.ViewClosing += new System.EventHandler<ViewCancelEventArgs>(this.DeviceEditor_ViewClosing);
         }
 
         /// <summary>
