@@ -1,20 +1,10 @@
-// Stand-in for the host IDE's SDK (_3S.CoDeSys.Core.Commands, _3S.CoDeSys.Core.Components): the
-// command categories, and the component manager's startup culture and plug-in cache (the
-// registered assemblies, read by reflection).
+// Stand-in for the host IDE's SDK (_3S.CoDeSys.Core.Components): the component manager's startup
+// culture and plug-in cache (the registered assemblies, read by reflection).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
-
-namespace _3S.CoDeSys.Core.Commands
-{
-    /// <summary>The host's command categories.</summary>
-    public static class CoDeSysGuids
-    {
-        public static readonly Guid HelpCategory = new Guid("{8B7E7A1C-57E4-4F1D-9E8C-1C5A2F3D6B40}");
-    }
-}
 
 namespace _3S.CoDeSys.Core.Components
 {

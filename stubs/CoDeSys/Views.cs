@@ -74,7 +74,7 @@ namespace _3S.CoDeSys.Core.Online
 namespace _3S.CoDeSys.Core.LanguageModel
 {
     /// <summary>The compiled signatures of an application.</summary>
-    public interface ICompileContext : ICompileContextCommon
+    public partial interface ICompileContext : ICompileContextCommon
     {
         string[] InstancePaths(ISignature signature, out IVariable[] variables, out ISignature[] signatures);
     }

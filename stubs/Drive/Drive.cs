@@ -4,7 +4,8 @@
 // flash), and answers from them: the multipart POST upload (to 8080 with a "disk:/" prefix on
 // the file name, or to 80 without one, for disk c:), the GET download (":8080/c:/name" or
 // ":80/name"), the file listing, delete and rename (dir.js, delete.js, rename.js), and the
-// buffers of its handler map (for instance "/_buf/trace.bin") from their byte providers.
+// buffers of its handler map (for instance "/_buf/trace.bin") from their byte providers, and the
+// high-speed scope trace ("/restricted/trace.bin", Trace.cs).
 // Run: Seldelio.Stubs.Drive.exe [address] [port ...]   (defaults: 127.0.0.1 8080 80)
 using System;
 using System.Collections.Concurrent;
@@ -18,7 +19,7 @@ using System.Web;
 namespace Seldelio.Stubs.Drive
 {
     /// <summary>The drive's web server over the files it keeps.</summary>
-    public class Drive : IDisposable
+    public partial class Drive : IDisposable
     {
         private const string DEFAULT_DISK = "c";
         private static readonly Encoding Latin1 = Encoding.GetEncoding(28591);
@@ -32,6 +33,7 @@ namespace Seldelio.Stubs.Drive
                 listener.Prefixes.Add(string.Format("http://{0}:{1}/", address, port));
             }
             Buffers["/archive.js"] = () => Files.TryGetValue("c:/Archive.prj", out var archive) ? archive : Files["a:/Archive.prj"];
+            Buffers["/restricted/trace.bin"] = TraceBin;
         }
 
         /// <summary>The files the drive keeps, by "disk:/path".</summary>

@@ -1,0 +1,30 @@
+// Stand-in for the AC30 drive on the network: its high-speed scope trace, which the drive serves
+// as "/restricted/trace.bin".
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Seldelio.Stubs.Drive
+{
+    public partial class Drive
+    {
+        /// <summary>The samples of the last capture: each a time, then one value per channel.</summary>
+        public List<float[]> TraceSamples { get; } = new List<float[]>();
+
+        /// <summary>The capture as the drive sends it: every value of every sample as a big-endian float.</summary>
+        private byte[] TraceBin()
+        {
+            var bytes = new List<byte>();
+            foreach (float value in TraceSamples.SelectMany(sample => sample))
+            {
+                byte[] b = BitConverter.GetBytes(value);
+                if (BitConverter.IsLittleEndian)
+                {
+                    Array.Reverse(b);
+                }
+                bytes.AddRange(b);
+            }
+            return bytes.ToArray();
+        }
+    }
+}
