@@ -10,6 +10,7 @@ using _3S.CoDeSys.Core.Commands;
 using _3S.CoDeSys.Core.Components;
 using _3S.CoDeSys.Core.Objects;
 using _3S.CoDeSys.Core.Options;
+using _3S.CoDeSys.DeviceEditor;
 using _3S.CoDeSys.DeviceObject;
 
 namespace Seldelio.Example
@@ -23,16 +24,28 @@ namespace Seldelio.Example
     {
         private static readonly Guid CustomToolBoxItemProviderGuid = new Guid("{833EDF87-4119-4C73-8FEF-DD8D6063F561}");
         private static readonly Guid AC30OptionEditorGuid = new Guid("{D4E407B8-6F22-42E2-8C86-9ED8ADD3A2D3}");
+        private static readonly Guid[] DeviceEditorFactoryGuids =
+        {
+            new Guid("{05589A1C-5681-4F9E-8B74-B023F95CE2F0}"),
+            new Guid("{6C2E4B1F-3A57-4D8E-9F20-5B7A1C3D9E64}"),
+            new Guid("{59CB4197-5C9B-4BBA-A895-609D3C30EE1A}"),
+        };
 
         private static int Main(string[] args)
         {
             if (args.Length == 0)
             {
-                Console.WriteLine("usage: Seldelio.Example.exe toolbox | options | batch <command words> [-- <arguments>]");
+                Console.WriteLine("usage: Seldelio.Example.exe toolbox | options | match | open | save | close | batch <command words> [-- <arguments>]");
                 return 1;
             }
+            // The host's message window and progress bar: the stand-in host writes them to the trace.
+            System.Diagnostics.Trace.Listeners.Add(new System.Diagnostics.ConsoleTraceListener());
             ComponentManager.Singleton.RegisterAssembly(typeof(Seldelio.AP.Common.SeldelioSystemInstance).Assembly);
             ComponentManager.Singleton.RegisterAssembly(typeof(Seldelio.AP.Inverter.AC30Common.plugin.CustomToolBoxItemProvider).Assembly);
+            ComponentManager.Singleton.RegisterAssembly(typeof(Seldelio.AP.AC30Device.plugin.SeldelioDeviceEditorFactory).Assembly);
+            ComponentManager.Singleton.RegisterAssembly(typeof(Seldelio.AP.AC30Motor.plugin.SeldelioMotorEditorFactory).Assembly);
+            ComponentManager.Singleton.RegisterAssembly(typeof(Seldelio.AP.Scope.Plugin.SeldelioEditorFactory).Assembly);
+            IDeviceEditorFactory[] factories = DeviceEditorFactoryGuids.Select(g => (IDeviceEditorFactory)ComponentManager.Singleton.CreateInstance(g)).ToArray();
             DeviceObject device = OpenProject();
             switch (args[0])
             {
@@ -40,6 +53,17 @@ namespace Seldelio.Example
                     return ReadToolBox(device);
                 case "options":
                     return ShowOptions();
+                case "match":
+                    foreach (IDeviceEditorFactory factory in factories)
+                    {
+                        Console.WriteLine(factory.GetType().FullName + ": " + factory.GetMatch(device));
+                    }
+                    return 0;
+                case "open":
+                    return OpenEditor(device, factories);
+                case "save":
+                case "close":
+                    return SaveOrClose(args[0], device.MetaObject.ProjectHandle);
                 case "batch":
                     return RunBatchCommand(args.Skip(1).ToArray());
                 default:
@@ -86,6 +110,48 @@ namespace Seldelio.Example
             {
                 PrintTree(projectHandle, child, indent + "  ");
             }
+        }
+
+        /// <summary>The host's File Save or File Close; the editor factories keep their editors' values in the project.</summary>
+        private static int SaveOrClose(string action, int projectHandle)
+        {
+            var objects = (ObjectManager)SystemInstances.ObjectMgr;
+            try
+            {
+                if (action == "save")
+                {
+                    objects.SaveProject(projectHandle);
+                }
+                else
+                {
+                    objects.CloseProject(projectHandle);
+                }
+            }
+            catch (TypeLoadException e)
+            {
+                Console.WriteLine("the device editor factory keeps WPF editors, which Mono cannot load: " + e.Message);
+                return 1;
+            }
+            Console.WriteLine(action == "save" ? "project saved" : "project closed");
+            return 0;
+        }
+
+        /// <summary>The host opens the device's editor frame with the best-matching editor and shows its pages.</summary>
+        private static int OpenEditor(DeviceObject device, IDeviceEditorFactory[] factories)
+        {
+            try
+            {
+                foreach (IEditorPage page in new DeviceEditorFrame(device).Open(factories))
+                {
+                    Console.WriteLine("page: " + page.PageName);
+                }
+            }
+            catch (TypeLoadException e)
+            {
+                Console.WriteLine("the editor holds WPF pages, which Mono cannot load: " + e.Message);
+                return 1;
+            }
+            return 0;
         }
 
         /// <summary>
