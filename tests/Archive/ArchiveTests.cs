@@ -222,6 +222,10 @@ namespace Seldelio.Tests.Archive
 
             public IFileBrowser CreateFileBrowser() => new HttpFileBrowser();
 
+            public IDriveBrowser CreateDriveBrowser() => new DriveBrowser(null);
+
+            public IDriveParameterService CreateDriveParameterService() => null;
+
             public void DestroyFileTransfer()
             {
             }

@@ -57,5 +57,27 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Properties
                 return ((global::System.Collections.Specialized.StringCollection)(this["DeviceDeviceDeviceId"]));
             }
         }
+
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("30718")]
+        public int DctDriveUdpPort
+        {
+            get
+            {
+                return ((int)(this["DctDriveUdpPort"]));
+            }
+        }
+
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("255.255.255.255")]
+        public string DctBroadcastAddress
+        {
+            get
+            {
+                return ((string)(this["DctBroadcastAddress"]));
+            }
+        }
     }
 }

@@ -23,7 +23,7 @@ namespace Seldelio.AP.Common
     public enum InverterType
     {
         Unknown = 0,
-        Ethernet = 1,
+        Ethernet = AC30I,
         Profibus = 2,
         AC30 = 4455,
         AC30D = 4456,

@@ -91,7 +91,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.DctEthernetC
                 FileInfo fi = new FileInfo(firmwareFilePath);
                 // Each image is stored under a folder named "V" plus its version. An existing file
                 // with the same name is left in place and not listed twice.
-                string fo = FwSourceFolder + "\\V" + ff.FwVersion + "\\";
+                string fo = FwSourceFolder + Path.DirectorySeparatorChar + "V" + ff.FwVersion + Path.DirectorySeparatorChar;
                 Directory.CreateDirectory(fo);
                 IFirmware fw = new Firmware(ff, fo + fi.Name);
                 if (!File.Exists(fo + fi.Name))
