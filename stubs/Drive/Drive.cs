@@ -5,7 +5,8 @@
 // the file name, or to 80 without one, for disk c:), the GET download (":8080/c:/name" or
 // ":80/name"), the file listing, delete and rename (dir.js, delete.js, rename.js), and the
 // buffers of its handler map (for instance "/_buf/trace.bin") from their byte providers.
-// Run: Seldelio.Stubs.Drive.exe [address] [port ...]   (defaults: 127.0.0.1 8080 80)
+// Run: Seldelio.Stubs.Drive.exe [address] [port ...]   (defaults: 127.0.0.1 8080 80); it starts
+// the drive's Ethernet side (EthernetDrive.cs) on the same address as well.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -182,8 +183,10 @@ namespace Seldelio.Stubs.Drive
         {
             int[] ports = args.Skip(1).Select(int.Parse).ToArray();
             using (var drive = new Drive(args.Length > 0 ? args[0] : "127.0.0.1", ports))
+            using (var ethernet = new EthernetDrive(args.Length > 0 ? args[0] : "127.0.0.1"))
             {
                 drive.Start();
+                ethernet.Start();
                 Console.WriteLine("Drive listening; press Enter to stop.");
                 Console.ReadLine();
             }

@@ -27,7 +27,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.View.Windows
 
         private void ViewModel_CloseWindow(object sender, EventArgs e)
         {
-            Dispatcher.BeginInvoke(new Action(() => DialogResult = true));
+            Dispatcher.BeginInvoke(new Action(Close));
         }
 
         private void InstallDriveFirmwareCW_Closed(object sender, EventArgs e)
