@@ -6,7 +6,8 @@
 // ":80/name"), the file listing, delete and rename (dir.js, delete.js, rename.js), and the
 // buffers of its handler map (for instance "/_buf/trace.bin") from their byte providers, and the
 // high-speed scope trace ("/restricted/trace.bin", Trace.cs).
-// Run: Seldelio.Stubs.Drive.exe [address] [port ...]   (defaults: 127.0.0.1 8080 80)
+// Run: Seldelio.Stubs.Drive.exe [address] [port ...]   (defaults: 127.0.0.1 8080 80); it starts
+// the drive's Ethernet side (EthernetDrive.cs) on the same address as well.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -184,8 +185,10 @@ namespace Seldelio.Stubs.Drive
         {
             int[] ports = args.Skip(1).Select(int.Parse).ToArray();
             using (var drive = new Drive(args.Length > 0 ? args[0] : "127.0.0.1", ports))
+            using (var ethernet = new EthernetDrive(args.Length > 0 ? args[0] : "127.0.0.1"))
             {
                 drive.Start();
+                ethernet.Start();
                 Console.WriteLine("Drive listening; press Enter to stop.");
                 Console.ReadLine();
             }

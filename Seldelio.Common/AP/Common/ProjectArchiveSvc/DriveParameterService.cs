@@ -5,7 +5,7 @@ using System.Xml;
 namespace Seldelio.AP.Common.ProjectArchiveSvc
 {
     /// <summary>Reads and writes the parameters of a drive, addressed by its IP address and the parameter tags.</summary>
-    public interface IDriveParameterService
+    public partial interface IDriveParameterService
     {
         IParameterNameInfo GetParameterNameInfo(IPAddress ipaddress, long tag);
 
@@ -14,19 +14,19 @@ namespace Seldelio.AP.Common.ProjectArchiveSvc
         void SetParameterValue(IPAddress ipaddress, long tag, string value);
     }
 
-    public interface IDriveParameterService1 : IDriveParameterService
+    public partial interface IDriveParameterService1 : IDriveParameterService
     {
         /// <summary>The drive's menus: nested "menu" elements holding "parameter" elements (name, pno, type).</summary>
         XmlDocument GetDriveMenus(IPAddress ipaddress);
     }
 
-    public interface IDriveParameterService2 : IDriveParameterService1
+    public partial interface IDriveParameterService2 : IDriveParameterService1
     {
         /// <summary>One entry per requested tag, in the order of the tags.</summary>
         IParameterNameInfoCollection GetParameterNameInfos(IPAddress ipaddress, List<long> tagList);
     }
 
-    public interface IDriveParameterService3 : IDriveParameterService2
+    public partial interface IDriveParameterService3 : IDriveParameterService2
     {
         IParameterValueInfo GetEnumParameterValueInfoInEnglish(IPAddress ipaddress, long tag);
     }
