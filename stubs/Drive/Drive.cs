@@ -89,6 +89,9 @@ namespace Seldelio.Stubs.Drive
                 Store(request);
                 Reply(response, 200, new byte[0]);
             }
+            else if (AnswerParameters(path, request, response))
+            {
+            }
             else if (Buffers.TryGetValue(path, out var provider))
             {
                 Reply(response, 200, provider());
