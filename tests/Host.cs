@@ -5,12 +5,14 @@ using System.Reflection;
 
 using System.Xml.Linq;
 using _3S.CoDeSys.Core;
+using _3S.CoDeSys.Core.Components;
 using _3S.CoDeSys.ApplicationObject;
 using _3S.CoDeSys.Core.Objects;
 using _3S.CoDeSys.Core.Online;
 using Seldelio.Common.Constants;
 using _3S.CoDeSys.DeviceObject;
 using Seldelio.AP.Common;
+using Seldelio.AP.Inverter.AC30Common.plugin;
 using Seldelio.AP.Inverter.AC30Common.plugin.Model;
 using Xunit;
 
@@ -90,6 +92,24 @@ namespace Seldelio.Tests
             catch (TargetInvocationException e) when (e.InnerException is NullReferenceException && Assembly.GetEntryAssembly() == null)
             {
             }
+            return provider;
+        }
+
+        /// <summary>
+        /// The provider that AC30Common holds for a device, with its toolbox managers: it is put in
+        /// AC30Common's place for the device, as CreateParameterSetProvider does with a provider it
+        /// constructs (which Mono cannot, see Provider).
+        /// </summary>
+        public static DeviceParameterSetProvider Managed(IDeviceObject device)
+        {
+            ComponentManager.Singleton.RegisterAssembly(typeof(SeldelioSystemInstance).Assembly);
+            ComponentManager.Singleton.RegisterAssembly(typeof(AC30Common).Assembly);
+            var common = ComponentManager.Singleton.InstanceFactory.GetSystemInstance<ISeldelioSystemInstance>().GetAC30Common();
+            var provider = Provider(device);
+            SetField(provider, "dseToolBoxItemManager", new DseToolBoxItemManager(provider));
+            SetField(provider, "cfcCustomToolBoxManager", new CFCCustomToolBoxManager(provider));
+            var providers = (System.Collections.Generic.Dictionary<Guid, IParameterSetProvider>)typeof(AC30Common).GetField("parameterSetProviderDictionary", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(common);
+            providers[device.MetaObject.ObjectGuid] = provider;
             return provider;
         }
 

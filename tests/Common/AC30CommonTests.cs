@@ -29,14 +29,11 @@ namespace Seldelio.Tests.Common
             return ComponentManager.Singleton.InstanceFactory.GetSystemInstance<ISeldelioSystemInstance>();
         }
 
-        // The provider's constructor cannot be compiled under Mono (see Host.Provider), so the
-        // provider AC30Common would create for a device is put in its place, as
-        // CreateParameterSetProvider does, and restored as it does for a new provider.
+        // The provider that AC30Common would create for a device (see Host.Managed), restored as
+        // CreateParameterSetProvider does for a new provider.
         private static DeviceParameterSetProvider Manage(AC30Common common, IDeviceObject device, bool restore = false)
         {
-            var provider = Host.Provider(device);
-            var providers = (Dictionary<Guid, IParameterSetProvider>)typeof(AC30Common).GetField("parameterSetProviderDictionary", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(common);
-            providers[device.MetaObject.ObjectGuid] = provider;
+            var provider = Host.Managed(device);
             if (restore)
             {
                 typeof(AC30Common).GetMethod("RestoreDeviceParameterValues", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(common, new object[] { device.MetaObject.ObjectGuid });

@@ -95,6 +95,25 @@ namespace Seldelio.Tests.Common
         }
 
         [Fact]
+        public void ToolBoxOfTheSelectedApplicationComesThroughAC30CommonAndMakesItsObjectsOnce()
+        {
+            var device = Host.OpenProjectWithDevice();
+            var folder = CodesysFunctionBlockFactory.CreateFolder(Application(device), "Logic");
+            var project = SystemInstances.Engine.Projects.PrimaryProject;
+            project.SelectedSVNodes = new[] { SystemInstances.ObjectMgr.GetStructuredView(project.Handle, Guid.Empty).GetNode(folder.ObjectGuid) };
+            Host.Managed(device);
+            var provider = Host.ToolBoxProvider<CustomToolBoxItemProvider>();
+
+            var items = provider.CustomToolBoxItems;
+            int objects = SystemInstances.ObjectMgr.GetAllObjects(project.Handle).Length;
+
+            Assert.Equal(new[] { "Speed Loop", "PID" }, items.Select(i => i.Name));
+            Assert.Contains(SystemInstances.ObjectMgr.GetAllObjects(project.Handle), o => SystemInstances.ObjectMgr.GetMetaObjectStub(project.Handle, o).Name == "DSE_speed_loop_1");
+            Assert.Equal(items.Select(i => i.Name), provider.CustomToolBoxItems.Select(i => i.Name));
+            Assert.Equal(objects, SystemInstances.ObjectMgr.GetAllObjects(project.Handle).Length);
+        }
+
+        [Fact]
         public void GlobalVariablesAreDeclaredWithIecTypesOnce()
         {
             var device = Host.OpenProjectWithDevice();
