@@ -10,6 +10,7 @@ using Seldelio.AP.Common.ProjectArchiveSvc;
 using Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.DctEthernetComms;
 using Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.HttpProjectArchiveSvc;
 using Seldelio.AP.Inverter.AC30Common.plugin.Properties;
+using Seldelio.AP.Inverter.AC30Common.plugin.ViewModel;
 using Seldelio.Stubs.Drive;
 using Xunit;
 
@@ -93,10 +94,14 @@ namespace Seldelio.Tests.Firmware
                 byte[] image = Image("2.15.0");
                 using (var upgrader = new SeldelioFwUpgrader(Found(browser)))
                 {
+                    var install = new InstallDriveFirmwareVM(Found(browser), upgrader, new DriveFirmwareManager(folder, browser));
+                    bool closed = false;
+                    install.CloseWindow += (sender, e) => closed = true;
                     Assert.True(upgrader.GotoBootMode(true));
                     Assert.True(drive.InBootMode);
                     upgrader.SendFwStream(new FirmwareFile(image));
-                    WaitFor(() => upgrader.DriveState == DriveState.Bootloader_Complete);
+                    WaitFor(() => closed);
+                    Assert.Equal("Uploading Firmware Complete", install.DriveStateString);
                 }
                 browser.ForceDriveRefresh(drive.MacId);
 
@@ -119,7 +124,6 @@ namespace Seldelio.Tests.Firmware
                     Assert.True(upgrader.GotoBootMode(true));
                     upgrader.SendFwStream(file);
                     WaitFor(() => upgrader.DriveState == DriveState.Bootloader_Error);
-                    Assert.Equal(FwUpgraderState.Bootloader_Error, (FwUpgraderState)upgrader.DriveState);
                 }
 
                 Assert.False(file.ValidFirmware);

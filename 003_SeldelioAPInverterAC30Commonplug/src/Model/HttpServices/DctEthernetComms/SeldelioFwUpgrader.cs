@@ -239,8 +239,8 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.DctEthernetC
                     if (tcpClient.Connected)
                     {
                         tcpStream = tcpClient.GetStream();
-                        StartListeningThread();
                         SendNextDriveMessage();
+                        StartListeningThread();
                     }
                     else
                     {
