@@ -18,10 +18,10 @@ namespace Seldelio.Tests.Firmware
 {
     /// <summary>
     /// The firmware library, the LAN drive browser and the firmware upgrade against the stand-in
-    /// drive's Ethernet side (UDP on the port of the settings, TCP 1000, on 127.0.0.1). The view
-    /// models (DriveFirmwareVM and its dialogs) and the manager's methods that show a WPF message
-    /// box (GetFirmwareFile, CreateFirmwareUpgrader) cannot load under Mono: these tests enter at
-    /// the manager's library methods, the browser and the upgrader.
+    /// drive's Ethernet side (UDP on the port of the settings, TCP 1000, on 127.0.0.1).
+    /// DriveFirmwareVM, DctDriveEditVM and the manager's methods that show a WPF message box
+    /// (GetFirmwareFile, CreateFirmwareUpgrader) cannot load under Mono: these tests enter at the
+    /// manager's library methods, the browser, the upgrader and the install view model's messages.
     /// </summary>
     public class FirmwareTests : IDisposable
     {
