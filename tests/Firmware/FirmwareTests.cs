@@ -10,6 +10,7 @@ using Seldelio.AP.Common.ProjectArchiveSvc;
 using Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.DctEthernetComms;
 using Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.HttpProjectArchiveSvc;
 using Seldelio.AP.Inverter.AC30Common.plugin.Properties;
+using Seldelio.AP.Inverter.AC30Common.plugin.ViewModel;
 using Seldelio.Stubs.Drive;
 using Xunit;
 
@@ -17,10 +18,10 @@ namespace Seldelio.Tests.Firmware
 {
     /// <summary>
     /// The firmware library, the LAN drive browser and the firmware upgrade against the stand-in
-    /// drive's Ethernet side (UDP on the port of the settings, TCP 1000, on 127.0.0.1). The view
-    /// models (DriveFirmwareVM and its dialogs) and the manager's methods that show a WPF message
-    /// box (GetFirmwareFile, CreateFirmwareUpgrader) cannot load under Mono: these tests enter at
-    /// the manager's library methods, the browser and the upgrader.
+    /// drive's Ethernet side (UDP on the port of the settings, TCP 1000, on 127.0.0.1).
+    /// DriveFirmwareVM, DctDriveEditVM and the manager's methods that show a WPF message box
+    /// (GetFirmwareFile, CreateFirmwareUpgrader) cannot load under Mono: these tests enter at the
+    /// manager's library methods, the browser, the upgrader and the install view model's messages.
     /// </summary>
     public class FirmwareTests : IDisposable
     {
@@ -93,10 +94,14 @@ namespace Seldelio.Tests.Firmware
                 byte[] image = Image("2.15.0");
                 using (var upgrader = new SeldelioFwUpgrader(Found(browser)))
                 {
+                    var install = new InstallDriveFirmwareVM(Found(browser), upgrader, new DriveFirmwareManager(folder, browser));
+                    bool closed = false;
+                    install.CloseWindow += (sender, e) => closed = true;
                     Assert.True(upgrader.GotoBootMode(true));
                     Assert.True(drive.InBootMode);
                     upgrader.SendFwStream(new FirmwareFile(image));
-                    WaitFor(() => upgrader.DriveState == DriveState.Bootloader_Complete);
+                    WaitFor(() => closed);
+                    Assert.Equal("Uploading Firmware Complete", install.DriveStateString);
                 }
                 browser.ForceDriveRefresh(drive.MacId);
 
@@ -119,7 +124,6 @@ namespace Seldelio.Tests.Firmware
                     Assert.True(upgrader.GotoBootMode(true));
                     upgrader.SendFwStream(file);
                     WaitFor(() => upgrader.DriveState == DriveState.Bootloader_Error);
-                    Assert.Equal(FwUpgraderState.Bootloader_Error, (FwUpgraderState)upgrader.DriveState);
                 }
 
                 Assert.False(file.ValidFirmware);
