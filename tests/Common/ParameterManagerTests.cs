@@ -1,3 +1,4 @@
+using System.Reflection;
 using System.Collections.Generic;
 using System.Linq;
 using Seldelio.AP.Common;
@@ -69,6 +70,23 @@ namespace Seldelio.Tests.Common
 
             provider.GetDataElement(1090).Value = "2";
             Assert.False(enable.IsVisible);
+        }
+
+        [Fact]
+        public void MenuFolderWithOnlyHiddenParametersIsHidden()
+        {
+            var provider = Host.Managed(Host.OpenProjectWithDevice());
+            var menus = new ParameterMenuManager(provider);
+            var modifier = (MenuChildrenVisibilityModifier)typeof(DeviceParameterSetProvider).GetField("menuChildrenVisibilityModifier", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(provider);
+            modifier.SetParameterMenuManager(menus);
+            var setup = Assert.Single(menus.TopLevelMenuItems);
+            var ramps = menus.ParameterMenuItems.Single(m => m.Name == "Ramps");
+            Assert.True(ramps.IsVisible);
+
+            provider.ViewLevelManager.SelectedOperatorLevel = ViewLevel.BASIC;
+
+            Assert.False(ramps.IsVisible);
+            Assert.True(setup.IsVisible);
         }
 
         [Fact]
