@@ -12,6 +12,7 @@ using _3S.CoDeSys.Device;
 using _3S.CoDeSys.DeviceObject;
 using _3S.CoDeSys.LibManObject;
 using Seldelio.AP.Common;
+using Seldelio.AP.Common.ProjectArchiveSvc;
 using Seldelio.AP.Common.SoftParameters;
 using Seldelio.AP.Inverter.AC30Common.plugin;
 using Seldelio.AP.Inverter.AC30Common.plugin.Model;
@@ -59,6 +60,11 @@ namespace Seldelio.Tests.Common
 
             Assert.Same(provider, common.CreateParameterSetProvider(null, device));
             Assert.Same(provider, common.CreateParameterSetProvider(false));
+            var services = (IAC30Common10)common;
+            Assert.Same(services.GetProjectArchiveSvcFactory(), services.GetProjectArchiveSvcFactory());
+            Assert.IsAssignableFrom<IProjectArchiveSvcFactory3>(services.GetProjectArchiveSvcFactory());
+            Assert.Same(services.GetProjectTemplateSvcFactory(), services.GetProjectTemplateSvcFactory());
+            Assert.Null(services.GetDriveCustomization(provider));
         }
 
         [Fact]
