@@ -2,6 +2,7 @@ using _3S.CoDeSys.Core.Components;
 using _3S.CoDeSys.DeviceEditor;
 using Seldelio.AP.AC30Motor.ViewModel;
 using Seldelio.AP.Common;
+using Seldelio.AP.Scope.Plugin;
 using Seldelio.Common.Localisation;
 
 namespace Seldelio.AP.AC30Motor.plugin
