@@ -274,6 +274,25 @@ namespace _3S.CoDeSys.Core.Commands
     }
 }
 
+namespace _3S.CoDeSys.Core.Commands
+{
+    /// <summary>
+    /// The host's "online sourcedownload" for devices no plug-in takes over: the stand-in host has
+    /// no source download of its own, and says so.
+    /// </summary>
+    public class SourceDownloadCommand : OpenProjectCommand
+    {
+        public SourceDownloadCommand() : base(new[] { "online", "sourcedownload" }, false)
+        {
+        }
+
+        public override void ExecuteBatch(string[] arguments)
+        {
+            SystemInstances.Engine.MessageService.Information("The stand-in host has no source download of its own");
+        }
+    }
+}
+
 namespace _3S.CoDeSys.Common
 {
     /// <summary>A command that leaves a result for its caller.</summary>
@@ -295,6 +314,7 @@ namespace _3S.CoDeSys.Core
         private static readonly Guid GUID_FILENEWCOMMAND = new Guid("{142063FF-039A-46ff-AFD8-16C0C4AFAACD}");
         private static readonly Guid GUID_FILEOPENCOMMAND = new Guid("{9D09E965-6254-46fd-9C21-B27FD2E97B52}");
         private static readonly Guid GUID_EDITOBJECTCOMMAND = new Guid("{42F6ACB9-BD6E-42e7-94BB-6E2A03973B83}");
+        private static readonly Guid GUID_SOURCEDOWNLOADCOMMAND = new Guid("{9904594C-7A74-4da7-9EFB-1918CAD98B3F}");
 
         private Commands.CommandManager commandManager;
 
@@ -309,6 +329,7 @@ namespace _3S.CoDeSys.Core
                     commandManager.Add(GUID_FILENEWCOMMAND, new Commands.OpenProjectCommand(new[] { "file", "new" }, true));
                     commandManager.Add(GUID_FILEOPENCOMMAND, new Commands.OpenProjectCommand(new[] { "file", "open" }, false));
                     commandManager.Add(GUID_EDITOBJECTCOMMAND, new Commands.EditObjectCommand());
+                    commandManager.Add(GUID_SOURCEDOWNLOADCOMMAND, new Commands.SourceDownloadCommand());
                 }
                 return commandManager;
             }
