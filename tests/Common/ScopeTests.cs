@@ -5,6 +5,7 @@ using System.Xml;
 using _3S.CoDeSys.Core;
 using _3S.CoDeSys.Core.Online;
 using _3S.CoDeSys.DeviceObject;
+using Seldelio.AP.Common;
 using Seldelio.AP.Common.ProjectArchiveSvc;
 using Seldelio.AP.Common.Scope;
 using Seldelio.AP.Inverter.AC30Common.plugin.Model;
@@ -25,10 +26,14 @@ namespace Seldelio.Tests.Common
         private NetworkDevice drive;
         private UploadDownloadManager transfer;
 
-        private DeviceParameterSetProvider Connect()
+        private DeviceParameterSetProvider Connect(bool onThisMachine = false)
         {
             var device = Host.OpenProjectWithDevice();
             drive = Host.AddDrive("Pump", "0301.A8C0", 4455);
+            if (onThisMachine)
+            {
+                drive.Values[Seldelio.Common.Constants.Tag.IPAddress] = new byte[] { 127, 0, 0, 1 };
+            }
             var provider = Host.Provider(device);
             var onlineDevice = Host.Login(device, drive);
             var selected = new AC30Drive();
@@ -106,6 +111,25 @@ namespace Seldelio.Tests.Common
             Assert.Equal(2730, records.Count);
             Assert.All(records, r => Assert.Equal(new[] { 10.0f, 1.0f }, r.Values));
             Assert.Equal(TimeSpan.FromMilliseconds(2729), records.Last().Time);
+        }
+
+        [Fact]
+        public void TraceHalvesComeFromTheDrivesWebServer()
+        {
+            var service = new DriveParameterServiceCodesys(Connect(onThisMachine: true), transfer);
+            new ScopeSamplingAndTriggerManager(DriveAddress, service).NoOfChannels = 1;
+            service.SetParameterValue(DriveAddress, 1156, "{0,976}");
+            drive.Write(976, "1");
+            using (var web = new Seldelio.Stubs.Drive.Drive("127.0.0.1", 8080))
+            {
+                web.Buffers["/_buf/trace1.bin"] = () => drive.TraceBuffer(1);
+                web.Buffers["/_buf/trace2.bin"] = () => drive.TraceBuffer(2);
+                web.Start();
+
+                Assert.Equal(drive.TraceBuffer(1), transfer.GetTraceBinBytesFromDrive(TraceBinBufferSection.Buffer_1));
+                Assert.Equal(drive.TraceBuffer(2), transfer.GetTraceBinBytesFromDrive(TraceBinBufferSection.Buffer_2));
+                Assert.NotEqual(drive.TraceBuffer(1), drive.TraceBuffer(2));
+            }
         }
 
         /// <summary>A big-endian float, as the scope decodes the trace.</summary>
