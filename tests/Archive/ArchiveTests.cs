@@ -85,7 +85,7 @@ namespace Seldelio.Tests.Archive
         /// follows its steps from the view model that fetches the archive.
         /// </summary>
         [Fact]
-        public void ArchiveFetchedFromTheDriveIsExtractedOverAnOlderProjectWithTheUploadsNotifyHandler()
+        public void ArchiveFetchedFromTheDriveIsExtractedWhereNoOlderProjectStands()
         {
             string source = Path.Combine(folder, "Line.project");
             File.WriteAllText(source, "line");
@@ -107,8 +107,12 @@ namespace Seldelio.Tests.Archive
             service.LoadArchiveFile(File.OpenRead(fetched), out string name, out var items, out var categories, out string hint);
             service.SelectArchiveContentsToExtract(null, name, items, categories, hint, out string destination, out var selected, out var folders);
 
-            Assert.False(service.ExtractArchiveFile(File.OpenRead(fetched), destination, selected, folders, new Seldelio.AP.Inverter.AC30Common.plugin.Model.CodeSys.NotifyHandler()));
-            Assert.True(service.ExtractArchiveFile(File.OpenRead(fetched), destination, selected, folders, new Seldelio.AP.Inverter.AC30Common.plugin.Model.SourceUpload.SourceUploadSeldelio.NotifyHandler()));
+            var notifyHandler = new Seldelio.AP.Inverter.AC30Common.plugin.Model.CodeSys.NotifyHandler();
+
+            Assert.False(service.ExtractArchiveFile(File.OpenRead(fetched), destination, selected, folders, notifyHandler));
+            Assert.Equal("older", File.ReadAllText(destination));
+            File.Delete(destination);
+            Assert.True(service.ExtractArchiveFile(File.OpenRead(fetched), destination, selected, folders, notifyHandler));
             Assert.Equal("line", File.ReadAllText(destination));
         }
 
@@ -196,7 +200,7 @@ namespace Seldelio.Tests.Archive
         }
 
         /// <summary>A drive customisation object of the project.</summary>
-        private class Customisation : HostObject, IDriveCustomization
+        private class Customisation : HostObject, Seldelio.AP.Common.SoftParameters.IDriveCustomization
         {
             public System.Collections.Generic.IEnumerable<AP.Common.SoftParameters.ISoftParameter> SoftParameters => new AP.Common.SoftParameters.ISoftParameter[0];
         }

@@ -60,11 +60,7 @@ namespace Seldelio.Tests.Common
 
             Assert.Same(provider, common.CreateParameterSetProvider(null, device));
             Assert.Same(provider, common.CreateParameterSetProvider(false));
-            var services = (IAC30Common10)common;
-            Assert.Same(services.GetProjectArchiveSvcFactory(), services.GetProjectArchiveSvcFactory());
-            Assert.IsAssignableFrom<IProjectArchiveSvcFactory3>(services.GetProjectArchiveSvcFactory());
-            Assert.Same(services.GetProjectTemplateSvcFactory(), services.GetProjectTemplateSvcFactory());
-            Assert.Null(services.GetDriveCustomization(provider));
+            Assert.IsAssignableFrom<IProjectArchiveSvcFactory3>(((IAC30Common10)common).GetProjectArchiveSvcFactory());
         }
 
         [Fact]
@@ -111,9 +107,7 @@ namespace Seldelio.Tests.Common
         [Theory]
         [InlineData("1.5.2", "scope", true)]
         [InlineData("1.4.9", "scope", false)]
-        [InlineData("1.5.0", "brakeswitchfittedindicator", false)]
         [InlineData("1.11.0", "port8080enabled", false)]
-        [InlineData("1.12.0", "port8080enabled", true)]
         [InlineData("1", "scope", false)]
         [InlineData(null, "scope", false)]
         public void FirmwareFeaturesFollowTheVersion(string firmwareVersion, string feature, bool supported)

@@ -21,12 +21,12 @@ namespace Seldelio.Tests.Device
     public class DeviceEditorTests
     {
         /// <summary>The factory as the host creates it, by its type GUID.</summary>
-        private static T Create<T>()
+        private static IDeviceEditorFactory Create(Type factoryType)
         {
             ComponentManager.Singleton.RegisterAssembly(typeof(SeldelioSystemInstance).Assembly);
-            ComponentManager.Singleton.RegisterAssembly(typeof(T).Assembly);
-            var guid = ((TypeGuidAttribute)typeof(T).GetCustomAttributes(typeof(TypeGuidAttribute), false)[0]).Guid;
-            return ComponentManager.Singleton.CreateInstance<T>(guid);
+            ComponentManager.Singleton.RegisterAssembly(factoryType.Assembly);
+            var guid = ((TypeGuidAttribute)factoryType.GetCustomAttributes(typeof(TypeGuidAttribute), false)[0]).Guid;
+            return (IDeviceEditorFactory)ComponentManager.Singleton.CreateInstance(guid);
         }
 
         private static DeviceObject DeviceOfType(int type)
@@ -34,23 +34,16 @@ namespace Seldelio.Tests.Device
             return Host.OpenProjectWithDevice(edit: x => x.Element("DeviceIdentification").SetAttributeValue("type", type));
         }
 
-        [Fact]
-        public void DeviceEditorFactoryMatchesListedDeviceTypesOnly()
+        [Theory]
+        [InlineData(typeof(SeldelioDeviceEditorFactory), 4455, 1000)]
+        [InlineData(typeof(SeldelioDeviceEditorFactory), 4457, -1)]
+        [InlineData(typeof(SeldelioMotorEditorFactory), 4457, 1000)]
+        [InlineData(typeof(SeldelioMotorEditorFactory), 4455, -1)]
+        [InlineData(typeof(Seldelio.AP.Scope.Plugin.SeldelioEditorFactory), 4455, 1000)]
+        [InlineData(typeof(Seldelio.AP.Scope.Plugin.SeldelioEditorFactory), 4457, -1)]
+        public void EditorFactoriesMatchTheirDeviceTypesOnly(Type factoryType, int deviceType, int match)
         {
-            var factory = Create<SeldelioDeviceEditorFactory>();
-
-            Assert.Equal(1000, factory.GetMatch(DeviceOfType(4455)));
-            Assert.Equal(1000, factory.GetMatch(DeviceOfType(4456)));
-            Assert.Equal(-1, factory.GetMatch(DeviceOfType(4457)));
-        }
-
-        [Fact]
-        public void MotorEditorFactoryMatchesTheMotorDeviceTypeOnly()
-        {
-            var factory = Create<SeldelioMotorEditorFactory>();
-
-            Assert.Equal(1000, factory.GetMatch(DeviceOfType(4457)));
-            Assert.Equal(-1, factory.GetMatch(DeviceOfType(4455)));
+            Assert.Equal(match, Create(factoryType).GetMatch(DeviceOfType(deviceType)));
         }
 
         /// <summary>

@@ -14,16 +14,6 @@ namespace Seldelio.Tests.Scope
 {
     public class ScopeChartTests
     {
-        [Fact]
-        public void ChartPageIsOfferedForAC30DevicesOnly()
-        {
-            ComponentManager.Singleton.RegisterAssembly(typeof(SeldelioEditorFactory).Assembly);
-            var factory = (IDeviceEditorFactory)ComponentManager.Singleton.CreateInstance(new Guid("{59CB4197-5C9B-4BBA-A895-609D3C30EE1A}"));
-
-            Assert.Equal(1000, factory.GetMatch(Host.OpenProjectWithDevice()));
-            Assert.Equal(-1, factory.GetMatch(Host.Load("Other", "AC30.devdesc.xml", x => x.Element("DeviceIdentification").SetAttributeValue("type", "4457"))));
-        }
-
         /// <summary>
         /// The drive's trace.bin holds samples of a time and one value per channel, big-endian
         /// floats.

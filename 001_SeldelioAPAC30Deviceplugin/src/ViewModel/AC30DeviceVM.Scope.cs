@@ -22,7 +22,7 @@ namespace Seldelio.AP.AC30Device.plugin.ViewModel
         partial void CreateDriveScope()
         {
             IInverterDrive drive = driveNetwork.SelectedDrive;
-            IProjectArchiveSvcFactory3 factory = ((IAC30Common9)common).GetProjectArchiveSvcFactory() as IProjectArchiveSvcFactory3;
+            IProjectArchiveSvcFactory3 factory = ProjectArchiveSvcFactory as IProjectArchiveSvcFactory3;
             // The scope reads and writes through the selected drive's online device; it leaves the
             // review of changed defaults to the editor's own transfers.
             scopeUploadDownloadManager = common.CreateUploadDownloadManager(driveNetwork, messageService, engine,

@@ -20,9 +20,7 @@ namespace Seldelio.AP.AC30Device.plugin.ViewModel
     {
         private readonly IDriveNetwork5 driveNetwork;
         private readonly IParameterSetProvider1 parameterSetProvider;
-        private readonly IObjectManager objectManager;
         private readonly IOnlineManager onlineManager;
-        private readonly ILanguageModelManager languageModelMgr;
         private readonly IEngine engine;
         private readonly IMessageService messageService;
         private readonly IAC30Common5 common;
@@ -37,9 +35,7 @@ namespace Seldelio.AP.AC30Device.plugin.ViewModel
         {
             this.driveNetwork = driveNetwork;
             this.parameterSetProvider = parameterSetProvider;
-            this.objectManager = objectManager;
             this.onlineManager = onlineManager;
-            this.languageModelMgr = languageModelMgr;
             this.engine = engine;
             this.messageService = messageService;
             this.common = common;

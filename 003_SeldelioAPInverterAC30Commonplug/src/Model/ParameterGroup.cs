@@ -22,9 +22,6 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
         [XmlAttribute("parameterIds")]
         public string ParameterIds { get; set; } = string.Empty;
 
-        [XmlIgnore]
-        public List<IDownloadToDrive> DownloadParameters => this.downloadParameters;
-
         public event EventHandler DownloadToDriveChanged;
 
         [XmlIgnore]

@@ -6,11 +6,8 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
     /// </summary>
     class SoftMenuProviderV3 : SoftMenuProviderHandler
     {
-        private ParameterMenuManager menuManager;
-
         public SoftMenuProviderV3(ParameterMenuManager menuManager)
         {
-            this.menuManager = menuManager;
         }
 
         public override bool GetSoftMenus()

@@ -34,7 +34,6 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
             this.driveReadWriteService = new DriveReadWriteService(onlineDevice, messageService);
             this.parameterChangeManager = parameterChangeManager;
             this.parameterDefaultsManager = parameterDefaultsManager as IParameterDefaultsManager4;
-            this.checkForConfigMode = true;
             if (this.parameterDefaultsManager != null)
             {
                 this.parameterDefaultsManager.ChildDefaultValuesChanged += new EventHandler<ChildDefaultValueChangedEventArgs>(ParameterDefaultsManager_ChildDefaultsChanged);

@@ -55,6 +55,9 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
             }
         }
 
+        /// <summary>
+        /// Nothing to store: the verdict is read from the object's view level each time it is asked for.
+        /// </summary>
         public void SetIsVisible(IHasIsVisibleProperty objectWithIsVisibleProperty)
         {
         }

@@ -13,7 +13,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.ViewModel
     /// The dialog that reads a project archive from a drive: the drive's address, the archives in
     /// a folder of its disk, and the one to read.
     /// </summary>
-    public class ProjectArchiveMainVM : INotifyPropertyChanged, IDisposable
+    public class ProjectArchiveMainVM : ViewModelBase
     {
         private readonly IProjectArchiveSvcFactoryProvider projectArchiveSvcFactoryProvider;
         private readonly ProjectArchivesVM projectArchivesVM;
@@ -30,7 +30,6 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.ViewModel
             ReadArchiveCommand = new RelayCommand(ReadArchive, () => SelectedFile != null && !SelectedFile.IsFolder);
         }
 
-        public event PropertyChangedEventHandler PropertyChanged;
 
         public string IpAddress
         {
@@ -100,12 +99,8 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.ViewModel
             }
         }
 
-        private void OnPropertyChanged(string propertyName)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-        }
 
-        public void Dispose()
+        public override void Dispose()
         {
             projectArchivesVM.Dispose();
             projectArchiveSvcFactoryProvider.ProjectArchiveSvcFactoryDispose();

@@ -12,7 +12,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.ViewModel
     /// The File New dialog: the project templates of every product and firmware version, the one
     /// chosen, the folder the new project goes to and its free file name.
     /// </summary>
-    public class ProjectTemplatesVM : INotifyPropertyChanged, IDisposable
+    public class ProjectTemplatesVM : ViewModelBase
     {
         private readonly IProjectTemplateService projectTemplateService;
         private object selectedProjectTemplate;
@@ -33,7 +33,6 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.ViewModel
                 .ToList();
         }
 
-        public event PropertyChangedEventHandler PropertyChanged;
 
         /// <summary>Every template, each shown as "type : version".</summary>
         public List<IProjectTypeWrapper> ProjectTemplates { get; }
@@ -70,12 +69,8 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.ViewModel
             }
         }
 
-        private void OnPropertyChanged(string propertyName)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-        }
 
-        public void Dispose()
+        public override void Dispose()
         {
             projectTemplateService.Dispose();
         }

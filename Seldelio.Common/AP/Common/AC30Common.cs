@@ -88,16 +88,6 @@ namespace Seldelio.AP.Common
     {
     }
 
-    /// <summary>The customisation of a drive by its application: its soft parameters.</summary>
-    public interface IDriveCustomization
-    {
-        IEnumerable<ISoftParameter> SoftParameters { get; }
-    }
-
-    public interface IDriveCustomization1 : IDriveCustomization
-    {
-    }
-
     /// <summary>The editor of a device's drive customisation, which holds its soft parameter repository.</summary>
     public interface IDriveCustomizationEditor
     {
@@ -110,6 +100,19 @@ namespace Seldelio.AP.Common
 
     /// <summary>Marks the maker's plug-in classes, by which the installed plug-ins are listed.</summary>
     public interface IAmSeldelio
+    {
+    }
+}
+
+namespace Seldelio.AP.Common.SoftParameters
+{
+    /// <summary>The customisation of a drive by its application: its soft parameters.</summary>
+    public interface IDriveCustomization
+    {
+        IEnumerable<ISoftParameter> SoftParameters { get; }
+    }
+
+    public interface IDriveCustomization1 : IDriveCustomization
     {
     }
 }

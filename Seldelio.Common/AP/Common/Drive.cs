@@ -352,16 +352,18 @@ namespace Seldelio.AP.Common
         bool PutDriveInConfigurationMode();
 
         bool GetBytesFromDrive(uint address, ushort bytesToRead, out byte[] readBytes);
+
+        byte[] GetTraceBinBytesFromDrive();
+
+        byte[] GetTraceBinBytesFromDrive(TraceBinBufferSection traceBinBufferSection);
     }
 
     public interface IUploadDownloadManager5 : IUploadDownloadManager4
     {
-        byte[] GetTraceBinBytesFromDrive();
     }
 
     public interface IUploadDownloadManager6 : IUploadDownloadManager5
     {
-        byte[] GetTraceBinBytesFromDrive(TraceBinBufferSection traceBinBufferSection);
     }
 
     public interface IUploadDownloadManager7 : IUploadDownloadManager6

@@ -133,7 +133,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.CodeSys
                             // Set before extraction, so it holds the path even when extraction
                             // fails.
                             this.Returnvalue = iecPathName;
-                            if (archiveService.ExtractArchiveFile(readFileStream, iecPathName, projectArchiveItems, deviceParams, new SourceUpload.SourceUploadSeldelio.NotifyHandler()))
+                            if (archiveService.ExtractArchiveFile(readFileStream, iecPathName, projectArchiveItems, deviceParams, new NotifyHandler()))
                             {
                                 if ((iecPathName != null) && (SystemInstances.Engine.CommandManager is ICommandManager2))
                                 {

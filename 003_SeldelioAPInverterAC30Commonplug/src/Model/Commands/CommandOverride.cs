@@ -595,7 +595,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.Commands
             foreach(var selectedNode in activeProject.SelectedSVNodes)
             {
                 var metaObjectStub = selectedNode.GetMetaObjectStub();
-                if(typeof(Common.IDriveCustomization).IsAssignableFrom(metaObjectStub.ObjectType))
+                if(typeof(Common.SoftParameters.IDriveCustomization).IsAssignableFrom(metaObjectStub.ObjectType))
                 {
                     // Must be Project_Config file...
                     foreach (var v in SystemInstances.Engine.Frame.GetEditorViews())

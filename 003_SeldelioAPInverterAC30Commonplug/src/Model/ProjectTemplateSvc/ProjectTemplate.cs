@@ -14,12 +14,9 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.ProjectTemplateSvc
         public ProjectTemplateDescription[] Description { get; set; }
     }
 
-    /// <summary>A description of a template in one language.</summary>
+    /// <summary>A description of a template.</summary>
     public class ProjectTemplateDescription
     {
-        [XmlAttribute]
-        public string Language { get; set; }
-
         [XmlAttribute]
         public string DefaultString { get; set; }
     }

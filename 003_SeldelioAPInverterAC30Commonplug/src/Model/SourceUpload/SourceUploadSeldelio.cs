@@ -256,7 +256,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.SourceUpload
 
 
 
-        internal class NotifyHandler : IExtractProjectArchiveNotifyHandler
+        private class NotifyHandler : IExtractProjectArchiveNotifyHandler
         {
             private string _stStoredResultKey = Guid.NewGuid().ToString("B");
 

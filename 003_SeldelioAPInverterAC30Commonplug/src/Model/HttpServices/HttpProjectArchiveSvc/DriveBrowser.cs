@@ -17,7 +17,6 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.HttpProjectA
     public class DriveBrowser : IDriveBrowser3
     {
         #region Variables
-        private readonly IDriveParameterService1 driveParameterService;
         private readonly SeldelioUdpClientManager udpClientManager;
         private ISimpleDriveInfo selectedDrive;
         #endregion
@@ -29,7 +28,6 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.HttpProjectA
         #region Constructor
         public DriveBrowser(IDriveParameterService1 driveParameterService)
         {
-            this.driveParameterService = driveParameterService;
             Drives = new List<ISimpleDriveInfo3>();
             udpClientManager = SeldelioUdpClientManager.Instance;
             udpClientManager.UdpMessageReceived += UdpClientManager_UdpMessageReceived;

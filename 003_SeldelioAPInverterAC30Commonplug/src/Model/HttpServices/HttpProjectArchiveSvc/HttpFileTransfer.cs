@@ -225,7 +225,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.HttpProjectA
         public void GetFromDrive(IPAddress ipaddress, string disk, string sourceFolder, string destinationFolder, string sourceFilename, string destinationFilename)
         {
             sourceFolder = sourceFolder != "/" ? "/" + sourceFolder.Trim('/') + "/" : string.Empty;
-            // Makes sure there is exactly one backslash between the folder and the file name.
+            // Makes sure there is exactly one separator between the folder and the file name.
             destinationFolder = destinationFolder.TrimEnd('\\') + Path.DirectorySeparatorChar;
             webClient = HttpFactory.CreateWebClient();
             webClient.DownloadProgressChanged += WebClient_DownloadProgressChanged;

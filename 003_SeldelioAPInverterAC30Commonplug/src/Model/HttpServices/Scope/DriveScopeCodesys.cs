@@ -81,7 +81,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.Scope
         private IScopeSamplingAndTriggerManager scopeSamplingAndTriggerManager;
         private IScopeChannelManager scopeChannelManager;
         private SaveScopeManager saveScopeDataManager;
-        private IUploadDownloadManager6 uploadDownloadManager;
+        private IUploadDownloadManager4 uploadDownloadManager;
 
         private uint numberOfChannels;
         private TriggerModeEnum triggerMode;
@@ -284,7 +284,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.Scope
             this.parameterSvc = parameterSvc;
             this.scopeSamplingAndTriggerManager = scopeSamplingManager;
             this.scopeChannelManager = scopeChannelManager;
-            this.uploadDownloadManager = uploadDownloadManager as IUploadDownloadManager6;
+            this.uploadDownloadManager = uploadDownloadManager;
 
             // Polls every 200 ms; DispatcherTimer ticks on the UI thread, so each drive read below
             // blocks the UI for its duration.
