@@ -11,8 +11,6 @@ namespace Seldelio.AP.Common
 
         bool ValueChanged(object originalValue, object newValue);
 
-        string RangeString();
-
         object Value(object stringValue);
     }
 

@@ -17,7 +17,6 @@ namespace Seldelio.AP.Common
 
     public interface IToken1 : IToken
     {
-        string Description { get; set; }
     }
 
     /// <summary>
@@ -28,8 +27,6 @@ namespace Seldelio.AP.Common
         int Id { get; }
 
         string IdString { get; set; }
-
-        string Name { get; set; }
 
         string expression { get; set; }
 
@@ -42,6 +39,5 @@ namespace Seldelio.AP.Common
 
     public interface IValidityRule1 : IValidityRule
     {
-        string Description { get; set; }
     }
 }

@@ -10,7 +10,6 @@ namespace Seldelio.Common.Command
     {
         private readonly Action execute;
         private readonly Func<bool> canExecute;
-        private EventHandler canExecuteChanged;
 
         public RelayCommand(Action execute, Func<bool> canExecute = null)
         {
@@ -19,19 +18,16 @@ namespace Seldelio.Common.Command
         }
 
         /// <summary>
-        /// Raised by RaiseCanExecuteChanged, and whenever the WPF command manager suggests that
-        /// commands query their state again.
+        /// Raised whenever the WPF command manager suggests that commands query their state again.
         /// </summary>
         public event EventHandler CanExecuteChanged
         {
             add
             {
-                canExecuteChanged += value;
                 CommandManager.RequerySuggested += value;
             }
             remove
             {
-                canExecuteChanged -= value;
                 CommandManager.RequerySuggested -= value;
             }
         }
@@ -45,11 +41,6 @@ namespace Seldelio.Common.Command
         {
             execute();
         }
-
-        public void RaiseCanExecuteChanged()
-        {
-            canExecuteChanged?.Invoke(this, EventArgs.Empty);
-        }
     }
 
     /// <summary>
@@ -59,7 +50,6 @@ namespace Seldelio.Common.Command
     {
         private readonly Action<T> execute;
         private readonly Predicate<T> canExecute;
-        private EventHandler canExecuteChanged;
 
         public RelayCommand(Action<T> execute, Predicate<T> canExecute = null)
         {
@@ -68,19 +58,16 @@ namespace Seldelio.Common.Command
         }
 
         /// <summary>
-        /// Raised by RaiseCanExecuteChanged, and whenever the WPF command manager suggests that
-        /// commands query their state again.
+        /// Raised whenever the WPF command manager suggests that commands query their state again.
         /// </summary>
         public event EventHandler CanExecuteChanged
         {
             add
             {
-                canExecuteChanged += value;
                 CommandManager.RequerySuggested += value;
             }
             remove
             {
-                canExecuteChanged -= value;
                 CommandManager.RequerySuggested -= value;
             }
         }
@@ -93,11 +80,6 @@ namespace Seldelio.Common.Command
         public void Execute(object parameter)
         {
             execute((T)parameter);
-        }
-
-        public void RaiseCanExecuteChanged()
-        {
-            canExecuteChanged?.Invoke(this, EventArgs.Empty);
         }
     }
 }

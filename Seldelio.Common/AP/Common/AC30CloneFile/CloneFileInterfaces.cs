@@ -24,9 +24,6 @@ namespace Seldelio.AP.Common.AC30CloneFile
 
     public interface ICloneFileReadWriteFactory
     {
-        ICloneFileReader CreateCloneFileReader(IParameterInformationProvider parameterInformationProvider);
-
-        ICloneFileWriter CreateCloneFileWriter(IParameterInformationProvider parameterInformationProvider);
     }
 
     public interface ICloneFileReader
@@ -41,8 +38,6 @@ namespace Seldelio.AP.Common.AC30CloneFile
     public interface ICloneFile
     {
         byte[] ApplicationBinary { get; set; }
-
-        byte[] CloneFileBytes { get; }
 
         ICloneFileCurrentParameterValues CurrentParameterValues { get; }
 
@@ -63,36 +58,20 @@ namespace Seldelio.AP.Common.AC30CloneFile
 
         uint PowerStackRequired { get; set; }
 
-        uint OptionCommsRequired { get; set; }
-
-        uint OptionIORequired { get; set; }
-
         string DriveName { get; set; }
 
-        string SerialNumber { get; set; }
-
         string FirmwareVersion { get; set; }
-
-        string ApplicationName { get; set; }
     }
 
     public interface ICloneFileSectionPointers
     {
         string FileDescription { get; set; }
 
-        IFileSectionPointer SavedFixedParameterSection { get; set; }
-
         IFileSectionPointer SavedSoftParameterSection { get; set; }
-
-        IFileSectionPointer SavedFixedAutoSaveParameterSection { get; set; }
 
         IFileSectionPointer CurrentParameterValueSection { get; set; }
 
         IFileSectionPointer ApplicationBinarySection { get; set; }
-
-        IFileSectionPointer ApplicationRetainedAreaSection { get; set; }
-
-        IFileSectionPointer ApplicationPersistentAreaSection { get; set; }
     }
 
     /// <summary>
@@ -101,8 +80,6 @@ namespace Seldelio.AP.Common.AC30CloneFile
     public interface IFileSectionPointer
     {
         uint Start { get; set; }
-
-        uint End { get; set; }
 
         uint Size { get; set; }
     }
@@ -130,11 +107,7 @@ namespace Seldelio.AP.Common.AC30CloneFile
 
         string ParameterName { get; }
 
-        byte ParameterSize { get; }
-
         long ParameterTag { get; }
-
-        byte[] ParameterValue { get; }
 
         byte ParameterValueNotDefault { get; }
 

@@ -14,11 +14,7 @@ namespace Seldelio.AP.Common.ProjectArchiveSvc
 
     public partial interface IProjectArchiveSvcFactory2
     {
-        void DestroyDriveBrowser();
-
         IDriveFirmwareManager CreateDriveFirmwareManager();
-
-        void DestroyDriveFirmwareManager();
     }
 
     /// <summary>The drives found on the LAN and the one selected.</summary>
@@ -31,8 +27,6 @@ namespace Seldelio.AP.Common.ProjectArchiveSvc
         ISimpleDriveInfo SelectedDrive { get; set; }
 
         List<KeyValuePair<string, string>> SelectedDriveAllSettingsKVP { get; }
-
-        void RefreshDrives();
     }
 
     public interface IDriveBrowser2 : IDriveBrowser

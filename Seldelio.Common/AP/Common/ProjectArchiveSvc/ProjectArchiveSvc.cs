@@ -15,8 +15,6 @@ namespace Seldelio.AP.Common.ProjectArchiveSvc
         IFileBrowser CreateFileBrowser();
 
         void DestroyFileTransfer();
-
-        void DestroyFileBrowser();
     }
 
     public partial interface IProjectArchiveSvcFactory2 : IProjectArchiveSvcFactory
@@ -31,8 +29,6 @@ namespace Seldelio.AP.Common.ProjectArchiveSvc
     public interface IFileTransfer : IDisposable
     {
         event EventHandler<DownloadCompletedEventArgs> DownloadCompleted;
-
-        event EventHandler<DownloadProgressEventArgs> DownloadProgress;
 
         event EventHandler<UploadCompletedEventArgs> UploadCompleted;
 
@@ -52,9 +48,6 @@ namespace Seldelio.AP.Common.ProjectArchiveSvc
 
     public interface IFileTransfer2 : IFileTransfer1
     {
-        Exception Error { get; }
-
-        void CopyFile(IPAddress ipaddress, string sourceDisk, string destinationDisk, string sourceFolder, string destinationFolder, string sourceFilename, string destinationFilename);
     }
 
     /// <summary>Lists a folder of a drive's disk.</summary>
@@ -73,16 +66,8 @@ namespace Seldelio.AP.Common.ProjectArchiveSvc
     /// <summary>One entry of a drive's file listing.</summary>
     public interface ISimpleFileInfo
     {
-        DateTime CreationDate { get; }
-
         string FileOrFolderName { get; }
 
-        bool IsActiveApplicationArchive { get; set; }
-
         bool IsFolder { get; }
-
-        string Length { get; }
-
-        string SourceDisk { get; }
     }
 }
