@@ -147,18 +147,25 @@ namespace _3S.CoDeSys.Core.Views
 
     public partial class EditorView
     {
+        private IMetaObject objectToModify;
+
+        /// <summary>The object this editor changes; the same one until the editor saves it.</summary>
         public IMetaObject GetObjectToModify()
         {
-            return SystemInstances.ObjectMgr.GetObjectToModify(SystemInstances.Engine.Projects.PrimaryProject.Handle, ObjectGuid);
+            if (objectToModify == null || !objectToModify.IsToModify)
+            {
+                objectToModify = SystemInstances.ObjectMgr.GetObjectToModify(SystemInstances.Engine.Projects.PrimaryProject.Handle, ObjectGuid);
+            }
+            return objectToModify;
         }
 
         public void Save(bool commit)
         {
-            IMetaObject metaObject = GetObjectToRead();
-            if (metaObject != null && metaObject.IsToModify)
+            if (objectToModify != null && objectToModify.IsToModify)
             {
-                SystemInstances.ObjectMgr.SetObject(metaObject, commit, null);
+                SystemInstances.ObjectMgr.SetObject(objectToModify, commit, null);
             }
+            objectToModify = null;
         }
     }
 }

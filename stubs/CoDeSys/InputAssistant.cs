@@ -21,14 +21,11 @@ namespace _3S.CoDeSys.InputAssistant
     /// <summary>A category of the input assistant (variables, parameters, ...).</summary>
     public interface IInputAssistantCategory
     {
-        string Name { get; }
     }
 
     public interface IInputAssistantCategory2 : IInputAssistantCategory
     {
         void SetFlag(CategoryFlags flag, bool value);
-
-        bool GetFlag(CategoryFlags flag);
     }
 
     /// <summary>Shows the input assistant over the given categories and returns the user's pick.</summary>
@@ -40,42 +37,27 @@ namespace _3S.CoDeSys.InputAssistant
     /// <summary>A category of the stand-in host's input assistant.</summary>
     public abstract class InputAssistantCategory : IInputAssistantCategory2
     {
-        private CategoryFlags flags;
-
-        protected InputAssistantCategory(string name)
-        {
-            Name = name;
-        }
-
-        public string Name { get; }
+        public CategoryFlags Flags { get; private set; }
 
         public void SetFlag(CategoryFlags flag, bool value)
         {
-            flags = value ? flags | flag : flags & ~flag;
-        }
-
-        public bool GetFlag(CategoryFlags flag)
-        {
-            return (flags & flag) == flag;
+            Flags = value ? Flags | flag : Flags & ~flag;
         }
     }
 
     [TypeGuid("{6B2A4E1C-9D3F-4C57-8E21-0A5B7C9D1E31}")]
     public class TraceVariablesCategory : InputAssistantCategory
     {
-        public TraceVariablesCategory() : base("Trace variables") { }
     }
 
     [TypeGuid("{6B2A4E1C-9D3F-4C57-8E21-0A5B7C9D1E32}")]
     public class ParameterCategory : InputAssistantCategory
     {
-        public ParameterCategory() : base("Parameters") { }
     }
 
     [TypeGuid("{6B2A4E1C-9D3F-4C57-8E21-0A5B7C9D1E33}")]
     public class GlobalVariablesCategory : InputAssistantCategory
     {
-        public GlobalVariablesCategory() : base("Global variables") { }
     }
 
     /// <summary>

@@ -50,7 +50,7 @@ namespace _3S.CoDeSys.LibManObject
         IPlaceholderRedirection PlaceholderRedirection { get; }
     }
 
-    /// <summary>A library referenced by its title and version ("Title, Version (Company)").</summary>
+    /// <summary>A library referenced by its display name ("Title, Version (Company)").</summary>
     public class ManagedLibManItem : ILibManItem, IManagedLibManItem2, IManagedLibrary
     {
         public ManagedLibManItem(string name, string nameSpace, Version version)

@@ -265,18 +265,6 @@ namespace _3S.CoDeSys.Core.Online
             return application;
         }
 
-        /// <summary>Logs out of the applications of a project device (the host's Logout command).</summary>
-        public void Logout(Guid deviceObjectGuid)
-        {
-            foreach (var application in applications.Values.Where(a => ((OnlineDevice)a.OnlineDevice).DeviceObjectGuid == deviceObjectGuid).ToList())
-            {
-                BeforeApplicationLogout?.Invoke(this, new OnlineCancelEventArgs(application.ApplicationGuid));
-                applications.Remove(application.ApplicationGuid);
-            }
-            GetOnlineDevice(deviceObjectGuid)?.Disconnect();
-            AfterDeviceLogout?.Invoke(this, new OnlineEventArgs(deviceObjectGuid));
-        }
-
         internal void OnApplicationStateChanged(Guid applicationGuid)
         {
             ApplicationStateChanged?.Invoke(this, new OnlineEventArgs(applicationGuid));

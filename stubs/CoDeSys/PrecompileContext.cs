@@ -42,12 +42,6 @@ namespace _3S.CoDeSys.Core.LanguageModel
             return context;
         }
 
-        /// <summary>Unloads all libraries.</summary>
-        public void ClearLibraries()
-        {
-            libraries.Clear();
-        }
-
         /// <summary>
         /// The signatures of the POUs, DUTs and global variable lists below an application (not
         /// below an application nested in it), read from their current declarations, and the
@@ -521,7 +515,7 @@ namespace _3S.CoDeSys.LibManObject
         internal static string[] ReferencedLibraries(Guid applicationGuid)
         {
             var objects = (ObjectManager)_3S.CoDeSys.Core.SystemInstances.ObjectMgr;
-            return objects.GetObjectsBelow(applicationGuid, o => o is IApplicationObject).Select(m => m.Object).OfType<LibManObject>().SelectMany(l => l.ReferencedLibraries).ToArray();
+            return objects.GetObjectsBelow(applicationGuid, o => o is IApplicationObject).Select(m => m.Object).OfType<LibManObject>().SelectMany(l => l.Libraries.OfType<IManagedLibManItem2>()).Select(l => l.Name).ToArray();
         }
     }
 }

@@ -114,12 +114,8 @@ namespace _3S.CoDeSys.STObject
 
 namespace _3S.CoDeSys.LibManObject
 {
-    /// <summary>
-    /// An application's library manager: the display names ("Title, Version (Company)") of the
-    /// libraries it references.
-    /// </summary>
+    /// <summary>An application's library manager (its libraries are in LibMan.cs).</summary>
     public partial class LibManObject : HostObject, ILibManObject5
     {
-        public List<string> ReferencedLibraries { get; } = new List<string>();
     }
 }

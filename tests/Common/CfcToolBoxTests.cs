@@ -7,6 +7,7 @@ using _3S.CoDeSys.Core.LanguageModel;
 using _3S.CoDeSys.Core.Objects;
 using _3S.CoDeSys.DUTObject;
 using _3S.CoDeSys.GVLObject;
+using _3S.CoDeSys.LibManObject;
 using _3S.CoDeSys.POUObject;
 using _3S.CoDeSys.STObject;
 using _3S.CoDeSys.VarDeclObject;
@@ -101,14 +102,21 @@ namespace Seldelio.Tests.Common
             var folder = CodesysFunctionBlockFactory.CreateFolder(Application(device), "Logic");
             var project = SystemInstances.Engine.Projects.PrimaryProject;
             project.SelectedSVNodes = new[] { SystemInstances.ObjectMgr.GetStructuredView(project.Handle, Guid.Empty).GetNode(folder.ObjectGuid) };
+            const string motion = "AC30_Motion, 1.0.0.0 (Seldelio)";
+            var libMan = new LibManObject();
+            libMan.Libraries.Add(new ManagedLibManItem(motion, "AC30_Motion", new Version(1, 0, 0, 0)));
+            ((ObjectManager)SystemInstances.ObjectMgr).AddObject(project.Handle, Application(device), Guid.NewGuid(), libMan, "Library Manager");
+            ((LanguageModelManager)SystemInstances.LanguageModelMgr).AddLibrary(motion, "AC30_Motion", "FUNCTION_BLOCK MoveAbs\r\nVAR_INPUT\r\n\tExecute : BOOL;\r\nEND_VAR\r\nEND_FUNCTION_BLOCK\r\n");
             Host.Managed(device);
             var provider = Host.ToolBoxProvider<CustomToolBoxItemProvider>();
 
             var items = provider.CustomToolBoxItems;
             int objects = SystemInstances.ObjectMgr.GetAllObjects(project.Handle).Length;
 
-            Assert.Equal(new[] { "Speed Loop", "PID" }, items.Select(i => i.Name));
-            Assert.Contains(SystemInstances.ObjectMgr.GetAllObjects(project.Handle), o => SystemInstances.ObjectMgr.GetMetaObjectStub(project.Handle, o).Name == "DSE_speed_loop_1");
+            Assert.Equal(new[] { "Speed Loop", "PID", "MoveAbs" }, items.Select(i => i.Name));
+            var names = SystemInstances.ObjectMgr.GetAllObjects(project.Handle).Select(o => SystemInstances.ObjectMgr.GetMetaObjectStub(project.Handle, o).Name).ToList();
+            Assert.Contains("DSE_speed_loop_1", names);
+            Assert.Contains("DSE_moveabs_1", names);
             Assert.Equal(items.Select(i => i.Name), provider.CustomToolBoxItems.Select(i => i.Name));
             Assert.Equal(objects, SystemInstances.ObjectMgr.GetAllObjects(project.Handle).Length);
         }

@@ -23,12 +23,6 @@ namespace SciChart.Data.Model
         {
         }
 
-        public DoubleRange(double min, double max)
-        {
-            Min = min;
-            Max = max;
-        }
-
         public IComparable Min { get; set; } = 0d;
 
         public IComparable Max { get; set; } = 0d;

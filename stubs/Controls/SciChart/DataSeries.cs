@@ -12,8 +12,6 @@ namespace SciChart.Charting.Model.DataSeries
         /// <summary>When set, the series keeps at most this many points and drops the oldest.</summary>
         int? FifoCapacity { get; set; }
 
-        bool HasValues { get; }
-
         IList XValues { get; }
 
         IList YValues { get; }
@@ -25,11 +23,6 @@ namespace SciChart.Charting.Model.DataSeries
 
     public interface IDataSeries<TX, TY> : IDataSeries
     {
-        new IList<TX> XValues { get; }
-
-        new IList<TY> YValues { get; }
-
-        void Append(TX x, TY y);
     }
 
     /// <summary>A series of X and Y values, in the order they were appended.</summary>
@@ -37,11 +30,6 @@ namespace SciChart.Charting.Model.DataSeries
     {
         private readonly List<TX> xValues;
         private readonly List<TY> yValues;
-
-        public XyDataSeries()
-            : this(0)
-        {
-        }
 
         public XyDataSeries(int seriesCapacity)
         {
@@ -56,8 +44,6 @@ namespace SciChart.Charting.Model.DataSeries
         public bool HasValues => xValues.Count > 0;
 
         public IList<TX> XValues => xValues;
-
-        public IList<TY> YValues => yValues;
 
         IList IDataSeries.XValues => xValues;
 

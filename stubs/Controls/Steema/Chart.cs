@@ -52,7 +52,6 @@ namespace Steema.TeeChart.WPF
     {
         private readonly Axis left = new Axis();
         private readonly Axis right = new Axis { Visible = false };
-        private readonly Axis bottom = new Axis();
 
         public Axis Left
         {
@@ -62,11 +61,6 @@ namespace Steema.TeeChart.WPF
         public Axis Right
         {
             get { return this.right; }
-        }
-
-        public Axis Bottom
-        {
-            get { return this.bottom; }
         }
     }
 
