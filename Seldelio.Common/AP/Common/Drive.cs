@@ -47,6 +47,8 @@ namespace Seldelio.AP.Common
     public interface IDeviceIdent
     {
         string TargetId { get; }
+
+        long Version { get; }
     }
 
     public interface IDeviceIdent2 : IDeviceIdent
@@ -56,10 +58,12 @@ namespace Seldelio.AP.Common
     /// <summary>Reads the basic information of a drive: parameter values and application signatures.</summary>
     public interface IDriveInfoService
     {
+        void GetParameterValues(List<IBasicParameterInfo> basicParameterInfo);
     }
 
     public interface IDriveInfoService1 : IDriveInfoService
     {
+        void GetAppSignatures(out Guid codeSignatureGuid, out Guid dataSignatureGuid);
     }
 
     /// <summary>A drive on the network, as the tool finds and selects it.</summary>
@@ -148,6 +152,8 @@ namespace Seldelio.AP.Common
     {
         event EventHandler DriveScanComplete;
 
+        bool IsDetectionRunning { get; }
+
         ObservableCollection<IInverterDrive> FoundDrives { get; }
 
         void StartDeviceDetection(DetectionStatusCallback statusCallback, DetectionCompleteCallback completeCallback);
@@ -171,6 +177,8 @@ namespace Seldelio.AP.Common
 
         IOnlineDevice2 OnlineDevice { get; }
 
+        ICoDeSysDeviceScan CodeSysDeviceScan { get; }
+
         IInverterDrive SelectedDrive { get; set; }
 
         ObservableCollection<IInverterDrive> Drives { get; }
@@ -179,13 +187,37 @@ namespace Seldelio.AP.Common
 
         bool IsOkToStartDetection { get; set; }
 
+        bool IsOkToStartRead { get; set; }
+
         IParameterChangeManager ParameterChangeManager { get; }
 
+        IParameterDefaultsManager ParameterDefaultsManager { get; }
+
+        IInverterDrive DestinationDrive { get; set; }
+
         int DetectionProgress { get; set; }
+
+        int ReadProgress { get; set; }
+
+        ICommand StartDetectionCommand { get; }
+
+        ICommand StartReadCommand { get; }
+
+        void CreateOfflineDrive();
+
+        void RegisterDetectionCallbackEvents(DetectionStatusCallback statusCallback, DetectionCompleteCallback completeCallback, DetectionProgressCallback progressCallback);
+
+        void UnRegisterDetectionCallbackEvents(DetectionStatusCallback statusCallback, DetectionCompleteCallback completeCallback, DetectionProgressCallback progressCallback);
 
         void StartDriveDetection(DetectionStatusCallback statusCallback, DetectionCompleteCallback completeCallback);
 
         void StartDriveDetection();
+
+        void StartDriveRead();
+
+        void RegisterSelectedDriveChangedCallback(SelectedDriveChangedCallback driveChangedCallback);
+
+        void UpdateDeviceDetectionProgress();
     }
 
     public interface IDriveNetwork2 : IDriveNetwork
@@ -198,11 +230,23 @@ namespace Seldelio.AP.Common
 
     public interface IDriveNetwork4 : IDriveNetwork3
     {
+        IFirmwareVersionManager1 FirmwareVersionManager { get; set; }
+
         void StartDriveDetection(DetectionStatusCallback statusCallback, DetectionCompleteCallback completeCallback, bool setActiveDeviceAfterScan);
 
         void StartDriveDetection(bool setActiveDeviceAfterScan);
 
         bool StartTcpIpDriveDetection(DetectionStatusCallback statusCallback, DetectionCompleteCallback completeCallback);
+
+        void ReconfigureParameterSetProvider(IParameterSetProvider parameterSetProvider);
+
+        List<IGateway> GetGateways();
+
+        void RemoveGateWay(IGateway gateway);
+
+        bool FlashSelectedDriveGKP();
+
+        void RefreshSelectedDrive(IOnlineDevice onlineDevice);
     }
 
     public interface IDriveNetwork5 : IDriveNetwork4
@@ -225,6 +269,8 @@ namespace Seldelio.AP.Common
     {
         void GetValuesInDriveAtLogin(IEnumerable<IDataElementNode> dataElementNodes);
 
+        void WriteChangedParameterValues(IEnumerable<IDataElementNode> dataElementNodes);
+
         void ForceWriteParameterValue(IDataElementNode dataElementNode);
     }
 
@@ -236,6 +282,8 @@ namespace Seldelio.AP.Common
 
         bool GetBytesFromDrive(uint address, ushort totalBytesToRead, out byte[] readBytes);
 
+        bool FlashSelectedDriveGKP();
+
         bool FlashDriveGKP(IInverterDrive7 drive);
     }
 
@@ -246,13 +294,32 @@ namespace Seldelio.AP.Common
 
     public interface IDriveReadWriteService5 : IDriveReadWriteService4
     {
+        bool FlashDriveGKP(IOnlineDevice17 onlineDevice);
     }
 
     /// <summary>Parameter transfer between the project's parameter set and the drive.</summary>
     public interface IUploadDownloadManager : IDisposable
     {
+        IOnlineDevice2 OnlineDevice { get; }
+
+        bool CanWriteAllParameters { get; }
+
+        void GetParameterValue(IDataElementNode dataElementNode);
+
+        void GetParameterValues(IEnumerable<IDataElementNode> dataElementCollection, bool confirmResetValues);
+
+        void WriteParameterValue(IDataElementNode dataElementNode);
+
         /// <summary>Writes the value to the drive even when it has not changed.</summary>
         void ForceWriteParameterValue(IDataElementNode dataElementNode);
+
+        void WriteParameterValues(IEnumerable<IDataElementNode> dataElementCollection);
+
+        void WriteAllParameterValues(IEnumerable<IDataElementNode> dataElementCollection);
+
+        void ExportAllParameterValues(IEnumerable<IDataElementNode> dataElementCollection);
+
+        void ImportAllParameterValues(IEnumerable<IDataElementNode> dataElementCollection);
     }
 
     public interface IUploadDownloadManager1 : IUploadDownloadManager
@@ -264,6 +331,11 @@ namespace Seldelio.AP.Common
 
     public interface IUploadDownloadManager2 : IUploadDownloadManager1
     {
+        void ForceWriteParameterValue(IDataElementNode dataElementNode);
+
+        void ForceWriteParameterValues(IEnumerable<IDataElementNode> dataElementCollection);
+
+        void GetParameterSignatures(IEnumerable<IDataElementNode> dataElementCollection);
     }
 
     public interface IUploadDownloadManager3 : IUploadDownloadManager2
@@ -275,6 +347,12 @@ namespace Seldelio.AP.Common
 
     public interface IUploadDownloadManager4 : IUploadDownloadManager3
     {
+        List<IDataElementNode3> DriveReadErrors { get; }
+
+        bool PutDriveInConfigurationMode();
+
+        bool GetBytesFromDrive(uint address, ushort bytesToRead, out byte[] readBytes);
+
         byte[] GetTraceBinBytesFromDrive();
 
         byte[] GetTraceBinBytesFromDrive(TraceBinBufferSection traceBinBufferSection);
@@ -290,12 +368,27 @@ namespace Seldelio.AP.Common
 
     public interface IUploadDownloadManager7 : IUploadDownloadManager6
     {
+        bool AutoWritePowerDefaults { get; set; }
     }
 
     /// <summary>A parameter's values in the project and the drive before and after a download.</summary>
     public interface IDownloadWasIs
     {
         long ParameterId { get; set; }
+
+        string VisibleName { get; set; }
+
+        string PathName { get; set; }
+
+        ParameterSyncMode ParameterSyncMode { get; set; }
+
+        object ProjectWas { get; set; }
+
+        object ProjectIs { get; set; }
+
+        object DriveWas { get; set; }
+
+        object DriveIs { get; set; }
     }
 }
 
@@ -313,6 +406,15 @@ namespace Seldelio.AP.Common
     /// <summary>The firmware versions the tool supports and their default projects.</summary>
     public interface IFirmwareVersionManager
     {
+        IEnumerable<string> FwVersions { get; }
+
+        string DefaultFwVersion { get; }
+
+        bool IsFirmwareSupported(string firmware);
+
+        string GetDefaultProjectName(string firmware);
+
+        string GetDefaultProjectVersion(string firmware);
     }
 
     public interface IFirmwareVersionManager1 : IFirmwareVersionManager
@@ -326,5 +428,8 @@ namespace Seldelio.AP.Common
 
     public interface IFirmwareVersionManager3 : IFirmwareVersionManager2
     {
+        string GetDefaultProjectName(string firmware, string industry);
+
+        string GetDefaultProjectVersion(string firmware, string industry);
     }
 }

@@ -12,6 +12,10 @@ namespace Seldelio.AP.Common
     /// </summary>
     public interface IDataElementNode : INotifyPropertyChanged, IHasIsVisibleProperty, IHasVisibleOnScreen, IHasWriteLevel1
     {
+        object this[int index] { get; }
+
+        object this[int index, bool getValueInDriveAtLogin] { get; }
+
         long ParameterId { get; }
 
         IParameter Parameter { get; }
@@ -22,9 +26,17 @@ namespace Seldelio.AP.Common
 
         string VisibleName { get; }
 
+        string TagAndName { get; }
+
         string Description { get; }
 
+        string HelpKeyWord { get; }
+
+        string Path { get; }
+
         string PathName { get; }
+
+        string SubPathName { get; }
 
         string BaseType { get; }
 
@@ -38,11 +50,15 @@ namespace Seldelio.AP.Common
 
         string Max { get; }
 
+        string RangeHint { get; }
+
         int? Precision { get; set; }
 
         int StringLength { get; }
 
         ushort MaxBytes { get; }
+
+        long IndexInDevDesc { get; }
 
         bool IsEnum { get; }
 
@@ -54,9 +70,13 @@ namespace Seldelio.AP.Common
 
         uint BitOffset { get; }
 
+        List<IBitFieldElement> BitFieldOnlineElements { get; }
+
         bool HasChildren { get; }
 
         List<IDataElementNode> Children { get; }
+
+        bool ChildrenVisible { get; set; }
 
         uint ChildIndex { get; }
 
@@ -68,6 +88,10 @@ namespace Seldelio.AP.Common
 
         object Value { get; set; }
 
+        string DisplayValue { get; }
+
+        string TimeValue { get; set; }
+
         object OriginalValue { get; }
 
         object DefaultValue { get; }
@@ -76,23 +100,41 @@ namespace Seldelio.AP.Common
 
         void SetValueToDefault(bool resetOriginalValue);
 
+        void SetBitFieldDefault(object value);
+
+        void SetArrayTypeDefault(object value);
+
         bool HasError { get; set; }
 
         string Error { get; set; }
+
+        string Timestamp { get; }
 
         bool IsOnline { get; set; }
 
         bool IsMonitored { get; set; }
 
+        IOnlineVarRef OnlineVarRef { get; set; }
+
         object OnlineValue { get; }
 
         object PreparedOnlineValue { get; set; }
+
+        string PreparedOnlineParameter { get; set; }
 
         void SetPrepareOnlineValue();
 
         void SetValue(byte[] bytes);
 
+        void OnlineWriteUpdate();
+
+        void StartMonitoring();
+
         void StopMonitoring();
+
+        void SuspendMonitoring();
+
+        uint ParameterSignatureInDrive { get; }
 
         uint ParameterSignatureInTool { get; }
 
@@ -108,11 +150,21 @@ namespace Seldelio.AP.Common
 
         void SetValueInDriveAtLogin(byte[] bytes);
 
+        void SetValueInDriveAtLoginToNull();
+
         bool ParameterSynchronized { get; }
+
+        void SetParameterSynchronized(bool isSynchronized);
 
         ParameterSyncMode ParameterSyncMode { get; set; }
 
         bool IsIpAddress { get; }
+
+        IDataElementNode GetDataElement(long id);
+
+        IParameterSetProvider GetParameterSetProvider();
+
+        void OnPropertyChanged(string propertyName);
     }
 
     public interface IDataElementNode1 : IDataElementNode
@@ -142,6 +194,13 @@ namespace Seldelio.AP.Common
     /// <summary>One bit of a bit-field parameter.</summary>
     public interface IBitFieldElement
     {
+        long ParentId { get; set; }
+
+        uint Index { get; }
+
+        string Name { get; }
+
+        bool Value { get; }
     }
 
     /// <summary>An object whose visibility the visibility manager decides, by its identifier.</summary>
@@ -157,10 +216,14 @@ namespace Seldelio.AP.Common
         bool VisibleOnScreen { get; set; }
 
         bool IgnoreVisibleOnScreen { get; set; }
+
+        bool InsideVirtualizingStackPanel { get; set; }
     }
 
     public interface IDownloadToDrive
     {
+        event EventHandler DownloadToDriveChanged;
+
         bool? DownloadToDrive { get; set; }
 
         void SetDownloadToDrive(bool? value, bool updateChildren, bool updateParent);
@@ -185,6 +248,7 @@ namespace Seldelio.AP.Common
 
     public interface IHasWriteLevel1 : IHasWriteLevel
     {
+        int WriteDisabledMask { get; }
     }
 
     public interface IHasIsPassword
@@ -216,6 +280,7 @@ namespace Seldelio.AP.Common
 
     public interface IHasSaveLevel
     {
+        SaveLevel SaveLevel { get; }
     }
 
     public interface IHasCloneCategory
@@ -225,10 +290,14 @@ namespace Seldelio.AP.Common
 
     public interface IHasIsAutotune
     {
+        bool IsAutotune { get; set; }
     }
 
     /// <summary>Holds back the change notification of one property while it is set.</summary>
     public interface ISuspendNotifyPropertyChanged
     {
+        void SuspendNotifyPropertyChanged(string propertyName);
+
+        void ResumeNotifyPropertyChanged(string propertyName);
     }
 }

@@ -11,6 +11,8 @@ namespace Seldelio.AP.Common
 
         bool ValueChanged(object originalValue, object newValue);
 
+        string RangeString();
+
         object Value(object stringValue);
     }
 

@@ -9,6 +9,10 @@ namespace Seldelio.AP.Common
     {
         int ParentTag { get; set; }
 
+        string ParentName { get; set; }
+
+        int ColumnCount { get; set; }
+
         List<IChildValues> ChildValuesList { get; set; }
 
         IParentValues ParentValues { get; set; }
@@ -30,6 +34,12 @@ namespace Seldelio.AP.Common
     public interface IChildValues
     {
         int ChildTag { get; set; }
+
+        string ChildName { get; set; }
+
+        string ChildType { get; set; }
+
+        string ChildValueList { get; set; }
 
         Dictionary<object, object> ParentChildLookup { get; }
 

@@ -17,6 +17,7 @@ namespace Seldelio.AP.Common
 
     public interface IToken1 : IToken
     {
+        string Description { get; set; }
     }
 
     /// <summary>
@@ -27,6 +28,8 @@ namespace Seldelio.AP.Common
         int Id { get; }
 
         string IdString { get; set; }
+
+        string Name { get; set; }
 
         string expression { get; set; }
 
@@ -39,5 +42,6 @@ namespace Seldelio.AP.Common
 
     public interface IValidityRule1 : IValidityRule
     {
+        string Description { get; set; }
     }
 }

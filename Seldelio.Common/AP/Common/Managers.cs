@@ -57,22 +57,27 @@ namespace Seldelio.AP.Common
 
     public interface IParameterGroupManagerFactory
     {
+        IParameterGroupManager ParameterGroupManager { get; }
     }
 
     public interface IParameterMenuManagerFactory
     {
+        IParameterMenuManager ParameterMenuManager { get; }
     }
 
     public interface IViewLevelManagerFactory
     {
+        IViewLevelManager ViewLevelManager { get; }
     }
 
     public interface IValidityRuleManagerFactory
     {
+        IValidityRuleManager ValidityRuleManager { get; }
     }
 
     public interface IWizardPageManagerFactory
     {
+        IWizardPageManager WizardPageManager { get; }
     }
 
     public interface ICFCCustomToolBoxManagerFactory
@@ -88,11 +93,16 @@ namespace Seldelio.AP.Common
     /// <summary>Adds and removes the soft parameters of a device.</summary>
     public interface IManageSoftParameters
     {
+        void RemoveSoftParameter(long tag);
+
         void RemoveAllSoftParameters();
     }
 
     public interface IManageSoftParameters1 : IManageSoftParameters
     {
+        bool AddSoftParameterEnum(SoftParameters.ISoftParameterEnum softParameterEnum);
+
+        void RemoveSoftParameterEnum(SoftParameters.ISoftParameterEnum softParameterEnumToRemove);
     }
 
     /// <summary>Decides the visibility of objects from the verdicts of its modifiers.</summary>
@@ -105,6 +115,8 @@ namespace Seldelio.AP.Common
 
     public interface IVisibilityManager1 : IVisibilityManager
     {
+        void AddObjectToManage(IHasIsVisibleProperty objectToManage);
+
         void RemoveObjectToManage(IHasIsVisibleProperty objectToManage);
     }
 
@@ -152,14 +164,30 @@ namespace Seldelio.AP.Common
     /// <summary>Lists the parameters whose value differs from the saved one.</summary>
     public interface IParameterChangeManager
     {
+        event EventHandler ParameterValueChange;
+
+        bool PendingParameterWrites { get; }
+
         ObservableCollection<IDataElementNode> ChangedParametersInternal { get; }
 
+        CollectionViewSource ChangedParameters { get; }
+
+        void UndoChange(IDataElementNode dataElementNode);
+
         void ResetParameterChanges();
+
+        void SetValueAndResetChange(long parameterId, object parameterValue);
     }
 
     public interface IParameterChangeManager3 : IParameterChangeManager
     {
+        void InitialiseChangedParameters();
+
+        void AddChangedEventForDataElementNode(IDataElementNode node);
+
         void RemoveChangedEventForDataElementNode(IDataElementNode node);
+
+        void RemoveChangedEvents();
     }
 
     /// <summary>Sets the children's defaults from the values of their parent parameters.</summary>
@@ -167,9 +195,19 @@ namespace Seldelio.AP.Common
     {
         List<IDefault> Defaults { get; }
 
+        IDefault SelectedDefault { get; }
+
         void CommitChanges();
 
+        void UndoChange(IDataElementNode dataElementNode);
+
+        void RedoChange(IDataElementNode dataElementNode);
+
         void UndoAllChanges();
+
+        void ReInitialise();
+
+        void SetSelectedDrive(IInverterDrive SelectedDrive);
     }
 
     public interface IParameterDefaultsManager4 : IParameterDefaultsManager
@@ -178,11 +216,19 @@ namespace Seldelio.AP.Common
 
         List<IDataElementNode6> AllDefaultParameters { get; }
 
+        bool EnableDefaultManager { get; set; }
+
         bool QueryAutoDefaults { get; set; }
 
         void CommitChanges(IDataElementNode6 defaultParent, List<IDataElementNode6> childDefaultChangeList);
 
         void UndoAllChanges(IDataElementNode6 defaultParent, List<IDataElementNode6> childDefaultChangeList);
+
+        void SetParametersToDefault();
+
+        void SetParametersToDefaultValue(List<IDataElementNode6> childParameters);
+
+        void SetParametersToOriginalValue(List<IDataElementNode6> childParameters);
     }
 
     /// <summary>A parent parameter changed the defaults of its children.</summary>
@@ -206,6 +252,16 @@ namespace Seldelio.AP.Common
     public interface IParameterMenuManager : INotifyPropertyChanged, IDisposable
     {
         List<IMenuItem> ParameterMenuItems { get; }
+
+        List<IMenuItem> TopLevelMenuItems { get; }
+
+        bool AddMenuItem(IMenuItem menuItem);
+
+        IMenuItem NewMenuItem(string name, int? parentId);
+
+        IMenuItem NewParameterMenuItem(int? parentId, int parameterTag);
+
+        bool RemoveMenuItem(IMenuItem menuItem);
     }
 
     public interface IParameterMenuManager2 : IParameterMenuManager
@@ -241,6 +297,7 @@ namespace Seldelio.AP.Common
 
     public interface IWizardPageManager
     {
+        List<IWizardPage> WizardPages { get; }
     }
 
     /// <summary>A page of the set-up wizard and its parameters.</summary>
@@ -269,6 +326,8 @@ namespace Seldelio.AP.Common
     /// <summary>The device-specific (DSE) toolbox items of a device.</summary>
     public interface IDseToolBoxItemManager : IDisposable
     {
+        List<IDseToolBoxItem> DseToolBoxItems { get; }
+
         List<IDseToolBoxItem> TopLevelDseToolBoxItems { get; }
     }
 
@@ -289,6 +348,8 @@ namespace Seldelio.AP.Common
 
         int ParameterTag { get; }
 
+        long ParameterId { get; }
+
         bool IsCodesysEntity { get; set; }
 
         bool OverrideName { get; }
@@ -305,6 +366,8 @@ namespace Seldelio.AP.Common
 
         List<IDseToolBoxItem> Children { get; }
 
+        ObservableCollection<IDseToolBoxItem> ToolBoxChildren { get; }
+
         ObservableCollection<IDseToolBoxItem> ParameterChildren { get; }
     }
 
@@ -316,6 +379,15 @@ namespace Seldelio.AP.Common
 
     public interface ICFCCustomToolBoxManager2 : ICFCCustomToolBoxManager
     {
+        Dictionary<string, List<IDataElementNode6>> ParameterLists { get; }
+
+        void RegenerateParameterLists();
+
+        void RefreshCfcToolBoxForLibraries();
+
+        void RemoveDseFolder();
+
+        void RemoveDseLibFolder();
     }
 
     /// <summary>A short description of one parameter of a drive, with its value as text.</summary>

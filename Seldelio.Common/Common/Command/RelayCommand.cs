@@ -10,6 +10,7 @@ namespace Seldelio.Common.Command
     {
         private readonly Action execute;
         private readonly Func<bool> canExecute;
+        private EventHandler canExecuteChanged;
 
         public RelayCommand(Action execute, Func<bool> canExecute = null)
         {
@@ -18,16 +19,19 @@ namespace Seldelio.Common.Command
         }
 
         /// <summary>
-        /// Raised whenever the WPF command manager suggests that commands query their state again.
+        /// Raised by RaiseCanExecuteChanged, and whenever the WPF command manager suggests that
+        /// commands query their state again.
         /// </summary>
         public event EventHandler CanExecuteChanged
         {
             add
             {
+                canExecuteChanged += value;
                 CommandManager.RequerySuggested += value;
             }
             remove
             {
+                canExecuteChanged -= value;
                 CommandManager.RequerySuggested -= value;
             }
         }
@@ -41,6 +45,11 @@ namespace Seldelio.Common.Command
         {
             execute();
         }
+
+        public void RaiseCanExecuteChanged()
+        {
+            canExecuteChanged?.Invoke(this, EventArgs.Empty);
+        }
     }
 
     /// <summary>
@@ -50,6 +59,7 @@ namespace Seldelio.Common.Command
     {
         private readonly Action<T> execute;
         private readonly Predicate<T> canExecute;
+        private EventHandler canExecuteChanged;
 
         public RelayCommand(Action<T> execute, Predicate<T> canExecute = null)
         {
@@ -58,16 +68,19 @@ namespace Seldelio.Common.Command
         }
 
         /// <summary>
-        /// Raised whenever the WPF command manager suggests that commands query their state again.
+        /// Raised by RaiseCanExecuteChanged, and whenever the WPF command manager suggests that
+        /// commands query their state again.
         /// </summary>
         public event EventHandler CanExecuteChanged
         {
             add
             {
+                canExecuteChanged += value;
                 CommandManager.RequerySuggested += value;
             }
             remove
             {
+                canExecuteChanged -= value;
                 CommandManager.RequerySuggested -= value;
             }
         }
@@ -80,6 +93,11 @@ namespace Seldelio.Common.Command
         public void Execute(object parameter)
         {
             execute((T)parameter);
+        }
+
+        public void RaiseCanExecuteChanged()
+        {
+            canExecuteChanged?.Invoke(this, EventArgs.Empty);
         }
     }
 }

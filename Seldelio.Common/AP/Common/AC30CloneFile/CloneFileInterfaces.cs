@@ -24,6 +24,9 @@ namespace Seldelio.AP.Common.AC30CloneFile
 
     public interface ICloneFileReadWriteFactory
     {
+        ICloneFileReader CreateCloneFileReader(IParameterInformationProvider parameterInformationProvider);
+
+        ICloneFileWriter CreateCloneFileWriter(IParameterInformationProvider parameterInformationProvider);
     }
 
     public interface ICloneFileReader
@@ -38,6 +41,8 @@ namespace Seldelio.AP.Common.AC30CloneFile
     public interface ICloneFile
     {
         byte[] ApplicationBinary { get; set; }
+
+        byte[] CloneFileBytes { get; }
 
         ICloneFileCurrentParameterValues CurrentParameterValues { get; }
 
@@ -58,20 +63,36 @@ namespace Seldelio.AP.Common.AC30CloneFile
 
         uint PowerStackRequired { get; set; }
 
+        uint OptionCommsRequired { get; set; }
+
+        uint OptionIORequired { get; set; }
+
         string DriveName { get; set; }
 
+        string SerialNumber { get; set; }
+
         string FirmwareVersion { get; set; }
+
+        string ApplicationName { get; set; }
     }
 
     public interface ICloneFileSectionPointers
     {
         string FileDescription { get; set; }
 
+        IFileSectionPointer SavedFixedParameterSection { get; set; }
+
         IFileSectionPointer SavedSoftParameterSection { get; set; }
+
+        IFileSectionPointer SavedFixedAutoSaveParameterSection { get; set; }
 
         IFileSectionPointer CurrentParameterValueSection { get; set; }
 
         IFileSectionPointer ApplicationBinarySection { get; set; }
+
+        IFileSectionPointer ApplicationRetainedAreaSection { get; set; }
+
+        IFileSectionPointer ApplicationPersistentAreaSection { get; set; }
     }
 
     /// <summary>
@@ -80,6 +101,8 @@ namespace Seldelio.AP.Common.AC30CloneFile
     public interface IFileSectionPointer
     {
         uint Start { get; set; }
+
+        uint End { get; set; }
 
         uint Size { get; set; }
     }
@@ -107,7 +130,11 @@ namespace Seldelio.AP.Common.AC30CloneFile
 
         string ParameterName { get; }
 
+        byte ParameterSize { get; }
+
         long ParameterTag { get; }
+
+        byte[] ParameterValue { get; }
 
         byte ParameterValueNotDefault { get; }
 

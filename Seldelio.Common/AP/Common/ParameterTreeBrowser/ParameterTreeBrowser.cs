@@ -32,9 +32,17 @@ namespace Seldelio.AP.Common.ParameterTreeBrowser
     {
         string ParameterDefault { get; }
 
+        string ParameterDescription { get; }
+
+        string ParameterName { get; }
+
+        long ParameterTag { get; }
+
         string ParameterType { get; }
 
         string ParameterUnits { get; }
+
+        string ParameterViewLevel { get; }
     }
 
     /// <summary>
@@ -42,6 +50,14 @@ namespace Seldelio.AP.Common.ParameterTreeBrowser
     /// </summary>
     public interface IParameterTreeBrowser
     {
+        IParameterTreeNode BrowseForParameterMapping(IDataElementNode6 prefParameter, long preselectedMappedTag = -1);
+
+        IParameterTreeNode BrowseForParameter(string browserTitle, long preselectedTag = -1);
+
+        IParameterTreeNode BrowseForParameter(string browserTitle, bool showAllParameters, bool hideReadOnlyParameters, bool isModbusMapping, long preselectedTag = -1);
+
+        /// <summary>Hands each parameter the user adds to the handler, as its sender.</summary>
+        void BrowseForParameter(string browserTitle, EventHandler eventHandler, long preselectedTag = -1);
     }
 
     /// <summary>
@@ -49,5 +65,6 @@ namespace Seldelio.AP.Common.ParameterTreeBrowser
     /// </summary>
     public interface IParameterTreeBrowserFactory
     {
+        IParameterTreeBrowser CreateParameterTreeBrowser();
     }
 }

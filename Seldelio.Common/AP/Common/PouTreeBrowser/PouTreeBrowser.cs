@@ -13,6 +13,22 @@ namespace Seldelio.AP.Common.PouTreeBrowser
     {
         string InstanceName { get; set; }
 
+        string InstanceType { get; set; }
+
+        string Comment { get; set; }
+
+        string POUType { get; set; }
+
+        string KindOfCall { get; set; }
+
+        string ImplementationType { get; set; }
+
+        IPouTreeItem TreeParentItem { get; set; }
+
+        IPouTreeItem PouParentItem { get; set; }
+
+        bool HideColonSeparator { get; set; }
+
         List<IPouTreeItem> Items { get; }
     }
 

@@ -14,6 +14,8 @@ namespace Seldelio.AP.Common.PouTreeBrowser
         string AddVariable(IPouTreeItem parentGvl);
 
         void AddVariableToGVL(IPouTreeItem parentGvl, string newVariableName, string variableType, bool isRetain, bool isConstant, string initialvalue, string comment);
+
+        bool EditGVL(TypeClass variableType, ref string variableFullName);
     }
 
     /// <summary>
@@ -21,5 +23,6 @@ namespace Seldelio.AP.Common.PouTreeBrowser
     /// </summary>
     public interface IPouTreeBrowserFactory
     {
+        IPouTreeBrowser CreatePouTreeBrowser(IApplicationObject applicationObject);
     }
 }

@@ -14,7 +14,11 @@ namespace Seldelio.AP.Common.ProjectArchiveSvc
 
     public partial interface IProjectArchiveSvcFactory2
     {
+        void DestroyDriveBrowser();
+
         IDriveFirmwareManager CreateDriveFirmwareManager();
+
+        void DestroyDriveFirmwareManager();
     }
 
     /// <summary>The drives found on the LAN and the one selected.</summary>
@@ -27,6 +31,8 @@ namespace Seldelio.AP.Common.ProjectArchiveSvc
         ISimpleDriveInfo SelectedDrive { get; set; }
 
         List<KeyValuePair<string, string>> SelectedDriveAllSettingsKVP { get; }
+
+        void RefreshDrives();
     }
 
     public interface IDriveBrowser2 : IDriveBrowser

@@ -15,6 +15,8 @@ namespace Seldelio.AP.Common.ProjectArchiveSvc
         IFileBrowser CreateFileBrowser();
 
         void DestroyFileTransfer();
+
+        void DestroyFileBrowser();
     }
 
     public partial interface IProjectArchiveSvcFactory2 : IProjectArchiveSvcFactory
@@ -29,6 +31,8 @@ namespace Seldelio.AP.Common.ProjectArchiveSvc
     public interface IFileTransfer : IDisposable
     {
         event EventHandler<DownloadCompletedEventArgs> DownloadCompleted;
+
+        event EventHandler<DownloadProgressEventArgs> DownloadProgress;
 
         event EventHandler<UploadCompletedEventArgs> UploadCompleted;
 
@@ -48,6 +52,9 @@ namespace Seldelio.AP.Common.ProjectArchiveSvc
 
     public interface IFileTransfer2 : IFileTransfer1
     {
+        Exception Error { get; }
+
+        void CopyFile(IPAddress ipaddress, string sourceDisk, string destinationDisk, string sourceFolder, string destinationFolder, string sourceFilename, string destinationFilename);
     }
 
     /// <summary>Lists a folder of a drive's disk.</summary>
@@ -66,8 +73,16 @@ namespace Seldelio.AP.Common.ProjectArchiveSvc
     /// <summary>One entry of a drive's file listing.</summary>
     public interface ISimpleFileInfo
     {
+        DateTime CreationDate { get; }
+
         string FileOrFolderName { get; }
 
+        bool IsActiveApplicationArchive { get; set; }
+
         bool IsFolder { get; }
+
+        string Length { get; }
+
+        string SourceDisk { get; }
     }
 }

@@ -12,9 +12,19 @@ namespace Seldelio.AP.Common.ProjectTemplates
     /// <summary>The project templates of a templates folder, and the folders new projects go to.</summary>
     public interface IProjectTemplateService : IDisposable
     {
+        List<string> ProductTypes { get; }
+
         List<string> NewProjectLocations { get; }
 
         string ProjectFolder { get; set; }
+
+        void AddProjectTemplate();
+
+        void AddNewProjectLocation(string newProjectLocation);
+
+        void DeleteProjectLocation(string folder);
+
+        void DeleteProjectTemplate(IProjectTypeWrapper projectTypeWrapper);
 
         string GetProjectTemplateNewFileName(IProjectTypeWrapper selectedProjectTemplate);
 
@@ -23,6 +33,7 @@ namespace Seldelio.AP.Common.ProjectTemplates
 
     public interface IProjectTemplateService2 : IProjectTemplateService
     {
+        List<IProjectTypeWrapper> GetProjectsForProductAndVersion(string productType, Version fwVersion);
     }
 
     /// <summary>The folders new projects were last made in.</summary>

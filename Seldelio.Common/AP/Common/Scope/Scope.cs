@@ -100,6 +100,8 @@ namespace Seldelio.AP.Common.Scope
     {
         Guid Id { get; set; }
 
+        string Name { get; set; }
+
         List<IScopeChannel2> ScopeChannelList { get; }
     }
 
