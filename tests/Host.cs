@@ -102,15 +102,21 @@ namespace Seldelio.Tests
         /// </summary>
         public static DeviceParameterSetProvider Managed(IDeviceObject device)
         {
-            ComponentManager.Singleton.RegisterAssembly(typeof(SeldelioSystemInstance).Assembly);
-            ComponentManager.Singleton.RegisterAssembly(typeof(AC30Common).Assembly);
-            var common = ComponentManager.Singleton.InstanceFactory.GetSystemInstance<ISeldelioSystemInstance>().GetAC30Common();
+            var common = Common();
             var provider = Provider(device);
             SetField(provider, "dseToolBoxItemManager", new DseToolBoxItemManager(provider));
             SetField(provider, "cfcCustomToolBoxManager", new CFCCustomToolBoxManager(provider));
             var providers = (System.Collections.Generic.Dictionary<Guid, IParameterSetProvider>)typeof(AC30Common).GetField("parameterSetProviderDictionary", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(common);
             providers[device.MetaObject.ObjectGuid] = provider;
             return provider;
+        }
+
+        /// <summary>The AC30Common that the host's Seldelio system instance hands another plug-in.</summary>
+        public static IAC30Common14 Common()
+        {
+            ComponentManager.Singleton.RegisterAssembly(typeof(SeldelioSystemInstance).Assembly);
+            ComponentManager.Singleton.RegisterAssembly(typeof(AC30Common).Assembly);
+            return (IAC30Common14)ComponentManager.Singleton.InstanceFactory.GetSystemInstance<ISeldelioSystemInstance>().GetAC30Common();
         }
 
         private static void SetField(object target, string name, object value)

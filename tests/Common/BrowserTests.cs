@@ -59,7 +59,7 @@ namespace Seldelio.Tests.Common
             var device = Host.OpenProjectWithDevice();
             int project = device.MetaObject.ProjectHandle;
             Guid app = SystemInstances.ObjectMgr.GetMetaObjectStub(project, device.MetaObject.ObjectGuid).SubObjectGuids[0];
-            var browser = new PouTreeBrowserFactory().CreatePouTreeBrowser((IApplicationObject)SystemInstances.ObjectMgr.GetObjectToRead(project, app).Object);
+            var browser = Host.Common().GetPouTreeBrowserFactory().CreatePouTreeBrowser((IApplicationObject)SystemInstances.ObjectMgr.GetObjectToRead(project, app).Object);
             Guid gvl = CodesysObjectHelper.CreateGVL("Speeds", app, project);
             var speeds = (GVLWrapper)CodesysObjectHelper.GetGlobalVarSignatures(app).Single();
 

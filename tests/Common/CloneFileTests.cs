@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Seldelio.AP.Common;
-using Seldelio.AP.Inverter.AC30Common.plugin.Model.CloneFile;
 using Xunit;
 
 namespace Seldelio.Tests.Common
@@ -54,7 +53,7 @@ namespace Seldelio.Tests.Common
             var application = Enumerable.Range(0, 16).Select(i => (byte)i).ToArray();
             var bytes = MakeCloneFile(soft, current, application);
 
-            var cloneFile = new CloneFileReadWriteFactory().CreateCloneFileReader(provider).ReadCloneFile(bytes);
+            var cloneFile = Host.Common().GetCloneFileReadWriteFactory().CreateCloneFileReader(provider).ReadCloneFile(bytes);
 
             Assert.Equal("AC30 CLONE", cloneFile.Header.CloneDescriptor);
             Assert.Equal("01-02-00-00", cloneFile.Header.CloneFileVersion);
@@ -80,7 +79,7 @@ namespace Seldelio.Tests.Common
         {
             var bytes = MakeCloneFile(new byte[0], new byte[] { 4, 0x00, 0x10, 0, 0x3F, 0x80, 0, 0 }, new byte[0]);
 
-            var value = Assert.Single(new CloneFileReadWriteFactory().CreateCloneFileReader(null).ReadCloneFile(bytes).CurrentParameterValues.CloneParameterInfosAll);
+            var value = Assert.Single(Host.Common().GetCloneFileReadWriteFactory().CreateCloneFileReader(null).ReadCloneFile(bytes).CurrentParameterValues.CloneParameterInfosAll);
 
             Assert.Equal("3F800000", value.ParameterValueString);
             Assert.Null(value.ParameterName);
@@ -91,7 +90,7 @@ namespace Seldelio.Tests.Common
         {
             var bytes = MakeCloneFile(new byte[0], new byte[] { 8, 0x00, 0x10, 0, 1 }, new byte[0]);
 
-            var cloneFile = new CloneFileReadWriteFactory().CreateCloneFileReader(null).ReadCloneFile(bytes);
+            var cloneFile = Host.Common().GetCloneFileReadWriteFactory().CreateCloneFileReader(null).ReadCloneFile(bytes);
 
             Assert.Equal("AC30 CLONE", cloneFile.Header.CloneDescriptor);
             Assert.Null(cloneFile.CurrentParameterValues);

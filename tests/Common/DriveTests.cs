@@ -88,7 +88,7 @@ namespace Seldelio.Tests.Common
             var onlineDevice = Host.Login(device, drive);
             var selected = new AC30Drive();
             selected.PopulateDriveInfo(onlineDevice, Host.Provider(device), SystemInstances.Engine.MessageService);
-            var manager = new UploadDownloadManager(new SelectedDriveNetwork(selected, onlineDevice), SystemInstances.Engine.MessageService, null, null);
+            var manager = (IUploadDownloadManager4)Host.Common().CreateUploadDownloadManager(new SelectedDriveNetwork(selected, onlineDevice), SystemInstances.Engine.MessageService, SystemInstances.Engine, null, null);
 
             Assert.True(manager.PutDriveInConfigurationMode());
 

@@ -24,7 +24,7 @@ namespace Seldelio.Tests.Common
         private static readonly IPAddress DriveAddress = IPAddress.Parse("192.168.1.30");
 
         private NetworkDevice drive;
-        private UploadDownloadManager transfer;
+        private IUploadDownloadManager4 transfer;
 
         private DeviceParameterSetProvider Connect(bool onThisMachine = false)
         {
@@ -38,7 +38,7 @@ namespace Seldelio.Tests.Common
             var onlineDevice = Host.Login(device, drive);
             var selected = new AC30Drive();
             selected.PopulateDriveInfo(onlineDevice, provider, SystemInstances.Engine.MessageService);
-            transfer = new UploadDownloadManager(new DriveTests.SelectedDriveNetwork(selected, onlineDevice), SystemInstances.Engine.MessageService, null, null);
+            transfer = (IUploadDownloadManager4)Host.Common().CreateUploadDownloadManager(new DriveTests.SelectedDriveNetwork(selected, onlineDevice), SystemInstances.Engine.MessageService, SystemInstances.Engine, null, null);
             return provider;
         }
 

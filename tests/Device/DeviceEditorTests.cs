@@ -73,7 +73,7 @@ namespace Seldelio.Tests.Device
         [Fact]
         public void EditorFirmwareListNamesTheSupportedVersionsAndTheirProjects()
         {
-            var manager = new FirmwareVersionManager(XmlResourceServices.GetResourceStreamByName("FirmwareVersions.xml"));
+            var manager = (IFirmwareVersionManager1)Host.Common().CreateFirmwareVersionManager(XmlResourceServices.GetResourceStreamByName("FirmwareVersions.xml"));
 
             Assert.Equal("1.7.4.0", manager.DefaultFwVersion);
             Assert.True(manager.IsFirmwareSupported("2.12.0.0"));

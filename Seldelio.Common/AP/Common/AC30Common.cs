@@ -20,7 +20,37 @@ namespace Seldelio.AP.Common
     /// </summary>
     public partial interface IAC30Common
     {
+        _3S.CoDeSys.Core.Views.IModelessEditorViewFactory DriveCustomizationEditorFactory { get; }
+
         ISoftParameterRepository GetSoftParameterRepository(IParameterSetProvider parameterSetProvider);
+
+        ISoftParameterRepository GetSoftParameterRepository(_3S.CoDeSys.DeviceObject.IDeviceObject device);
+
+        IDataElementNode CreateDataElementNode(_3S.CoDeSys.DeviceObject.IParameter parameter, IDataElementNodeValidatorFactory dataElementNodeValidatorFactory, IParameterSetProvider parameterSetProvider);
+
+        IValidityRuleManager CreateValidityRuleManager(IParameterSetProvider parameterSetProivder);
+
+        IDriveNetwork CreateDriveNetwork(IOnlineManager onlineManager, IObjectManager objectManager, IMessageService messageService, IEngine engine, IParameterSetProvider parameterSetProvider);
+
+        IDriveNetwork CreateUnCachedDriveNetwork(IOnlineManager onlineManager, IObjectManager objectManager, IMessageService messageService, IEngine engine, IParameterSetProvider parameterSetProvider);
+
+        IUploadDownloadManager CreateUploadDownloadManager(IOnlineDevice2 onlineDevice, IMessageService messageService, IEngine engine, IParameterChangeManager parameterChangeManager, IParameterDefaultsManager parameterDefaultsManager);
+
+        void CreateFieldbusDataFile(IParameterSetProvider parameterSetProvider);
+
+        HelpSystem.IHelpSystemManager GetHelpSystemManager();
+
+        AC30CloneFile.ICloneFileReadWriteFactory GetCloneFileReadWriteFactory();
+
+        ParameterTreeBrowser.IParameterTreeBrowserFactory GetParameterTreeBrowserFactory(IParameterSetProvider parameterSetProvider);
+
+        PouTreeBrowser.IPouTreeBrowserFactory GetPouTreeBrowserFactory();
+
+        void SaveAllParametersForActiveApplication();
+
+        _3S.CoDeSys.DeviceObject.IDeviceObject GetActiveDevice();
+
+        _3S.CoDeSys.DeviceObject.IDeviceObject GetActiveDevice(int projectHandle, Guid activeApplicationGuid);
     }
 
     public partial interface IAC30Common2 : IAC30Common
@@ -42,6 +72,8 @@ namespace Seldelio.AP.Common
 
         IDriveNetwork CreateDriveNetwork(IOnlineManager onlineManager, IObjectManager objectManager, IMessageService messageService, IEngine engine, IParameterSetProvider parameterSetProvider, IFirmwareVersionManager firmwareVersionManager);
 
+        IDriveNetwork CreateUnCachedDriveNetwork(IOnlineManager onlineManager, IObjectManager objectManager, IMessageService messageService, IEngine engine, IParameterSetProvider parameterSetProvider, IFirmwareVersionManager firmwareVersionManager);
+
         IDriveNetwork4 GetDriveNetwork(_3S.CoDeSys.DeviceObject.IDeviceObject deviceObject);
 
         IFirmwareVersionManager CreateFirmwareVersionManager(System.IO.Stream resourceStream);
@@ -56,6 +88,8 @@ namespace Seldelio.AP.Common
     public partial interface IAC30Common7 : IAC30Common6
     {
         IDriveCustomization GetDriveCustomization(IParameterSetProvider parameterSetProvider);
+
+        IDriveCustomization GetDriveCustomization(_3S.CoDeSys.DeviceObject.IDeviceObject device);
     }
 
     public partial interface IAC30Common8 : IAC30Common7

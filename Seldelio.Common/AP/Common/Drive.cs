@@ -168,6 +168,12 @@ namespace Seldelio.AP.Common
     public interface ICoDeSysDeviceScan1 : ICoDeSysDeviceScan
     {
         bool StartDeviceDetection(DetectionStatusCallback statusCallback, DetectionCompleteCallback completeCallback, IPAddress ipaddress = null);
+
+        event EventHandler ActiveDeviceChanged;
+
+        string LastActiveDeviceAddress { get; }
+
+        void UpdateDeviceDetectionProgress();
     }
 
     /// <summary>The drives of the network and the one selected for the project's device.</summary>

@@ -40,5 +40,9 @@ namespace Seldelio.AP.Common
     public interface IDataElementNodeValidatorFactory
     {
         IDataElementNodeValidator GetValidator(IDataElement2 dataElement);
+
+        ushort GetTypeId(string stType, ushort usDefault);
+
+        _3S.CoDeSys.Core.LanguageModel.ICompiledType ParseType(string stType);
     }
 }

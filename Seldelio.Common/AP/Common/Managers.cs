@@ -214,6 +214,8 @@ namespace Seldelio.AP.Common
     {
         event EventHandler<ChildDefaultValueChangedEventArgs> ChildDefaultValuesChanged;
 
+        event EventHandler ChildDefaultsChanged;
+
         List<IDataElementNode6> AllDefaultParameters { get; }
 
         bool EnableDefaultManager { get; set; }
@@ -379,6 +381,8 @@ namespace Seldelio.AP.Common
 
     public interface ICFCCustomToolBoxManager2 : ICFCCustomToolBoxManager
     {
+        IAC30Common12 Common { get; }
+
         Dictionary<string, List<IDataElementNode6>> ParameterLists { get; }
 
         void RegenerateParameterLists();

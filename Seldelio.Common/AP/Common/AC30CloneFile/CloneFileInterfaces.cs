@@ -55,6 +55,8 @@ namespace Seldelio.AP.Common.AC30CloneFile
 
     public interface ICloneFileHeader
     {
+        void Initialize(byte[] headerBytes);
+
         uint FileLength { get; set; }
 
         string CloneDescriptor { get; set; }
@@ -78,6 +80,8 @@ namespace Seldelio.AP.Common.AC30CloneFile
 
     public interface ICloneFileSectionPointers
     {
+        void Initialize(byte[] sectionPointerBytes);
+
         string FileDescription { get; set; }
 
         IFileSectionPointer SavedFixedParameterSection { get; set; }

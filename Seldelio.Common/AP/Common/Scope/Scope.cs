@@ -137,6 +137,8 @@ namespace Seldelio.AP.Common.Scope
 
         decimal SampleRateInMs { get; }
 
+        decimal StackFrequencykHz { get; }
+
         uint SamplingNumber { get; set; }
 
         TimeTickEnum TimeTick { get; set; }
@@ -175,6 +177,8 @@ namespace Seldelio.AP.Common.Scope
 
         event EventHandler ScopeCaptureStarted;
 
+        event EventHandler ScopeCaptureStopped;
+
         event EventHandler ScopeChannelsChanged;
 
         IPAddress ParentDriveIpAddress { get; }
@@ -187,9 +191,13 @@ namespace Seldelio.AP.Common.Scope
         [Obsolete]
         ObservableCollection<IScopeChannel> ChannelCollection { get; }
 
+        IEnumerable<IEnumerable<IChartDataObject>> AllChartDataCapturesCollection { get; }
+
         uint ChannelCount { get; set; }
 
         XmlDocument DriveMenus { get; }
+
+        bool HalfBufferFull { get; }
 
         bool IsPTPLocked { get; }
 
@@ -201,9 +209,19 @@ namespace Seldelio.AP.Common.Scope
 
         uint SamplingNumber { get; set; }
 
+        byte[] ScopeBytes { get; }
+
         bool ScopeCapturing { get; }
 
         bool ShowScrollingMode { get; }
+
+        bool SingleCapture { get; set; }
+
+        bool TraceEnable { get; set; }
+
+        bool TraceHold { get; }
+
+        bool Transferring { get; set; }
 
         TimeTickEnum TimeTick { get; set; }
 
@@ -222,6 +240,8 @@ namespace Seldelio.AP.Common.Scope
         bool UseFastSampleRate { get; set; }
 
         bool WebServerEnabled { get; }
+
+        void SaveScopeDataToFile();
 
         void SetChannel(uint channelNo, long parameterTag, string parameterName);
 
