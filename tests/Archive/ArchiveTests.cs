@@ -68,6 +68,7 @@ namespace Seldelio.Tests.Archive
             scan.StartDeviceDetection(null, null, null);
             var ac30 = (AC30Drive)scan.FoundDrives[0];
             scan.GetDriveInfo(ac30);
+            Assert.True(ac30.Port8080Enabled);
             var online = Host.Login(device, networkDrive);
 
             SourceDownload(ac30, device, application).DownloadToSelectedDevice(online, true, false);

@@ -36,6 +36,7 @@ namespace Seldelio.Tests.Common
             Assert.Equal("AC30", drive.Name);
             Assert.Equal("192.168.1.30", drive.IPAddress.ToString());
             Assert.Equal("1.7.4", drive.FirmwareVersion);
+            Assert.False(drive.Port8080Enabled);
             Assert.Equal(InverterType.AC30, drive.DriveTypeEnum);
             Assert.Equal("1629 0001", drive.DeviceIdent.TargetId);
             Assert.Equal((pump.CodeId, pump.DataId), (drive.CodeSignatureGuid, drive.DataSignatureGuid));

@@ -1,7 +1,14 @@
+using System;
 using System.Reflection;
 using System.Collections.Generic;
 using System.Linq;
+using System.Xml.Linq;
+using _3S.CoDeSys.Core;
+using _3S.CoDeSys.Core.Components;
+using _3S.CoDeSys.Core.Objects;
+using _3S.CoDeSys.Core.Views;
 using Seldelio.AP.Common;
+using Seldelio.AP.Common.SoftParameters;
 using Seldelio.AP.Inverter.AC30Common.plugin.Model;
 using Xunit;
 
@@ -87,6 +94,60 @@ namespace Seldelio.Tests.Common
 
             Assert.False(ramps.IsVisible);
             Assert.True(setup.IsVisible);
+        }
+
+        /// <summary>A soft menu, or a parameter in one, shown under the option menus' entry point.</summary>
+        private class SoftMenu : ISoftMenu, ISoftMenuValidity
+        {
+            public SoftMenu(string name, long parameterTag = 0, params ISoftMenu[] parameters)
+            {
+                Name = name;
+                ParameterTag = parameterTag;
+                ParameterChildren = parameters.ToList();
+            }
+
+            public string Name { get; }
+            public long ParameterTag { get; }
+            public ISoftMenuValidity SoftMenuValidity => this;
+            public Dictionary<string, int> ValidityMaskDictionary { get; } = new Dictionary<string, int> { { SoftMenuType.SOFT_MENU_ROOT_APOption600000.ToString(), 6 } };
+            public List<ISoftMenu> MenuChildren { get; } = new List<ISoftMenu>();
+            public List<ISoftMenu> ParameterChildren { get; }
+        }
+
+        private class SoftParameterRepository : HostObject, ISoftParameterRepository2
+        {
+            public IEnumerable<ISoftParameter> SoftParameters => Enumerable.Empty<ISoftParameter>();
+            public IEnumerable<ISoftMenu> SoftMenus => new[] { new SoftMenu("Gains", 0, new SoftMenu("P1801", 1801), new SoftMenu("P1802", 1802)) };
+        }
+
+        /// <summary>The drive customisation editor, by which AC30Common reads a device's soft parameter repository.</summary>
+        [TypeGuid("{3BCFAB05-BD82-4C8C-982D-6E1ABEBAA901}")]
+        private class CustomisationEditorFactory : IModelessEditorViewFactory
+        {
+            public IEditorView Create() => new CustomisationEditor();
+        }
+
+        private class CustomisationEditor : EditorView, IDriveCustomizationEditor
+        {
+            public CustomisationEditor() : base(Guid.Empty, Guid.Empty)
+            {
+            }
+        }
+
+        [Fact]
+        public void SoftMenuStandsOnceUnderItsEntryPoint()
+        {
+            ComponentManager.Singleton.RegisterAssembly(typeof(CustomisationEditorFactory).Assembly);
+            var device = Host.OpenProjectWithDevice(edit: d => d.Descendants("ParameterMenuItems").Single().Add(
+                new XElement("MenuItem", new XAttribute("id", 9005), new XAttribute("index", 3), new XAttribute("parentId", 9001), new XAttribute("name", "Options"), new XAttribute("softMenuEntryPoint", "APOption600000"))));
+            var provider = Host.Managed(device);
+            ((ObjectManager)SystemInstances.ObjectMgr).AddObject(device.MetaObject.ProjectHandle, device.MetaObject.ObjectGuid, Guid.NewGuid(), new SoftParameterRepository(), "Drive Customization");
+
+            var options = new ParameterMenuManager(provider).ParameterMenuItems.Single(m => m.Name == "Options");
+
+            var gains = Assert.Single(options.Children);
+            Assert.Equal("Gains", gains.Name);
+            Assert.Equal(new long[] { 1801, 1802 }, gains.Children.Select(c => (long)c.ParameterTag));
         }
 
         [Fact]

@@ -2,6 +2,7 @@ using System.Linq;
 using _3S.CoDeSys.Core;
 using _3S.CoDeSys.DeviceObject;
 using Seldelio.AP.Common;
+using Seldelio.AP.Common.SoftParameters;
 using Seldelio.AP.Inverter.AC30Common.plugin.Model;
 using Xunit;
 
@@ -87,6 +88,26 @@ namespace Seldelio.Tests.Common
             Assert.Equal((short)42, reloaded.GetDataElement(1).Value);
             Assert.Equal("PMAC", reloaded.GetDataElement(976).Value.ToString());
             Assert.Equal((ushort)6, reloaded.GetDataElement(697).Value);
+        }
+
+        private class SoftEnum : ISoftParameterEnum
+        {
+            public string DeviceXmlTypeName => "Speeds";
+
+            public string EnumList => "Low;High:=5";
+        }
+
+        [Fact]
+        public void SoftEnumTypeIsAddedToTheDeviceAndRemovedAgain()
+        {
+            var provider = Host.Provider(Host.OpenProjectWithDevice());
+            var types = ((IDeviceObject14)provider.GetDeviceObjectToModify().Object).TypeDefinitions.Types;
+
+            Assert.True(provider.AddSoftParameterEnum(new SoftEnum()));
+            Assert.Equal(new[] { "Low", "High" }, ((ITypeEnum)types["local:Speeds"]).TypeComponents.Select(c => c.Identifier));
+            provider.RemoveSoftParameterEnum(new SoftEnum());
+
+            Assert.False(types.ContainsKey("local:Speeds"));
         }
     }
 }

@@ -11,6 +11,7 @@ using _3S.CoDeSys.DeviceObject;
 using Seldelio.AP.AC30Device.plugin;
 using Seldelio.AP.AC30Device.plugin.Model.Services;
 using Seldelio.AP.AC30Motor.plugin;
+using Seldelio.AP.AC30Motor.ViewModel;
 using Seldelio.AP.Common;
 using Seldelio.AP.Common.Plugin;
 using Seldelio.AP.Inverter.AC30Common.plugin.Model;
@@ -44,6 +45,22 @@ namespace Seldelio.Tests.Device
         public void EditorFactoriesMatchTheirDeviceTypesOnly(Type factoryType, int deviceType, int match)
         {
             Assert.Equal(match, Create(factoryType).GetMatch(DeviceOfType(deviceType)));
+        }
+
+        /// <summary>
+        /// The motor page's view model over the device's provider (the motor editor holds its WPF
+        /// page, so the test enters at the view model): the page's list holds the device's type.
+        /// </summary>
+        [Fact]
+        public void MotorPageSelectsTheDevicesMotorType()
+        {
+            var provider = Host.Provider(Host.OpenProjectWithDevice());
+            provider.GetDataElement(976).Value = "PMAC";
+
+            var motor = new MotorViewModel(provider);
+
+            Assert.Contains((string)motor.MotorType, motor.MotorTypes);
+            Assert.Equal("PMAC", motor.MotorType);
         }
 
         /// <summary>

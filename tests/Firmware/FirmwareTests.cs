@@ -97,6 +97,10 @@ namespace Seldelio.Tests.Firmware
                     var install = new InstallDriveFirmwareVM(Found(browser), upgrader, new DriveFirmwareManager(folder, browser));
                     bool closed = false;
                     install.CloseWindow += (sender, e) => closed = true;
+                    install.NewFwVersion = "1.8.0";
+                    Assert.True(install.ShowSendFirmware);
+                    Assert.False(install.CompatibleFirmware);
+                    Assert.Equal("Error: This Firmware is not compatible with the selected drive", install.FwWarningMessage);
                     Assert.True(upgrader.GotoBootMode(true));
                     Assert.True(drive.InBootMode);
                     upgrader.SendFwStream(new FirmwareFile(image));

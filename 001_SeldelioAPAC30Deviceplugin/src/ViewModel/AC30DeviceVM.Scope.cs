@@ -23,10 +23,9 @@ namespace Seldelio.AP.AC30Device.plugin.ViewModel
         {
             IInverterDrive drive = driveNetwork.SelectedDrive;
             IProjectArchiveSvcFactory3 factory = ProjectArchiveSvcFactory as IProjectArchiveSvcFactory3;
-            // The scope reads and writes through the selected drive's online device; it leaves the
-            // review of changed defaults to the editor's own transfers.
+            // The scope reads and writes through the selected drive's online device.
             scopeUploadDownloadManager = common.CreateUploadDownloadManager(driveNetwork, messageService, engine,
-                driveNetwork.ParameterChangeManager, null) as IUploadDownloadManager4;
+                driveNetwork.ParameterChangeManager, driveNetwork.ParameterDefaultsManager) as IUploadDownloadManager4;
             IDriveScope4 scope = factory.CreateDriveScopeCodesys(0, drive != null ? drive.Name : null, parameterSetProvider,
                 scopeUploadDownloadManager, drive != null ? drive.IPAddress : null) as IDriveScope4;
             driveScope = new DriveScopeVM(scope, onlineManager, new PrintAndExportService(), appGuid, driveNetwork.DriveConnected);

@@ -68,14 +68,6 @@ namespace Seldelio.AP.AC30Device.plugin.ViewModel
         }
 
         /// <summary>
-        /// Progress of the running scan.
-        /// </summary>
-        public int DetectionProgress
-        {
-            get { return driveNetwork.DetectionProgress; }
-        }
-
-        /// <summary>
         /// Scans the gateways for drives.
         /// </summary>
         public ICommand ScanCommand
@@ -84,7 +76,7 @@ namespace Seldelio.AP.AC30Device.plugin.ViewModel
             {
                 if (scanCommand == null)
                 {
-                    scanCommand = new RelayCommand(() => driveNetwork.StartDriveDetection(DetectionStatus, DetectionComplete, true),
+                    scanCommand = new RelayCommand(() => driveNetwork.StartDriveDetection(null, DetectionComplete, true),
                         () => driveNetwork.IsOkToStartDetection);
                 }
                 return scanCommand;
@@ -100,22 +92,16 @@ namespace Seldelio.AP.AC30Device.plugin.ViewModel
             {
                 if (findDriveByIpCommand == null)
                 {
-                    findDriveByIpCommand = new RelayCommand(() => driveNetwork.StartTcpIpDriveDetection(DetectionStatus, DetectionComplete),
+                    findDriveByIpCommand = new RelayCommand(() => driveNetwork.StartTcpIpDriveDetection(null, DetectionComplete),
                         () => driveNetwork.IsOkToStartDetection);
                 }
                 return findDriveByIpCommand;
             }
         }
 
-        private void DetectionStatus()
-        {
-            OnPropertyChanged("DetectionProgress");
-        }
-
         private void DetectionComplete()
         {
             OnPropertyChanged("Drives");
-            OnPropertyChanged("DetectionProgress");
         }
 
         private void DriveNetwork_DriveSelected(object sender, EventArgs e)

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using _3S.CoDeSys.DeviceObject;
 using Seldelio.AP.Common;
 
 namespace Seldelio.AP.AC30Motor.ViewModel
@@ -57,14 +58,15 @@ namespace Seldelio.AP.AC30Motor.ViewModel
         }
 
         /// <summary>
-        /// The motor type, as the motor type parameter holds it.
+        /// The motor type, the name of the motor type parameter's value as MotorTypes lists it.
         /// </summary>
         public object MotorType
         {
             get
             {
                 IDataElementNode node = parameterSetProvider.GetDataElement(MotorTypeTag);
-                return node != null ? node.Value : null;
+                IEnumerationValue value = node != null ? node.Value as IEnumerationValue : null;
+                return value != null ? value.VisibleName : null;
             }
             set
             {

@@ -58,7 +58,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
 
         public Guid DataSignatureGuid { get; set; }
 
-        public bool Port8080Enabled { get; set; } = true;
+        public bool Port8080Enabled => AC30Common.FirmwareSupportsFeatureStatic(FirmwareVersion, "port8080enabled");
 
         public bool ProjectArchivePresent { get; set; }
 

@@ -738,9 +738,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
             GetDeviceObjectToModify();
             IDeviceObject14 deviceObj = deviceMetaObject.Object as IDeviceObject14;
 
-            // The key removed here is the plain XML type name, while AddSoftParameterEnum writes
-            // its result under "local:" plus that name.
-            deviceObj.TypeDefinitions.Types.Remove(softParameterEnumToRemove.DeviceXmlTypeName);
+            deviceObj.TypeDefinitions.Types.Remove("local:" + softParameterEnumToRemove.DeviceXmlTypeName);
         }
 
         public void RemoveSoftParameter(long tag)

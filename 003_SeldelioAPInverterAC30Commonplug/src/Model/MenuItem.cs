@@ -40,7 +40,8 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
 
         /// <summary>
         /// A menu made from a soft menu: a folder, or a parameter when the soft menu names one.
-        /// Its validity is the soft menu's mask for the menu type, or -1 when it has none.
+        /// Its validity is the soft menu's mask for the menu type, or -1 when it has none. Only a
+        /// top item (parent -1) carries the menu type as its entry point, where it is grafted.
         /// </summary>
         public MenuItem(ISoftMenu softMenu, string softMenuType, int id, int parentId)
         {
@@ -48,7 +49,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
             this.ParentIdString = parentId.ToString();
             this.IndexString = id.ToString();
             this.Name = softMenu.Name;
-            this.SoftMenuEntryPoint = softMenuType;
+            this.SoftMenuEntryPoint = parentId == -1 ? softMenuType : null;
             this.IsParameterString = (softMenu.ParameterTag > 0).ToString();
             this.ParameterTagString = softMenu.ParameterTag.ToString();
             int mask;

@@ -1,12 +1,18 @@
-// Stand-in for SciChart (SciChart.Charting): axes, point markers, the series view model, the
-// viewport manager and the axes' range event, as plain WPF classes.
+// Stand-in for SciChart (SciChart.Charting): the chart surface, axes, point markers, the series
+// view model and its binding, the viewport manager and the axes' range event, as plain WPF
+// classes.
 using System;
+using System.Collections;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using System.Windows.Markup;
 using System.Windows.Media;
 using SciChart.Charting.Model.DataSeries;
+using SciChart.Charting.ViewportManagers;
+using SciChart.Charting.Visuals.Axes;
 using SciChart.Charting.Visuals.Events;
 using SciChart.Charting.Visuals.PointMarkers;
 using SciChart.Charting.Visuals.RenderableSeries;
@@ -17,6 +23,7 @@ using SciChart.Data.Numerics;
 [assembly: XmlnsDefinition("http://schemas.abtsoftware.co.uk/scichart", "SciChart.Charting.Visuals.Axes")]
 [assembly: XmlnsDefinition("http://schemas.abtsoftware.co.uk/scichart", "SciChart.Charting.Visuals.PointMarkers")]
 [assembly: XmlnsDefinition("http://schemas.abtsoftware.co.uk/scichart", "SciChart.Charting.ViewportManagers")]
+[assembly: XmlnsDefinition("http://schemas.abtsoftware.co.uk/scichart", "SciChart.Charting.Visuals")]
 
 namespace SciChart.Charting.Visuals.Events
 {
@@ -194,6 +201,22 @@ namespace SciChart.Charting.Model.ChartSeries
             set { drawNaNAs = value; OnPropertyChanged(nameof(DrawNaNAs)); }
         }
     }
+
+    /// <summary>Binds a chart surface's series to a collection of series view models.</summary>
+    public class SeriesBinding : MarkupExtension
+    {
+        private readonly string path;
+
+        public SeriesBinding(string path)
+        {
+            this.path = path;
+        }
+
+        public override object ProvideValue(IServiceProvider serviceProvider)
+        {
+            return new Binding(path).ProvideValue(serviceProvider);
+        }
+    }
 }
 
 namespace SciChart.Charting.ViewportManagers
@@ -212,6 +235,49 @@ namespace SciChart.Charting.ViewportManagers
         /// </summary>
         public virtual void AnimateZoomExtentsX(TimeSpan duration)
         {
+        }
+    }
+}
+
+namespace SciChart.Charting.Visuals
+{
+    /// <summary>
+    /// The chart surface: its X axis, Y axes, series and viewport manager, as bindable properties.
+    /// The stand-in draws nothing.
+    /// </summary>
+    public class SciChartSurface : Control
+    {
+        public static readonly DependencyProperty XAxisProperty = DependencyProperty.Register(nameof(XAxis), typeof(AxisBase), typeof(SciChartSurface));
+
+        public static readonly DependencyProperty YAxesProperty = DependencyProperty.Register(nameof(YAxes), typeof(AxisCollection), typeof(SciChartSurface));
+
+        public static readonly DependencyProperty RenderableSeriesProperty = DependencyProperty.Register(nameof(RenderableSeries), typeof(IEnumerable), typeof(SciChartSurface));
+
+        public static readonly DependencyProperty ViewportManagerProperty = DependencyProperty.Register(nameof(ViewportManager), typeof(IViewportManager), typeof(SciChartSurface));
+
+        public AxisBase XAxis
+        {
+            get { return (AxisBase)GetValue(XAxisProperty); }
+            set { SetValue(XAxisProperty, value); }
+        }
+
+        public AxisCollection YAxes
+        {
+            get { return (AxisCollection)GetValue(YAxesProperty); }
+            set { SetValue(YAxesProperty, value); }
+        }
+
+        /// <summary>The series view models drawn on the surface.</summary>
+        public IEnumerable RenderableSeries
+        {
+            get { return (IEnumerable)GetValue(RenderableSeriesProperty); }
+            set { SetValue(RenderableSeriesProperty, value); }
+        }
+
+        public IViewportManager ViewportManager
+        {
+            get { return (IViewportManager)GetValue(ViewportManagerProperty); }
+            set { SetValue(ViewportManagerProperty, value); }
         }
     }
 }

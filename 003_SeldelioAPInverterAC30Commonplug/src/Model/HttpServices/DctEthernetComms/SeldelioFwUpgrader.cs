@@ -442,17 +442,6 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.DctEthernetC
 
         public void GetFwBytes(Stream myStream)
         {
-            MemoryStream fileBytes = new MemoryStream();
-            myStream.CopyTo(fileBytes);
-            ReadFirmwareFile(new FirmwareFile(fileBytes.ToArray()));
-        }
-
-        private void ReadFirmwareFile(IFirmwareFile1 firmwareFile)
-        {
-            FirmwareVersion = firmwareFile.FwVersion;
-            ProgramLength = (uint)(firmwareFile.FirmwareProgramBytes != null ? firmwareFile.FirmwareProgramBytes.Length : 0);
-            ValidFirmware = firmwareFile.ValidFirmware;
-            IsBootLoaderOnly = firmwareFile.IsBootLoaderOnly;
         }
 
 
@@ -470,7 +459,6 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.DctEthernetC
             ASCIIEncoding.ASCII.GetBytes(programLength.ToString()).CopyTo(temp, 0);
             temp.CopyTo(this.flashUpgradeRequestHeaderBytes, 64);
 
-            ReadFirmwareFile(selectedFirmwareFile);
             this.firmareHeaderBytes = selectedFirmwareFile.FirmwareHeaderBytes;
             this.firmwareProgramBytes = selectedFirmwareFile.FirmwareProgramBytes;
             Connect();
