@@ -72,7 +72,10 @@ namespace Seldelio.Example
             }
         }
 
-        /// <summary>A new primary project with the AC30 device, its application active and selected.</summary>
+        /// <summary>
+        /// A new primary project with the AC30 device, its application (under the device's PLC logic
+        /// node) active and selected.
+        /// </summary>
         private static DeviceObject OpenProject()
         {
             ((ProjectManager)SystemInstances.Engine.Projects).CreatePrimaryProject("Example.project");
@@ -80,8 +83,10 @@ namespace Seldelio.Example
             DeviceObject device = DeviceObject.Load("AC30", XElement.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AC30.devdesc.xml")));
             var objects = (ObjectManager)SystemInstances.ObjectMgr;
             objects.AddObject(project.Handle, Guid.Empty, Guid.NewGuid(), device, device.Name);
+            Guid plcLogic = Guid.NewGuid();
+            objects.AddObject(project.Handle, device.MetaObject.ObjectGuid, plcLogic, new PlcLogicObject(), "Plc Logic");
             Guid application = Guid.NewGuid();
-            objects.AddObject(project.Handle, device.MetaObject.ObjectGuid, application, new ApplicationObject(), "Application");
+            objects.AddObject(project.Handle, plcLogic, application, new ApplicationObject(), "Application");
             project.ActiveApplication = application;
             project.SelectedSVNodes = new[] { SystemInstances.ObjectMgr.GetStructuredView(project.Handle, Guid.Empty).GetNode(application) };
             return device;

@@ -34,8 +34,17 @@ namespace Seldelio.Tests
             var objects = (ObjectManager)SystemInstances.ObjectMgr;
             int project = SystemInstances.Engine.Projects.PrimaryProject.Handle;
             objects.AddObject(project, Guid.Empty, Guid.NewGuid(), device, device.Name);
-            objects.AddObject(project, device.MetaObject.ObjectGuid, Guid.NewGuid(), new ApplicationObject(), "Application");
+            Guid plcLogic = Guid.NewGuid();
+            objects.AddObject(project, device.MetaObject.ObjectGuid, plcLogic, new PlcLogicObject(), "Plc Logic");
+            objects.AddObject(project, plcLogic, Guid.NewGuid(), new ApplicationObject(), "Application");
             return device;
+        }
+
+        /// <summary>The device's application, under its PLC logic node.</summary>
+        public static Guid Application(IDeviceObject device)
+        {
+            Guid plcLogic = SystemInstances.ObjectMgr.GetMetaObjectStub(device.MetaObject.ProjectHandle, device.MetaObject.ObjectGuid).SubObjectGuids[0];
+            return SystemInstances.ObjectMgr.GetMetaObjectStub(device.MetaObject.ProjectHandle, plcLogic).SubObjectGuids[0];
         }
 
         public static DeviceObject Load(string name, string description, Action<XElement> edit = null)
@@ -57,8 +66,7 @@ namespace Seldelio.Tests
         public static IOnlineDevice2 Login(DeviceObject device, NetworkDevice drive)
         {
             device.CommunicationSettings.Address = drive.Address;
-            var application = SystemInstances.ObjectMgr.GetMetaObjectStub(device.MetaObject.ProjectHandle, device.MetaObject.ObjectGuid).SubObjectGuids[0];
-            return (IOnlineDevice2)((OnlineManager)SystemInstances.OnlineMgr).Login(device.MetaObject.ObjectGuid, application).OnlineDevice;
+            return (IOnlineDevice2)((OnlineManager)SystemInstances.OnlineMgr).Login(device.MetaObject.ObjectGuid, Application(device)).OnlineDevice;
         }
 
         /// <summary>

@@ -62,10 +62,9 @@ namespace _3S.CoDeSys.Core.Views
     /// <summary>An editor the frame shows for one object.</summary>
     public partial class EditorView : IEditorView, IEditor
     {
-        public EditorView(Guid objectGuid, Guid factoryGuid)
+        public EditorView(Guid objectGuid)
         {
             ObjectGuid = objectGuid;
-            FactoryGuid = factoryGuid;
         }
 
         public IEditor Editor => this;
@@ -81,8 +80,6 @@ namespace _3S.CoDeSys.Core.Views
         {
             ObjectGuid = objectGuid;
         }
-
-        public Guid FactoryGuid { get; }
     }
 
     /// <summary>The main window: its views, the editor in front, and the editor factories by object type.</summary>
@@ -131,7 +128,7 @@ namespace _3S.CoDeSys.Core.Views
 
         public IEditorView OpenEditorView(IMetaObjectStub metaObjectStub, Guid factoryGuid, string documentName)
         {
-            var view = new EditorView(metaObjectStub.ObjectGuid, factoryGuid);
+            var view = new EditorView(metaObjectStub.ObjectGuid);
             Views.Add(view);
             EditorViewInFront = view;
             return view;

@@ -1,6 +1,6 @@
-// Stand-in for the host IDE's SDK: the project's object types (folders, applications, POUs, GVLs,
-// DUTs, declarations and implementations as text documents, libraries, CFC and the toolbox), with
-// the members the plug-ins call.
+// Stand-in for the host IDE's SDK: the project's object types (folders, a device's PLC logic node
+// and applications, POUs, GVLs, DUTs, declarations and implementations as text documents,
+// libraries, CFC and the toolbox), with the members the plug-ins call.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -37,6 +37,14 @@ namespace _3S.CoDeSys.ApplicationObject
                 return stub == null ? Guid.Empty : stub.ObjectGuid;
             }
         }
+    }
+
+    /// <summary>
+    /// The stand-in host's PLC logic node of a device: the device's first sub-object, which holds
+    /// its applications.
+    /// </summary>
+    public class PlcLogicObject : HostObject
+    {
     }
 }
 

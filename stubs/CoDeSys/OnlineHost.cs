@@ -140,11 +140,11 @@ namespace _3S.CoDeSys.Core.Online
 
         /// <summary>
         /// The drive's signature of a parameter: the CRC-32 of its type code, its limits as four
-        /// big-endian bytes each, its name and its unit.
+        /// big-endian bytes each (integers, or floats for a REAL), its name and its unit.
         /// </summary>
         public static uint Signature(IParameter parameter)
         {
-            var codes = new Dictionary<string, byte> { { "BOOL", 1 }, { "SINT", 2 }, { "INT", 3 }, { "DINT", 4 }, { "USINT", 5 }, { "UINT", 6 }, { "UDINT", 7 }, { "BYTE", 8 }, { "WORD", 6 }, { "DWORD", 7 } };
+            var codes = new Dictionary<string, byte> { { "BOOL", 1 }, { "SINT", 2 }, { "INT", 3 }, { "DINT", 4 }, { "USINT", 5 }, { "UINT", 6 }, { "UDINT", 7 }, { "BYTE", 8 }, { "WORD", 6 }, { "DWORD", 7 }, { "REAL", 0 } };
             var ranges = new Dictionary<string, long[]>
             {
                 { "BOOL", new long[] { 0, 1 } }, { "SINT", new long[] { sbyte.MinValue, sbyte.MaxValue } }, { "INT", new long[] { short.MinValue, short.MaxValue } },
@@ -154,11 +154,20 @@ namespace _3S.CoDeSys.Core.Online
             string type = (parameter.BaseType ?? string.Empty).ToUpperInvariant();
             var bytes = new List<byte> { codes.TryGetValue(type, out byte code) ? code : (byte)12 };
             long[] range = ranges.TryGetValue(type, out range) ? range : new long[2];
-            // Without its own limits a parameter has the limits of its type.
-            long min = type != "BOOL" && parameter.IsRangeType ? long.Parse(parameter.MinValue) : range[0];
-            long max = type != "BOOL" && parameter.IsRangeType ? long.Parse(parameter.MaxValue) : range[1];
-            bytes.AddRange(BitConverter.GetBytes((uint)min).Reverse());
-            bytes.AddRange(BitConverter.GetBytes((uint)max).Reverse());
+            if (type == "REAL")
+            {
+                // A REAL's limits are big-endian floats, those of the type when it has none.
+                bytes.AddRange(BitConverter.GetBytes(parameter.IsRangeType ? float.Parse(parameter.MinValue, System.Globalization.CultureInfo.InvariantCulture) : float.MinValue).Reverse());
+                bytes.AddRange(BitConverter.GetBytes(parameter.IsRangeType ? float.Parse(parameter.MaxValue, System.Globalization.CultureInfo.InvariantCulture) : float.MaxValue).Reverse());
+            }
+            else
+            {
+                // Without its own limits a parameter has the limits of its type.
+                long min = type != "BOOL" && parameter.IsRangeType ? long.Parse(parameter.MinValue) : range[0];
+                long max = type != "BOOL" && parameter.IsRangeType ? long.Parse(parameter.MaxValue) : range[1];
+                bytes.AddRange(BitConverter.GetBytes((uint)min).Reverse());
+                bytes.AddRange(BitConverter.GetBytes((uint)max).Reverse());
+            }
             bytes.AddRange(Encoding.UTF8.GetBytes(parameter.VisibleName + parameter.Unit));
             return System.IO.Hashing.Crc32.HashToUInt32(bytes.ToArray());
         }
@@ -268,6 +277,11 @@ namespace _3S.CoDeSys.Core.Online
         internal void OnApplicationStateChanged(Guid applicationGuid)
         {
             ApplicationStateChanged?.Invoke(this, new OnlineEventArgs(applicationGuid));
+        }
+
+        internal void OnAfterDeviceLogout(Guid deviceObjectGuid)
+        {
+            AfterDeviceLogout?.Invoke(this, new OnlineEventArgs(deviceObjectGuid));
         }
 
         private class GatewayDriver : IGatewayDriver

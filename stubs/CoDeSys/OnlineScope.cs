@@ -57,23 +57,27 @@ namespace _3S.CoDeSys.Core.Online
 
         public const long ScopeSamplingNumberTag = 1172;
 
-        /// <summary>The trace buffer in the drive's memory.</summary>
+        /// <summary>The size of the drive's trace area in its memory.</summary>
+        private const int TraceAreaSize = 32768;
+
+        /// <summary>
+        /// The trace area in the drive's memory: the trace buffer from its start, cut or filled
+        /// with zeros to the area's size.
+        /// </summary>
         private IEnumerable<KeyValuePair<uint, byte[]>> TraceMemory
         {
-            get { yield return new KeyValuePair<uint, byte[]>(TraceAddress, TraceBuffer(0)); }
+            get { yield return new KeyValuePair<uint, byte[]>(TraceAddress, TraceBuffer().Concat(new byte[TraceAreaSize]).Take(TraceAreaSize).ToArray()); }
         }
 
-        /// <summary>The whole trace buffer (half 0), or its first (1) or second (2) half.</summary>
-        public byte[] TraceBuffer(int half)
+        /// <summary>The trace buffer: one record per sample of the scope setup.</summary>
+        private byte[] TraceBuffer()
         {
             int channels = (int)Number(ScopeChannelCountTag);
             int samples = (int)Number(ScopeSampleNumberTag);
             float period = 1000f * Math.Max(1f, Number(ScopeSamplingNumberTag));
             List<long> tags = Regex.Matches(Text(ScopeChannelTagsTag), "[0-9]+").Cast<Match>().Select(m => long.Parse(m.Value)).ToList();
-            int first = half == 2 ? samples / 2 : 0;
-            int end = half == 1 ? samples / 2 : samples;
             var trace = new List<byte>();
-            for (int sample = first; sample < end; sample++)
+            for (int sample = 0; sample < samples; sample++)
             {
                 trace.AddRange(BigEndian(sample * period));
                 for (int channel = 1; channel <= channels; channel++)

@@ -17,9 +17,6 @@ namespace _3S.CoDeSys.TextDocument
     {
         public string Text { get; set; } = string.Empty;
 
-        /// <summary>The generator that hands out the ids of the document's elements.</summary>
-        public IUniqueIdGenerator UniqueIdGenerator { get; private set; }
-
         public void Insert(int offset, string text)
         {
             Text = Text.Insert(offset, text);
@@ -37,7 +34,6 @@ namespace _3S.CoDeSys.TextDocument
 
         public void SetUniqueIdGenerator(IUniqueIdGenerator generator)
         {
-            UniqueIdGenerator = generator;
         }
     }
 }

@@ -264,9 +264,11 @@ namespace _3S.CoDeSys.Core.Online
             OnlineDevice.Connect();
         }
 
+        /// <summary>Disconnects from the drive; the host then raises its after-logout event for the device.</summary>
         public void Logout()
         {
             OnlineDevice.Disconnect();
+            manager.OnAfterDeviceLogout(device.DeviceObjectGuid);
         }
     }
 }
@@ -310,9 +312,9 @@ namespace _3S.CoDeSys.DeviceObject
 
     public partial class DeviceObject
     {
-        public IObject ApplicationObject => MetaObject == null ? null : Core.SystemInstances.ObjectMgr.GetMetaObjectStub(MetaObject.ProjectHandle, MetaObject.ObjectGuid).SubObjectGuids
-            .Select(g => Core.SystemInstances.ObjectMgr.GetObjectToRead(MetaObject.ProjectHandle, g).Object)
-            .FirstOrDefault(o => o is ApplicationObject.IApplicationObject);
+        public IObject ApplicationObject => MetaObject == null ? null : ((Core.Objects.ObjectManager)Core.SystemInstances.ObjectMgr)
+            .GetObjectsBelow(MetaObject.ObjectGuid, o => o is ApplicationObject.IApplicationObject)
+            .Select(m => m.Object).FirstOrDefault(o => o is ApplicationObject.IApplicationObject);
     }
 }
 

@@ -1,6 +1,8 @@
 // Stand-in for the host IDE's SDK (_3S.CoDeSys.Core.Views and the online parts of the editors):
-// the frame's editor views and their online mode, with the members the plug-ins call.
+// the frame's editor views and their online mode, with the members the plug-ins call, and the
+// device address handler that turns a drive's IP address into its device address.
 using System;
+using _3S.CoDeSys.Core.Components;
 using _3S.CoDeSys.Core.LanguageModel;
 using _3S.CoDeSys.Core.Objects;
 using _3S.CoDeSys.Core.Online;
@@ -91,5 +93,19 @@ namespace _3S.CoDeSys.DeviceCommunicationEditor
     public interface IDeviceAddressHandler2
     {
         IDeviceAddress GetDeviceAddressForIPAddress(System.Net.IPAddress ipAddress, int port, IGateway gateway);
+    }
+
+    /// <summary>
+    /// The stand-in host's device address handler: the address of a device at an IP address is
+    /// the address's four bytes in two hex components, so 192.168.1.3 is C0A8.0103.
+    /// </summary>
+    [TypeGuid("{E4609750-8D7E-4eff-A0C5-98572176C1AF}")]
+    public class DeviceAddressHandler : IDeviceAddressHandler2
+    {
+        public IDeviceAddress GetDeviceAddressForIPAddress(System.Net.IPAddress ipAddress, int port, IGateway gateway)
+        {
+            byte[] bytes = ipAddress.GetAddressBytes();
+            return new DeviceAddress(string.Format("{0:X2}{1:X2}.{2:X2}{3:X2}", bytes[0], bytes[1], bytes[2], bytes[3]));
+        }
     }
 }

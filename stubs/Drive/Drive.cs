@@ -5,7 +5,8 @@
 // the file name, or to 80 without one, for disk c:), the GET download (":8080/c:/name" or
 // ":80/name"), the file listing, delete and rename (dir.js, delete.js, rename.js), and the
 // buffers of its handler map (for instance "/_buf/trace.bin") from their byte providers, and the
-// high-speed scope trace ("/restricted/trace.bin", Trace.cs).
+// high-speed scope trace ("/restricted/trace.bin", and its halves "/_buf/trace1.bin" and
+// "/_buf/trace2.bin", Trace.cs).
 // Run: Seldelio.Stubs.Drive.exe [address] [port ...]   (defaults: 127.0.0.1 8080 80); it starts
 // the drive's Ethernet side (EthernetDrive.cs) on the same address as well.
 using System;
@@ -34,7 +35,9 @@ namespace Seldelio.Stubs.Drive
                 listener.Prefixes.Add(string.Format("http://{0}:{1}/", address, port));
             }
             Buffers["/archive.js"] = () => Files.TryGetValue("c:/Archive.prj", out var archive) ? archive : Files["a:/Archive.prj"];
-            Buffers["/restricted/trace.bin"] = TraceBin;
+            Buffers["/restricted/trace.bin"] = () => TraceBin(0);
+            Buffers["/_buf/trace1.bin"] = () => TraceBin(1);
+            Buffers["/_buf/trace2.bin"] = () => TraceBin(2);
         }
 
         /// <summary>The files the drive keeps, by "disk:/path".</summary>

@@ -46,7 +46,7 @@ namespace Seldelio.Tests.Common
         {
             device = Host.OpenProjectWithDevice(edit: edit);
             var project = SystemInstances.Engine.Projects.PrimaryProject;
-            project.ActiveApplication = SystemInstances.ObjectMgr.GetMetaObjectStub(project.Handle, device.MetaObject.ObjectGuid).SubObjectGuids[0];
+            project.ActiveApplication = Host.Application(device);
             return (AC30Common)SystemInstance().GetAC30Common();
         }
 
@@ -149,7 +149,7 @@ namespace Seldelio.Tests.Common
             libMan.Libraries.Add(new PlaceholderLibManItem(libMan, "AC30 Standard", null));
             libMan.Libraries.Add(new PlaceholderLibManItem(libMan, "CmpIecTask", "CmpIecTask, 3.3.2.30 (System)"));
             libMan.Libraries.Add(new PlaceholderLibManItem(libMan, "Util", "Util, 3.5.4.0 (System)"));
-            var application = SystemInstances.ObjectMgr.GetMetaObjectStub(device.MetaObject.ProjectHandle, device.MetaObject.ObjectGuid).SubObjectGuids[0];
+            var application = Host.Application(device);
             ((ObjectManager)SystemInstances.ObjectMgr).AddObject(device.MetaObject.ProjectHandle, application, Guid.NewGuid(), libMan, "Library Manager");
             bool loaded = false;
             ((IAC30Common12)common).AC30Common_AfterLazyLibraryLoaded += (s, e) => loaded = true;

@@ -58,7 +58,7 @@ namespace Seldelio.Tests.Common
         {
             var device = Host.OpenProjectWithDevice();
             int project = device.MetaObject.ProjectHandle;
-            Guid app = SystemInstances.ObjectMgr.GetMetaObjectStub(project, device.MetaObject.ObjectGuid).SubObjectGuids[0];
+            Guid app = Host.Application(device);
             var browser = new PouTreeBrowserFactory().CreatePouTreeBrowser((IApplicationObject)SystemInstances.ObjectMgr.GetObjectToRead(project, app).Object);
             Guid gvl = CodesysObjectHelper.CreateGVL("Speeds", app, project);
             var speeds = (GVLWrapper)CodesysObjectHelper.GetGlobalVarSignatures(app).Single();

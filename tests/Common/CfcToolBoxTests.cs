@@ -25,11 +25,6 @@ namespace Seldelio.Tests.Common
     /// </summary>
     public class CfcToolBoxTests
     {
-        private static Guid Application(_3S.CoDeSys.DeviceObject.DeviceObject device)
-        {
-            return SystemInstances.ObjectMgr.GetMetaObjectStub(device.MetaObject.ProjectHandle, device.MetaObject.ObjectGuid).SubObjectGuids[0];
-        }
-
         /// <summary>The toolbox provider, asked whether the selection belongs to a device it serves.</summary>
         private class SelectionCheck : CustomToolBoxItemProvider
         {
@@ -48,7 +43,7 @@ namespace Seldelio.Tests.Common
         {
             var device = Host.OpenProjectWithDevice();
             device.DeviceIdentification = new DeviceIdentification { Type = type, Version = version };
-            var application = Application(device);
+            var application = Host.Application(device);
             var folder = CodesysFunctionBlockFactory.CreateFolder(application, "Logic");
             var project = SystemInstances.Engine.Projects.PrimaryProject;
             project.SelectedSVNodes = new[] { SystemInstances.ObjectMgr.GetStructuredView(project.Handle, Guid.Empty).GetNode(folder.ObjectGuid) };
@@ -61,7 +56,7 @@ namespace Seldelio.Tests.Common
         {
             var device = Host.OpenProjectWithDevice();
             var items = new DseToolBoxItemManager(Host.Provider(device));
-            var application = Application(device);
+            var application = Host.Application(device);
             var dse = CodesysFunctionBlockFactory.CreateFolder(application, "DSE");
             var types = CodesysFunctionBlockFactory.CreateFolder(dse.ObjectGuid, "Types");
             var enums = CodesysFunctionBlockFactory.CreateFolder(dse.ObjectGuid, "Enums");
@@ -99,13 +94,13 @@ namespace Seldelio.Tests.Common
         public void ToolBoxOfTheSelectedApplicationComesThroughAC30CommonAndMakesItsObjectsOnce()
         {
             var device = Host.OpenProjectWithDevice();
-            var folder = CodesysFunctionBlockFactory.CreateFolder(Application(device), "Logic");
+            var folder = CodesysFunctionBlockFactory.CreateFolder(Host.Application(device), "Logic");
             var project = SystemInstances.Engine.Projects.PrimaryProject;
             project.SelectedSVNodes = new[] { SystemInstances.ObjectMgr.GetStructuredView(project.Handle, Guid.Empty).GetNode(folder.ObjectGuid) };
             const string motion = "AC30_Motion, 1.0.0.0 (Seldelio)";
             var libMan = new LibManObject();
             libMan.Libraries.Add(new ManagedLibManItem(motion, "AC30_Motion", new Version(1, 0, 0, 0)));
-            ((ObjectManager)SystemInstances.ObjectMgr).AddObject(project.Handle, Application(device), Guid.NewGuid(), libMan, "Library Manager");
+            ((ObjectManager)SystemInstances.ObjectMgr).AddObject(project.Handle, Host.Application(device), Guid.NewGuid(), libMan, "Library Manager");
             ((LanguageModelManager)SystemInstances.LanguageModelMgr).AddLibrary(motion, "AC30_Motion", "FUNCTION_BLOCK MoveAbs\r\nVAR_INPUT\r\n\tExecute : BOOL;\r\nEND_VAR\r\nEND_FUNCTION_BLOCK\r\n");
             Host.Managed(device);
             var provider = Host.ToolBoxProvider<CustomToolBoxItemProvider>();
@@ -125,7 +120,7 @@ namespace Seldelio.Tests.Common
         public void GlobalVariablesAreDeclaredWithIecTypesOnce()
         {
             var device = Host.OpenProjectWithDevice();
-            var application = Application(device);
+            var application = Host.Application(device);
             int project = device.MetaObject.ProjectHandle;
 
             Assert.True(CodesysObjectHelper.AddVariableToGVL("Counters", TypeClass.TCDTUDINT, "Count", true, application, project));

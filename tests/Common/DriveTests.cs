@@ -41,6 +41,10 @@ namespace Seldelio.Tests.Common
             Assert.Equal((pump.CodeId, pump.DataId), (drive.CodeSignatureGuid, drive.DataSignatureGuid));
             Assert.True(new DriveReadWriteService(null, SystemInstances.Engine.MessageService).FlashDriveGKP(drive));
             Assert.Equal(1, pump.KeypadFlashes);
+
+            // Found by its IP address, which the host turns into its device address 0302.A8C0.
+            Assert.True(scan.StartDeviceDetection(null, null, System.Net.IPAddress.Parse("3.2.168.192")));
+            Assert.Equal(new[] { "Fan" }, scan.FoundDrives.Select(d => d.Name));
         }
 
         [Fact]
@@ -75,7 +79,7 @@ namespace Seldelio.Tests.Common
 
             Assert.Equal(new byte[] { 0xFF, 0xF9 }, drive.Values[1]);
             Assert.Equal(new byte[] { 0 }, drive.Values[3]);
-            var nodes = new[] { trim, provider.GetDataElement(3), provider.GetDataElement(1224) };
+            var nodes = new[] { trim, provider.GetDataElement(3), provider.GetDataElement(1224), provider.GetDataElement(2) };
             service.GetParameterSignatures(nodes);
             Assert.All(nodes, n => Assert.True(n.IsSignatureMatching));
         }

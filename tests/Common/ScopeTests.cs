@@ -98,37 +98,38 @@ namespace Seldelio.Tests.Common
         public void TraceReadFromTheDriveMemoryHoldsTheChannelsOfTheScopeSetup()
         {
             var service = new DriveParameterServiceCodesys(Connect(), transfer);
-            new ScopeSamplingAndTriggerManager(DriveAddress, service).NoOfChannels = 2;
+            var scope = new ScopeSamplingAndTriggerManager(DriveAddress, service);
+            scope.NoOfChannels = 2;
+            scope.SampleNumber = 2048;
             service.SetParameterValue(DriveAddress, 1156, "{0,2,976}");
             drive.Write(976, "1");
 
             byte[] trace = transfer.GetTraceBinBytesFromDrive();
 
-            // The scope reads 32768 bytes: 2730 whole records of a time and two channels.
-            var records = Enumerable.Range(0, trace.Length / 12)
+            // The scope reads the whole trace area, 32768 bytes: 2048 records of a time and two
+            // channels, then the rest of the area.
+            Assert.Equal(32768, trace.Length);
+            var records = Enumerable.Range(0, 2048)
                 .Select(r => new { Time = new TimeSpan((long)Single(trace, r * 12) * 10), Values = new[] { Single(trace, r * 12 + 4), Single(trace, r * 12 + 8) } })
                 .ToList();
-            Assert.Equal(2730, records.Count);
             Assert.All(records, r => Assert.Equal(new[] { 10.0f, 1.0f }, r.Values));
-            Assert.Equal(TimeSpan.FromMilliseconds(2729), records.Last().Time);
+            Assert.Equal(TimeSpan.FromMilliseconds(2047), records.Last().Time);
         }
 
         [Fact]
         public void TraceHalvesComeFromTheDrivesWebServer()
         {
-            var service = new DriveParameterServiceCodesys(Connect(onThisMachine: true), transfer);
-            new ScopeSamplingAndTriggerManager(DriveAddress, service).NoOfChannels = 1;
-            service.SetParameterValue(DriveAddress, 1156, "{0,976}");
-            drive.Write(976, "1");
+            Connect(onThisMachine: true);
             using (var web = new Seldelio.Stubs.Drive.Drive("127.0.0.1", 8080))
             {
-                web.Buffers["/_buf/trace1.bin"] = () => drive.TraceBuffer(1);
-                web.Buffers["/_buf/trace2.bin"] = () => drive.TraceBuffer(2);
+                web.TraceSamples.AddRange(new[] { new[] { 0f, 1f }, new[] { 1000f, 2f }, new[] { 2000f, 3f }, new[] { 3000f, 4f } });
                 web.Start();
 
-                Assert.Equal(drive.TraceBuffer(1), transfer.GetTraceBinBytesFromDrive(TraceBinBufferSection.Buffer_1));
-                Assert.Equal(drive.TraceBuffer(2), transfer.GetTraceBinBytesFromDrive(TraceBinBufferSection.Buffer_2));
-                Assert.NotEqual(drive.TraceBuffer(1), drive.TraceBuffer(2));
+                byte[] first = transfer.GetTraceBinBytesFromDrive(TraceBinBufferSection.Buffer_1);
+                byte[] second = transfer.GetTraceBinBytesFromDrive(TraceBinBufferSection.Buffer_2);
+
+                Assert.Equal(new[] { 0f, 1f, 1000f, 2f }, Enumerable.Range(0, first.Length / 4).Select(i => Single(first, i * 4)));
+                Assert.Equal(new[] { 2000f, 3f, 3000f, 4f }, Enumerable.Range(0, second.Length / 4).Select(i => Single(second, i * 4)));
             }
         }
 

@@ -36,15 +36,6 @@ namespace Steema.TeeChart.WPF
         {
             get { return this.tools; }
         }
-
-        /// <summary>Raised when a series or its points change, so the view redraws.</summary>
-        public event EventHandler Changed;
-
-        internal void OnChanged()
-        {
-            if (this.Changed != null)
-                this.Changed(this, EventArgs.Empty);
-        }
     }
 
     /// <summary>The chart's axes.</summary>
@@ -118,7 +109,6 @@ namespace Steema.TeeChart.WPF
             item.Chart = this.chart;
             item.SetDefaultColor(index);
             base.InsertItem(index, item);
-            this.chart.OnChanged();
         }
     }
 }

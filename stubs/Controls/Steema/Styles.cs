@@ -180,7 +180,7 @@ namespace Steema.TeeChart.WPF.Styles
         public System.Windows.Media.Color Color
         {
             get { return this.color == null ? default(System.Windows.Media.Color) : (System.Windows.Media.Color)this.color; }
-            set { this.color = value; this.OnChanged(); }
+            set { this.color = value; }
         }
 
         /// <summary>Gives the series the chart palette's colour for its index, unless it has one.</summary>
@@ -199,7 +199,6 @@ namespace Steema.TeeChart.WPF.Styles
         internal void SetColor(object value)
         {
             this.color = value;
-            this.OnChanged();
         }
 
         public System.Windows.Input.Cursor Cursor
@@ -218,7 +217,6 @@ namespace Steema.TeeChart.WPF.Styles
             int index = this.xValues.InsertIndex(x);
             this.xValues.Insert(index, x);
             this.yValues.Insert(index, y);
-            this.OnChanged();
             return index;
         }
 
@@ -232,20 +230,12 @@ namespace Steema.TeeChart.WPF.Styles
         {
             this.xValues.RemoveAt(index);
             this.yValues.RemoveAt(index);
-            this.OnChanged();
         }
 
         public void Clear()
         {
             this.xValues.Clear();
             this.yValues.Clear();
-            this.OnChanged();
-        }
-
-        private void OnChanged()
-        {
-            if (this.Chart != null)
-                this.Chart.OnChanged();
         }
     }
 

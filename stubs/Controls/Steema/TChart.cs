@@ -1,5 +1,5 @@
-// Stand-in for Steema TeeChart for WPF (Steema.TeeChart.WPF.TChart): the chart control. It draws
-// its lines against their axes and moves the nearest-point tools with the mouse.
+// Stand-in for Steema TeeChart for WPF (Steema.TeeChart.WPF.TChart): the chart control, a plain
+// control that draws nothing; it moves the nearest-point tools with the mouse.
 using System;
 using System.Linq;
 using System.Windows;
@@ -83,10 +83,7 @@ namespace Steema.TeeChart.WPF
         }
     }
 
-    /// <summary>
-    /// The chart control: it shows its Chart's series as lines over the back wall. While an axis
-    /// is automatic its range is taken from the series drawn against it.
-    /// </summary>
+    /// <summary>The chart control over its Chart's series; it draws nothing.</summary>
     public class TChart : Control
     {
         private readonly Chart chart = new Chart();
@@ -97,11 +94,6 @@ namespace Steema.TeeChart.WPF
         private readonly ChartPanel panel = new ChartPanel();
         private readonly Walls walls = new Walls();
         private readonly Graphics3D graphics3D = new Graphics3D();
-
-        public TChart()
-        {
-            this.chart.Changed += (s, e) => this.InvalidateVisual();
-        }
 
         public Chart Chart
         {
@@ -153,32 +145,6 @@ namespace Steema.TeeChart.WPF
             get { return this.graphics3D; }
         }
 
-        protected override void OnRender(DrawingContext drawingContext)
-        {
-            Rect area = new Rect(0, 0, this.ActualWidth, this.ActualHeight);
-            drawingContext.DrawRectangle(new SolidColorBrush(this.panel.Brush.Color), null, area);
-            drawingContext.DrawRectangle(new SolidColorBrush(this.walls.Back.Brush.Color), new Pen(Brushes.Gray, 1), area);
-            double xMin, xMax;
-            if (!this.XRange(out xMin, out xMax))
-                return;
-            foreach (Series series in this.chart.Series)
-            {
-                if (series.Count < 2)
-                    continue;
-                Axis axis = this.AxisOf(series);
-                double yMin = axis.Minimum, yMax = axis.Maximum;
-                if (axis.Automatic)
-                    this.YRange(axis, out yMin, out yMax);
-                Pen pen = new Pen(new SolidColorBrush(series.Color), 1);
-                for (int i = 1; i < series.Count; i++)
-                {
-                    drawingContext.DrawLine(pen,
-                        ToScreen(area, series.XValues[i - 1], series.YValues[i - 1], xMin, xMax, yMin, yMax),
-                        ToScreen(area, series.XValues[i], series.YValues[i], xMin, xMax, yMin, yMax));
-                }
-            }
-        }
-
         protected override void OnMouseMove(MouseEventArgs e)
         {
             base.OnMouseMove(e);
@@ -190,32 +156,12 @@ namespace Steema.TeeChart.WPF
                 tool.MoveTo(x);
         }
 
-        private Axis AxisOf(Series series)
-        {
-            if (series.CustomVertAxis != null)
-                return series.CustomVertAxis;
-            return series.VertAxis == VerticalAxis.Right ? this.chart.Axes.Right : this.chart.Axes.Left;
-        }
-
         private bool XRange(out double min, out double max)
         {
             var xs = this.chart.Series.SelectMany(s => Enumerable.Range(0, s.Count).Select(i => s.XValues[i])).ToList();
             min = xs.Count > 0 ? xs.Min() : 0;
             max = xs.Count > 0 ? xs.Max() : 0;
             return max > min;
-        }
-
-        private void YRange(Axis axis, out double min, out double max)
-        {
-            var ys = this.chart.Series.Where(s => this.AxisOf(s) == axis).SelectMany(s => Enumerable.Range(0, s.Count).Select(i => s.YValues[i])).ToList();
-            min = ys.Count > 0 ? ys.Min() : 0;
-            max = ys.Count > 0 ? ys.Max() : 1;
-        }
-
-        private static Point ToScreen(Rect area, double x, double y, double xMin, double xMax, double yMin, double yMax)
-        {
-            double yRange = yMax > yMin ? yMax - yMin : 1;
-            return new Point(area.Width * (x - xMin) / (xMax - xMin), area.Height - area.Height * (y - yMin) / yRange);
         }
     }
 }
