@@ -1,7 +1,8 @@
 // Stand-in for the host IDE's SDK (_3S.CoDeSys.Core.SourceDownload, the file services of an
 // online device, target settings and the host's folders and profile): the host's source download
-// manager, which hands each folder of an application's source files to the plug-in's source
-// download, and the online device's file download and upload, which keep the files in the drive.
+// manager, which sends each folder of an application's source files to the drive and runs the
+// plug-in's source download once a download, and the online device's file download and upload,
+// which keep the files in the drive.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -54,6 +55,9 @@ namespace _3S.CoDeSys.Core.SourceDownload
     /// </summary>
     public class SourceDownloadManager : ISourceDownloadManager
     {
+        private readonly HashSet<string> handedFolders = new HashSet<string>();
+        private ISourceDownload current;
+
         public ISourceDownloadBASICParametersEx DefaultSourceDownloadParameters { get; } = new Parameters();
 
         public string GetSourceFileDir(Guid applicationGuid)
@@ -75,10 +79,41 @@ namespace _3S.CoDeSys.Core.SourceDownload
             return sourceFilenames.OrderBy(f => f, StringComparer.OrdinalIgnoreCase);
         }
 
+        /// <summary>
+        /// Sends the folder's files (paths in the source folder of the online device's application)
+        /// through the online device's file download and answers whether each reached the drive.
+        /// A download hands each of its folders once: the plug-in's own download runs at the first
+        /// folder of a download, that is for a new source download or a folder handed again.
+        /// </summary>
         public bool PerformSourceDownload(ISourceDownload sourceDownload, IOnlineDevice onlineDevice, KeyValuePair<string, IEnumerable<string>> folderFiles, ISourceDownloadBASICParametersEx parameters)
         {
-            sourceDownload.DownloadToSelectedDevice(onlineDevice, parameters.IncludeCompileInfo, false);
-            return true;
+            if (sourceDownload != current || !handedFolders.Add(folderFiles.Key))
+            {
+                current = sourceDownload;
+                handedFolders.Clear();
+                handedFolders.Add(folderFiles.Key);
+                sourceDownload.DownloadToSelectedDevice(onlineDevice, parameters.IncludeCompileInfo, false);
+            }
+            var device = (OnlineDevice)onlineDevice;
+            var deviceObject = (DeviceObject.IDeviceObject)SystemInstances.ObjectMgr.GetObjectToRead(SystemInstances.Engine.Projects.PrimaryProject.Handle, device.DeviceObjectGuid).Object;
+            string dir = GetSourceFileDir(deviceObject.ApplicationObject.MetaObject.ObjectGuid);
+            bool reached = true;
+            foreach (string file in folderFiles.Value)
+            {
+                string path = Path.Combine(dir, file);
+                byte[] sent = null;
+                if (File.Exists(path))
+                {
+                    using (var source = File.OpenRead(path))
+                    {
+                        var download = (IFileDownload2)device.CreateFileDownload(source, file);
+                        download.EndDownload(download.BeginDownload(true, null, null));
+                    }
+                    device.Drive.Files.TryGetValue(file, out sent);
+                }
+                reached &= sent != null && sent.SequenceEqual(File.ReadAllBytes(path));
+            }
+            return reached;
         }
 
         private class Parameters : ISourceDownloadBASICParametersEx

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Reflection;
 using System.Threading;
 using _3S.CoDeSys.ApplicationObject;
 using _3S.CoDeSys.Core;
@@ -12,12 +11,11 @@ using _3S.CoDeSys.Core.Online;
 using _3S.CoDeSys.Core.Views;
 using _3S.CoDeSys.ProjectArchive;
 using Seldelio.AP.Common;
-using Seldelio.AP.Common.ProjectArchiveSvc;
 using Seldelio.AP.Common.ProjectTemplates;
 using Seldelio.AP.Inverter.AC30Common.plugin.Model;
-using Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.Factory;
+using Seldelio.AP.Inverter.AC30Common.plugin.Model.CodeSys;
+using Seldelio.AP.Inverter.AC30Common.plugin.Model.Commands;
 using Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.HttpProjectArchiveSvc;
-using Seldelio.AP.Inverter.AC30Common.plugin.Model.ProjectTemplateSvc;
 using Seldelio.AP.Inverter.AC30Common.plugin.Model.SourceDownload;
 using Seldelio.AP.Inverter.AC30Common.plugin.ViewModel;
 using Seldelio.Common.Constants;
@@ -28,8 +26,8 @@ namespace Seldelio.Tests.Archive
 {
     /// <summary>
     /// Project archives to and from the stand-in drive (listening on 127.0.0.1:8080 and :80),
-    /// templates and command overrides. The archive and template factories are handed out by
-    /// AC30Common; these tests hand the classes below it the plain factory of the test instead.
+    /// templates and command overrides, with the archive and template factories that AC30Common
+    /// hands out to the commands.
     /// </summary>
     public class ArchiveTests : IDisposable
     {
@@ -41,6 +39,7 @@ namespace Seldelio.Tests.Archive
         {
             drive.Start();
             Directory.CreateDirectory(folder);
+            ComponentManager.Singleton.RegisterAssembly(typeof(SeldelioSystemInstance).Assembly);
             ComponentManager.Singleton.RegisterAssembly(typeof(SourceDownloadEx).Assembly);
         }
 
@@ -64,20 +63,23 @@ namespace Seldelio.Tests.Archive
             string sources = SystemInstances.SourceDownloadMgr.GetSourceFileDir(application);
             Directory.CreateDirectory(sources);
             File.WriteAllText(Path.Combine(sources, "PLC_PRG.st"), "x := 1;");
+            Directory.CreateDirectory(Path.Combine(sources, "Sub"));
+            File.WriteAllText(Path.Combine(sources, "Sub", "Sub.st"), "y := 2;");
             var scan = new CoDeSysDeviceScan(Host.Provider(device), SystemInstances.OnlineMgr, SystemInstances.Engine.MessageService);
             scan.StartDeviceDetection(null, null, null);
             var ac30 = (AC30Drive)scan.FoundDrives[0];
             scan.GetDriveInfo(ac30);
             var online = Host.Login(device, networkDrive);
 
-            SourceDownload(ac30, device, application).DownloadToSelectedDevice(online, true, false);
+            new SourceDownloadEx(ac30, device, application).DownloadToSelectedDevice(online, true, false);
             byte[] first = drive.Files["c:/Archive.prj"];
-            SourceDownload(ac30, device, application).DownloadToSelectedDevice(online, true, false);
+            new SourceDownloadEx(ac30, device, application).DownloadToSelectedDevice(online, true, false);
 
             Assert.DoesNotContain(((HostEngine.HostMessageService)SystemInstances.Engine.MessageService).Errors, e => e.Contains("source"));
             Assert.Contains("ProjectArchive", System.Text.Encoding.UTF8.GetString(first));
             Assert.Equal(first, drive.Files["c:/Archive_1.prj"]);
             Assert.True(drive.Files.ContainsKey("c:/Archive.prj"));
+            Assert.False(drive.Files.ContainsKey("c:/Archive_2.prj"));
         }
 
         /// <summary>
@@ -95,7 +97,7 @@ namespace Seldelio.Tests.Archive
             service.SaveArchiveFile(project.Handle, archive, new IProjectArchiveItem[0], false);
             drive.Files["c:/Archive.prj"] = archive.ToArray();
             string fetched = Path.Combine(folder, "ArchiveUpload.prj");
-            var viewModel = new ProjectArchivesVM(new ArchiveFactory(), fetched);
+            var viewModel = new ProjectArchivesVM(new SourceUploadSeldelioCommand(), fetched);
 
             Assert.False(viewModel.OpenArchive("127.0.0.1", "a:/", "Archive.prj"));
             Assert.Contains("File not found", viewModel.Error);
@@ -107,7 +109,7 @@ namespace Seldelio.Tests.Archive
             service.LoadArchiveFile(File.OpenRead(fetched), out string name, out var items, out var categories, out string hint);
             service.SelectArchiveContentsToExtract(null, name, items, categories, hint, out string destination, out var selected, out var folders);
 
-            var notifyHandler = new Seldelio.AP.Inverter.AC30Common.plugin.Model.CodeSys.NotifyHandler();
+            var notifyHandler = new NotifyHandler();
 
             Assert.False(service.ExtractArchiveFile(File.OpenRead(fetched), destination, selected, folders, notifyHandler));
             Assert.Equal("older", File.ReadAllText(destination));
@@ -150,21 +152,22 @@ namespace Seldelio.Tests.Archive
         [Fact]
         public void TemplatesAreListedWithTheirVersionsAndAFreeProjectName()
         {
-            string templates = Path.Combine(folder, "templates", "ac30", "v12.03", "basic");
+            ComponentManager.Singleton.CommonFolder = Path.Combine(folder, "Common");
+            string templates = Path.Combine(folder, "templates", "seldelio", "Pumps", "V3.01", "Basic");
             Directory.CreateDirectory(templates);
-            File.WriteAllText(Path.Combine(templates, "basic.project"), "template");
-            File.WriteAllText(Path.Combine(templates, "basic.template"), "<ProjectTemplate><Description DefaultString=\"Speed control\" /></ProjectTemplate>");
-            File.WriteAllText(Path.Combine(folder, "basic_1.project"), "taken");
+            File.WriteAllText(Path.Combine(templates, "Basic.project"), "template");
+            File.WriteAllText(Path.Combine(templates, "Basic.template"), "<ProjectTemplate><Description DefaultString=\"Speed control\" /></ProjectTemplate>");
+            File.WriteAllText(Path.Combine(folder, "Basic_1.project"), "taken");
 
-            var viewModel = new ProjectTemplatesVM(new ArchiveFactory(Path.Combine(folder, "templates")), Path.Combine(folder, "new.project"));
+            var viewModel = new ProjectTemplatesVM(new FileNewCommandOverride(), Path.Combine(folder, "new.project"));
             viewModel.SelectedProjectTemplate = viewModel.ProjectTemplates.Single();
 
             var template = (IProjectTypeWrapper)viewModel.SelectedProjectTemplate;
-            Assert.Equal(new Version(12, 3), template.FwVersion);
+            Assert.Equal(new Version(3, 1), template.FwVersion);
             Assert.Equal("Speed control", template.Description);
-            Assert.Equal(Path.Combine(templates, "basic.template"), template.TemplatePath);
+            Assert.Equal(Path.Combine(templates, "Basic.template"), template.TemplatePath);
             Assert.Equal(folder, viewModel.ProjectFolder);
-            Assert.Equal("basic_2", viewModel.SelectedTemplateNewFileName);
+            Assert.Equal("Basic_2", viewModel.SelectedTemplateNewFileName);
         }
 
         [Fact]
@@ -189,66 +192,10 @@ namespace Seldelio.Tests.Archive
             Assert.Same(opened, frame.EditorViewInFront);
         }
 
-        private SourceDownloadEx SourceDownload(AC30Drive ac30, _3S.CoDeSys.DeviceObject.IDeviceObject device, Guid application)
-        {
-            var download = (SourceDownloadEx)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(SourceDownloadEx));
-            foreach (var field in new (string, object)[] { ("drive", ac30), ("driveData", ac30), ("activeDevice", device), ("deviceObject", device), ("appGuid", application), ("projectArchiveSvcFactory", new ArchiveFactory()) })
-            {
-                typeof(SourceDownloadEx).GetField(field.Item1, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(download, field.Item2);
-            }
-            return download;
-        }
-
         /// <summary>A drive customisation object of the project.</summary>
         private class Customisation : HostObject, Seldelio.AP.Common.SoftParameters.IDriveCustomization
         {
             public System.Collections.Generic.IEnumerable<AP.Common.SoftParameters.ISoftParameter> SoftParameters => new AP.Common.SoftParameters.ISoftParameter[0];
-        }
-
-        /// <summary>The archive and template services as AC30Common's factories hand them out.</summary>
-        private class ArchiveFactory : IProjectArchiveSvcFactory, IProjectArchiveSvcFactoryProvider, IProjectTemplateSvcFactory, IProjectTemplateSvcFactoryProvider
-        {
-            private readonly string templateFolder;
-
-            /// <param name="templateFolder">The templates folder; the product's own factory finds it beside the host's common folder, by a Windows path.</param>
-            public ArchiveFactory(string templateFolder = null)
-            {
-                this.templateFolder = templateFolder;
-            }
-
-            public IProjectArchiveSvcFactory ProjectArchiveSvcFactory => this;
-
-            public IProjectTemplateSvcFactory ProjectTemplateSvcFactory => this;
-
-            public IProjectTemplateService CreateProjectTemplateService() => new ProjectTemplateService(templateFolder, new ProjectDefaultLocation());
-
-            public IFileTransfer CreateFileTransfer() => new HttpFileTransfer();
-
-            public IFileBrowser CreateFileBrowser() => new HttpFileBrowser();
-
-            public IDriveBrowser CreateDriveBrowser() => new DriveBrowser(null);
-
-            public IDriveParameterService CreateDriveParameterService() => null;
-
-            public void DestroyFileTransfer()
-            {
-            }
-
-            public void DestroyFileBrowser()
-            {
-            }
-
-            public void ProjectArchiveSvcFactoryDispose()
-            {
-            }
-
-            public void ProjectTemplateSvcFactoryDispose()
-            {
-            }
-
-            public void Dispose()
-            {
-            }
         }
     }
 }

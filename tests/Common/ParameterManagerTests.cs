@@ -1,4 +1,3 @@
-using System.Reflection;
 using System.Collections.Generic;
 using System.Linq;
 using Seldelio.AP.Common;
@@ -75,10 +74,9 @@ namespace Seldelio.Tests.Common
         [Fact]
         public void MenuFolderWithOnlyHiddenParametersIsHidden()
         {
+            // The provider's constructor, which makes its menu manager, cannot load (see Host.Provider).
             var provider = Host.Managed(Host.OpenProjectWithDevice());
             var menus = new ParameterMenuManager(provider);
-            var modifier = (MenuChildrenVisibilityModifier)typeof(DeviceParameterSetProvider).GetField("menuChildrenVisibilityModifier", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(provider);
-            modifier.SetParameterMenuManager(menus);
             var setup = Assert.Single(menus.TopLevelMenuItems);
             var ramps = menus.ParameterMenuItems.Single(m => m.Name == "Ramps");
             Assert.True(ramps.IsVisible);

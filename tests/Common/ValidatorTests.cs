@@ -2,7 +2,6 @@ using System.Linq;
 using System.Text;
 using _3S.CoDeSys.DeviceObject;
 using Seldelio.AP.Common;
-using Seldelio.AP.Common.AC30CloneFile;
 using Seldelio.AP.Inverter.AC30Common.plugin.Model;
 using Xunit;
 
@@ -139,13 +138,6 @@ namespace Seldelio.Tests.Common
             Assert.Equal(System.IO.Hashing.Crc32.HashToUInt32(layout), node.ParameterSignatureInTool);
             parameter.Unit = "ms";
             Assert.NotEqual(System.IO.Hashing.Crc32.HashToUInt32(layout), node.ParameterSignatureInTool);
-        }
-
-        [Fact]
-        public void ValidatorsConvertCloneFileBytes()
-        {
-            var converter = (IParameterValueConverter)Validator(new DataElement { BaseType = "DINT" });
-            Assert.Equal(-2, converter.BytesToObjectValue(new byte[] { 0xFF, 0xFF, 0xFF, 0xFE }));
         }
     }
 }

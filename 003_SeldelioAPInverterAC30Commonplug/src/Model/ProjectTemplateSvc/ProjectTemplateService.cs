@@ -220,10 +220,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.ProjectTemplateSvc
                                 projectTypeWrapper.ProjectPath = projectFiles.FullName;
                                 projectTypeWrapper.ProjectType = pType.Name;
 
-                                // The path is lowercased before the extension is swapped, so the
-                                // stored template path may differ in case from the real file. That
-                                // matters only on a case-sensitive file system.
-                                string tempTemplatePath = projectFiles.FullName.ToLowerInvariant().Replace(PROJECT_EXTENSION, TEMPLATE_EXTENSION);
+                                string tempTemplatePath = projectFiles.FullName.Replace(PROJECT_EXTENSION, TEMPLATE_EXTENSION);
                                 // A project file is listed only when its matching .template file
                                 // exists. A template that cannot be deserialized throws out of
                                 // this method.

@@ -20,8 +20,8 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.ProjectTemplateSvc {
             // Whole path is lowercased before replacing, e.g. "C:\Tool\Common" becomes
             // "c:\tool\templates".
             var templateFolder = str.ToLowerInvariant().Replace(@"common", @"templates");
-            if(Directory.Exists(templateFolder + @"\seldelio")) {
-                retValue = templateFolder + @"\seldelio";
+            if(Directory.Exists(Path.Combine(templateFolder, "seldelio"))) {
+                retValue = Path.Combine(templateFolder, "seldelio");
             }
             // Null when the vendor subfolder is absent; the service receives it unchanged.
             return retValue;
