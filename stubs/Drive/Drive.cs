@@ -4,9 +4,9 @@
 // flash), and answers from them: the multipart POST upload (to 8080 with a "disk:/" prefix on
 // the file name, or to 80 without one, for disk c:), the GET download (":8080/c:/name" or
 // ":80/name"), the file listing, delete and rename (dir.js, delete.js, rename.js), and the
-// buffers of its handler map (for instance "/_buf/trace.bin") from their byte providers, and the
-// high-speed scope trace ("/restricted/trace.bin", and its halves "/_buf/trace1.bin" and
-// "/_buf/trace2.bin", Trace.cs).
+// buffers of its handler map from their byte providers: the archive ("/archive.js") and the
+// high-speed scope trace ("/restricted/trace.bin" and "/_buf/trace.bin", and its halves
+// "/_buf/trace1.bin" and "/_buf/trace2.bin", Trace.cs).
 // Run: Seldelio.Stubs.Drive.exe [address] [port ...]   (defaults: 127.0.0.1 8080 80); it starts
 // the drive's Ethernet side (EthernetDrive.cs) on the same address as well.
 using System;
@@ -36,6 +36,7 @@ namespace Seldelio.Stubs.Drive
             }
             Buffers["/archive.js"] = () => Files.TryGetValue("c:/Archive.prj", out var archive) ? archive : Files["a:/Archive.prj"];
             Buffers["/restricted/trace.bin"] = () => TraceBin(0);
+            Buffers["/_buf/trace.bin"] = () => TraceBin(0);
             Buffers["/_buf/trace1.bin"] = () => TraceBin(1);
             Buffers["/_buf/trace2.bin"] = () => TraceBin(2);
         }

@@ -1,5 +1,6 @@
 // Stand-in for the AC30 drive on the network: its high-speed scope trace, which the drive serves
-// as "/restricted/trace.bin", and its halves, "/_buf/trace1.bin" and "/_buf/trace2.bin".
+// as "/restricted/trace.bin" and "/_buf/trace.bin", and its halves, "/_buf/trace1.bin" and
+// "/_buf/trace2.bin".
 using System;
 using System.Collections.Generic;
 using System.Linq;
