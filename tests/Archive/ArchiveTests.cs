@@ -5,6 +5,7 @@ using System.Net;
 using System.Threading;
 using _3S.CoDeSys.ApplicationObject;
 using _3S.CoDeSys.Core;
+using _3S.CoDeSys.Core.Commands;
 using _3S.CoDeSys.Core.Components;
 using _3S.CoDeSys.Core.Objects;
 using _3S.CoDeSys.Core.Online;
@@ -12,6 +13,7 @@ using _3S.CoDeSys.Core.Views;
 using _3S.CoDeSys.ProjectArchive;
 using Seldelio.AP.Common;
 using Seldelio.AP.Common.ProjectTemplates;
+using Seldelio.AP.Inverter.AC30Common.plugin;
 using Seldelio.AP.Inverter.AC30Common.plugin.Model;
 using Seldelio.AP.Inverter.AC30Common.plugin.Model.CodeSys;
 using Seldelio.AP.Inverter.AC30Common.plugin.Model.Commands;
@@ -71,8 +73,14 @@ namespace Seldelio.Tests.Archive
             scan.GetDriveInfo(ac30);
             Assert.True(ac30.Port8080Enabled);
             var online = Host.Login(device, networkDrive);
+            // The device editor's drive network (WPF, see README) with the drive selected, where
+            // AC30Common keeps it for the device; the application is selected in the project tree.
+            var networks = (System.Collections.Generic.Dictionary<Guid, IDriveNetwork4>)typeof(AC30Common).GetField("driveNetworkDictionary", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(Host.Common());
+            networks[device.MetaObject.ObjectGuid] = new Seldelio.Tests.Common.DriveTests.SelectedDriveNetwork(ac30, online);
+            var project = SystemInstances.Engine.Projects.PrimaryProject;
+            project.SelectedSVNodes = new[] { SystemInstances.ObjectMgr.GetStructuredView(project.Handle, Guid.Empty).GetNode(application) };
 
-            new SourceDownloadEx(ac30, device, application).DownloadToSelectedDevice(online, true, false);
+            ((IStandardCommand)SystemInstances.Engine.CommandManager.GetBatchCommand(new[] { "online", "sourcedownload" })).ExecuteBatch(new string[0]);
             byte[] first = drive.Files["c:/Archive.prj"];
             new SourceDownloadEx(ac30, device, application).DownloadToSelectedDevice(online, true, false);
 
