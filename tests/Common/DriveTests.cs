@@ -101,7 +101,10 @@ namespace Seldelio.Tests.Common
             Assert.Equal(new byte[] { 0, 3 }, drive.Values[Tag.DriveOperatingState]);
         }
 
-        /// <summary>The drive network's part that the manager uses: the selected drive and its online device.</summary>
+        /// <summary>
+        /// The drive network's part that the manager uses: the selected drive and its online device.
+        /// The project's DriveNetwork holds a WPF Cursor field, so Mono cannot load it.
+        /// </summary>
         internal class SelectedDriveNetwork : IDriveNetwork5
         {
             public SelectedDriveNetwork(IInverterDrive drive, IOnlineDevice2 onlineDevice)
