@@ -61,8 +61,6 @@ namespace _3S.CoDeSys.Core.Online
 
         public const int ConfigurationState = 3;
 
-        public const int RunningState = 5;
-
         /// <summary>Stops the application; without it the drive goes into configuration mode.</summary>
         public void StopApplication()
         {

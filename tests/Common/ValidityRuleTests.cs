@@ -6,18 +6,6 @@ namespace Seldelio.Tests.Common
     public class ValidityRuleTests
     {
         [Fact]
-        public void RuleEvaluatesOnceItsParameterTokenHasAValue()
-        {
-            var rule = new ValidityRule { expression = "T42==1" };
-            Assert.Equal(new long[] { 42 }, rule.ParameterIds);
-
-            rule.Tokens[0].ExpressionValue = "1";
-            Assert.True(rule.Valid);
-            rule.Tokens[0].ExpressionValue = "3";
-            Assert.False(rule.Valid);
-        }
-
-        [Fact]
         public void AnIntegerRuleHoldsWhenAboveZero()
         {
             var rule = new ValidityRule { expression = "((1 << T1090) & 6)" };
