@@ -433,6 +433,7 @@ namespace Seldelio.AP.AC30Device.plugin
                     Seldelio.Common.Properties.Resources.PC_Black16, PageName, PARAMPAGEIDENTIFIER, true);
                 ac30DeviceWpfPage = new HostedWpfEditorPage(ac30DeviceWpfWrapper);
                 ac30DeviceWpfPage.Disposed += new EventHandler(ac30DeviceWpfPage_Disposed);
+                this.pages = null;
             }
             if (this.pages == null)
             {
