@@ -252,7 +252,7 @@ namespace Seldelio.AP.AC30Device.plugin.ViewModel
             this.PropertyChanged += ChannelDataVM_PropertyChanged;
             // NaN points are drawn as breaks in the line, which is how AddNullData separates
             // captures.
-            this.DrawNaNAs = LineDrawMode.ClosedLines;
+            this.DrawNaNAs = LineDrawMode.Gaps;
 
         }
 
