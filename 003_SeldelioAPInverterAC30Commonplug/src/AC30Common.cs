@@ -282,8 +282,12 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin
                                 }
                                 this.SetLibraryPlaceholderVersion(lmo, plmi, "CmpIecTask", "3.3.2.30", "3.5.5.0");
                                 this.SetLibraryPlaceholderVersion(lmo, plmi, "SysSocket", "3.4.2.0", "3.5.5.0");
-                                this.SetLibraryPlaceholderVersion(lmo, plmi, "Util", UtilLibraryItem.ManagedLibrary.Version.ToString());
-                                this.SetLibraryPlaceholderVersion(lmo, plmi, "Standard", StandardLibraryItem.ManagedLibrary.Version.ToString());
+                                if (UtilLibraryItem != null) {
+                                    this.SetLibraryPlaceholderVersion(lmo, plmi, "Util", UtilLibraryItem.ManagedLibrary.Version.ToString());
+                                }
+                                if (StandardLibraryItem != null) {
+                                    this.SetLibraryPlaceholderVersion(lmo, plmi, "Standard", StandardLibraryItem.ManagedLibrary.Version.ToString());
+                                }
                                 // 24/NOV/2014: Also there was a bug that made it impossible to compile a project in 3.12.3.5
                                 //              when some of the libraries are marked as "Unknown". The project must be compilable.
                                 if (plmi.EffectiveResolution == null) {
