@@ -18,6 +18,31 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.CustomControls
 
             DependencyPropertyDescriptor dependencyPropertyDescriptor = DependencyPropertyDescriptor.FromProperty(Selector.SelectedItemProperty, typeof(CustomComboBox));
             dependencyPropertyDescriptor.AddValueChanged(this, OnSelectedItemChanged);
+            _isSelectedItemTracked = true;
+
+            Loaded += OnLoaded;
+            Unloaded += OnUnloaded;
+        }
+
+        private bool _isSelectedItemTracked;
+
+        private void OnLoaded(object sender, RoutedEventArgs e)
+        {
+            if (!_isSelectedItemTracked)
+            {
+                DependencyPropertyDescriptor.FromProperty(Selector.SelectedItemProperty, typeof(CustomComboBox)).AddValueChanged(this, OnSelectedItemChanged);
+                _isSelectedItemTracked = true;
+                OnSelectedItemChanged(this, EventArgs.Empty);
+            }
+        }
+
+        private void OnUnloaded(object sender, RoutedEventArgs e)
+        {
+            if (_isSelectedItemTracked)
+            {
+                DependencyPropertyDescriptor.FromProperty(Selector.SelectedItemProperty, typeof(CustomComboBox)).RemoveValueChanged(this, OnSelectedItemChanged);
+                _isSelectedItemTracked = false;
+            }
         }
 
         /// <summary>
