@@ -94,6 +94,8 @@ namespace Seldelio.Tests.Common
         public void ToolBoxOfTheSelectedApplicationComesThroughAC30CommonAndMakesItsObjectsOnce()
         {
             var device = Host.OpenProjectWithDevice();
+            // A later sub-object of the device holds no application.
+            CodesysFunctionBlockFactory.CreateFolder(device.MetaObject.ObjectGuid, "Notes");
             var folder = CodesysFunctionBlockFactory.CreateFolder(Host.Application(device), "Logic");
             var project = SystemInstances.Engine.Projects.PrimaryProject;
             project.SelectedSVNodes = new[] { SystemInstances.ObjectMgr.GetStructuredView(project.Handle, Guid.Empty).GetNode(folder.ObjectGuid) };

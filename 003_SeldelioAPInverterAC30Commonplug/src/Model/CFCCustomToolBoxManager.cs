@@ -508,7 +508,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                 var sps = new List<ISoftParameter>();
                 IDseToolBoxItemManager interrogatingToolboxItemManager = ((IDseToolBoxItemManagerFactory)parameterSetProvider).DseToolBoxItemManager;
                 IDriveCustomization soft = ((IAC30Common7)seldelioSystemInstance.GetAC30Common()).GetDriveCustomization(parameterSetProvider);
-                if (soft != null)
+                if (soft != null && soft.SoftParameters != null)
                 {
                     // When there is no drive customization, only the device-description entries
                     // are added.
@@ -742,9 +742,9 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
 
                                         if (String.IsNullOrEmpty(enumName))
                                         {
-                                            // An empty name adds only a separator. Consecutive
-                                            // commas can then stay inside the declaration.
-                                            ttes = ttes + ",";
+                                            // An empty name is skipped and adds nothing to the
+                                            // declaration.
+                                            continue;
                                         }
                                         else
                                         {
@@ -979,7 +979,11 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                 }
                 else
                 {
-                    objectGuid = GetChildObjectGuid(childMo, objectType, objectName);
+                    Guid childGuid = GetChildObjectGuid(childMo, objectType, objectName);
+                    if (childGuid != Guid.Empty)
+                    {
+                        objectGuid = childGuid;
+                    }
                 }
             }
             return objectGuid;
