@@ -257,7 +257,6 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                         messageService.Error(ex.Message);
                         // A failed connect leaves the result unchanged; the IsConnected check
                         // below decides whether this gateway is scanned.
-                        rtnVal = true;
                     }
                     catch(Exception ex)
                     {
@@ -339,6 +338,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
             // left waiting.
             if (rtnVal)
             {
+                isDetectionRunning = false;
                 FireCompletionEvents();
                 // There are no gateways or gateways aren't yet connected.
                 return false;
