@@ -586,9 +586,8 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.CodeSys
         }
 
         /// <summary>
-        /// Checks the direct parent only. If it does not match, this searches the parent's
-        /// descendants, which means it looks at siblings of childMo rather than further up the
-        /// tree.
+        /// Checks the direct parent first. If it does not match, the search continues upward
+        /// through the parent's ancestors.
         /// </summary>
         private static Guid GetParentObjectGuid(IMetaObject childMo, Type objectType, string objectName)
         {
@@ -612,7 +611,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.CodeSys
             }
             else
             {
-                childObjectGuid = GetChildObjectGuid(parentMo, objectType, objectName);
+                childObjectGuid = GetParentObjectGuid(parentMo, objectType, objectName);
             }
 
             return childObjectGuid;
