@@ -1835,7 +1835,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                 if (path.Contains('.'))
                 {
                     var length = path.Split('.');
-                    path = length[0];
+                    path = path.Substring(length[0].Length + 1);
                 }
             }
         }
@@ -2191,6 +2191,10 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                         if (int.TryParse(this.customParameterData.disabledWriteMask, out value))
                         {
                             this.writeDisabledMask = value;
+                        }
+                        else
+                        {
+                            this.writeDisabledMask = 0;
                         }
                     }
                     else
