@@ -85,6 +85,7 @@ namespace Seldelio.Tests.Common
             Assert.Equal(90061001.0, validator.GetPreparedOnlineValueForWriting("T#1d1h1m1s1ms"));
             Assert.Equal(1250.0, validator.GetPreparedOnlineValueForWriting("T#1.25s"));
             Assert.Equal(120030.0, validator.GetPreparedOnlineValueForWriting("t#2m30ms"));
+            Assert.Equal(90000.0, validator.GetPreparedOnlineValueForWriting("TIME#1m30s"));
             Assert.False(validator.ValueChanged("T#1s", "T#1000ms"));
 
             ConversionStatus status;

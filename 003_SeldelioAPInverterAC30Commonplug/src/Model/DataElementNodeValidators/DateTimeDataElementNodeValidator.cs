@@ -87,9 +87,11 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.DataElementNodeValidators
 		
 		private bool DateTimeValueChanged(object originalValue, object newValue)
 		{
-			DateTime original = (DateTime)IecDateTimeToPreparedValueFormat(originalValue.ToString());
-			DateTime newVal = (DateTime)IecDateTimeToPreparedValueFormat(newValue.ToString());
-			return original.CompareTo(newVal) != 0;
+			object original = IecDateTimeToPreparedValueFormat(originalValue.ToString());
+			object newVal = IecDateTimeToPreparedValueFormat(newValue.ToString());
+			if (!(original is DateTime) || !(newVal is DateTime))
+				return !original.Equals(newVal);
+			return ((DateTime)original).CompareTo((DateTime)newVal) != 0;
 		}
 
 		public string RangeString()
@@ -255,6 +257,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.DataElementNodeValidators
 							// "min"; then "ms" is restored. For example "t#2m30ms" becomes
 							// "t#2min30ms".
 							string timeIecNormalized = iecDateTime.ToLowerInvariant().Replace("ms", "x");
+							timeIecNormalized = timeIecNormalized.Replace("time", "t");
 							timeIecNormalized = timeIecNormalized.Replace("m", "min");
 							timeIecNormalized = timeIecNormalized.Replace("x", "ms");
 							Regex timeIec = new Regex(@"(?:T|TIME)\#((?<Day>\d*)d)?((?<Hour>\d+\.?\d*)h)?((?<Min>\d+\.?\d*)min)?((?<Sec>\d+\.?\d*)s)?((?<MilliSecExplicit>\d+\.?\d*)ms)?", RegexOptions.IgnoreCase);
@@ -292,7 +295,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.DataElementNodeValidators
 								}
 								catch
 								{
-									preparedValue = 0;
+									preparedValue = 0d;
 								}
 							}
 							break;
@@ -481,7 +484,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.DataElementNodeValidators
 				if (iecTime != null)
 				{
 					TimeSpan timeSpan = new TimeSpan(0);
-					// Unlike the prepared-value parser, "time" is shortened to "t" before the "m"
+					// As in the prepared-value parser, "time" is shortened to "t" before the "m"
 					// widening so that its "m" is not turned into "min".
 					string timeIecNormalized = iecTime.ToLowerInvariant().Replace("ms", "x");
 					timeIecNormalized = timeIecNormalized.Replace("time", "t");
