@@ -12,12 +12,12 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
         #region Constructor
 
         /// <summary>
-        /// Because this assigns an empty list, the ChildValuesList getter only copies from
-        /// XmlChildValuesList after ChildValuesList has been set to null.
+        /// This assigns an empty XmlChildValuesList, so the ChildValuesList getter copies
+        /// whatever has been loaded into it on first read.
         /// </summary>
         public Default()
         {
-            ChildValuesList = new List<IChildValues>();
+            XmlChildValuesList = new List<ChildValues>();
         }
 
         #endregion
