@@ -19,9 +19,9 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
         public DeviceIdent(ITargetIdent targetIdent)
         {
             this.targetIdent = targetIdent;
-            // Needs at least 8 hex digits; an id such as 0x1A2B3C4D gives "1A2B 3C4D", while a
-            // shorter id throws ArgumentOutOfRangeException here.
-            targetId = targetIdent.Id.ToString("X").Substring(0, 4) + " " + targetIdent.Id.ToString("X").Substring(4, 4);
+            // Padded to at least 8 hex digits; an id such as 0x1A2B3C4D gives "1A2B 3C4D", while a
+            // shorter id is zero-filled, e.g. 0x1234 gives "0000 1234".
+            targetId = targetIdent.Id.ToString("X8").Substring(0, 4) + " " + targetIdent.Id.ToString("X8").Substring(4, 4);
             version = targetIdent.Version;
         }
         #endregion
