@@ -557,8 +557,8 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
         /// </summary>
         public void StartDriveDetection()
         {
-            // The wait cursor set here is restored only in the scan-complete handler. If detection
-            // is skipped or throws, the wait cursor stays until a later scan completes.
+            // The wait cursor set here is restored in the scan-complete handler, or at once if
+            // detection is skipped or throws.
             cursor = Mouse.OverrideCursor;
             Mouse.OverrideCursor = Cursors.Wait;
 
@@ -572,8 +572,12 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                     IsOkToStartDetection = false;
                     CodeSysDeviceScan.StartDeviceDetection(statusCallback, completeCallback);
                 }
+                else
+                {
+                    Mouse.OverrideCursor = cursor;
+                }
             }
-            catch { }
+            catch { Mouse.OverrideCursor = cursor; }
         }
 
         /// <summary>
