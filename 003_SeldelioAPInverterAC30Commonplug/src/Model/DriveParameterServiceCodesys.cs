@@ -163,6 +163,10 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
         public object GetParameterValue(IPAddress ipaddress, long tag)
         {
             var dataElement = parameterSetProvider.GetDataElement(tag) as IDataElementNode6;
+            if (dataElement == null)
+            {
+                return string.Empty;
+            }
             uploadDownloadManager.GetValueInDriveAtLogin(dataElement);
             return dataElement.ValueInDriveAtLogin != null ? dataElement.ValueInDriveAtLogin.ToString() : string.Empty;
         }
@@ -249,8 +253,8 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                 uploadDownloadManager.GetValueInDriveAtLogin(dataElement);
                 parameterValueInfo.PNO = tag;
                 parameterValueInfo.Units = dataElement.Unit;
-                // Throws when the element exists but no live value was read.
-                parameterValueInfo.Value = dataElement.ValueInDriveAtLogin.ToString();
+                // An empty value is reported when the element exists but no live value was read.
+                parameterValueInfo.Value = dataElement.ValueInDriveAtLogin != null ? dataElement.ValueInDriveAtLogin.ToString() : string.Empty;
             }
 
             return parameterValueInfo;
@@ -283,7 +287,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                 IParameterValueInfo1 parameterValueInfo = new ParameterValueInfo();
                 parameterValueInfo.PNO = dataElement.ParameterId;
                 parameterValueInfo.Units = dataElement.Unit;
-                parameterValueInfo.Value = dataElement.ValueInDriveAtLogin.ToString();
+                parameterValueInfo.Value = dataElement.ValueInDriveAtLogin != null ? dataElement.ValueInDriveAtLogin.ToString() : string.Empty;
 
                 parameters.ParameterList.Add(parameterValueInfo);
             }
