@@ -378,8 +378,12 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                     reader.Dispose();
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                foreach (IDataElementNode failedNode in dataElementNodes)
+                {
+                    failedNode.Error = ex.Message;
+                }
             }
         }
 
@@ -624,8 +628,9 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                         onlineDevice.WriteVariables(varRefs);
                     }
                 }
-                catch
+                catch (Exception ex)
                 {
+                    errors.AppendLine(ex.Message);
                 }
 
                 // IACCESS 1243a:19034 Having error pop-up every time writing something to drive made user frustrated
