@@ -75,7 +75,7 @@ namespace Seldelio.Tests.Common
             var context = SystemInstances.LanguageModelMgr.GetPrecompileContext(application);
             var signature = context.FindSignature("Speed_Loop").Single();
             Assert.Equal(Operator.FunctionBlock, signature.POUType);
-            Assert.Equal(new[] { "Trim_ : INT", "Ramp_Time : REAL", "Motor_Type : MotorType", "Drive_Name : STRING", "Over_Current : BOOL", "Over_Voltage : BOOL", "Under_Voltage : BOOL", "Trim : INT" },
+            Assert.Equal(new[] { "Trim_ : INT", "Ramp_Time : REAL", "Motor_Type : MotorType", "Drive_Name : STRING(16)", "Over_Current : BOOL", "Over_Voltage : BOOL", "Under_Voltage : BOOL", "Trim : INT" },
                 signature.All.Select(v => v.Name + " : " + v.Type));
             Assert.Equal(TypeClass.T_ENUM, context.FindSignature("MotorType").Single().All[1].Type.Class);
             var pou = (IPOUObject)SystemInstances.ObjectMgr.GetObjectToRead(device.MetaObject.ProjectHandle, signature.ObjectGuid).Object;

@@ -106,9 +106,9 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.Factories
                 var globalVarText = new StringBuilder();
                 globalVarText.AppendLine("VAR_GLOBAL");
                 globalVarText.Append("\t");
-                // The description becomes a line comment, so a description containing a line break
-                // would leave the remaining lines outside that comment.
-                globalVarText.AppendLine("//" + description);
+                // The description becomes a line comment, so line breaks in it are replaced to keep
+                // all of it inside that comment.
+                globalVarText.AppendLine("//" + (description ?? string.Empty).Replace("\r\n", " ").Replace('\r', ' ').Replace('\n', ' '));
                 globalVarText.Append("\t");
                 globalVarText.AppendLine(instanceName + " : " + instanceType + ";");
                 globalVarText.AppendLine("END_VAR");
@@ -264,6 +264,10 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.Factories
                         baseType = enumType;
                     }
                 }
+                if (baseType == null)
+                {
+                    return;
+                }
 
                 // BYTE, WORD and DWORD variables are given hexadecimal display.
                 switch (baseType.ToUpperInvariant())
@@ -417,10 +421,10 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.Factories
 
         private static string ParseBaseType(IDataElementNode6 p)
         {
-            // Any string type, whatever its length, is declared as plain STRING.
+            // A string type is declared as STRING with the node's string length, when it has one.
             if (p.BaseType != null && p.BaseType.ToLowerInvariant().StartsWith("string"))
             {
-                return "STRING";
+                return p.StringLength > 0 ? "STRING(" + p.StringLength.ToString() + ")" : "STRING";
             }
             else if (p.BaseType == null && p.HasChildren)
             {
