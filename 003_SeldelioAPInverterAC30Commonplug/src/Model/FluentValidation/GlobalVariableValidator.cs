@@ -66,7 +66,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.FluentValidation
         /// </summary>
         private bool IllegalStartingCharacterCheck(string arg)
         {
-            if (arg.Length > 0)
+            if (!string.IsNullOrEmpty(arg))
             {
                 if (char.IsDigit(arg[0]))
                     return false;
@@ -78,9 +78,9 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.FluentValidation
         {
             foreach(var c in illegalCharacters)
             {
-                // A null name would throw here, so the null case depends on the NotEmpty rule
+                // A null name passes here, so the null case depends on the NotEmpty rule
                 // message only, not on this check.
-                if (arg.Contains(c))
+                if (arg != null && arg.Contains(c))
                 {
                     return false;
                 }
