@@ -27,9 +27,9 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
             ExpressionParser expressionParser = new ExpressionParser(argumentExpressions, expression, null, null);
             Expression body = expressionParser.Parse(null);
 
-            // An Int32 result is turned into a boolean "greater than zero" test and converted to
-            // the return type, so 5 becomes true and 0 or -3 become false.
-            if (body.Type.Name == "Int32")
+            // When a boolean is wanted, an Int32 result is turned into a "greater than zero" test and
+            // converted to the return type, so 5 becomes true and 0 or -3 become false.
+            if (body.Type.Name == "Int32" && returnType == typeof(bool))
             {
                 body = Expression.Convert(Expression.GreaterThan(body, Expression.Constant(0)), returnType);
             }
