@@ -289,6 +289,16 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.DctEthernetC
             SendNextDriveMessage();
         }
 
+        private void RaiseTcpErrorMessage(string message)
+        {
+            if (TcpReceivedMessage != null)
+            {
+                MessageReceivedEventArgs args = new MessageReceivedEventArgs();
+                args.Message = message;
+                TcpReceivedMessage(this, args);
+            }
+        }
+
         /// <summary>
         /// This is the protocol step. Each drive state selects the next block to send: request
         /// header, then firmware header, then program. Completion and error states send nothing.
@@ -334,7 +344,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.DctEthernetC
                 }
                 catch (Exception ex)
                 {
-                    RaiseTcpMessage(ex.Message);
+                    RaiseTcpErrorMessage(ex.Message);
                 }
             }
             else
@@ -404,7 +414,14 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.DctEthernetC
 
         private void WriteCompleted(IAsyncResult result)
         {
-            tcpStream.EndWrite(result);
+            try
+            {
+                tcpStream.EndWrite(result);
+            }
+            catch (Exception ex)
+            {
+                RaiseTcpErrorMessage(ex.Message);
+            }
         }
         #endregion
 
