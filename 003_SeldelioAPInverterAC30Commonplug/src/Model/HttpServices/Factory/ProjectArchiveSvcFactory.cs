@@ -32,6 +32,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.Factory
         private IFileTransfer fileTransfer;
 
         private IDriveFirmwareManager driveFirmwareManager;
+        private IDriveBrowser firmwareDriveBrowser;
         #endregion Private Fields
 
         #region Public Methods
@@ -75,10 +76,10 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.Factory
         {
             if (driveFirmwareManager == null)
             {
-                // The firmware manager receives the same cached drive browser that
-                // CreateDriveBrowser hands out, so DestroyDriveBrowser disposes the instance this
-                // manager holds.
-                driveFirmwareManager = new DriveFirmwareManager(GetFirmwareFolder(), CreateDriveBrowser() as IDriveBrowser2);
+                // The firmware manager receives its own drive browser, separate from the one
+                // CreateDriveBrowser hands out, and it is disposed with the manager.
+                firmwareDriveBrowser = new DriveBrowser(CreateDriveParameterService() as IDriveParameterService1);
+                driveFirmwareManager = new DriveFirmwareManager(GetFirmwareFolder(), firmwareDriveBrowser as IDriveBrowser2);
             }
             return driveFirmwareManager;
         }
@@ -193,6 +194,11 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.Factory
                 driveFirmwareManager.Dispose();
                 driveFirmwareManager = null;
             }
+            if (firmwareDriveBrowser != null)
+            {
+                firmwareDriveBrowser.Dispose();
+                firmwareDriveBrowser = null;
+            }
         }
 
         /// <returns>none</returns>
@@ -249,7 +255,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.Factory
 
         /// <summary>
         /// The flag is not read. Every cached service is destroyed either way, with the drive
-        /// browser destroyed before the firmware manager that uses it. Calling this again is a
+        /// browser destroyed before the firmware manager. Calling this again is a
         /// no-op because each Destroy method checks for null.
         /// </summary>
         protected virtual void Dispose(bool b)
