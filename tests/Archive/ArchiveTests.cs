@@ -136,6 +136,7 @@ namespace Seldelio.Tests.Archive
             Assert.Null(Transfer(t => t.WriteToDriveUsingPort80(local, new byte[] { 4 }, "two.txt")));
             Assert.Null(Transfer(t => t.GetFromDrive(local, "a", "projects", folder, "one.prj", "copy.prj")));
             Assert.Contains("File not found", Transfer(t => t.GetFromDrive(local, "a", "/", folder, "missing.prj", "none.prj")));
+            Assert.Contains("404", Transfer(t => t.CopyFile(local, "a", "c", "/", "/", "missing.prj", "none.prj")));
 
             Assert.Equal(new byte[] { 1, 2, 3 }, drive.Files["a:/projects/one.prj"]);
             Assert.Equal(new byte[] { 4 }, drive.Files["c:/two.txt"]);

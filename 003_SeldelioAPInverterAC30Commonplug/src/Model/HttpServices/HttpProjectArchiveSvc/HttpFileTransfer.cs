@@ -13,8 +13,8 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.HttpProjectA
 {
     /// <summary>
     /// Transfers files to and from a drive over HTTP. Only one WebClient is held at a time, so
-    /// starting a new transfer before the last one completes replaces the field and the earlier
-    /// client is no longer released here.
+    /// starting a new transfer before the last one completes replaces the field, and Dispose
+    /// releases only the latest client.
     /// </summary>
     public class HttpFileTransfer : IFileTransfer2, IDisposable
     {
@@ -80,9 +80,9 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.HttpProjectA
         private void WebClient_DownloadDataCompleted(object sender, DownloadDataCompletedEventArgs e)
         {
             CopyObject o = e.UserState as CopyObject;
-            // e.Result throws if the download failed or was cancelled, so a failed copy ends here
-            // before any upload starts.
-            byte[] bytes = e.Result;
+            // e.Result throws if the download failed or was cancelled, so it is read only on
+            // success; a failed copy reports a failed upload and starts none.
+            byte[] bytes = (e.Error == null && !e.Cancelled) ? e.Result : null;
 
             if (webClient != null)
             {
@@ -92,6 +92,18 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.HttpProjectA
                 // client to the same field.
                 webClient.Dispose();
                 webClient = null;
+            }
+
+            if (bytes == null)
+            {
+                UploadCompletedEventArgs args = new UploadCompletedEventArgs();
+                args.Error = e.Error != null ? e.Error.Message : "The operation was cancelled.";
+                args.Success = false;
+                if (UploadCompleted != null)
+                {
+                    UploadCompleted(this, args);
+                }
+                return;
             }
 
             WriteToDrive(o.ipAddress, o.DestinationDisk, bytes, o.DestinationFolder + o.DestinationFileName);
@@ -192,19 +204,22 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.HttpProjectA
                 args.Error = e.Error.Message + " " + error;
                 args.Success = false;
             }
-            // Subscribers are notified before the client is disposed, so they must not start
-            // another upload on this instance from the handler expecting the field to stay
-            // unchanged.
+            // Subscribers are notified before the client is disposed; only the client that raised
+            // this event is released, so a handler may start another transfer.
             if (UploadCompleted != null)
             {
                 UploadCompleted(this, args);
             }
-            if (webClient != null)
+            WebClient client = sender as WebClient;
+            if (client != null)
             {
-                webClient.UploadProgressChanged -= WebClient_UploadProgressChanged;
-                webClient.UploadDataCompleted -= WebClient_UploadDataCompleted;
-                webClient.Dispose();
-                webClient = null;
+                client.UploadProgressChanged -= WebClient_UploadProgressChanged;
+                client.UploadDataCompleted -= WebClient_UploadDataCompleted;
+                client.Dispose();
+                if (webClient == client)
+                {
+                    webClient = null;
+                }
             }
         }
 
@@ -279,12 +294,16 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.HttpProjectA
             {
                 DownloadCompleted(this, args);
             }
-            if (webClient != null)
+            WebClient client = sender as WebClient;
+            if (client != null)
             {
-                webClient.DownloadProgressChanged -= WebClient_DownloadProgressChanged;
-                webClient.DownloadFileCompleted -= WebClient_DownloadFileCompleted;
-                webClient.Dispose();
-                webClient = null;
+                client.DownloadProgressChanged -= WebClient_DownloadProgressChanged;
+                client.DownloadFileCompleted -= WebClient_DownloadFileCompleted;
+                client.Dispose();
+                if (webClient == client)
+                {
+                    webClient = null;
+                }
             }
         }
 
