@@ -135,6 +135,11 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.HttpProjectA
         {
             // Entries marked invalid are dropped; duplicates are kept, and Find then returns the
             // first entry with a given PNO.
+            if (this.Parameters != null)
+            {
+                this.parameterList = this.ParameterList;
+                this.Parameters = null;
+            }
             this.ParameterList.AddRange(parameters.Where(p => p.ValidTag));
         }
     }
