@@ -161,12 +161,12 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.HttpProjectA
         }
 
         /// <summary>
-        /// Still uses the reference hash. Two equal instances can therefore hash differently, and
-        /// hashed collections will not treat them as the same key.
+        /// Hashes the MAC ID string, so equal instances hash alike and hashed collections treat
+        /// them as the same key.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return MacIdString != null ? MacIdString.GetHashCode() : 0;
         }
 
 
