@@ -411,8 +411,13 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.Scope
                 }
             }
 
-            // e.Result throws if the download failed or was cancelled, so gettingData stays true
-            // and no later tick fetches data again.
+            // e.Result throws if the download failed or was cancelled, so such a download only
+            // clears gettingData and a later tick fetches data again.
+            if (e.Error != null || e.Cancelled)
+            {
+                this.gettingData = false;
+                return;
+            }
             this.ScopeBytes = e.Result;
             if (null != webClient)
             {
