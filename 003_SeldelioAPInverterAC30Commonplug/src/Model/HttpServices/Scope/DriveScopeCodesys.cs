@@ -527,49 +527,53 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.Scope
             if (!gettingData)
             {
                 gettingData = true;
-            
-                if (TriggerMode == TriggerModeEnum.Scroll)
+                try
                 {
-                    if (buffer1)
+                    if (TriggerMode == TriggerModeEnum.Scroll)
                     {
-                        ScopeBytes = uploadDownloadManager.GetTraceBinBytesFromDrive(TraceBinBufferSection.Buffer_1);
+                        if (buffer1)
+                        {
+                            ScopeBytes = uploadDownloadManager.GetTraceBinBytesFromDrive(TraceBinBufferSection.Buffer_1);
+                        }
+                        else
+                        {
+                            ScopeBytes = uploadDownloadManager.GetTraceBinBytesFromDrive(TraceBinBufferSection.Buffer_2);
+                        }
+
                     }
                     else
                     {
-                        ScopeBytes = uploadDownloadManager.GetTraceBinBytesFromDrive(TraceBinBufferSection.Buffer_2);
+                        ScopeBytes = uploadDownloadManager.GetTraceBinBytesFromDrive();
                     }
 
-                }
-                else
-                {
-                    ScopeBytes = uploadDownloadManager.GetTraceBinBytesFromDrive();
-                }
-
-                if (TriggerMode == TriggerModeEnum.Scroll)
-                {
-                    // Clearing Transferring lets the drive go on filling the next half buffer.
-                    SetTransferring(false);
-                }
-                else
-                {
-                    // Toggling enable re-arms a triggered capture; it stays off if capture was
-                    // stopped meanwhile.
-                    SetScopeEnable(false);
-                    if (ScopeCapturing)
+                    if (TriggerMode == TriggerModeEnum.Scroll)
                     {
-                        SetScopeEnable(true);
+                        // Clearing Transferring lets the drive go on filling the next half buffer.
+                        SetTransferring(false);
+                    }
+                    else
+                    {
+                        // Toggling enable re-arms a triggered capture; it stays off if capture was
+                        // stopped meanwhile.
+                        SetScopeEnable(false);
+                        if (ScopeCapturing)
+                        {
+                            SetScopeEnable(true);
+                        }
+                    }
+                    PopulateChartData();
+                    DataCaptured?.Invoke(this, new EventArgs());
+
+                    if (SingleCapture)
+                    {
+                        StopCapture();
                     }
                 }
-                PopulateChartData();
-                DataCaptured?.Invoke(this, new EventArgs());
-
-                if (SingleCapture)
+                finally
                 {
-                    StopCapture();
+                    // Cleared even when a read above throws, so the timer can read data again.
+                    gettingData = false;
                 }
-                // Any exception above leaves gettingData set, and then the timer never reads data
-                // again.
-                gettingData = false;
             }
         }
 
