@@ -321,7 +321,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                             // check-or-default pass. This works for Motor_Type only when
                             // Motor_Type is a child of 987.
                             foreach (IDefault Default in Defaults)
-                                if (Default.ParentParameter.ParameterId == dataElementNode.ParameterId)
+                                if (Default.ParentParameter != null && Default.ParentParameter.ParameterId == dataElementNode.ParameterId)
                                 {
                                     IDataElementNode motorTypeParameter = parameterSetProvider.GetDataElement(976);// Motor type
 
