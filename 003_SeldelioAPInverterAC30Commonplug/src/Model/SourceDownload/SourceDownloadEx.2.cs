@@ -26,6 +26,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.SourceDownload
         private IInverterDrive10 driveData;
         private IDeviceObject deviceObject;
         protected IOnlineDevice onlineDevice;
+        private IDictionary<string, IEnumerable<string>> sourceFolderMapping;
 
         public SourceDownloadEx(IInverterDrive driveData, IDeviceObject deviceObject, Guid appObjectGuid)
         {
@@ -89,6 +90,11 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.SourceDownload
                 }
                 // Set whether or not every folder downloaded.
                 driveData.SDCardReady = true; // ready for drives with reset after flash access
+                if (!_isInStateBrowseMode)
+                {
+                    SystemInstances.Engine.MessageService.Error(Locale.Localize("STR_SOURCE_DOWNLOAD_FAILED",
+                        "Project source download to the connected device failed."));
+                }
                 // A differing target serial means the downloaded drive is not the recorded one, so
                 // the recorded serial is updated to match.
                 bool isInSerialNumberMode = (driveData.TargetDriveSerialNumberValue != driveData.DriveDepTgtSerial);
@@ -188,13 +194,13 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.SourceDownload
                 deviceSourceFileList = SystemInstances.SourceDownloadMgr.OrderSourceFileListAccordingToDeviceUpload(sourceFilenames);
                 uploadedSourceFileList = sourceFileList;
                 subFoldersToCreate = mapping.Keys;
+                sourceFolderMapping = mapping;
             }
         }
         private IDictionary<string, IEnumerable<string>> MakeFilesListIntoDictionary(
         IEnumerable<string> uploadedSourceFileList, IEnumerable<string> subFoldersToCreate)
         {
-            // Groups the mapped files by folder by substring match, so a file whose path holds
-            // several folder names lands in each of them.
+            // Groups the mapped files by the folder they are mapped to.
             Dictionary<string, IEnumerable<string>> d = new Dictionary<string, IEnumerable<string>>();
             List<string> temp = new List<string>();
             
@@ -203,7 +209,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.SourceDownload
             {
                 foreach (var l in uploadedSourceFileList)
                 {
-                    if (l.Contains(s))
+                    if (sourceFolderMapping != null && sourceFolderMapping[s].Contains(l) && !temp.Contains(l))
                     {
                         temp.Add(l);
                     }
