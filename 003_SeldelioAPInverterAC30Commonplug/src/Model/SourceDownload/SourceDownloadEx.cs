@@ -252,6 +252,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.SourceDownload
                     System.Windows.Forms.Application.DoEvents();
                     System.Threading.Thread.Sleep(100);
                 }
+                CallBackComplete(true);
             }
             catch (Exception ex)
             {
