@@ -174,6 +174,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.SourceUpload
             progress.Abortable = true;
             uploadFailedflag = false;
             Stream httpResponseStream = null;
+            WebResponse response = null;
             try
             {
                 int bytesLength = 0;
@@ -187,7 +188,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.SourceUpload
                 if (request != null)
                 {
                     // Execute the request
-                    WebResponse response = request.GetResponse();
+                    response = request.GetResponse();
                     if (response != null)
                     {
                         // Open data stream for the URL
@@ -227,6 +228,14 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.SourceUpload
             {
                 progress.Finish();
                 file.Close();
+                if (httpResponseStream != null)
+                {
+                    httpResponseStream.Close();
+                }
+                if (response != null)
+                {
+                    response.Close();
+                }
             }
         }
 
