@@ -88,8 +88,8 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
 
         private void Vm_CommitDefaultChanges(object sender, ChildDefaultValueChangedEventArgs e)
         {
-            // With AutoWritePowerDefaults off the commit does nothing at all, so the pending child
-            // defaults stay uncommitted.
+            // With AutoWritePowerDefaults off the defaults are committed locally without any drive
+            // write.
             if (AutoWritePowerDefaults)
             {
                 if (OnlineDevice != null && OnlineDevice.IsConnected)
@@ -127,10 +127,10 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                         }
                     }
                 }
-                // Also reached when offline or when no 987 parameter exists, so the defaults are
-                // committed locally without any drive write.
-                parameterDefaultsManager.CommitChanges(e.ParentParameter, e.ChildDefaultChangeList);
             }
+            // Also reached when offline or when no 987 parameter exists, so the defaults are
+            // committed locally without any drive write.
+            parameterDefaultsManager.CommitChanges(e.ParentParameter, e.ChildDefaultChangeList);
         }
 
         public void WriteParameterValue(IDataElementNode dataElementNode)
@@ -141,8 +141,8 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
             {
                 try
                 {
-                    // The cast assumes IHasWriteLevel1; if it fails, the empty catch below
-                    // swallows it and the write goes ahead unchecked.
+                    // The cast assumes IHasWriteLevel1; if it fails, the catch below abandons
+                    // the write.
                     SoftParameters.WriteLevel setWriteLevel = ((IHasWriteLevel1)dataElementNode).WriteLevel;
                     if (setWriteLevel != SoftParameters.WriteLevel.NoWriteLevelCheck)
                     {
@@ -166,10 +166,16 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                             // by their string form.
                             if (driveOperatingState.ValueInDriveAtLogin.ToString() == driveOperatingState.EnumerationValues[5].ToString())
                             {
-                                PutDriveInConfigurationMode();
-                                // Fixed 3 s pause after the switch; the result of
-                                // PutDriveInConfigurationMode is not checked here, unlike in
-                                // ForceWriteParameterValueImpl.
+                                if (!PutDriveInConfigurationMode())
+                                {
+                                    ConfigModeRequiredUC configRequiredWindow = new ConfigModeRequiredUC(driveOperatingState, appGuid);
+                                    configRequiredWindow.DataContext = this;
+                                    if (!(bool)configRequiredWindow.ShowDialog())
+                                    {
+                                        return;
+                                    }
+                                }
+                                // Fixed 3 s pause after the switch.
                                 Thread.Sleep(3000);
                             }
                             else if (driveOperatingState.ValueInDriveAtLogin.ToString() != driveOperatingState.EnumerationValues[3].ToString())
@@ -177,7 +183,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                                 ConfigModeRequiredUC configRequiredWindow = new ConfigModeRequiredUC(driveOperatingState, appGuid);
                                 configRequiredWindow.DataContext = this;
                                 // ShowDialog returns bool?; a null result makes this cast throw,
-                                // and the empty catch then lets the write proceed.
+                                // and the catch then abandons the write.
                                 if (!(bool)configRequiredWindow.ShowDialog())
                                 {
                                     return;
@@ -196,6 +202,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                 }
                 catch
                 {
+                    return;
                 }
 
                 // Write the parameter
@@ -246,11 +253,16 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
         #region EXTRA METHODS TO SUPPORT IUploadDownloadManager3 INTERFACE (BETA 10 - REQUEST 35)
         public void ForceWriteParameterValueNoConfigModeCheck(IDataElementNode dataElementNode)
         {
-            // The flag is put back only on a normal return; an exception escaping the write would
-            // leave config-mode checks off for later calls.
+            // The flag is put back even when the write throws.
             checkForConfigMode = false;
-            ForceWriteParameterValue(dataElementNode);
-            checkForConfigMode = true;
+            try
+            {
+                ForceWriteParameterValue(dataElementNode);
+            }
+            finally
+            {
+                checkForConfigMode = true;
+            }
         }
 
         /// <summary>
@@ -298,7 +310,15 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                 GetValuesInDriveAtLogin(dataElementForOperatingState);
                 if (driveOperatingState.ValueInDriveAtLogin.ToString() == driveOperatingState.EnumerationValues[5].ToString())
                 {
-                    PutDriveInConfigurationMode();
+                    if (!PutDriveInConfigurationMode())
+                    {
+                        ConfigModeRequiredUC configRequiredWindow = new ConfigModeRequiredUC(driveOperatingState, appGuid);
+                        configRequiredWindow.DataContext = this;
+                        if (!(bool)configRequiredWindow.ShowDialog())
+                        {
+                            return;
+                        }
+                    }
                     Thread.Sleep(3000);
                 }
                 else if (driveOperatingState.ValueInDriveAtLogin.ToString() != driveOperatingState.EnumerationValues[3].ToString())
@@ -313,8 +333,8 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
             }
 
             #region LengthyOperation
-            // A failing write ends the loop through the empty catch, yet the progress operation is
-            // still finished afterward, so the remaining elements are left unwritten.
+            // A failing write ends the loop; the progress operation is finished and the exception
+            // is passed on to the caller.
             IProgressCallback callback = SystemInstances.Engine.StartLengthyOperation();
 
             try
@@ -332,7 +352,12 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                     callback.TaskProgress("", 1);
                 }
             }
-            catch { }
+            catch
+            {
+                callback.TaskProgress("");
+                callback.Finish();
+                throw;
+            }
 
             callback.TaskProgress("");
             callback.Finish();
@@ -418,6 +443,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                 }
                 catch
                 {
+                    return false;
                 }
 
                 driveReadWriteService.ForceWriteParameterValue(dataElementNode);
@@ -661,16 +687,17 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                 //Write the file
                 try
                 {
-                    // Fixed file in the user's Documents folder, overwritten on every export; any
-                    // I/O error is silently dropped.
+                    // Fixed file in the user's Documents folder, overwritten on every export; an
+                    // I/O error is reported to the user.
                     using (TextWriter writer = new StreamWriter(Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\ExportedParameters.csv"))
                     {
                         writer.Write(builder.ToString());
                         writer.Flush();
                     }
                 }
-                catch
+                catch (Exception ex)
                 {
+                    SystemInstances.Engine.MessageService.Error(ex.Message);
                 }
             }
         }
