@@ -105,7 +105,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Resources
                     TimeSpan timeSpan = TimeSpan.Zero;
                     // "ms" is parked as "x" so the "m" to "min" rewrite leaves it alone, e.g.
                     // "t#1m30s250ms" becomes "t#1min30s250ms".
-                    string refinedIecTime = iecTime.ToLowerInvariant().Replace("ms", "x");
+                    string refinedIecTime = iecTime.ToLowerInvariant().Replace("time#", "t#").Replace("ms", "x");
                     refinedIecTime = refinedIecTime.Replace("m", "min");
                     refinedIecTime = refinedIecTime.Replace("x", "ms");
 
