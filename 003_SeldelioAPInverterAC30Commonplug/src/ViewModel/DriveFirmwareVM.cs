@@ -291,7 +291,8 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.ViewModel {
                                 "It may not support Firmware upgrading via ethernet, please use the onboard SD card to install your firmware");
                     }
                 }
-            } catch (Exception) {
+            } catch (Exception ex) {
+                System.Windows.MessageBox.Show("Error: Firmware change failed. Original error: " + ex.Message);
             }
 
         }
@@ -307,6 +308,9 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.ViewModel {
         }
 
         private void SaveAs() {
+            if (SelectedFirmware == null) {
+                return;
+            }
             var dialog = new System.Windows.Forms.SaveFileDialog();
             dialog.AddExtension = true;
             dialog.CheckPathExists = true;
