@@ -160,7 +160,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.ViewModel
                 if (tb.ShowDialog().GetValueOrDefault())
                 {
                     Guid newGvlGuid = CodesysObjectHelper.CreateGVL(tb.ResponseText, applicationMetaObject.ObjectGuid, applicationMetaObject.ProjectHandle);
-                    // Selects the new GVL by guid. SelectedVariable is not reassigned.
+                    // Selects the new GVL by guid. SelectedVariable is cleared.
                     GetGvlNames(newGvlGuid);
                 }
             }
@@ -302,11 +302,16 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.ViewModel
             // If Guid.Empty has been passed, select the first entries, otherwise look up the GVL
             if (newGvlGuid == Guid.Empty)
             {
-                // With no GVLs left, the previous selections are not changed.
+                // With no GVLs left, the previous selections are cleared.
                 if (gvlSignatures.Count > 0)
                 {
                     SelectedSignature = gvlSignatures[0] as GVLWrapper;
                     SelectedVariable = SelectedSignature.Items.Count() > 0 ? SelectedSignature.Items[0] as VariableWrapper : null;
+                }
+                else
+                {
+                    SelectedSignature = null;
+                    SelectedVariable = null;
                 }
             }
             else
@@ -318,6 +323,10 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.ViewModel
                 {
                     // Null if the variable name is not found.
                     SelectedVariable = SelectedSignature.Items.Count() > 0 ? SelectedSignature.Items.Where(v => v.InstanceName == variableName).FirstOrDefault() as VariableWrapper : null;
+                }
+                else
+                {
+                    SelectedVariable = null;
                 }
             }
         }
