@@ -253,6 +253,8 @@ namespace Seldelio.AP.Scope.Plugin
                 this.parameter.IsMonitored = false;
                 this.parameter = null;
             }
+            this.OnPropertyChanged("Name");
+            this.OnPropertyChanged("MonitorObject");
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
