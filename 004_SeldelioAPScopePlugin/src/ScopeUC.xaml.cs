@@ -950,7 +950,7 @@ namespace Seldelio.AP.Scope.Plugin
                         float val1, val2;
                         if (values.Length >= ((i * 2) + 2))
                         {
-                            if (float.TryParse(values[i * 2], out val1) && float.TryParse(values[(i * 2) + 1], out val2))
+                            if (float.TryParse(values[i * 2], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out val1) && float.TryParse(values[(i * 2) + 1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out val2))
                             {
                                 lines[i].Add(val1, val2);
                             }
@@ -966,8 +966,8 @@ namespace Seldelio.AP.Scope.Plugin
             StreamWriter sw = new StreamWriter(filename);
             StringBuilder sb = new StringBuilder();
 
-            // The row count is the longest line's point count. Shorter lines simply contribute no
-            // pair to the later rows.
+            // The row count is the longest line's point count. Shorter lines contribute an empty
+            // pair to the later rows so that every line keeps its own columns.
             int maxCount = 0;
             foreach (Line line in lines)
             {
@@ -984,10 +984,14 @@ namespace Seldelio.AP.Scope.Plugin
                 {
                     if (i < line.Count)
                     {
-                        sb.Append(line[i].X.ToString());
+                        sb.Append(line[i].X.ToString(System.Globalization.CultureInfo.InvariantCulture));
                         sb.Append(",");
-                        sb.Append(line[i].Y.ToString());
+                        sb.Append(line[i].Y.ToString(System.Globalization.CultureInfo.InvariantCulture));
                         sb.Append(",");
+                    }
+                    else
+                    {
+                        sb.Append(",,");
                     }
                 }
                 // Drops the trailing comma. Every row has at least one pair, because i < maxCount
