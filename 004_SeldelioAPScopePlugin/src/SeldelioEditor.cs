@@ -114,7 +114,7 @@ namespace Seldelio.AP.Scope.Plugin
 
         protected virtual void Dispose(bool ManagedAndNative)
         {
-            if (ManagedAndNative && !this.EditorOpen)
+            if (ManagedAndNative && this.EditorOpen)
             {
                 foreach (WpfFormWrapper page in pages)
                 {
