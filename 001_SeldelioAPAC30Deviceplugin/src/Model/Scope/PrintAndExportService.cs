@@ -90,7 +90,7 @@ namespace Seldelio.AP.AC30Device.plugin.Model.Scope
                         {
                             // A null value appends nothing, so it shows as an empty cell just like
                             // a missing sample.
-                            builder.Append(item.Value.Values[j]);
+                            builder.Append(item.Value.Values[j]?.ToString(System.Globalization.CultureInfo.InvariantCulture));
                         }
                         if (j < maxChannel)
                         {
