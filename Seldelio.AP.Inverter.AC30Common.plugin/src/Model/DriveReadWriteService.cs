@@ -633,7 +633,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                     errors.AppendLine(ex.Message);
                 }
 
-                // IACCESS 1243a:19034 Having error pop-up every time writing something to drive made user frustrated
+                // Having error pop-up every time writing something to drive made user frustrated
                 if (errors.Length > 0)
                 {
                     // Per-node errors are collected and shown together in one information message.

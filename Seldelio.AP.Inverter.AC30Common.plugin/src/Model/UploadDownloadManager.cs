@@ -250,7 +250,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
             }
         }
 
-        #region EXTRA METHODS TO SUPPORT IUploadDownloadManager3 INTERFACE (BETA 10 - REQUEST 35)
+        #region EXTRA METHODS TO SUPPORT IUploadDownloadManager3 INTERFACE
         public void ForceWriteParameterValueNoConfigModeCheck(IDataElementNode dataElementNode)
         {
             // The flag is put back even when the write throws.
@@ -617,7 +617,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                 }
             }
         }
-        #region EXTRA METHODS TO SUPPORT IUploadDownloadManager1 INTERFACE (BETA 10 - REQUEST 35)
+        #region EXTRA METHODS TO SUPPORT IUploadDownloadManager1 INTERFACE
         public void GetValueInDriveAtLogin(IDataElementNode dataElementNode)
         {
             List<IDataElementNode> dataElementCollection = new List<IDataElementNode>();
