@@ -43,7 +43,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.SourceDownload
             this.onlineDevice = onlineDevice;
             try
             {
-                bool _isInStateBrowseMode;
+                bool allFoldersDownloaded;
                 // The device type and both compiled signatures must match the drive before
                 // anything is sent.
                 if (!IsCorrectDeviceWithSameAppSignature())
@@ -66,15 +66,15 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.SourceDownload
                 sourceDownloadParameters = SystemInstances.SourceDownloadMgr.DefaultSourceDownloadParameters;
                 sourceDownloadParameters.TimeoutInMs = 30000;
                 // The flag starts true and stays false once any folder download fails.
-                _isInStateBrowseMode = true;
+                allFoldersDownloaded = true;
                 foreach (var item  in sourceFilesGroupedByFolder)
                 {
-                    bool temp = SystemInstances.SourceDownloadMgr.PerformSourceDownload(this, onlineDevice,
+                    bool folderDownloaded = SystemInstances.SourceDownloadMgr.PerformSourceDownload(this, onlineDevice,
                                                                                         item,
                                                                                         sourceDownloadParameters);
-                    if (temp == false)
+                    if (folderDownloaded == false)
                     {
-                        _isInStateBrowseMode = false;
+                        allFoldersDownloaded = false;
                     }
                 }
                 // On AC30D drives the file share is released and the drive marked as having none.
@@ -90,15 +90,15 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.SourceDownload
                 }
                 // Set whether or not every folder downloaded.
                 driveData.SDCardReady = true; // ready for drives with reset after flash access
-                if (!_isInStateBrowseMode)
+                if (!allFoldersDownloaded)
                 {
                     SystemInstances.Engine.MessageService.Error(Locale.Localize("STR_SOURCE_DOWNLOAD_FAILED",
                         "Project source download to the connected device failed."));
                 }
                 // A differing target serial means the downloaded drive is not the recorded one, so
                 // the recorded serial is updated to match.
-                bool isInSerialNumberMode = (driveData.TargetDriveSerialNumberValue != driveData.DriveDepTgtSerial);
-                if (isInSerialNumberMode)
+                bool targetSerialChanged = (driveData.TargetDriveSerialNumberValue != driveData.DriveDepTgtSerial);
+                if (targetSerialChanged)
                 {
                     UpdateConnectedDrive();
                 }
@@ -129,10 +129,10 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.SourceDownload
             if (deviceObject != null && deviceObject.DeviceIdentification != null && deviceObject.DeviceIdentification is DeviceIdentificationSeldelioDevice3)
             {
 
-                var deviceid = (DeviceIdentificationSeldelioDevice3)deviceObject.DeviceIdentification;
-                if (deviceid != null && onlineDevice != null)
+                var deviceIdentification = (DeviceIdentificationSeldelioDevice3)deviceObject.DeviceIdentification;
+                if (deviceIdentification != null && onlineDevice != null)
                 {
-                    if (deviceid.deviceType == (int)driveData.DriveTypeEnum)
+                    if (deviceIdentification.deviceType == (int)driveData.DriveTypeEnum)
                     {
                         if (driveData.CodeSignatureGuid != Guid.Empty &&
                             deviceObject.ApplicationObject != null && deviceObject.ApplicationObject.MetaObject != null)
@@ -142,9 +142,9 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.SourceDownload
                             Guid compiledDataSignature;
 
                             SystemInstances.LanguageModelMgr.GetCompiledIds(appObjectGuid, out compiledCodeSignature, out compiledDataSignature);
-                            bool isCodeSignatureGuid = driveData.CodeSignatureGuid.Equals(compiledCodeSignature);
-                            bool isDataSignatureGuid = driveData.DataSignatureGuid.Equals(compiledDataSignature);
-                            if (isCodeSignatureGuid && isDataSignatureGuid)
+                            bool codeSignatureMatches = driveData.CodeSignatureGuid.Equals(compiledCodeSignature);
+                            bool dataSignatureMatches = driveData.DataSignatureGuid.Equals(compiledDataSignature);
+                            if (codeSignatureMatches && dataSignatureMatches)
                                 return true;
                         }
                         
@@ -201,29 +201,29 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.SourceDownload
         IEnumerable<string> uploadedSourceFileList, IEnumerable<string> subFoldersToCreate)
         {
             // Groups the mapped files by the folder they are mapped to.
-            Dictionary<string, IEnumerable<string>> d = new Dictionary<string, IEnumerable<string>>();
-            List<string> temp = new List<string>();
+            Dictionary<string, IEnumerable<string>> filesByFolder = new Dictionary<string, IEnumerable<string>>();
+            List<string> folderFiles = new List<string>();
             
             //Filter the source files to only those necessary for setting up the file folder structure.
-            foreach (string s in subFoldersToCreate)
+            foreach (string folder in subFoldersToCreate)
             {
-                foreach (var l in uploadedSourceFileList)
+                foreach (var file in uploadedSourceFileList)
                 {
-                    if (sourceFolderMapping != null && sourceFolderMapping[s].Contains(l) && !temp.Contains(l))
+                    if (sourceFolderMapping != null && sourceFolderMapping[folder].Contains(file) && !folderFiles.Contains(file))
                     {
-                        temp.Add(l);
+                        folderFiles.Add(file);
                     }
                 }
 
                 // Add throws on a duplicate folder key, which the outer catch reports as an error.
-                d.Add(s, temp.AsEnumerable());
-                temp = new List<string>();
+                filesByFolder.Add(folder, folderFiles.AsEnumerable());
+                folderFiles = new List<string>();
             }
 
-            SetOrderFilesInDict(ref d);
+            SetOrderFilesInDict(ref filesByFolder);
            
 
-            return d;
+            return filesByFolder;
         }
         /// <summary>
         /// Rebuilds each entry with paths joined to their folder key; ToList snapshots the pairs so
@@ -231,18 +231,18 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.SourceDownload
         /// </summary>
         private void SetOrderFilesInDict(ref Dictionary<string,IEnumerable<string>> dict)
         {
-            List<string> tempList = new List<string>();
+            List<string> joinedPaths = new List<string>();
 
             foreach (KeyValuePair<string, IEnumerable<string>> kvp in dict.ToList())
             {
-                foreach (string s in kvp.Value)
+                foreach (string file in kvp.Value)
                 {
-                    tempList.Add(Util.ByteBuffer.ByteBuffer.PathCombineString(kvp.Key, s));
+                    joinedPaths.Add(Util.ByteBuffer.ByteBuffer.PathCombineString(kvp.Key, file));
                 }
 
                 dict.Remove(kvp.Key);
-                dict.Add(kvp.Key, tempList.AsEnumerable());
-                tempList = new List<string>();
+                dict.Add(kvp.Key, joinedPaths.AsEnumerable());
+                joinedPaths = new List<string>();
             }
         }
         private void UpdateConnectedDrive()
