@@ -156,13 +156,13 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.SourceDownload
         {
             try
             {
-                string[] version = fwVersion.Split('.');
-                Version v1 = Version.Parse(version[0] + "." + version[1]);
+                string[] versionParts = fwVersion.Split('.');
+                Version version = Version.Parse(versionParts[0] + "." + versionParts[1]);
 
                 // Only the minor number is compared, so "2.12.x" gives true and "3.5.x" gives
                 // false. A string with fewer than two dot-separated parts throws, and the catch
                 // then returns false.
-                if (v1.Minor > 11)
+                if (version.Minor > 11)
                     return true;
                 else
                     return false;
@@ -292,7 +292,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.SourceDownload
                 // drive becomes _1 before it is overwritten.
                 CreateBackupFiles("/Archive{0}.prj");
 
-                Common.ProjectArchiveSvc.IFileTransfer1 ftpService = projectArchiveSvcFactory.CreateFileTransfer() as Common.ProjectArchiveSvc.IFileTransfer1;
+                Common.ProjectArchiveSvc.IFileTransfer1 fileTransfer = projectArchiveSvcFactory.CreateFileTransfer() as Common.ProjectArchiveSvc.IFileTransfer1;
 
                 if (drive.DriveTypeEnum == InverterType.PD)
                     callback.NextTask(drive.Name + " writing Archive.Prj to drive SD Card. ", buffer.Length, "");
@@ -301,21 +301,21 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.SourceDownload
 
                 // Removing each handler before adding it keeps it from being attached twice, in
                 // case the factory returns the same instance for repeated downloads.
-                ftpService.UploadCompleted -= new EventHandler<UploadCompletedEventArgs>(FileTransfer_UploadCompleted);
-                ftpService.UploadCompleted += new EventHandler<UploadCompletedEventArgs>(FileTransfer_UploadCompleted);
+                fileTransfer.UploadCompleted -= new EventHandler<UploadCompletedEventArgs>(FileTransfer_UploadCompleted);
+                fileTransfer.UploadCompleted += new EventHandler<UploadCompletedEventArgs>(FileTransfer_UploadCompleted);
 
-                ftpService.UploadProgress -= new EventHandler<UploadProgressEventArgs>(FileTransfer_UploadProgress);
-                ftpService.UploadProgress += new EventHandler<UploadProgressEventArgs>(FileTransfer_UploadProgress);
+                fileTransfer.UploadProgress -= new EventHandler<UploadProgressEventArgs>(FileTransfer_UploadProgress);
+                fileTransfer.UploadProgress += new EventHandler<UploadProgressEventArgs>(FileTransfer_UploadProgress);
 
                 // When port 8080 is enabled the destination disk is passed explicitly; the port-80
                 // call does not take a disk.
                 if (drive.Port8080Enabled)
                 {
-                    ftpService.WriteToDrive(drive.IPAddress, DestinationDisk, buffer, ARCHIVE_FILENAME);
+                    fileTransfer.WriteToDrive(drive.IPAddress, DestinationDisk, buffer, ARCHIVE_FILENAME);
                 }
                 else
                 {
-                    ftpService.WriteToDriveUsingPort80(drive.IPAddress, buffer, ARCHIVE_FILENAME);
+                    fileTransfer.WriteToDriveUsingPort80(drive.IPAddress, buffer, ARCHIVE_FILENAME);
                 }
 
                 // We have to keep the thread alive until download is complete, otherwise the download process will end (no event callback).
@@ -372,21 +372,21 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.SourceDownload
                 // The order matters: _2 is deleted, _1 is renamed to _2, then the current file is
                 // renamed to _1. In any other order a rename could hit an existing name. Every
                 // failure is swallowed, so a missing file does not stop the upload.
-                IFileBrowser2 fileServ = projectArchiveSvcFactory.CreateFileBrowser() as IFileBrowser2;
+                IFileBrowser2 fileBrowser = projectArchiveSvcFactory.CreateFileBrowser() as IFileBrowser2;
 
                 // Delete file version 2
                 string name = string.Format(baseName, "_2");
-                fileServ.DeleteFile(drive.IPAddress, DestinationDisk, name);
+                fileBrowser.DeleteFile(drive.IPAddress, DestinationDisk, name);
 
                 // Copy file version 1 to version 2
                 name = string.Format(baseName, "_1");
                 string newName = string.Format(baseName, "_2");
-                fileServ.RenameFileOrFolder(drive.IPAddress, DestinationDisk, name, newName);
+                fileBrowser.RenameFileOrFolder(drive.IPAddress, DestinationDisk, name, newName);
 
                 // Copy file version 0 to version 1
                 name = string.Format(baseName, "");
                 newName = string.Format(baseName, "_1");
-                fileServ.RenameFileOrFolder(drive.IPAddress, DestinationDisk, name, newName);
+                fileBrowser.RenameFileOrFolder(drive.IPAddress, DestinationDisk, name, newName);
             }
             catch
             {
@@ -450,7 +450,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.SourceDownload
         /// <returns></returns>
         private Guid GetOnlineAppCodeId(Guid appObjectGuid)
         {
-            Guid guid = Guid.Empty;
+            Guid codeId = Guid.Empty;
 
             try
             {
@@ -467,7 +467,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.SourceDownload
                 if (app.IsLoggedIn)
                 {
                     // Return ID of current compiled code
-                    guid = app.CodeId;
+                    codeId = app.CodeId;
                     Guid dataId = app.DataId;
 
                     if (bDoLogout)
@@ -478,7 +478,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.SourceDownload
             {
             }
 
-            return guid;
+            return codeId;
         }
     }
 }
