@@ -92,7 +92,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.SourceUpload
             }
         }
 
-        private void UploadUsingCodesysService(IOnlineDevice4 onlineDevice, out string path, out FileStream file, out bool flag)
+        private void UploadUsingCodesysService(IOnlineDevice4 onlineDevice, out string path, out FileStream file, out bool uploadFailed)
         {
             if (!onlineDevice.IsConnected)
             {
@@ -109,7 +109,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.SourceUpload
 
             IProgressCallback progress = SystemInstances.Engine.StartLengthyOperation();
             progress.Abortable = true;
-            flag = false;
+            uploadFailed = false;
 
             try
             {
@@ -153,7 +153,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.SourceUpload
             catch (Exception ex)
             {
                 SystemInstances.Engine.MessageService.Error("No upload file");
-                flag = true;
+                uploadFailed = true;
             }
             finally
             {
@@ -177,7 +177,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.SourceUpload
             WebResponse response = null;
             try
             {
-                int bytesLength = 0;
+                int totalBytesRead = 0;
                 long actSize = 0;
                 long prevSize = 0;
                 int dataBufferLength = 256;
@@ -205,7 +205,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.SourceUpload
 
                             file.Write(dataBuffer, 0, readBytes);
 
-                            bytesLength = bytesLength + readBytes;
+                            totalBytesRead = totalBytesRead + readBytes;
 
                             actSize = ((dataBufferLength) * counter);
 
