@@ -90,28 +90,21 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.Factory
         {
             // A new instance is returned on every call and is not cached, so this factory never
             // disposes it.
-            IDriveParameterService driveSvc = new DriveParameterService();
-
-            return driveSvc;
+            return new DriveParameterService();
         }
 
         private IDriveParameterService1 CreateDriveParameterServiceCodesys(IParameterSetProvider1 parameterSetProvider, IUploadDownloadManager4 uploadDownloadManager)
         {
-            IDriveParameterService1 driveSvc = new DriveParameterServiceCodesys(parameterSetProvider, uploadDownloadManager);
-
-            return driveSvc;
+            return new DriveParameterServiceCodesys(parameterSetProvider, uploadDownloadManager);
         }
         private IDriveParameterService1 CreateDriveScopeParameterServiceCodesys(IParameterSetProvider1 parameterSetProvider, IUploadDownloadManager4 uploadDownloadManager)
         {
-            IDriveParameterService1 driveScopeSvc = new DriveScopeParameterServiceCodesys(parameterSetProvider, uploadDownloadManager);
-
-            return driveScopeSvc;
+            return new DriveScopeParameterServiceCodesys(parameterSetProvider, uploadDownloadManager);
         }
 
         private IScopeChannelManager CreateScopeChannelManager(IDriveParameterService3 driveScopeChannelParameterService, IPAddress parentDriveIpAddress, string parentDriveName)
         {
-            IScopeChannelManager mgr = new ScopeChannelManager(driveScopeChannelParameterService, parentDriveIpAddress, parentDriveName);
-            return mgr;
+            return new ScopeChannelManager(driveScopeChannelParameterService, parentDriveIpAddress, parentDriveName);
         }
 
         /// <returns>DriveScope class instance</returns>
@@ -239,8 +232,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.Factory
             string projectArchiveToolFolder = ComponentManager.Singleton.CommonFolder; //i.e. C:\\ProgramData\\Seldelio\\ACSD\\Common
             // String.Replace is case-sensitive and swaps every occurrence of "Common" in the path,
             // not just the last folder name.
-            string firmwareFolder = projectArchiveToolFolder.Replace(@"Common", @"AC30Firmware"); //i.e. C:\\ProgramData\\Seldelio\\ACSD\\AC30Firmware
-            return firmwareFolder;
+            return projectArchiveToolFolder.Replace(@"Common", @"AC30Firmware"); //i.e. C:\\ProgramData\\Seldelio\\ACSD\\AC30Firmware
 
         }
         #endregion Public Methods
