@@ -140,7 +140,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.Factory
             // Only the minor component of the device version is compared, so "2.12.0" enables the
             // faster capture option and "2.11.3" does not. Version.Parse throws if the
             // identification string is not a valid version.
-            Version devVersion = Version.Parse(((IParameterSetProvider)parameterSetProvider).GetDevice(false).DeviceIdentification.Version);
+            Version devVersion = Version.Parse(parameterSetProvider.GetDevice(false).DeviceIdentification.Version);
             bool capture5kHzPwmCad = devVersion.Minor>=12;
             return new DriveScopeCodesys(scopeId,
                                   parentDriveName,
@@ -250,7 +250,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.Factory
         /// browser destroyed before the firmware manager. Calling this again is a
         /// no-op because each Destroy method checks for null.
         /// </summary>
-        protected virtual void Dispose(bool b)
+        protected virtual void Dispose(bool disposing)
         {
             DestroyDriveBrowser();
             DestroyDriveFirmwareManager();
