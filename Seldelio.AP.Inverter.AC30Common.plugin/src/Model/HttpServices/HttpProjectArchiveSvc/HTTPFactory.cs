@@ -28,10 +28,10 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.HttpProjectA
 
         internal static WebClient CreateWebClient()
         {
-            WebClient w = new WebClient();
-         w.Proxy = null; //We need this to speed up the web calls
-            w.Encoding = Encoding.UTF8;
-            return w;
+            WebClient webClient = new WebClient();
+         webClient.Proxy = null; //We need this to speed up the web calls
+            webClient.Encoding = Encoding.UTF8;
+            return webClient;
         }
     }
 }
