@@ -31,22 +31,22 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.HttpProjectA
             get
             {
                 
-                List<string> lst = new List<string>();
+                List<string> values = new List<string>();
                 if (this.Enums != null)
                 {
                     
-                    object[] o = (object[])this.Enums;
+                    object[] entries = (object[])this.Enums;
                     
-                    foreach (object d in o)
+                    foreach (object entry in entries)
                     {
                         
-                        foreach (object c in ((Dictionary<string, object>)d).Values)
+                        foreach (object value in ((Dictionary<string, object>)entry).Values)
                         {
-                            lst.Add(c.ToString());
+                            values.Add(value.ToString());
                         }
                     }
                 }
-                return lst;
+                return values;
             }
            
         }
