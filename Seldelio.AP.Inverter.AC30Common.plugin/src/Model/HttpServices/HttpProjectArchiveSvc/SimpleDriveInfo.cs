@@ -81,12 +81,12 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.HttpProjectA
         /// </summary>
         private SimpleDriveInfo(ISimpleDriveInfo simpleDriveInfo)
         {
-            foreach (PropertyInfo p in simpleDriveInfo.GetType().GetProperties())
+            foreach (PropertyInfo property in simpleDriveInfo.GetType().GetProperties())
             {
                 try
                 {
-                    PropertyInfo targetProperty = simpleDriveInfo.GetType().GetProperty(p.Name);
-                    p.SetValue(this, targetProperty.GetValue(simpleDriveInfo, null), null);
+                    PropertyInfo sourceProperty = simpleDriveInfo.GetType().GetProperty(property.Name);
+                    property.SetValue(this, sourceProperty.GetValue(simpleDriveInfo, null), null);
                 }
                 catch
                 {
@@ -152,10 +152,10 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.HttpProjectA
         /// </summary>
         public override bool Equals(object obj)
         {
-            var objAsISimpleDriveInfo3 = obj as ISimpleDriveInfo3;
-            if (objAsISimpleDriveInfo3 != null)
+            var other = obj as ISimpleDriveInfo3;
+            if (other != null)
             {
-                return MacIdString.Equals(objAsISimpleDriveInfo3.MacIdString);
+                return MacIdString.Equals(other.MacIdString);
             }
             return false;
         }
