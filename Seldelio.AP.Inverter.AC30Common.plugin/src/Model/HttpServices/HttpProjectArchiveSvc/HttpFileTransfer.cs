@@ -39,7 +39,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.HttpProjectA
         /// Time of day when the current transfer started, used as the base for speed figures; it
         /// wraps at midnight.
         /// </summary>
-        TimeSpan timer = new TimeSpan();
+        TimeSpan transferStartTime = new TimeSpan();
 
         #endregion
 
@@ -70,16 +70,16 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.HttpProjectA
             webClient.DownloadProgressChanged += WebClient_DownloadProgressChanged;
             webClient.DownloadDataCompleted += WebClient_DownloadDataCompleted;
             string address = string.Format(DOWNLOAD_FILE, ipaddress.ToString(), sourceDisk.ToLower(), HttpUtility.UrlEncode(sourceFolder + sourceFilename));
-            timer = DateTime.Now.TimeOfDay;
-            object o = new CopyObject() { ipAddress = ipaddress, DestinationDisk = destinationDisk, DestinationFolder = destinationFolder, DestinationFileName = destinationFilename };
+            transferStartTime = DateTime.Now.TimeOfDay;
+            object copyDetails = new CopyObject() { ipAddress = ipaddress, DestinationDisk = destinationDisk, DestinationFolder = destinationFolder, DestinationFileName = destinationFilename };
             // The destination details travel as user state so the completion handler can forward
             // the bytes without any other shared fields.
-            webClient.DownloadDataAsync(new Uri(address),o);
+            webClient.DownloadDataAsync(new Uri(address),copyDetails);
         }
 
         private void WebClient_DownloadDataCompleted(object sender, DownloadDataCompletedEventArgs e)
         {
-            CopyObject o = e.UserState as CopyObject;
+            CopyObject copyDetails = e.UserState as CopyObject;
             // e.Result throws if the download failed or was cancelled, so it is read only on
             // success; a failed copy reports a failed upload and starts none.
             byte[] bytes = (e.Error == null && !e.Cancelled) ? e.Result : null;
@@ -106,7 +106,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.HttpProjectA
                 return;
             }
 
-            WriteToDrive(o.ipAddress, o.DestinationDisk, bytes, o.DestinationFolder + o.DestinationFileName);
+            WriteToDrive(copyDetails.ipAddress, copyDetails.DestinationDisk, bytes, copyDetails.DestinationFolder + copyDetails.DestinationFileName);
 
         }
 
@@ -149,7 +149,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.HttpProjectA
             string packageType = MimeTypeLookup.GetMimeTypeFromFileName(filename);
             // When the port-80 path passes an empty disk, the name is sent without any "disk:/"
             // prefix.
-            string _filename = string.IsNullOrEmpty(disk) ? filename : disk.ToLowerInvariant()+":/" + filename;
+            string driveFileName = string.IsNullOrEmpty(disk) ? filename : disk.ToLowerInvariant()+":/" + filename;
             
 
             webClient = HttpFactory.CreateWebClient();
@@ -160,20 +160,20 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.HttpProjectA
             webClient.Headers.Add("Accept-Charset", "ISO-8859-1,utf-8;q=0.7,*;q=0.7");
             webClient.Headers.Add("Content-Type", "multipart/form-data; boundary=" + boundary);
 
-            List<byte> list = new List<byte>();
+            List<byte> body = new List<byte>();
 
-            byte[] headerbuffer = Encoding.UTF8.GetBytes(string.Format(this.PACKAGE_FORMAT2, _filename, packageType));
+            byte[] headerbuffer = Encoding.UTF8.GetBytes(string.Format(this.PACKAGE_FORMAT2, driveFileName, packageType));
 
-            list.AddRange(preambleBytes);
-            list.AddRange(headerbuffer);
-            list.AddRange(fileBytes);
-            list.AddRange(postambleBytes);
+            body.AddRange(preambleBytes);
+            body.AddRange(headerbuffer);
+            body.AddRange(fileBytes);
+            body.AddRange(postambleBytes);
 
-            timer = DateTime.Now.TimeOfDay;
+            transferStartTime = DateTime.Now.TimeOfDay;
 
-            // The order of the four parts in the list matters; the server reads the part header up
+            // The order of the four parts in the body matters; the server reads the part header up
             // to its blank line and then the content up to the boundary.
-            webClient.UploadDataAsync(new Uri(url), "POST", list.ToArray(),new object());
+            webClient.UploadDataAsync(new Uri(url), "POST", body.ToArray(),new object());
         }
 
         private void WebClient_UploadDataCompleted(object sender, UploadDataCompletedEventArgs e)
@@ -227,11 +227,11 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.HttpProjectA
         {
             if (UploadProgress != null)
             {
-                var timestop = DateTime.Now.TimeOfDay;
-                double ms = timestop.TotalMilliseconds - timer.TotalMilliseconds;
+                var now = DateTime.Now.TimeOfDay;
+                double elapsedMs = now.TotalMilliseconds - transferStartTime.TotalMilliseconds;
                 // Average speed since start: 50,000 bytes after 2,000 ms gives 25,000 bytes/s. At
-                // ms = 0 the result is infinity or NaN.
-                double bytesPerSecond = e.BytesSent * 1000 / ms;
+                // elapsedMs = 0 the result is infinity or NaN.
+                double bytesPerSecond = e.BytesSent * 1000 / elapsedMs;
                 
                 UploadProgress(this, new UploadProgressEventArgs(e.BytesReceived, e.BytesSent, e.TotalBytesToReceive, e.TotalBytesToSend, bytesPerSecond));
             }
@@ -246,7 +246,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.HttpProjectA
             webClient.DownloadProgressChanged += WebClient_DownloadProgressChanged;
             webClient.DownloadFileCompleted += WebClient_DownloadFileCompleted;
             string address = string.Format(DOWNLOAD_FILE, ipaddress.ToString(), disk.ToLowerInvariant(), HttpUtility.UrlEncode(sourceFolder + sourceFilename));
-            timer = DateTime.Now.TimeOfDay;
+            transferStartTime = DateTime.Now.TimeOfDay;
             webClient.DownloadFileAsync(new Uri(address), destinationFolder + destinationFilename);
         }
 
@@ -258,7 +258,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.HttpProjectA
             webClient.DownloadProgressChanged += WebClient_DownloadProgressChanged;
             webClient.DownloadFileCompleted += WebClient_DownloadFileCompleted;
             string address = string.Format(DOWNLOAD_FILE_PORT80, ipaddress.ToString(), HttpUtility.UrlEncode(sourceFolder + sourceFilename));
-            timer = DateTime.Now.TimeOfDay;
+            transferStartTime = DateTime.Now.TimeOfDay;
             webClient.DownloadFileAsync(new Uri(address), destinationFolder + destinationFilename);
         }
 
@@ -311,9 +311,9 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.HttpProjectA
         {
             if (DownloadProgress != null)
             {
-                var timestop = DateTime.Now.TimeOfDay;
-                double ms = timestop.TotalMilliseconds - timer.TotalMilliseconds;
-                double bytesPerSecond = e.BytesReceived * 1000 / ms;
+                var now = DateTime.Now.TimeOfDay;
+                double elapsedMs = now.TotalMilliseconds - transferStartTime.TotalMilliseconds;
+                double bytesPerSecond = e.BytesReceived * 1000 / elapsedMs;
                 DownloadProgress(this, new DownloadProgressEventArgs(e.BytesReceived, e.TotalBytesToReceive, bytesPerSecond));
             }
         }
