@@ -40,11 +40,11 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.DctEthernetC
         /// read.
         /// </summary>
         private byte[] receiveBuffer = new byte[128];
-        private IAsyncResult asynResult;
+        private IAsyncResult connectResult;
         private FwUpgraderState state;
         private DriveState driveState;
         private byte[] flashUpgradeRequestHeaderBytes;
-        private byte[] firmareHeaderBytes;
+        private byte[] firmwareHeaderBytes;
         private byte[] firmwareProgramBytes;
         private string bootModeMacId;
         ISimpleDriveInfo3 simpleDriveInfo;
@@ -104,7 +104,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.DctEthernetC
             bootModeMacId = simpleDriveInfo.MacIdString;
             tcpClient = new TcpClient();
             FwUpgraderState = FwUpgraderState.Waiting;
-            NewUdpClient();
+            SubscribeToUdpClientManager();
             ping = new Ping();
             ping.PingCompleted += new PingCompletedEventHandler(ping_PingCompleted);
             bootModeKeepAwake = new System.Timers.Timer();
@@ -159,7 +159,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.DctEthernetC
         }
 
         #region Methods
-        private void NewUdpClient()
+        private void SubscribeToUdpClientManager()
         {
             seldelioUdpClientManager = SeldelioUdpClientManager.Instance;
             seldelioUdpClientManager.UdpMessageReceived += new EventHandler<MessageReceivedEventArgs>(SeldelioUdpClientManager_UdpMessageReceived);
@@ -215,7 +215,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.DctEthernetC
                 // not start a second handshake.
                 if (!tcpClient.Client.Connected)
                 {
-                    asynResult = tcpClient.Client.BeginConnect(RemoteIpAddress.ToString(), tcpPort, TcpClientConnected, null);
+                    connectResult = tcpClient.Client.BeginConnect(RemoteIpAddress.ToString(), tcpPort, TcpClientConnected, null);
                 }
             }
             catch(Exception ex)
@@ -234,7 +234,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.DctEthernetC
                 tcpClient.EndConnect(result);
                 // Only the most recent BeginConnect is acted on. The stream and listener are
                 // created once per connection.
-                if (result == asynResult)
+                if (result == connectResult)
                 {
                     if (tcpClient.Connected)
                     {
@@ -316,7 +316,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.DctEthernetC
                         }
                     case DriveState.FrmwrReceivingHeader:
                         {
-                            SendMessage(firmareHeaderBytes);
+                            SendMessage(firmwareHeaderBytes);
                             break;
                         }
                     case DriveState.FrmwrReceivingProgram:
@@ -376,20 +376,20 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.DctEthernetC
             {
                 while (true)
                 {
-                    int read = tcpStream.Read(receiveBuffer, 0, receiveBuffer.Length);
-                    if (read == 0)
+                    int bytesRead = tcpStream.Read(receiveBuffer, 0, receiveBuffer.Length);
+                    if (bytesRead == 0)
                     {
                         RaiseTcpMessage("TcpConnectionClosed");
                         break;
                     }
-                    List<byte> _receiveBuffer = receiveBuffer.ToList().Take(read).ToList();
-                    if (_receiveBuffer.Count == 1)
+                    List<byte> received = receiveBuffer.ToList().Take(bytesRead).ToList();
+                    if (received.Count == 1)
                     {
-                        RaiseTcpMessage(_receiveBuffer[0]);
+                        RaiseTcpMessage(received[0]);
                     }
                     else
                     {
-                        RaiseTcpMessage(System.Text.Encoding.ASCII.GetString(_receiveBuffer.ToArray()));
+                        RaiseTcpMessage(System.Text.Encoding.ASCII.GetString(received.ToArray()));
                     }
                 }
             }
@@ -472,11 +472,11 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.DctEthernetC
             this.flashUpgradeRequestHeaderBytes = new byte[receiveBufferSize];
             ASCIIEncoding.ASCII.GetBytes("Flash Upgrade").CopyTo(this.flashUpgradeRequestHeaderBytes, 0);
             int programLength = selectedFirmwareFile.FirmwareFileSize;
-            byte[] temp = new byte[64];
-            ASCIIEncoding.ASCII.GetBytes(programLength.ToString()).CopyTo(temp, 0);
-            temp.CopyTo(this.flashUpgradeRequestHeaderBytes, 64);
+            byte[] programLengthText = new byte[64];
+            ASCIIEncoding.ASCII.GetBytes(programLength.ToString()).CopyTo(programLengthText, 0);
+            programLengthText.CopyTo(this.flashUpgradeRequestHeaderBytes, 64);
 
-            this.firmareHeaderBytes = selectedFirmwareFile.FirmwareHeaderBytes;
+            this.firmwareHeaderBytes = selectedFirmwareFile.FirmwareHeaderBytes;
             this.firmwareProgramBytes = selectedFirmwareFile.FirmwareProgramBytes;
             Connect();
         }
