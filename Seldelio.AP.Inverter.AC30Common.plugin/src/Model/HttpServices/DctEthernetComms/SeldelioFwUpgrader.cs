@@ -39,7 +39,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.DctEthernetC
         /// Sized to match receiveBufferSize. The drive's status replies are expected to fit in one
         /// read.
         /// </summary>
-        private byte[] receiveBuffer = new byte[128];
+        private byte[] receiveBuffer = new byte[receiveBufferSize];
         private IAsyncResult connectResult;
         private FwUpgraderState state;
         private DriveState driveState;
