@@ -25,11 +25,11 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.DctEthernetC
         {
             if (selectedFirmware != null)
             {
-                foreach (IFirmware iF in FirmwareVersions)
+                foreach (IFirmware firmware in FirmwareVersions)
                 {
-                    if (iF.Version == selectedFirmware.Version)
+                    if (firmware.Version == selectedFirmware.Version)
                     {
-                        if (iF.FactoryApplicationIncluded)
+                        if (firmware.FactoryApplicationIncluded)
                         {
                             return true;
                         }
@@ -58,22 +58,22 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.DctEthernetC
         /// </summary>
         public IFirmwareFile1 GetFirmwareFile(string firmwareFilePath, bool useFirmwareWithApp)
         {
-            byte[] fwFileInfo = File.ReadAllBytes(firmwareFilePath);
-            IFirmwareFile1 ff = new FirmwareFile(fwFileInfo);
+            byte[] fileBytes = File.ReadAllBytes(firmwareFilePath);
+            IFirmwareFile1 firmwareFile = new FirmwareFile(fileBytes);
             if (useFirmwareWithApp)
             {
-                IFirmware firmwareWithApp = FirmwareVersions.FirstOrDefault(f => f.Version == ff.FwVersion && f.FactoryApplicationIncluded);
+                IFirmware firmwareWithApp = FirmwareVersions.FirstOrDefault(f => f.Version == firmwareFile.FwVersion && f.FactoryApplicationIncluded);
                 if (firmwareWithApp != null)
                 {
-                    fwFileInfo = File.ReadAllBytes(firmwareWithApp.Path);
-                    ff = new FirmwareFile(fwFileInfo);
+                    fileBytes = File.ReadAllBytes(firmwareWithApp.Path);
+                    firmwareFile = new FirmwareFile(fileBytes);
                 }
                 else
                 {
                     MessageBox.Show("Firmware with built-in Application not present in firmware folder");
                 }
             }
-            return ff;
+            return firmwareFile;
         }
 
         public void UpdateDriveSettings(ISimpleDriveInfo3 updatedSimpleDriveInfo, IPAddress originalIpAddress, bool saveToFlash)
@@ -85,22 +85,22 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.DctEthernetC
         {
             try
             {
-                byte[] fwFileInfo = File.ReadAllBytes(firmwareFilePath);
-                IFirmwareFile1 ff = new FirmwareFile(fwFileInfo);
+                byte[] fileBytes = File.ReadAllBytes(firmwareFilePath);
+                IFirmwareFile1 firmwareFile = new FirmwareFile(fileBytes);
 
-                FileInfo fi = new FileInfo(firmwareFilePath);
+                FileInfo sourceFile = new FileInfo(firmwareFilePath);
                 // Each image is stored under a folder named "V" plus its version. An existing file
                 // with the same name is left in place and not listed twice.
-                string fo = FwSourceFolder + Path.DirectorySeparatorChar + "V" + ff.FwVersion + Path.DirectorySeparatorChar;
-                Directory.CreateDirectory(fo);
-                IFirmware fw = new Firmware(ff, fo + fi.Name);
-                if (!File.Exists(fo + fi.Name))
+                string versionFolder = FwSourceFolder + Path.DirectorySeparatorChar + "V" + firmwareFile.FwVersion + Path.DirectorySeparatorChar;
+                Directory.CreateDirectory(versionFolder);
+                IFirmware firmware = new Firmware(firmwareFile, versionFolder + sourceFile.Name);
+                if (!File.Exists(versionFolder + sourceFile.Name))
                 {
-                    File.Copy(fi.FullName, fo + fi.Name);
-                    FirmwareVersions.Add(fw);
+                    File.Copy(sourceFile.FullName, versionFolder + sourceFile.Name);
+                    FirmwareVersions.Add(firmware);
                     SortVersions();
                 }
-                return fw;
+                return firmware;
             }
             catch
             {
@@ -154,22 +154,22 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.DctEthernetC
                 {
                     // .30p and .30x images are both loaded. .30p files are added after .30x ones,
                     // and the sort then reorders everything.
-                    List<string> directories = Directory.EnumerateFiles(FwSourceFolder, "*.30p", SearchOption.AllDirectories).ToList();
-                    List<string> fwFiles = Directory.EnumerateFiles(FwSourceFolder, "*.30x", SearchOption.AllDirectories).ToList();
-                    foreach (string d in fwFiles)
+                    List<string> files30p = Directory.EnumerateFiles(FwSourceFolder, "*.30p", SearchOption.AllDirectories).ToList();
+                    List<string> files30x = Directory.EnumerateFiles(FwSourceFolder, "*.30x", SearchOption.AllDirectories).ToList();
+                    foreach (string filePath in files30x)
                     {
-                        byte[] fwFileInfo = File.ReadAllBytes(d);
-                        IFirmwareFile1 ff = new FirmwareFile(fwFileInfo);
-                        IFirmware fw = new Firmware(ff, d);
-                        FirmwareVersions.Add(fw);
+                        byte[] fileBytes = File.ReadAllBytes(filePath);
+                        IFirmwareFile1 firmwareFile = new FirmwareFile(fileBytes);
+                        IFirmware firmware = new Firmware(firmwareFile, filePath);
+                        FirmwareVersions.Add(firmware);
                     }
-                    foreach (string d in directories)
+                    foreach (string filePath in files30p)
                     {
 
-                        byte[] fwFileInfo = File.ReadAllBytes(d);
-                        IFirmwareFile1 ff = new FirmwareFile(fwFileInfo);
-                        IFirmware fw = new Firmware(ff, d);
-                        FirmwareVersions.Add(fw);
+                        byte[] fileBytes = File.ReadAllBytes(filePath);
+                        IFirmwareFile1 firmwareFile = new FirmwareFile(fileBytes);
+                        IFirmware firmware = new Firmware(firmwareFile, filePath);
+                        FirmwareVersions.Add(firmware);
                     }
                 }
             }
@@ -206,10 +206,10 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.DctEthernetC
         {
             FirmwareVersions.Sort(new Comparison<IFirmware>((x, y) =>
             {
-                int version = int.Parse(y.Version.Split(new char[] { '.' })[1]).CompareTo(int.Parse(x.Version.Split(new char[] { '.' })[1]));
-                if (version == 0)
-                    version = x.FactoryApplicationIncluded.CompareTo(y.FactoryApplicationIncluded);
-                return version;
+                int order = int.Parse(y.Version.Split(new char[] { '.' })[1]).CompareTo(int.Parse(x.Version.Split(new char[] { '.' })[1]));
+                if (order == 0)
+                    order = x.FactoryApplicationIncluded.CompareTo(y.FactoryApplicationIncluded);
+                return order;
             }
             ));
         }
