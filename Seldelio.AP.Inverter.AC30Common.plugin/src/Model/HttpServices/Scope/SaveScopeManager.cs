@@ -81,7 +81,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.Scope
         {
             if (this.SelectedSavedChannelSetup != null)
             {
-                List<SavedChannelSetup> chartChannelSetupsTemp = new List<SavedChannelSetup>();
+                List<SavedChannelSetup> remainingSetups = new List<SavedChannelSetup>();
 
                 foreach (ISaveChannelSetup savedSetup in this.SavedChannelSetups)
                 {
@@ -89,7 +89,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.Scope
                     {
                         // Entries that are not SavedChannelSetup become null here because of the
                         // "as" cast.
-                        chartChannelSetupsTemp.Add(savedSetup as SavedChannelSetup);
+                        remainingSetups.Add(savedSetup as SavedChannelSetup);
                     }
                 }
 
@@ -119,17 +119,17 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.Scope
 
                 // The list read from the file is discarded; the file is rewritten from the
                 // in-memory list minus the deleted setup.
-                chartChannelSetupsAll.ScopeChannelSetups = chartChannelSetupsTemp;
+                chartChannelSetupsAll.ScopeChannelSetups = remainingSetups;
 
-                this.savedChannelSetups = chartChannelSetupsTemp.Cast<ISaveChannelSetup>().ToList();
+                this.savedChannelSetups = remainingSetups.Cast<ISaveChannelSetup>().ToList();
 
 
 
 
                 serializer = new XmlSerializer(typeof(SavedChannelSetupCollection));
-                StreamWriter chartDataStreamReader = new StreamWriter(this.setupFileName);
-                serializer.Serialize(chartDataStreamReader, chartChannelSetupsAll);
-                chartDataStreamReader.Close();
+                StreamWriter writer = new StreamWriter(this.setupFileName);
+                serializer.Serialize(writer, chartChannelSetupsAll);
+                writer.Close();
             }
         }
 
@@ -171,9 +171,9 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.Scope
             chartChannelSetupsAll.ScopeChannelSetups.Add(chartChannelSetup);
 
             serializer = new XmlSerializer(typeof(SavedChannelSetupCollection));
-            StreamWriter chartDataStreamReader = new StreamWriter(setupFileName);
-            serializer.Serialize(chartDataStreamReader, chartChannelSetupsAll);
-            chartDataStreamReader.Close();
+            StreamWriter writer = new StreamWriter(setupFileName);
+            serializer.Serialize(writer, chartChannelSetupsAll);
+            writer.Close();
         }
                
 
@@ -211,9 +211,9 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.Scope
                 }
 
                 XmlSerializer serializer = new XmlSerializer(typeof(ScopeDataSaveObjectList));
-                StreamWriter chartDataStreamReader = new StreamWriter(scopeDataFileName);
-                serializer.Serialize(chartDataStreamReader, scopeSaveList);
-                chartDataStreamReader.Close();
+                StreamWriter writer = new StreamWriter(scopeDataFileName);
+                serializer.Serialize(writer, scopeSaveList);
+                writer.Close();
             }
 
 
@@ -251,9 +251,9 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.Scope
                 }
 
                 XmlSerializer serializer = new XmlSerializer(typeof(ScopeDataSaveObjectList));
-                StreamWriter chartDataStreamReader = new StreamWriter(scopeDataFileName);
-                serializer.Serialize(chartDataStreamReader, scopeSaveList);
-                chartDataStreamReader.Close();
+                StreamWriter writer = new StreamWriter(scopeDataFileName);
+                serializer.Serialize(writer, scopeSaveList);
+                writer.Close();
             }
 
 
@@ -295,20 +295,20 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.Scope
 
                     foreach (ScopeDataSaveObject scopeDataSingleChannel in scopeSaveList.ScopeDataList)
                     {                        
-                        List<IChartDataObject> scopeDataTemp = new List<IChartDataObject>();
+                        List<IChartDataObject> channelData = new List<IChartDataObject>();
 
                         // The loop is driven by xValues, so yValues must have at least as many
                         // entries.
                         for (int i = 0; i < scopeDataSingleChannel.xValues.Count; i++)
                         {
-                            IChartDataObject chartDataObjTemp = new ChartDataObject();
-                            chartDataObjTemp.TimeStamp = new TimeSpan(scopeDataSingleChannel.xValues[i]);
-                            chartDataObjTemp.Value = scopeDataSingleChannel.yValues[i];
+                            IChartDataObject chartDataObject = new ChartDataObject();
+                            chartDataObject.TimeStamp = new TimeSpan(scopeDataSingleChannel.xValues[i]);
+                            chartDataObject.Value = scopeDataSingleChannel.yValues[i];
 
-                            scopeDataTemp.Add(chartDataObjTemp);
+                            channelData.Add(chartDataObject);
                         }
 
-                        ((List<List<IChartDataObject>>)scopeDataAllChannels).Add(scopeDataTemp);
+                        ((List<List<IChartDataObject>>)scopeDataAllChannels).Add(channelData);
                     }
                 }
                 catch
