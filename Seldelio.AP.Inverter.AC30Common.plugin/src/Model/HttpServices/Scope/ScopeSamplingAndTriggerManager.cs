@@ -256,8 +256,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.Scope
                 // Drive values come with spaces where the enum names have underscores, so they are
                 // mapped before Enum.Parse.
                 var value = parameterValueInfo.Value.Replace(" ", "_");
-                var v = (T)Enum.Parse(typeof(T), value);
-                return v;
+                return (T)Enum.Parse(typeof(T), value);
             }
             catch
             {
