@@ -563,28 +563,28 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.Scope
             int entrySize = 4 + ((int)this.numberOfChannels * 4);
             int itemCount = Convert.ToInt32(bytes.Length / entrySize);
             int i = 0;
-            int j = 0;
+            int offset = 0;
             while (i < itemCount)
             {
                 // The timestamp is a float truncated to long and multiplied by 10 ticks, so one
                 // unit is one microsecond: 2500 becomes 2.5 ms.
-                long l = (long)GetSingle(bytes, j);
-                long l2 = long.Parse(l.ToString());
-                ByteEntry b = new ByteEntry(new TimeSpan(l2 * 10));
+                long rawTimeStamp = (long)GetSingle(bytes, offset);
+                long microseconds = long.Parse(rawTimeStamp.ToString());
+                ByteEntry entry = new ByteEntry(new TimeSpan(microseconds * 10));
                 List<byte> values = new List<byte>();
                 for (int k = 1; k <= this.numberOfChannels; k++)
                 {
-                    float f = GetSingle(bytes, j + k * 4);
+                    float channelValue = GetSingle(bytes, offset + k * 4);
                     // Channels with parameter type "16" are divided by 1000, so a raw 1500 shows
                     // as 1.5.
                     if (((IScopeChannel2)this.CurrentScopeChannels[k - 1]).ParameterType == "16")
                     {
-                        f /= 1000.0f;
+                        channelValue /= 1000.0f;
                     }
-                    b.Values.Add(f);
+                    entry.Values.Add(channelValue);
                 }
-                timeStampedValues.Add(b);
-                j += entrySize;
+                timeStampedValues.Add(entry);
+                offset += entrySize;
                 i++;
             }
 
