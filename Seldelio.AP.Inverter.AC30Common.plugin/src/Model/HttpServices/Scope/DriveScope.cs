@@ -677,8 +677,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.Scope
             {
                 IParameterValueInfo paramValueInfo = this.parameterSvc.GetParameterValueInfo(ipAddress, tag);
                 string value = paramValueInfo.Value.Replace(" ", "_");
-                T retValue = (T)Enum.Parse(typeof(T), value);
-                return retValue;
+                return (T)Enum.Parse(typeof(T), value);
             }
             catch
             {
