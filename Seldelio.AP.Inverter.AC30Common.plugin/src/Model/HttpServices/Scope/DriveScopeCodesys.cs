@@ -417,11 +417,11 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.Scope
                 {
                     // Read once so the same value decides both the read and which half buffer
                     // GetData fetches.
-                    var hbf = HalfBufferFull;
+                    var halfBufferFull = HalfBufferFull;
 
-                    if (hbf || TraceHold)
+                    if (halfBufferFull || TraceHold)
                     {
-                        GetData(hbf);
+                        GetData(halfBufferFull);
                     }
                 }
             }
@@ -465,22 +465,22 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.Scope
 
             // Each record holds a 4-byte timestamp plus 4 bytes per channel, e.g. 3 channels gives
             // 16 bytes; bytes left after the last full record are ignored.
-            var byteChunk = 4 + ((int)numberOfChannels * 4);
-            var chunkCount = Convert.ToInt32(bytes.Length / byteChunk);
-            int i = 0, j = 0;
+            var recordSize = 4 + ((int)numberOfChannels * 4);
+            var recordCount = Convert.ToInt32(bytes.Length / recordSize);
+            int i = 0, offset = 0;
 
-            while (i < chunkCount)
+            while (i < recordCount)
             {
-                var timespanLong = (long)GetSingle(bytes, j);
-                var timespan = long.Parse(timespanLong.ToString());
+                var rawTimeStamp = (long)GetSingle(bytes, offset);
+                var microseconds = long.Parse(rawTimeStamp.ToString());
                 // TimeSpan ticks are 100 ns, so multiplying by 10 treats the raw timestamp as
                 // microseconds, e.g. 1500 becomes 1.5 ms.
-                var byteEntry = new ByteEntry(new TimeSpan(timespan * 10));
+                var byteEntry = new ByteEntry(new TimeSpan(microseconds * 10));
                 var stringList = new List<byte>();
 
                 for (int k = 1; k <= numberOfChannels; k++)
                 {
-                    var floatValue = GetSingle(bytes, j + (k * 4));
+                    var floatValue = GetSingle(bytes, offset + (k * 4));
 
                     // Time-type channels are divided by 1000 before charting; CurrentScopeChannels
                     // must hold at least numberOfChannels entries.
@@ -493,7 +493,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.Scope
 
                 byteEntries.Add(byteEntry);
 
-                j += byteChunk;
+                offset += recordSize;
                 i++;
             }
 
@@ -583,13 +583,13 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.Scope
 
             var scopeValues = GetTimeStampedValues(ScopeBytes);
 
-            foreach (var values in scopeValues)
+            foreach (var byteEntry in scopeValues)
             {
-                for (int i = 0; i < values.Values.Count; i++)
+                for (int i = 0; i < byteEntry.Values.Count; i++)
                 {
                     // Relies on ChartDataCollection having one list per channel, built by
                     // ClearAndInitializeChannelData.
-                    ChartDataCollection[i].Add(new ChartDataObject() { Value = values.Values[i], TimeStamp = values.TimeStamp });
+                    ChartDataCollection[i].Add(new ChartDataObject() { Value = byteEntry.Values[i], TimeStamp = byteEntry.TimeStamp });
                 }
             }
         }
