@@ -511,9 +511,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.Scope
         {
             // The drive sends floats big-endian, so the four bytes are reversed for BitConverter
             // on a little-endian host.
-            var firstByte = BitConverter.ToSingle(new byte[] { bytes[offset + 3], bytes[offset + 2], bytes[offset + 1], bytes[offset] }, 0);
-
-            return firstByte;
+            return BitConverter.ToSingle(new byte[] { bytes[offset + 3], bytes[offset + 2], bytes[offset + 1], bytes[offset] }, 0);
         }
 
         private string GetParameterValue(IPAddress ipAddress, long tag)
