@@ -148,9 +148,9 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.Scope
                 // updated; that channel keeps its previous name, units and type.
                 try
                 {
-                    channel.Name = ((IParameterNameInfo)parameterNameInfos.ParameterList[(int)channel.ChannelNo]).Name;
-                    channel.Units = ((IParameterNameInfo)parameterNameInfos.ParameterList[(int)channel.ChannelNo]).Units;
-                    channel.ParameterType = ((IParameterNameInfo)parameterNameInfos.ParameterList[(int)channel.ChannelNo]).Type;
+                    channel.Name = parameterNameInfos.ParameterList[(int)channel.ChannelNo].Name;
+                    channel.Units = parameterNameInfos.ParameterList[(int)channel.ChannelNo].Units;
+                    channel.ParameterType = parameterNameInfos.ParameterList[(int)channel.ChannelNo].Type;
                 }
                 catch
                 {
