@@ -25,10 +25,10 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.DctEthernetC
             MsgCode = parts[0].Length > 0 ? parts[0][0] : '\0';
             foreach (string part in parts.Skip(1))
             {
-                int equals = part.IndexOf('=');
-                if (equals > 0)
+                int separatorIndex = part.IndexOf('=');
+                if (separatorIndex > 0)
                 {
-                    fields[part.Substring(0, equals)] = part.Substring(equals + 1);
+                    fields[part.Substring(0, separatorIndex)] = part.Substring(separatorIndex + 1);
                 }
             }
         }
