@@ -179,7 +179,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.SourceDownload
 
             // The download starts before the progress operation is opened. Progress is read by
             // polling in the loop below, not through a callback.
-            IAsyncResult downloadfileAr = fileDownload.BeginDownload(true, null, null);
+            IAsyncResult downloadResult = fileDownload.BeginDownload(true, null, null);
 
 
             callback = SystemInstances.Engine.StartLengthyOperation();
@@ -192,10 +192,10 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.SourceDownload
                 long lastProgress = 0L;
                 bool taskStarted = false;
                 TimeSpan time = DateTime.Now.TimeOfDay;
-                while (!downloadfileAr.IsCompleted)
+                while (!downloadResult.IsCompleted)
                 {
                     DownloadProgress downloadProgress;
-                    fileDownload.GetProgress(downloadfileAr, out downloadProgress, out currentProgress, out fullWriteLength);
+                    fileDownload.GetProgress(downloadResult, out downloadProgress, out currentProgress, out fullWriteLength);
                     if (!taskStarted)
                     {
                         // The total length is reported as 0 or less until the transfer has
@@ -244,7 +244,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.SourceDownload
                     // so this check is skipped.
                     if (callback != null && callback.Aborting)
                     {
-                        fileDownload.CancelDownload(downloadfileAr);
+                        fileDownload.CancelDownload(downloadResult);
                     }
 
                     // DoEvents keeps the UI responsive while this polling loop runs on the UI
@@ -268,7 +268,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.SourceDownload
 
             // EndDownload runs after the stream has been closed. It is outside the try block, so
             // anything it throws reaches the caller.
-            fileDownload.EndDownload(downloadfileAr);
+            fileDownload.EndDownload(downloadResult);
         }
 
         private void WriteStreamUsingHTTPService(IInverterDrive10 drive, FileStream archiveStream)
