@@ -77,7 +77,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
             seldelioSystemInstance = ComponentManager.Singleton.InstanceFactory.GetSystemInstance<ISeldelioSystemInstance>();
             // Regeneration also runs after a library finishes lazy loading. This handler is
             // removed again in Dispose.
-            this.Common.AC30Common_AfterLazyLibraryLoaded += new EventHandler(this.lmm_AfterLazyLibraryLoad);
+            this.Common.AC30Common_AfterLazyLibraryLoaded += new EventHandler(this.OnAfterLazyLibraryLoaded);
             libLoader = ComponentManager.Singleton.InstanceFactory.GetSystemInstance<ILibraryLoader13>();
             SystemInstances.ObjectMgr.ObjectRemoving += OnObjectRemoving;
             // The check is case-insensitive because the project id is lower-cased before EndsWith.
@@ -110,7 +110,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
             }
         }
 
-        private IPreCompileContext comcontextApp;
+        private IPreCompileContext preCompileContext;
         /// <summary>
         /// The result is null if the application cannot be resolved, because the exception is
         /// swallowed. If a later call fails, the field keeps the last context that was obtained.
@@ -121,13 +121,13 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
             {
                 try
                 {
-                    comcontextApp = SystemInstances.LanguageModelMgr.GetPrecompileContext(ApplicationObject.MetaObject.ObjectGuid);
+                    preCompileContext = SystemInstances.LanguageModelMgr.GetPrecompileContext(ApplicationObject.MetaObject.ObjectGuid);
                 }
                 catch
                 {
                     // do nothing
                 }
-                return comcontextApp;
+                return preCompileContext;
             }
         }
 
@@ -200,14 +200,14 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                         callbackProgress.NextTask("Creating CFC Toolbox from AC30* Libraries. ", contexts.Count, "");
                     }
                     
-                    foreach (IPreCompileContext enc in contexts)
+                    foreach (IPreCompileContext libraryContext in contexts)
                     {
                         // Library-internal namespaces are skipped. They are not blocks for the
                         // toolbox.
-                        if (excludedAC30Libraries.Contains(enc.Namespace.ToLowerInvariant()))
+                        if (excludedAC30Libraries.Contains(libraryContext.Namespace.ToLowerInvariant()))
                             continue;
 
-                        string namespaceToUse = enc.Namespace;
+                        string namespaceToUse = libraryContext.Namespace;
                         // The text before the first underscore is dropped from the category name.
                         // For example, "AC30_Motion" becomes "Motion". Replace removes every
                         // occurrence of that prefix plus underscore, not just the leading one.
@@ -217,8 +217,8 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                             namespaceToUse = namespaceToUse.Replace(prefix + "_", String.Empty);
                         }
 
-                        var tbg = new VariableNameToolBoxCategory(namespaceToUse, enc.Namespace);
-                        foreach (ISignature signature in ((ICompileContextCommon)enc).AllSignatures)
+                        var toolBoxCategory = new VariableNameToolBoxCategory(namespaceToUse, libraryContext.Namespace);
+                        foreach (ISignature signature in ((ICompileContextCommon)libraryContext).AllSignatures)
                         {
                             #region Hidden blocks
                             // Signatures marked with the "hide" attribute never appear in the
@@ -232,12 +232,12 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                             {
                                 try
                                 {
-                                    ICFCCustomToolBoxItem ctbis = new SeldelioCFCCustomToolBoxItem(signature.OrgName, signature.OrgName, signature.OrgName, tbg);
-                                    string stFindWhat = ((SeldelioCFCCustomToolBoxItem)ctbis).InstanceName.ToLowerInvariant();
+                                    ICFCCustomToolBoxItem toolBoxItem = new SeldelioCFCCustomToolBoxItem(signature.OrgName, signature.OrgName, signature.OrgName, toolBoxCategory);
+                                    string stFindWhat = ((SeldelioCFCCustomToolBoxItem)toolBoxItem).InstanceName.ToLowerInvariant();
                                     // An instance is added to Instances_Lib for every library
                                     // function block, including those of AC30_Standard that are
                                     // kept out of the toolbox below.
-                                    CodesysFunctionBlockFactory.AddSTFBInstance(stFindWhat, enc.Namespace + "." + signature.OrgName, tbg.Description, dseInstancesLibrary);
+                                    CodesysFunctionBlockFactory.AddSTFBInstance(stFindWhat, libraryContext.Namespace + "." + signature.OrgName, toolBoxCategory.Description, dseInstancesLibrary);
                                     if (soft != null)
                                     {
                                         if (soft.SoftParameters != null)
@@ -245,17 +245,17 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                                             if (FindVariableInGvl(stFindWhat, foundVariables, FindInstanceBy.InstanceName) == true)
                                             {
                                                 string findVar = foundVariables[0].OrgName.ToLowerInvariant();
-                                                List<ISoftParameter> sspList = soft.SoftParameters.ToList();
+                                                List<ISoftParameter> softParameterList = soft.SoftParameters.ToList();
                                                 List<IDataElementNode6> dataElements = new List<IDataElementNode6>();
-                                                foreach (var ss in sspList)
+                                                foreach (var softParameter in softParameterList)
                                                 {
-                                                    if (ss.ValuePointerOverride != null)
+                                                    if (softParameter.ValuePointerOverride != null)
                                                     {
                                                         // Only soft parameters whose value pointer contains
                                                         // "<instance>." belong to this instance.
-                                                        if (ss.ValuePointerOverride.ToLowerInvariant().Contains(stFindWhat + "."))
+                                                        if (softParameter.ValuePointerOverride.ToLowerInvariant().Contains(stFindWhat + "."))
                                                         {
-                                                            var dataElement = parameterSetProvider.GetDataElement(ss.Tag) as IDataElementNode6;
+                                                            var dataElement = parameterSetProvider.GetDataElement(softParameter.Tag) as IDataElementNode6;
                                                             if (dataElement != null)
                                                             {
                                                                 dataElements.Add(dataElement);
@@ -269,13 +269,13 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
 
                                     }
                                     
-                                    if (ctbis != null)
+                                    if (toolBoxItem != null)
                                     {
                                         // Blocks of AC30_Standard are left out of the library toolbox.
-                                        if (enc.Namespace.ToLowerInvariant() != "ac30_standard")
+                                        if (libraryContext.Namespace.ToLowerInvariant() != "ac30_standard")
                                         {
-                                            CallBackProgress("Adding Toolbox " + ctbis.Name, count, callbackProgress);
-                                            libraryCustomToolBoxItems.Add(ctbis);
+                                            CallBackProgress("Adding Toolbox " + toolBoxItem.Name, count, callbackProgress);
+                                            libraryCustomToolBoxItems.Add(toolBoxItem);
                                         }
                                     }
                                     // The progress counter advances for every function block
@@ -320,10 +320,10 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
 
                         int count = 0;
                         callbackProgress.NextTask("Creating CFC Toolbox from Device.xml. ", interrogatingToolboxItemManager.TopLevelDseToolBoxItems.Count, "");
-                        foreach (IDseToolBoxItem tli in interrogatingToolboxItemManager.TopLevelDseToolBoxItems.OrderBy(GetDseToolBoxItemIndex))
+                        foreach (IDseToolBoxItem topLevelItem in interrogatingToolboxItemManager.TopLevelDseToolBoxItems.OrderBy(GetDseToolBoxItemIndex))
                         {
-                            var tbg = new VariableNameToolBoxCategory(tli.Name, tli.Description);
-                            foreach (IDseToolBoxItem item in tli.Children.OrderBy(GetDseToolBoxItemChildrenIndex))
+                            var toolBoxCategory = new VariableNameToolBoxCategory(topLevelItem.Name, topLevelItem.Description);
+                            foreach (IDseToolBoxItem item in topLevelItem.Children.OrderBy(GetDseToolBoxItemChildrenIndex))
                             {
                                 List<IVariable4> foundVariables = new List<IVariable4>();
 
@@ -341,10 +341,10 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                                         // also caught.
                                         if (illegalFBnames.Contains(item.Name.ToUpperInvariant()))
                                             instName = String.Empty;
-                                        var ctbis = new SeldelioCFCCustomToolBoxItem(item.Name, item.Description, item.Name, tbg, false, instName);
-                                        if (ctbis != null)
+                                        var toolBoxItem = new SeldelioCFCCustomToolBoxItem(item.Name, item.Description, item.Name, toolBoxCategory, false, instName);
+                                        if (toolBoxItem != null)
                                         {
-                                            string stFindWhat = ((SeldelioCFCCustomToolBoxItem)ctbis).InstanceName.ToLowerInvariant();
+                                            string stFindWhat = ((SeldelioCFCCustomToolBoxItem)toolBoxItem).InstanceName.ToLowerInvariant();
                                             if (FindVariableInGvl(stFindWhat, foundVariables, FindInstanceBy.InstanceName) == true)
                                             {
                                                 // The instance already exists in a GVL, so the item is no longer treated as a CODESYS entity.
@@ -355,16 +355,16 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                                                 {
                                                     if (soft.SoftParameters != null)
                                                     {
-                                                        List<ISoftParameter> sspList = soft.SoftParameters.ToList();
+                                                        List<ISoftParameter> softParameterList = soft.SoftParameters.ToList();
                                                         List<IDataElementNode6> dataElements = new List<IDataElementNode6>();
-                                                        foreach (var ss in sspList)
+                                                        foreach (var softParameter in softParameterList)
                                                         {
-                                                            if (ss.ValuePointerOverride != null)
+                                                            if (softParameter.ValuePointerOverride != null)
                                                             {
                                                                 // A soft parameter matches when its value pointer
                                                                 // starts with the full variable name found in the
                                                                 // GVL.
-                                                                bool found = ss.ValuePointerOverride.ToLowerInvariant().StartsWith(findVar);
+                                                                bool found = softParameter.ValuePointerOverride.ToLowerInvariant().StartsWith(findVar);
                                                                 if (found == false)
                                                                 {
                                                                     if (findVar.Contains("."))
@@ -373,12 +373,12 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                                                                         // as well. For example, "ap_app.inst_drive" is also
                                                                         // matched as "inst_drive".
                                                                         string prefix = findVar.Split('.')[1];
-                                                                        found = ss.ValuePointerOverride.ToLowerInvariant().StartsWith(prefix);
+                                                                        found = softParameter.ValuePointerOverride.ToLowerInvariant().StartsWith(prefix);
                                                                     }
                                                                 }
                                                                 if (found)
                                                                 {
-                                                                    var dataElement = parameterSetProvider.GetDataElement(ss.Tag) as IDataElementNode6;
+                                                                    var dataElement = parameterSetProvider.GetDataElement(softParameter.Tag) as IDataElementNode6;
                                                                     if (dataElement != null)
                                                                     {
                                                                         dataElements.Add(dataElement);
@@ -389,7 +389,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                                                     }
                                                 }
                                             }
-                                            deviceCustomToolBoxItems.Add(ctbis);
+                                            deviceCustomToolBoxItems.Add(toolBoxItem);
                                         }
                                     }
                                     catch { }
@@ -411,8 +411,8 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                                         // application's precompile context.
                                         if (!FindFBSignatureInApplication(typeName, foundSignatures))
                                         {
-                                            IPOUObject poU = CodesysFunctionBlockFactory.CreateSTFBPOU(tbfb, dseEnums);
-                                            CodesysFunctionBlockFactory.AddSTFBPOU(dseTypes, poU, typeName);
+                                            IPOUObject pouObject = CodesysFunctionBlockFactory.CreateSTFBPOU(tbfb, dseEnums);
+                                            CodesysFunctionBlockFactory.AddSTFBPOU(dseTypes, pouObject, typeName);
                                         }
 
                                         // Instance names are the lower-cased type plus a 1-based
@@ -425,8 +425,8 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                                         }
 
                                         // Dse boxes already use the Dse instance for it's toolbox drag
-                                        var ctbis = new SeldelioCFCCustomToolBoxItem(tbfb.Name, tbfb.Description, typeName, tbg, true, stFindWhat);
-                                        deviceCustomToolBoxItems.Add(ctbis);
+                                        var toolBoxItem = new SeldelioCFCCustomToolBoxItem(tbfb.Name, tbfb.Description, typeName, toolBoxCategory, true, stFindWhat);
+                                        deviceCustomToolBoxItems.Add(toolBoxItem);
                                     }
                                     #endregion Dse Box.
                                 }
@@ -434,7 +434,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                             #region FBs
                             // Progress is reported once per top-level group, matching the task
                             // count given to NextTask.
-                            CallBackProgress("Creating " + tli.Name, count, callbackProgress);
+                            CallBackProgress("Creating " + topLevelItem.Name, count, callbackProgress);
                             count += 1;
                             #endregion FBs
                         };
@@ -505,17 +505,17 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
             parameterLists.Clear();            
             try
             {
-                var sps = new List<ISoftParameter>();
+                var softParameters = new List<ISoftParameter>();
                 IDseToolBoxItemManager interrogatingToolboxItemManager = ((IDseToolBoxItemManagerFactory)parameterSetProvider).DseToolBoxItemManager;
                 IDriveCustomization soft = ((IAC30Common7)seldelioSystemInstance.GetAC30Common()).GetDriveCustomization(parameterSetProvider);
                 if (soft != null && soft.SoftParameters != null)
                 {
                     // When there is no drive customization, only the device-description entries
                     // are added.
-                    sps = soft.SoftParameters.ToList();
+                    softParameters = soft.SoftParameters.ToList();
                 }
 
-                foreach (IDseToolBoxItem tli in interrogatingToolboxItemManager.TopLevelDseToolBoxItems)
+                foreach (IDseToolBoxItem topLevelItem in interrogatingToolboxItemManager.TopLevelDseToolBoxItems)
                 {
                     try
                     {
@@ -524,8 +524,8 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                         Func<IDseToolBoxItem, int> GetDseToolBoxItemChildrenIndex = c => c.Index;
 #pragma warning restore IDE0039 // Use local function           
                         
-                        var tbg = new VariableNameToolBoxCategory(tli.Name, tli.Description);
-                        foreach (IDseToolBoxItem item in tli.Children.OrderBy(GetDseToolBoxItemChildrenIndex))
+                        var toolBoxCategory = new VariableNameToolBoxCategory(topLevelItem.Name, topLevelItem.Description);
+                        foreach (IDseToolBoxItem item in topLevelItem.Children.OrderBy(GetDseToolBoxItemChildrenIndex))
                         {
                             // using data in the Device Description file...
                             string itemName = ParameterNameGenerator.GetName(item.Name);
@@ -541,11 +541,11 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                                     List<IDataElementNode6> dataElements = new List<IDataElementNode6>();
                                     // Every instance of an item shares the same data elements, and
                                     // null nodes are left out.
-                                    foreach (IDseToolBoxItem dtbi in item.ParameterChildren)
+                                    foreach (IDseToolBoxItem parameterChild in item.ParameterChildren)
                                     {
-                                        if (dtbi.DataElementNode != null)
+                                        if (parameterChild.DataElementNode != null)
                                         {
-                                            dataElements.Add(dtbi.DataElementNode as IDataElementNode6);
+                                            dataElements.Add(parameterChild.DataElementNode as IDataElementNode6);
                                         }
                                     }
                                     parameterLists.Add(stFindWhatDataElements, dataElements);
@@ -560,19 +560,19 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                 }
 
                 // using data in the SoftParams...                
-                foreach (var ssp in sps)
+                foreach (var softParameter in softParameters)
                 {
                     try
                     {
-                        if (ssp.ValuePointerOverride != null &&
-                            ssp.ValuePointerOverride.Contains("."))
+                        if (softParameter.ValuePointerOverride != null &&
+                            softParameter.ValuePointerOverride.Contains("."))
                         {
-                            string[] words = ssp.ValuePointerOverride.Split('.');
+                            string[] words = softParameter.ValuePointerOverride.Split('.');
                             // The second-to-last segment of the value pointer is the key. For
                             // example, "app.speedfb_1.Ramp" gives "speedfb_1", and
                             // "speedfb_1.Ramp" also gives "speedfb_1".
                             string findVar = words[words.Count() - 2].ToLowerInvariant();
-                            var dataElement = parameterSetProvider.GetDataElement(ssp.Tag) as IDataElementNode6;
+                            var dataElement = parameterSetProvider.GetDataElement(softParameter.Tag) as IDataElementNode6;
                             if (dataElement != null)
                             {
                                 if (!parameterLists.ContainsKey(findVar))
@@ -644,14 +644,14 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
         {
             // Removal works with a new delegate because delegates compare equal by target and
             // method.
-            this.Common.AC30Common_AfterLazyLibraryLoaded -= new EventHandler(this.lmm_AfterLazyLibraryLoad);
+            this.Common.AC30Common_AfterLazyLibraryLoaded -= new EventHandler(this.OnAfterLazyLibraryLoaded);
             SystemInstances.ObjectMgr.ObjectRemoving -= OnObjectRemoving;
             parameterSetProvider = null;
         }
 
         #endregion
 
-        private void lmm_AfterLazyLibraryLoad(object sender, EventArgs e)
+        private void OnAfterLazyLibraryLoaded(object sender, EventArgs e)
         {
             try
             {
@@ -697,10 +697,10 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                             typeDefs = ((IDeviceObject14)parameterSetProvider.GetDevice(true)).TypeDefinitions.Types;
                         }
                         
-                        int pcX = typeDefs.Count;
+                        int typeCount = typeDefs.Count;
 
                         int count = 0;
-                        callbackProgress.NextTask("Creating Parameter Enums. ", pcX, "");
+                        callbackProgress.NextTask("Creating Parameter Enums. ", typeCount, "");
 
                         #region Declare DUTs for the parameter enums
                         foreach (var typeEntry in typeDefs)                            
@@ -709,24 +709,24 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                             {
                                 // Only the part after the first colon is used as the DUT name. For
                                 // example, "ns:SpeedMode" becomes "SpeedMode".
-                                string d = typeEntry.Key.Contains(':') ? typeEntry.Key.Split(':')[1] : typeEntry.Key;
-                                CallBackProgress("Creating " + d, count, callbackProgress);
+                                string dutName = typeEntry.Key.Contains(':') ? typeEntry.Key.Split(':')[1] : typeEntry.Key;
+                                CallBackProgress("Creating " + dutName, count, callbackProgress);
                                 // Existing enum DUTs are never rewritten, so changes to an enum in
                                 // the device description are not applied to a DUT that is already
                                 // there.
-                                if (!CodesysObjectHelper.NodeNamePresent(d, dseEnums))
+                                if (!CodesysObjectHelper.NodeNamePresent(dutName, dseEnums))
                                 {
-                                    ITypeEnum tte = typeEntry.Value as ITypeEnum;
+                                    ITypeEnum typeEnum = typeEntry.Value as ITypeEnum;
 
-                                    string ttes = "";
-                                    foreach (var ee in tte.TypeComponents)
+                                    string enumDeclaration = "";
+                                    foreach (var typeComponent in typeEnum.TypeComponents)
                                     {
-                                        string enumName = ee.Name.Default;
-                                        string enumValue = ee.Value;
+                                        string enumName = typeComponent.Name.Default;
+                                        string enumValue = typeComponent.Value;
 
                                         // An entry written as "Name:=Value" keeps only the part
                                         // before the colon. For example, "Off:=0" gives "Off", and
-                                        // the value still comes from ee.Value.
+                                        // the value still comes from typeComponent.Value.
                                         if (enumName.Contains(":="))
                                         {
                                             string enumNameHold = enumName.Replace(":=", ":");
@@ -748,23 +748,23 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                                         }
                                         else
                                         {
-                                            ttes = ttes + "\r\n" + "\t" + ParameterNameGenerator.TidyString(enumName) + " := " + enumValue + ",";
+                                            enumDeclaration = enumDeclaration + "\r\n" + "\t" + ParameterNameGenerator.TidyString(enumName) + " := " + enumValue + ",";
                                         }
                                     }
 
                                     // remove last comma...
-                                    ttes = ttes.TrimEnd(',');
+                                    enumDeclaration = enumDeclaration.TrimEnd(',');
 
                                     // The DUT is declared as a qualified-only UINT enum. For
                                     // example: TYPE SpeedMode : ( Off := 0, On := 1 ) UINT;
                                     // END_TYPE.
-                                    var xx = ComponentManager.Singleton.CreateInstance<IDUTObject>(CodesysObjectHelper.GUID_DUTOBJECT);
-                                    ((ITextVarDeclObject)xx.Interface).TextDocument.Text = "{attribute 'qualified_only'}" + "\r\n" +
-                                                                     "TYPE " + d + " :" + "\r\n" +
-                                                                     "(" + ttes + "\r\n" +
+                                    var dutObject = ComponentManager.Singleton.CreateInstance<IDUTObject>(CodesysObjectHelper.GUID_DUTOBJECT);
+                                    ((ITextVarDeclObject)dutObject.Interface).TextDocument.Text = "{attribute 'qualified_only'}" + "\r\n" +
+                                                                     "TYPE " + dutName + " :" + "\r\n" +
+                                                                     "(" + enumDeclaration + "\r\n" +
                                                                      ") UINT;" + "\r\n" +
                                                                      "END_TYPE" + "\r\n";
-                                    dseEnums.AddObject(Guid.NewGuid(), xx, d, -1);                                
+                                    dseEnums.AddObject(Guid.NewGuid(), dutObject, dutName, -1);                                
                                 }
                                 count += 1;
                             }
@@ -864,22 +864,22 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                     continue;
                 if (child.Attributes.Length != 0 && child.Attributes.Contains("hide"))
                     continue;
-                foreach (IVariable vrbx in child.All)
+                foreach (IVariable gvlVariable in child.All)
                 {
                     if (findInstanceBy == FindInstanceBy.InstanceName)
                     {
                         // A null search name matches nothing in this branch.
-                        if (vrbx.Name.ToLowerInvariant() == stFindWhat?.ToLowerInvariant())
+                        if (gvlVariable.Name.ToLowerInvariant() == stFindWhat?.ToLowerInvariant())
                         {
-                            searchResults.Add(vrbx as IVariable4);
+                            searchResults.Add(gvlVariable as IVariable4);
                             found = true;
                         }
                     }
                     else if (findInstanceBy == FindInstanceBy.InstanceType)
                     {
-                        if (vrbx.Type.ToString().ToLowerInvariant() == stFindWhat.ToLowerInvariant())
+                        if (gvlVariable.Type.ToString().ToLowerInvariant() == stFindWhat.ToLowerInvariant())
                         {
-                            searchResults.Add(vrbx as IVariable4);
+                            searchResults.Add(gvlVariable as IVariable4);
                             found = true;
                         }
                     }
@@ -893,7 +893,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                         string Name;
                         string Version;
                         string Namespace;
-            int projH = SystemInstances.Engine.Projects.PrimaryProject.Handle;
+            int projectHandle = SystemInstances.Engine.Projects.PrimaryProject.Handle;
             // Queued library contexts are processed until none remain, so LibraryContexts below is
             // complete.
             while (((ILanguageModelManager18)SystemInstances.LanguageModelMgr).PendingLibrariesInLoadQueue > 0)
@@ -901,32 +901,32 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                 // process queue now, since we need the results now!
                 ((ILanguageModelManager18)SystemInstances.LanguageModelMgr).ProcessQueuedLibraryPreCompileContexts(true);
             }
-            string[] referencerLibraries = libLoader.GetReferencedLibraries(projH, appObject.MetaObject.ObjectGuid, null, null);
-            List<String> LibAssemblies = new List<String>();
-            foreach (string lib in referencerLibraries) 
+            string[] referencedLibraries = libLoader.GetReferencedLibraries(projectHandle, appObject.MetaObject.ObjectGuid, null, null);
+            List<String> referencedLibraryNames = new List<String>();
+            foreach (string lib in referencedLibraries) 
             {
                 // Library names are lower-cased so the comparison below is case-insensitive.
                 libLoader.ParseDisplayName(lib, out Name, out Version, out Namespace);
-                LibAssemblies.Add(Name.ToLowerInvariant());
+                referencedLibraryNames.Add(Name.ToLowerInvariant());
             }
 
-            ILanguageModelManager18 lmm21 = SystemInstances.LanguageModelMgr as ILanguageModelManager18;
-            IPreCompileContext[] contextsAll = lmm21.LibraryContexts;
-            List<IPreCompileContext> contexts8 = new List<IPreCompileContext>();
+            ILanguageModelManager18 languageModelManager = SystemInstances.LanguageModelMgr as ILanguageModelManager18;
+            IPreCompileContext[] contextsAll = languageModelManager.LibraryContexts;
+            List<IPreCompileContext> ac30LibraryContexts = new List<IPreCompileContext>();
             foreach (IPreCompileContext item in contextsAll)
             {
                 libLoader.ParseDisplayName(item.LibraryPath, out Name, out Version, out Namespace);
-                if (LibAssemblies.Contains(Name.ToLowerInvariant()))
+                if (referencedLibraryNames.Contains(Name.ToLowerInvariant()))
                 {
                     if (item.Namespace != null
                         && Regex.IsMatch(item.Namespace.ToLowerInvariant(), "^(ac30|ac50)"))
                     {
-                        contexts8.Add(item);
+                        ac30LibraryContexts.Add(item);
                     }
                 }
             }
            
-            return contexts8;                      
+            return ac30LibraryContexts;                      
         }
 
         private IApplicationObject5 GetApplicationObjectForDevice(IMetaObject deviceMos)
@@ -958,8 +958,8 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
             Guid objectGuid = Guid.Empty;
             foreach (Guid subObjGuid in parentMo.SubObjectGuids)
             {
-                int lhProject = SystemInstances.Engine.Projects.PrimaryProject.Handle;
-                IMetaObjectStub childMo = SystemInstances.ObjectMgr.GetMetaObjectStub(lhProject, subObjGuid);
+                int projectHandle = SystemInstances.Engine.Projects.PrimaryProject.Handle;
+                IMetaObjectStub childMo = SystemInstances.ObjectMgr.GetMetaObjectStub(projectHandle, subObjGuid);
                 if (objectType.IsAssignableFrom(childMo.ObjectType))
                 {
                     // Without a name, the search does not stop at the first match. The value from
@@ -991,19 +991,19 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
 
         private List<ICFCCustomToolBoxItem> GetConverters()
         {
-            VariableNameToolBoxCategory tbg = new VariableNameToolBoxCategory("Converters", "Converters");
+            VariableNameToolBoxCategory toolBoxCategory = new VariableNameToolBoxCategory("Converters", "Converters");
             List<ICFCCustomToolBoxItem> converters = new List<ICFCCustomToolBoxItem>();
             // There are 22 types, which gives 22 × 21 = 462 converters, named like "INT_TO_REAL".
             // Same-type pairs are skipped.
             List<string> dataTypeMnemonics = new List<string>() { "BOOL", "BYTE", "DATE", "DINT", "DT", "DWORD", "INT", "LINT", "LREAL", "LTIME", "LWORD", "REAL", "SINT", "STRING", "TIME", "TOD", "UDINT", "UINT", "ULINT", "USINT", "WORD", "WSTRING" };
-            foreach (string dti in dataTypeMnemonics)
+            foreach (string sourceType in dataTypeMnemonics)
             {
-                foreach (string dtii in dataTypeMnemonics)
+                foreach (string targetType in dataTypeMnemonics)
                 {
-                    if (dtii != dti)
+                    if (targetType != sourceType)
                     {
-                        string func = dti + "_TO_" + dtii;
-                        ICFCCustomToolBoxItem item = new SeldelioCFCCustomToolBoxItem(func, func, func, tbg);
+                        string func = sourceType + "_TO_" + targetType;
+                        ICFCCustomToolBoxItem item = new SeldelioCFCCustomToolBoxItem(func, func, func, toolBoxCategory);
                         converters.Add(item);
                     }
                     
