@@ -135,9 +135,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
         {
             get
             {
-                IAC30Common12 x = null;
-                x = (IAC30Common12)seldelioSystemInstance.GetAC30Common();
-                return x;
+                return (IAC30Common12)seldelioSystemInstance.GetAC30Common();
             }
         }
         private List<ICFCCustomToolBoxItem> deviceCustomToolBoxItems = new List<ICFCCustomToolBoxItem>();
@@ -344,7 +342,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                                         var toolBoxItem = new SeldelioCFCCustomToolBoxItem(item.Name, item.Description, item.Name, toolBoxCategory, false, instName);
                                         if (toolBoxItem != null)
                                         {
-                                            string stFindWhat = ((SeldelioCFCCustomToolBoxItem)toolBoxItem).InstanceName.ToLowerInvariant();
+                                            string stFindWhat = toolBoxItem.InstanceName.ToLowerInvariant();
                                             if (FindVariableInGvl(stFindWhat, foundVariables, FindInstanceBy.InstanceName) == true)
                                             {
                                                 // The instance already exists in a GVL, so the item is no longer treated as a CODESYS entity.
