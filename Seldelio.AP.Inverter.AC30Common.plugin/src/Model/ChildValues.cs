@@ -69,11 +69,11 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
         {
             // The child list must have exactly one entry per parent value; entry i pairs with the
             // i-th parent value.
-            List<string> temp = ChildValueList.Split(Settings.Default.ParameterValuesDelimiter).ToList();
+            List<string> childValues = ChildValueList.Split(Settings.Default.ParameterValuesDelimiter).ToList();
 
             // A count mismatch means the parent values have not been loaded yet; returning false
             // lets the caller try again later.
-            if (temp.Count != parentValues.Values.Count)
+            if (childValues.Count != parentValues.Values.Count)
             {
                 return false; //Data not available yet
             }
@@ -84,7 +84,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                 {
                     // Add throws on a duplicate key, so calling this again after it returned true,
                     // or having two parent values with the same text, raises an exception.
-                    ParentChildLookup.Add(val.ToString(), temp[i]);
+                    ParentChildLookup.Add(val.ToString(), childValues[i]);
                     i++;
                 }
                 return true;  //Data is available return true               
@@ -258,14 +258,14 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                     // "m" is rewritten to "min" so it cannot clash with the "ms" suffix. "ms" is
                     // hidden behind "x" first and restored afterwards, and "time" is shortened to
                     // "t" first so that its "m" is not widened.
-                    var temp = iecTime.ToLowerInvariant().Replace("ms", "x");
-                    temp = temp.Replace("time", "t");
-                    temp = temp.Replace("m", "min");
-                    temp = temp.Replace("x", "ms");
+                    var normalisedTime = iecTime.ToLowerInvariant().Replace("ms", "x");
+                    normalisedTime = normalisedTime.Replace("time", "t");
+                    normalisedTime = normalisedTime.Replace("m", "min");
+                    normalisedTime = normalisedTime.Replace("x", "ms");
                     // The regex is not anchored, so any text containing "t#" matches even when no
                     // units follow. In that case the result is zero.
                     Regex _regex = new Regex(@"(?:T|TIME)\#((?<Day>\d*)d)?((?<Hour>\d+\.?\d*)h)?((?<Min>\d+\.?\d*)min)?((?<Sec>\d+\.?\d*)s)?((?<MilliSecExplicit>\d+\.?\d*)ms)?", RegexOptions.IgnoreCase);
-                    var _match = _regex.Match(temp);
+                    var _match = _regex.Match(normalisedTime);
 
                     if (_match.Success)
                     {
@@ -304,9 +304,9 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                     {
                         // Input without the T# prefix is read as a plain number of milliseconds.
                         // Non-numeric text gives zero.
-                        int temp1 = 0;
-                        int.TryParse(iecTime, out temp1);
-                        result = new TimeSpan(0, 0, 0, 0, temp1);
+                        int plainMilliseconds = 0;
+                        int.TryParse(iecTime, out plainMilliseconds);
+                        result = new TimeSpan(0, 0, 0, 0, plainMilliseconds);
                     }
 
                     return result;
