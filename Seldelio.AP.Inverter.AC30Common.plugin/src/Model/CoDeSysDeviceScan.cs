@@ -205,17 +205,17 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                 List<IGatewayDriver> gatewayDrivers = new List<IGatewayDriver>();
                 gatewayDrivers.AddRange(onlineManager.GetGatewayDrivers());
 
-                foreach (IGatewayDriver igd in gatewayDrivers)
+                foreach (IGatewayDriver gatewayDriver in gatewayDrivers)
                 {
-                    Trace.WriteLine("AC30:GatewayDriver " + igd.Name);
+                    Trace.WriteLine("AC30:GatewayDriver " + gatewayDriver.Name);
                     // Only the driver named exactly "TCP/IP" is used; the first match ends the
                     // loop.
-                    if (igd.Name == "TCP/IP")
+                    if (gatewayDriver.Name == "TCP/IP")
                     {
                         // Create a gateway
-                        IGateway iggateway = onlineManager.AddGateway(GetGatewayName(), igd.DriverGuid, igd.CreateParams());
+                        IGateway newGateway = onlineManager.AddGateway(GetGatewayName(), gatewayDriver.DriverGuid, gatewayDriver.CreateParams());
 
-                        if (iggateway == null)
+                        if (newGateway == null)
                         {
                             Trace.WriteLine("AC30:GatewayDriver == null");
                             break;
@@ -223,7 +223,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                         Trace.WriteLine("AC30:GatewayDriver created"); 
 
                         // Add the gateway to the list of gateways
-                        gateways.Add(iggateway);
+                        gateways.Add(newGateway);
                         break;
                     }
                 }
@@ -240,7 +240,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
         /// </summary>
         private bool ScanGateways(IPAddress iPAddress = null)
         {
-            bool rtnVal=true;
+            bool nothingStarted=true;
             try
             {
                 // Scan with each gateway
@@ -270,7 +270,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                         // that device is resolved.
                         if (iPAddress == null)
                         {
-                            rtnVal = false;
+                            nothingStarted = false;
                             // Scan the network for devices for the gateway
                             gateway.BeginEnumDevices(EnumDeviceCallback, EnumDevicesComplete, gateway);
                         }
@@ -282,36 +282,36 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                             IDeviceAddress deviceAddress = deviceAddressHandler.GetDeviceAddressForIPAddress(iPAddress, 11740, gateway);
                             if (deviceAddress != null)
                             {
-                                rtnVal = false;
+                                nothingStarted = false;
                                 gateway.Connect();
                                 // Each hex component of the device address becomes two big-endian
                                 // bytes, so 15 components at most fit in the 32-byte buffer.
                                 byte[] data = new byte[32];
-                                string dev = deviceAddress.ToString();
+                                string remainingAddress = deviceAddress.ToString();
                                 int dotindex = -1;
-                                int ipcomponent = -1;
+                                int addressComponent = -1;
                                 byte i = 0;
                                 while (i < 15)
                                 {
-                                    if (dev.Contains("."))
+                                    if (remainingAddress.Contains("."))
                                     {
-                                        dotindex = dev.IndexOf(".");
+                                        dotindex = remainingAddress.IndexOf(".");
                                     }
                                     else
                                     {
-                                        dotindex = dev.Length;
+                                        dotindex = remainingAddress.Length;
                                     }
                                     // Each dot-separated component is parsed as hex, so "1A.3"
                                     // fills bytes 0x00 0x1A 0x00 0x03.
-                                    ipcomponent = Convert.ToUInt16(dev.Substring(0, dotindex), 16);
-                                    data[2 * i] = (byte)(ipcomponent >> 8);
-                                    data[2 * i + 1] = (byte)ipcomponent;
+                                    addressComponent = Convert.ToUInt16(remainingAddress.Substring(0, dotindex), 16);
+                                    data[2 * i] = (byte)(addressComponent >> 8);
+                                    data[2 * i + 1] = (byte)addressComponent;
 
-                                    if (dotindex >= dev.Length)
+                                    if (dotindex >= remainingAddress.Length)
                                     {
                                         break;
                                     }
-                                    dev = dev.Substring(dotindex + 1);
+                                    remainingAddress = remainingAddress.Substring(dotindex + 1);
 
                                     i++;
                                 }
@@ -336,7 +336,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
             }
             // Completion fires at once when nothing asynchronous was started, so callers are never
             // left waiting.
-            if (rtnVal)
+            if (nothingStarted)
             {
                 isDetectionRunning = false;
                 FireCompletionEvents();
@@ -411,9 +411,9 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
 
             try
             {
-                long na = long.Parse(first.ToString().Replace(".", ""), System.Globalization.NumberStyles.AllowHexSpecifier);
-                long nb = long.Parse(second.ToString().Replace(".", ""), System.Globalization.NumberStyles.AllowHexSpecifier);
-				return na.CompareTo(nb);
+                long firstAddressValue = long.Parse(first.ToString().Replace(".", ""), System.Globalization.NumberStyles.AllowHexSpecifier);
+                long secondAddressValue = long.Parse(second.ToString().Replace(".", ""), System.Globalization.NumberStyles.AllowHexSpecifier);
+				return firstAddressValue.CompareTo(secondAddressValue);
 
             }catch{return 0;}
 
@@ -456,27 +456,27 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
         /// <returns></returns>
         public bool CheckCachedDriveExists(IInverterDrive drive)
         {
-            bool blexists;
-            IOnlineDevice iod = null;
+            bool driveExists;
+            IOnlineDevice onlineDevice = null;
             try
             {
                 // Create online device
-                iod = onlineManager.CreateOnlineDevice(drive.Gateway.Name, drive.DeviceAddress);
+                onlineDevice = onlineManager.CreateOnlineDevice(drive.Gateway.Name, drive.DeviceAddress);
                 // Connect
                 try
                 {
-                    iod.Connect();
-                    blexists = iod.IsConnected;
+                    onlineDevice.Connect();
+                    driveExists = onlineDevice.IsConnected;
                 }
                 catch
                 {
-                    blexists = false; // do nothing - connect failed
+                    driveExists = false; // do nothing - connect failed
                 }
 
                 // If connected disconnect and remove cached status
-                if (blexists)
+                if (driveExists)
                 {
-                    iod.Disconnect();
+                    onlineDevice.Disconnect();
                     drive.Cached = false;
                 }
                 else
@@ -492,19 +492,19 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
             finally
             {
                 // Make sure we are disconnected and disposed
-                if (iod != null)
+                if (onlineDevice != null)
                 {
-                    if (iod.IsConnected)
+                    if (onlineDevice.IsConnected)
                     {
-                        iod.Disconnect();
+                        onlineDevice.Disconnect();
                     }
 
-                    iod.Dispose();
-                    iod = null;
+                    onlineDevice.Dispose();
+                    onlineDevice = null;
                 }
             }
 
-            return blexists;
+            return driveExists;
         }
 
         public bool GetDriveInfo(IInverterDrive drive)
@@ -518,23 +518,23 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                     // A drive with no gateway cannot be reached and is reported as not read.
                     if (drive.Gateway == null)
                         return false;
-                    IOnlineDevice iod = onlineManager.CreateOnlineDevice(drive.Gateway.Name, drive.DeviceAddress);
-                    if (iod == null)
+                    IOnlineDevice onlineDevice = onlineManager.CreateOnlineDevice(drive.Gateway.Name, drive.DeviceAddress);
+                    if (onlineDevice == null)
                     {
                         return false;
                     }
                     try
                     {
                         // Connect
-                        if (!iod.IsConnected)
+                        if (!onlineDevice.IsConnected)
                         {
-                            iod.Connect();
+                            onlineDevice.Connect();
                         }
 
                         // If connected query for drive params
-                        if (iod.IsConnected)
+                        if (onlineDevice.IsConnected)
                         {
-                            drive.PopulateDriveInfo(iod, null, messageService);
+                            drive.PopulateDriveInfo(onlineDevice, null, messageService);
                             return true;
                         }
                         return false;
@@ -547,15 +547,15 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                     finally
                     {
                         // Make sure we are disconnected and disposed
-                        if (iod != null)
+                        if (onlineDevice != null)
                         {
-                            if (iod.IsConnected)
+                            if (onlineDevice.IsConnected)
                             {
-                                iod.Disconnect();
+                                onlineDevice.Disconnect();
                             }
 
-                            iod.Dispose();
-                            iod = null;
+                            onlineDevice.Dispose();
+                            onlineDevice = null;
                         }
                     }
                 }
@@ -574,24 +574,24 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
         private string GetGatewayName()
         {
             int num = 0;
-            string gname=string.Empty;
-            bool blmatch = true;
-            IGateway[] g = onlineManager.GetGateways();
+            string gatewayName=string.Empty;
+            bool nameTaken = true;
+            IGateway[] existingGateways = onlineManager.GetGateways();
 
-            while (blmatch)
+            while (nameTaken)
             {
                 num = num + 1;
-                gname = string.Format("Gateway-{0}", num);
-                blmatch = false;
-                foreach(IGateway gw in g)
+                gatewayName = string.Format("Gateway-{0}", num);
+                nameTaken = false;
+                foreach(IGateway existingGateway in existingGateways)
                 {
-                    if (gw.Name == gname)
+                    if (existingGateway.Name == gatewayName)
                     {
-                        blmatch = true;
+                        nameTaken = true;
                     }
                 }
             }
-            return gname;
+            return gatewayName;
      
         }
 
