@@ -1179,11 +1179,11 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
             object value, TargetProperty targetProperty = TargetProperty.Value)
         {
             // A null value leaves every child untouched. Text that does not parse as a uint leaves
-            // xx at 0, which clears every child bit.
+            // bits at 0, which clears every child bit.
             if (value != null)
             {
-                uint xx = 0;
-                uint.TryParse(value.ToString(), out xx);
+                uint bits = 0;
+                uint.TryParse(value.ToString(), out bits);
 
                 // Bits go to children by list position, so 5 sets children 0 and 2 and clears
                 // child 1. CreateChildren gives each child a ChildIndex equal to its position, so
@@ -1192,7 +1192,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                 {
                     if (targetProperty == TargetProperty.ValueInDriveAtLogin)
                     {
-                        ((IDataElementNode3)Children[i]).SetValueInDriveAtLogin((xx & (1 << i)) > 0);
+                        ((IDataElementNode3)Children[i]).SetValueInDriveAtLogin((bits & (1 << i)) > 0);
                     }
                     else if (targetProperty == TargetProperty.DefaultValue)
                     {
@@ -1202,14 +1202,14 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                     }
                     else if (targetProperty == TargetProperty.ValueToWrite)
                     {
-                        ((IDataElementNode5)Children[i]).ValueToWrite = ((xx & (1 << i)) > 0);
+                        ((IDataElementNode5)Children[i]).ValueToWrite = ((bits & (1 << i)) > 0);
                     }
                     else
                     {
                         // Each child assignment raises that child's Value change, and
                         // childNode_PropertyChanged passes it back up as this node's Value and
                         // ValueChanged.
-                        Children[i].Value = (xx & (1 << i)) > 0;
+                        Children[i].Value = (bits & (1 << i)) > 0;
                     }
                 }
             }
@@ -1223,26 +1223,26 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
             // A child whose value does not parse as a bool counts as a clear bit.
             for (int i = 0; i < Children.Count; i++)
             {
-                bool temp = false;
+                bool bitSet = false;
 
                 if (targetProperty == TargetProperty.ValueInDriveAtLogin)
                 {
-                    bool.TryParse(((IDataElementNode3)Children[i]).ValueInDriveAtLogin.ToString(), out temp);
+                    bool.TryParse(((IDataElementNode3)Children[i]).ValueInDriveAtLogin.ToString(), out bitSet);
                 }
                 else if (targetProperty == TargetProperty.Value)
                 {
-                    bool.TryParse(Children[i].Value.ToString(), out temp);
+                    bool.TryParse(Children[i].Value.ToString(), out bitSet);
                 }
                 else if (targetProperty == TargetProperty.DefaultValue)
                 {
-                    bool.TryParse(Children[i].DataElement.DefaultValue.ToString(), out temp);
+                    bool.TryParse(Children[i].DataElement.DefaultValue.ToString(), out bitSet);
                 }
                 else if (targetProperty == TargetProperty.ValueToWrite)
                 {
-                    bool.TryParse(((IDataElementNode5)Children[i]).ValueToWrite.ToString(), out temp);
+                    bool.TryParse(((IDataElementNode5)Children[i]).ValueToWrite.ToString(), out bitSet);
                 }
 
-                if (temp)
+                if (bitSet)
                 {
                     result += (uint)Math.Pow(2, i);
                 }
@@ -1311,7 +1311,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
             {
                 // The element's value and user comment are overwritten briefly to read
                 // EnumerationValue, and then Value is put back.
-                string OriginalValue = DataElement.Value;
+                string savedValue = DataElement.Value;
                 try
                 {
 
@@ -1334,7 +1334,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                 }
 
                 enumValue = this.DataElement.EnumerationValue;
-                DataElement.Value = OriginalValue;
+                DataElement.Value = savedValue;
             }
 
             return enumValue;
@@ -1639,14 +1639,14 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
             if (DataElement != null && DataElement.HasBaseType)
             {
                 //string[x] 
-                Match type = Regex.Match(DataElement.BaseType, @"string\[([0-9]*)\]", RegexOptions.IgnoreCase);
+                Match stringLengthMatch = Regex.Match(DataElement.BaseType, @"string\[([0-9]*)\]", RegexOptions.IgnoreCase);
                 // "STRING[80]" sets StringLength to 80. "string[]" matches with an empty group,
                 // the parse fails, and the length stays -1.
-                if (type.Success)
+                if (stringLengthMatch.Success)
                 {
                     try
                     {
-                        stringLength = int.Parse(type.Groups[1].Value);
+                        stringLength = int.Parse(stringLengthMatch.Groups[1].Value);
                     }
                     catch
                     {
@@ -1834,8 +1834,8 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                 //Remove the root Section
                 if (path.Contains('.'))
                 {
-                    var length = path.Split('.');
-                    path = path.Substring(length[0].Length + 1);
+                    var pathParts = path.Split('.');
+                    path = path.Substring(pathParts[0].Length + 1);
                 }
             }
         }
@@ -2418,11 +2418,11 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                     {
                         // For composite nodes the parent's own baseline is not compared; the node
                         // counts as changed when any child has changed.
-                        foreach (IHasValueChanged d in Children)
+                        foreach (IHasValueChanged child in Children)
                         {
-                            if(d.ValueChanged)
+                            if(child.ValueChanged)
                             {
-                                return d.ValueChanged;
+                                return child.ValueChanged;
                             }
                         }
                     }
@@ -2491,9 +2491,9 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                 // its baseline. ValueChanged then asks the children.
                 if (HasChildren)
                 {
-                    foreach (IHasValueChanged d in Children)
+                    foreach (IHasValueChanged child in Children)
                     {
-                        d.SetOriginalValueToValue();
+                        child.SetOriginalValueToValue();
                     }
                 }
                 else
@@ -2886,13 +2886,13 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
 
         private void ClearChildren()
         {
-            foreach (IDataElementNode input in Children)
+            foreach (IDataElementNode child in Children)
             {
                 // Each handler is detached before the child is disposed, so the child's teardown
                 // cannot reach this node.
-                input.PropertyChanged -= childNode_PropertyChanged;
+                child.PropertyChanged -= childNode_PropertyChanged;
 
-                ((IDisposable)input).Dispose();
+                ((IDisposable)child).Dispose();
             }
 
             // Items are removed from the end, so indices stay valid as the list shrinks.
