@@ -1899,7 +1899,6 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                 // content.
                 if (newValue.ToString().ToLowerInvariant() != "nan")
                 {
-                    // SOS-2310
                     // Display the single precision low and high values with the accurate size and decimal place value which is captured from the precision[7] property
                     if (Precision != null)
                     {
@@ -2673,7 +2672,6 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
             {
                 var newValue = dataElementValidator.BytesToObjectValue(bytes);
 
-                // SOS-2310
                 // Display the single precision low and high values with the accurate size and decimal place value which is captured from the precision[7] property
                 if (newValue.ToString().ToLowerInvariant() != "nan")
                 {
