@@ -186,9 +186,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
         public ICompiledType ParseType(string stType)
         {
             IScanner scanner = this.LanguageModelMgr.CreateScanner(stType, false, false, false, false);
-            ICompiledType result = this.LanguageModelMgr.CreateParser(scanner).ParseTypeDeclaration();
-
-            return result;
+            return this.LanguageModelMgr.CreateParser(scanner).ParseTypeDeclaration();
         }
     }
 }
