@@ -164,7 +164,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                     {
                         if (serviceResponseComplexNode.TagId == 129)
                         {
-                           foreach(IServiceTagReader serviceResponse in (IServiceTagReader)serviceResponseComplexNode)
+                           foreach(IServiceTagReader serviceResponse in serviceResponseComplexNode)
                             {              
                                 // The response code comes first; signatures follow only when it is
                                 // 0 and content exceeds those 2 bytes.
@@ -202,8 +202,8 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
         /// </summary>
         private IOnlineApplication19 GetOnlineApplication()
         {
-            IOnlineManager11 om = SystemInstances.OnlineMgrOrNull as IOnlineManager11;
-            IOnlineApplication[] applications = om.GetLoggedInApplications(false);
+            IOnlineManager11 onlineManager = SystemInstances.OnlineMgrOrNull as IOnlineManager11;
+            IOnlineApplication[] applications = onlineManager.GetLoggedInApplications(false);
 
             foreach (IOnlineApplication app in applications)
             {
