@@ -460,34 +460,34 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                     {
                         // A node is patched only if it exists in the list. Obsolete and
                         // production-only ids were never added, so nothing happens for them.
-                        IDataElementNode error_status = dataElementNodes.Where(p => p.ParameterId == 697).FirstOrDefault();
-                        if(error_status != null)
+                        IDataElementNode patchedNode = dataElementNodes.Where(p => p.ParameterId == 697).FirstOrDefault();
+                        if(patchedNode != null)
                         {
-                             (error_status as DataElementNode).SetBitFieldDefault(Convert.ToUInt32("0xFFFFFF7F", 16));
+                             (patchedNode as DataElementNode).SetBitFieldDefault(Convert.ToUInt32("0xFFFFFF7F", 16));
                         }
                         
-                        error_status = dataElementNodes.Where(p => p.ParameterId == 763).FirstOrDefault();
-                        if (error_status != null)
+                        patchedNode = dataElementNodes.Where(p => p.ParameterId == 763).FirstOrDefault();
+                        if (patchedNode != null)
                         {
-                            (error_status as DataElementNode).SetBitFieldDefault(Convert.ToUInt32("0xFFFFFFFF", 16));
+                            (patchedNode as DataElementNode).SetBitFieldDefault(Convert.ToUInt32("0xFFFFFFFF", 16));
                         }
 
-                        error_status = dataElementNodes.Where(p => p.ParameterId == 829).FirstOrDefault();
-                        if (error_status != null)
+                        patchedNode = dataElementNodes.Where(p => p.ParameterId == 829).FirstOrDefault();
+                        if (patchedNode != null)
                         {
-                            (error_status as DataElementNode).SetBitFieldDefault(Convert.ToUInt32("0xFFFFFFFF", 16));
+                            (patchedNode as DataElementNode).SetBitFieldDefault(Convert.ToUInt32("0xFFFFFFFF", 16));
                         }
 
-                        error_status = dataElementNodes.Where(p => p.ParameterId == 1147).FirstOrDefault();
-                        if (error_status != null)
+                        patchedNode = dataElementNodes.Where(p => p.ParameterId == 1147).FirstOrDefault();
+                        if (patchedNode != null)
                         {
-                            (error_status as DataElementNode).SetArrayTypeDefault("{1,62,62,62,62,62,62,62}");
+                            (patchedNode as DataElementNode).SetArrayTypeDefault("{1,62,62,62,62,62,62,62}");
                         }
 
-                        error_status = dataElementNodes.Where(p => p.ParameterId == 1472).FirstOrDefault();
-                        if (error_status != null)
+                        patchedNode = dataElementNodes.Where(p => p.ParameterId == 1472).FirstOrDefault();
+                        if (patchedNode != null)
                         {
-                            (error_status as DataElementNode).SetBitFieldDefault(Convert.ToUInt32("0xFFFFFFFF", 16));
+                            (patchedNode as DataElementNode).SetBitFieldDefault(Convert.ToUInt32("0xFFFFFFFF", 16));
                         }
 
                         // The ids are kept as comma-separated strings and parsed one by one inside
@@ -512,30 +512,30 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                         // The loops run in a fixed order: EqualBitmask, then InputBitmask, then
                         // CloneNone, then StackDependent. If an id is in more than one list, the
                         // category from the later list is the one that stays.
-                        foreach (string z in equal_bit_masks)
+                        foreach (string tagText in equal_bit_masks)
                         {
-                            var temp = dataElementNodes.Where(p => p.ParameterId == Int64.Parse(z)).FirstOrDefault();
-                            if (temp != null)
+                            var node = dataElementNodes.Where(p => p.ParameterId == Int64.Parse(tagText)).FirstOrDefault();
+                            if (node != null)
                             {
-                                (temp as DataElementNode).CloneCategory = Common.CloneCategory.EqualBitmask;
+                                (node as DataElementNode).CloneCategory = Common.CloneCategory.EqualBitmask;
                             }
                         }
 
-                        foreach (string z in input_bit_masks)
+                        foreach (string tagText in input_bit_masks)
                         {
-                            var temp = dataElementNodes.Where(p => p.ParameterId == Int64.Parse(z)).FirstOrDefault();
-                            if (temp != null)
+                            var node = dataElementNodes.Where(p => p.ParameterId == Int64.Parse(tagText)).FirstOrDefault();
+                            if (node != null)
                             {
-                                (temp as DataElementNode).CloneCategory = Common.CloneCategory.InputBitmask;
+                                (node as DataElementNode).CloneCategory = Common.CloneCategory.InputBitmask;
                             }
                         }
 
-                        foreach (string z in clone_none)
+                        foreach (string tagText in clone_none)
                         {
-                            var temp = dataElementNodes.Where(p => p.ParameterId == Int64.Parse(z)).FirstOrDefault();
-                            if (temp != null)
+                            var node = dataElementNodes.Where(p => p.ParameterId == Int64.Parse(tagText)).FirstOrDefault();
+                            if (node != null)
                             {
-                                (temp as DataElementNode).CloneCategory = Common.CloneCategory.CloneNone;
+                                (node as DataElementNode).CloneCategory = Common.CloneCategory.CloneNone;
                             }
                         }
 
@@ -553,11 +553,11 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
             }
         }
 
-        private bool IsParameterObsoleteOrProductionOnly(long p)
+        private bool IsParameterObsoleteOrProductionOnly(long tag)
         {
             // These tags are never turned into nodes, so lookups for them return null and default
             // values.
-            switch (p)
+            switch (tag)
             {
                 case 956://Set Encoder 1 Role
                 case 1453://Enc 1 Line Count
@@ -582,8 +582,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
             {
                 // GetDataElements can build the node list as a side effect, so the first lookup
                 // may read the whole parameter set. Any exception is turned into a null result.
-                var dataElement = GetDataElements().Where(p => p.ParameterId == id).FirstOrDefault();
-                return dataElement;
+                return GetDataElements().Where(p => p.ParameterId == id).FirstOrDefault();
             }
             catch
             {
@@ -706,11 +705,11 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                     // B=1.
                     if (currentOption.Contains(":="))
                     {
-                        string unused = currentOption.Replace(":=", ":");                        
+                        string optionWithColon = currentOption.Replace(":=", ":");                        
 
                         try
                         {
-                            currentOption = unused.Split(':')[0];
+                            currentOption = optionWithColon.Split(':')[0];
                         }
                         catch { }
 
@@ -954,7 +953,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
 						IParameter par = parameterSet.GetParameter(node.ParameterId);
 						if (par != null)
 						{
-							IDataElement8 var = par as IDataElement8;
+							IDataElement8 dataElement = par as IDataElement8;
 							try
 							{
 								if (node.IsEnum)
@@ -966,10 +965,10 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
 									if (!uint.TryParse(node.Value?.ToString(), out val))
 									{
 										string index = node.GetEnumIndex(node.Value);
-										var.UserComment = index;
+										dataElement.UserComment = index;
 									}
 									else
-										var.UserComment = node.Value != null ? node.Value.ToString() : null;
+										dataElement.UserComment = node.Value != null ? node.Value.ToString() : null;
 								}
 								else if (node.HasChildren)
 								{
@@ -992,10 +991,10 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
 										Trace.WriteLine(ex);
 									}
 
-									var.UserComment = node.Value != null ? node.Value.ToString() : null; //default value is on the header node
+									dataElement.UserComment = node.Value != null ? node.Value.ToString() : null; //default value is on the header node
 								}
 								else
-									var.UserComment = node.Value != null ? node.Value.ToString() : null; //default value is on the header node
+									dataElement.UserComment = node.Value != null ? node.Value.ToString() : null; //default value is on the header node
 							}
 							catch (Exception ex)
 							{
