@@ -207,9 +207,9 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                         if (ac30Drive.DriveTypeEnum != DriveTypes.H8067)
                         {
                             AddToDiagnosticParameters(Tag.SystemOptionStatus);
-                            AddToDiagnosticParameters(1743);//Tag.LowVoltageDiagnostic
+                            AddToDiagnosticParameters(Tag.LowVoltageDiagnostic);
                         }
-                        AddToDiagnosticParameters(1533);//Tag.PhaseLossStatus
+                        AddToDiagnosticParameters(Tag.PhaseLossStatus);
                     }
 
                     if (ac30Drive.DriveSetpointParameters.Count == 0)
