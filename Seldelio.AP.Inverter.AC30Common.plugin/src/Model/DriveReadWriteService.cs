@@ -428,7 +428,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                         IDataNodeWriter tagView = writer.AddDataTag(22, ContentAlignment.Align40);	// MC_ACC_PARA_LONG_AN_MMC is communications interface to read data from the drive flash 
                         tagView.Write(0u);									// Station Index
                         tagView.Write(0u);									// Drive Index
-                        tagView.Write(((uint)(address + transfers * maxBytesPerTransfer)));		    // some address 
+                        tagView.Write(address + transfers * maxBytesPerTransfer);		    // some address 
                         // The parameter index is always 0 here, because the address alone selects
                         // the data.
                         tagView.Write(0u);
@@ -510,7 +510,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                 transfers += 1;
 
                 // deduct bytes transfered from remaining bytes
-                remainingBytesToTransfer = (uint)(remainingBytesToTransfer > maxBytesPerTransfer ? remainingBytesToTransfer - maxBytesPerTransfer : 0);
+                remainingBytesToTransfer = remainingBytesToTransfer > maxBytesPerTransfer ? remainingBytesToTransfer - maxBytesPerTransfer : 0;
                 // set up next transfer...
                 bytesToTransfer = maxBytesPerTransfer < remainingBytesToTransfer ? maxBytesPerTransfer : remainingBytesToTransfer;
 
