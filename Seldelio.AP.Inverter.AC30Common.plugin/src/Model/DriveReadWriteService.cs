@@ -551,12 +551,12 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                     // A value such as "{1,2,3}" is split into "1", "2" and "3", which are assigned
                     // to the children in order. More items than children throws, and the exception
                     // is swallowed.
-                    var spltVal = value.ToString().Trim(new char[] { '{', '}' }).Split(new char[] { ',' });
-                    if (spltVal != null)
+                    var childValues = value.ToString().Trim(new char[] { '{', '}' }).Split(new char[] { ',' });
+                    if (childValues != null)
                     {
-                        for (int i = 0; i < spltVal.Length; i++)
+                        for (int i = 0; i < childValues.Length; i++)
                         {
-                            dataElementNode.Children[i].PreparedOnlineValue = spltVal[i];
+                            dataElementNode.Children[i].PreparedOnlineValue = childValues[i];
                         }
 
                         var preparedVarRefs = onlineDevice.PreparedVarRefs;
@@ -759,18 +759,18 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
             }
             else
             {
-                bool bAdd = true;
+                bool appendAtEnd = true;
                 for (int i = 0; i < collection.Count; i++)
                 {
                     int result = comparison(collection[i], item);
                     if (result > 0)
                     {
                         collection.Insert(i, item);
-                        bAdd = false;
+                        appendAtEnd = false;
                         break;
                     }
                 }
-                if (bAdd)
+                if (appendAtEnd)
                 {
                     collection.Add(item);
                 }
