@@ -82,21 +82,21 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
         /// <returns>List of strings with all enumaration names.</returns>
         public List<String> GetEnumParameterValues(IPAddress ipaddress, long tag)
         {
-            List<String> EnumValues = new List<String>();
+            List<String> enumValues = new List<String>();
 
-            IDataElementNode6 thisparameter = parameterSetProvider.GetDataElement(tag) as IDataElementNode6;
+            IDataElementNode6 dataElementNode = parameterSetProvider.GetDataElement(tag) as IDataElementNode6;
             // Reads the live drive value before the enumeration list is read.
-            uploadDownloadManager.GetValueInDriveAtLogin(thisparameter);
+            uploadDownloadManager.GetValueInDriveAtLogin(dataElementNode);
 
-            if (thisparameter.EnumerationValues != null)
+            if (dataElementNode.EnumerationValues != null)
             {
-                foreach (IEnumerationValue eV in thisparameter.EnumerationValues)
+                foreach (IEnumerationValue enumerationValue in dataElementNode.EnumerationValues)
                 {
-                    EnumValues.Add(eV.VisibleName);
+                    enumValues.Add(enumerationValue.VisibleName);
                 }
             }
 
-            return EnumValues;
+            return enumValues;
         }
         /// <summary>
         /// Get the parameter name for a given PNO (tag) in the loaded IDX file.
