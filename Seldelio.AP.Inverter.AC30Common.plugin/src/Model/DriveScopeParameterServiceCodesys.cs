@@ -47,18 +47,18 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
             {
                 xmldoc.LoadXml(Seldelio.AP.Inverter.AC30Common.plugin.Properties.Resources.SpecialScopeVariables_xml);
             }
-            foreach (XmlElement xel in xmldoc.GetElementsByTagName("SpecialScopeVar"))
+            foreach (XmlElement scopeVariableElement in xmldoc.GetElementsByTagName("SpecialScopeVar"))
             {
-                IParameterNameInfo1 pni = new ParameterNameInfo();
+                IParameterNameInfo1 parameterNameInfo = new ParameterNameInfo();
                 // A tag that is not an integer throws, and a repeated tag throws on Add, failing
                 // the constructor.
-                pni.PNO = Int32.Parse(xel.GetAttribute("tag"));
-                pni.Name = xel.GetAttribute("name");
-                pni.Units = xel.GetAttribute("units");
+                parameterNameInfo.PNO = Int32.Parse(scopeVariableElement.GetAttribute("tag"));
+                parameterNameInfo.Name = scopeVariableElement.GetAttribute("name");
+                parameterNameInfo.Units = scopeVariableElement.GetAttribute("units");
                 // Every special variable is typed REAL whatever the file says.
-                pni.Type = "REAL";
+                parameterNameInfo.Type = "REAL";
 
-                specialScopeVariables.Add(pni.PNO, pni);
+                specialScopeVariables.Add(parameterNameInfo.PNO, parameterNameInfo);
             }
         }
 
@@ -84,12 +84,12 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
             menu.SetAttribute("name", "Special Variables");
 
 
-            foreach (IParameterNameInfo1 pi in specialScopeVariables.Values)
+            foreach (IParameterNameInfo1 parameterInfo in specialScopeVariables.Values)
             {
                 XmlElement param = xmldoc.CreateElement("parameter");
-                param.SetAttribute("pno", pi.PNO.ToString());
-                param.SetAttribute("name", pi.Name);
-                param.SetAttribute("units", pi.Units);
+                param.SetAttribute("pno", parameterInfo.PNO.ToString());
+                param.SetAttribute("name", parameterInfo.Name);
+                param.SetAttribute("units", parameterInfo.Units);
                 menu.AppendChild(param);
             }
 
