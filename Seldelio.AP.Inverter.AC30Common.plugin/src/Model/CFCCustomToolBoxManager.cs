@@ -99,8 +99,8 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                     // previous application. GetAC30LibraryContexts reads this field directly, so
                     // it depends on an earlier read of this property.
                     appObject = null;
-                    IMetaObject appMo = ((IObject)parameterSetProvider.GetDevice(false)).MetaObject;
-                    appObject = GetApplicationObjectForDevice(appMo);
+                    IMetaObject deviceMetaObject = ((IObject)parameterSetProvider.GetDevice(false)).MetaObject;
+                    appObject = GetApplicationObjectForDevice(deviceMetaObject);
                 }
                 catch
                 {
@@ -927,21 +927,21 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
             return ac30LibraryContexts;                      
         }
 
-        private IApplicationObject5 GetApplicationObjectForDevice(IMetaObject deviceMos)
+        private IApplicationObject5 GetApplicationObjectForDevice(IMetaObject deviceMetaObject)
         {
             IApplicationObject5 appObject = null;
             IProject primaryProject = SystemInstances.Engine.Projects.PrimaryProject;
             if (primaryProject != null)
             {
                 var primaryProjectHandle = primaryProject.Handle;
-                var devMos = SystemInstances.ObjectMgr.GetMetaObjectStub(primaryProjectHandle, deviceMos.ObjectGuid);
+                var deviceStub = SystemInstances.ObjectMgr.GetMetaObjectStub(primaryProjectHandle, deviceMetaObject.ObjectGuid);
                 // With no name given, the application object is searched for anywhere below the
                 // device.
-                Guid appMoGuid = this.GetChildObjectGuid(devMos, typeof(IApplicationObject5), null);
+                Guid appMoGuid = this.GetChildObjectGuid(deviceStub, typeof(IApplicationObject5), null);
                 if (appMoGuid != Guid.Empty)
                 {
-                    var appMos = SystemInstances.ObjectMgr.GetObjectToRead(primaryProjectHandle, appMoGuid);
-                    appObject = appMos.Object as IApplicationObject5;
+                    var appMetaObject = SystemInstances.ObjectMgr.GetObjectToRead(primaryProjectHandle, appMoGuid);
+                    appObject = appMetaObject.Object as IApplicationObject5;
                 }
             }
             return appObject;
