@@ -184,9 +184,9 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.Commands
             Guid applicationGuid = Guid.Empty;
             // Returns the first application found among the device's direct sub-objects only, in
             // SubObjectGuids order; Guid.Empty if there is none.
-            foreach (Guid subObject in deviceObject.MetaObject.SubObjectGuids)
+            foreach (Guid subObjectGuid in deviceObject.MetaObject.SubObjectGuids)
             {
-                IMetaObjectStub subMetaObjectStub = SystemInstances.ObjectMgr.GetMetaObjectStub(nProjectHandle, subObject);
+                IMetaObjectStub subMetaObjectStub = SystemInstances.ObjectMgr.GetMetaObjectStub(nProjectHandle, subObjectGuid);
                 if (typeof(IApplicationObject).IsAssignableFrom(subMetaObjectStub.ObjectType))
                 {
                     applicationGuid = subMetaObjectStub.ObjectGuid;
@@ -500,12 +500,12 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.Commands
         private bool CheckForDeviceTypeMatch(IDeviceObject deviceObject)
         {
             bool validSeldelioDevice = false;
-            var deviceObjectIds = Seldelio.AP.Inverter.AC30Common.plugin.Properties.Settings.Default.DeviceDeviceTypeIdentification;
-            foreach (string objectId in deviceObjectIds)
+            var deviceTypeIds = Seldelio.AP.Inverter.AC30Common.plugin.Properties.Settings.Default.DeviceDeviceTypeIdentification;
+            foreach (string deviceTypeId in deviceTypeIds)
             {
                 // Compared as exact strings against the configured list, so case and spacing must
                 // match the stored settings.
-                if (objectId == deviceObject.DeviceIdentification.Type.ToString())
+                if (deviceTypeId == deviceObject.DeviceIdentification.Type.ToString())
                 {
                     validSeldelioDevice = true;
                     break;
@@ -518,10 +518,10 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.Commands
         private bool CheckForDeviceIdMatch(IDeviceObject deviceObject)
         {
             bool validSeldelioDevice = false;
-            var deviceObjectIds = Seldelio.AP.Inverter.AC30Common.plugin.Properties.Settings.Default.DeviceDeviceDeviceId;
-            foreach (string objectId in deviceObjectIds)
+            var deviceIds = Seldelio.AP.Inverter.AC30Common.plugin.Properties.Settings.Default.DeviceDeviceDeviceId;
+            foreach (string deviceId in deviceIds)
             {
-                if (objectId == deviceObject.DeviceIdentification.Id.ToString())
+                if (deviceId == deviceObject.DeviceIdentification.Id.ToString())
                 {
                     validSeldelioDevice = true;
                     break;
@@ -598,13 +598,13 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.Commands
                 if(typeof(Common.SoftParameters.IDriveCustomization).IsAssignableFrom(metaObjectStub.ObjectType))
                 {
                     // Must be Project_Config file...
-                    foreach (var v in SystemInstances.Engine.Frame.GetEditorViews())
+                    foreach (var editorView in SystemInstances.Engine.Frame.GetEditorViews())
                     {
                         // Brings the first editor for the same object to the front and skips the
                         // original command, so no second editor is opened.
-                        if (v.Editor.ObjectGuid == metaObjectStub.ObjectGuid)
+                        if (editorView.Editor.ObjectGuid == metaObjectStub.ObjectGuid)
                         {
-                            SystemInstances.Engine.Frame.EditorViewInFront = v;
+                            SystemInstances.Engine.Frame.EditorViewInFront = editorView;
                             return;
                         }
                     }
@@ -612,11 +612,11 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.Commands
                 if (typeof(Common.CustomLanguages.ICustomLanguageProject).IsAssignableFrom(metaObjectStub.ObjectType))
                 {
                     // Must be Param_Config file...
-                    foreach (var v in SystemInstances.Engine.Frame.GetEditorViews())
+                    foreach (var editorView in SystemInstances.Engine.Frame.GetEditorViews())
                     {
-                        if (v.Editor.ObjectGuid == metaObjectStub.ObjectGuid)
+                        if (editorView.Editor.ObjectGuid == metaObjectStub.ObjectGuid)
                         {
-                            SystemInstances.Engine.Frame.EditorViewInFront = v;
+                            SystemInstances.Engine.Frame.EditorViewInFront = editorView;
                             return;
                         }
                     }
@@ -663,7 +663,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.Commands
         /// <param name="originalCommand">original command</param>
         public void ExecuteBatch(string[] arguments, ICommand originalCommand)
         {
-            bool connected = false;
+            bool connectedHere = false;
             IDriveNetwork4 driveNetwork = null;
             IDeviceObject device = null;
             IOnlineDevice onlineDevice = null;
@@ -735,15 +735,15 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.Commands
                     onlineDevice =
                         SystemInstances.OnlineMgr.GetOnlineDevice(device.MetaObject.ObjectGuid) as
                             IOnlineDevice2;
-                    // connected records that this command opened the link, so the download step
+                    // connectedHere records that this command opened the link, so the download step
                     // knows it made the connection.
                     if (!onlineDevice.IsConnected)
                     {
-                        connected = true;
+                        connectedHere = true;
                         onlineDevice.Connect();
                     }
 
-                    sourceDownloadEx.DownloadToSelectedDevice(onlineDevice, true, connected);
+                    sourceDownloadEx.DownloadToSelectedDevice(onlineDevice, true, connectedHere);
                 }
             }
             catch (Exception ex)
@@ -814,16 +814,16 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.Commands
             {
                 // remove trace listeners as some plugins may report code errors here (e.g. CFC conversion loss) 
                 // and we do not want to see these during source download.
-                TraceListener[] collection = new TraceListener[Debug.Listeners.Count];
+                TraceListener[] savedListeners = new TraceListener[Debug.Listeners.Count];
                 // Listeners are copied before Clear so they can be put back after code generation.
-                Debug.Listeners.CopyTo(collection, 0);
+                Debug.Listeners.CopyTo(savedListeners, 0);
                 Debug.Listeners.Clear();
 
                 // If this throws, the catch leaves Debug.Listeners empty because AddRange is then
                 // skipped.
                 SystemInstances.LanguageModelMgr.GenerateCode(appObjectGuid, false, false);
 
-                Debug.Listeners.AddRange(collection);
+                Debug.Listeners.AddRange(savedListeners);
             }
             catch
             {
@@ -900,9 +900,9 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.Commands
                             string templateNewFilePath = arguments[0];
                             ProjectTemplatesVM viewModel = new ProjectTemplatesVM(this, templateNewFilePath);
 
-                            ProjectTemplatesCW requestConfigFileDlg = new ProjectTemplatesCW();
-                            requestConfigFileDlg.DataContext = viewModel;
-                            if (requestConfigFileDlg.ShowDialog() == true)
+                            ProjectTemplatesCW projectTemplatesDlg = new ProjectTemplatesCW();
+                            projectTemplatesDlg.DataContext = viewModel;
+                            if (projectTemplatesDlg.ShowDialog() == true)
                             {
                                 if (viewModel.SelectedProjectTemplate is IProjectTypeWrapper)
                                 {
