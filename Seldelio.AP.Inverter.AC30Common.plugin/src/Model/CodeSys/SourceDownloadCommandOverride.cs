@@ -23,11 +23,11 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.CodeSys
 
         public void ExecuteBatch(string[] arguments, _3S.CoDeSys.Core.Commands.ICommand originalCommand)
         {
-            bool isLoginAlreadyDone = false;
-            IDriveNetwork4 iDriveNet = null;
+            bool loginDoneHere = false;
+            IDriveNetwork4 driveNetwork = null;
             IDeviceObject selectedSeldelioDevice = null;
             IOnlineDevice onlineDevice = null;
-            SourceDownloadEx seldelioSourceDown = null;
+            SourceDownloadEx sourceDownloadEx = null;
             Guid appObjectGuid = Guid.Empty;
 
             try
@@ -42,14 +42,14 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.CodeSys
                 }
                 else if (selectedSeldelioDevice != null)
                 {
-                    iDriveNet = Common.GetDriveNetwork(selectedSeldelioDevice);
-                    if (iDriveNet == null)
+                    driveNetwork = Common.GetDriveNetwork(selectedSeldelioDevice);
+                    if (driveNetwork == null)
                     {
                         SystemInstances.Engine.MessageService.Error("No Drive Network");
                         return;
                     }
 
-                    IInverterDrive10 drive = iDriveNet.SelectedDrive as IInverterDrive10;
+                    IInverterDrive10 drive = driveNetwork.SelectedDrive as IInverterDrive10;
                     if (drive == null)
                     {
                         SystemInstances.Engine.MessageService.Error("No Drive Selected");
@@ -89,17 +89,17 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.CodeSys
                         SystemInstances.Engine.MessageService.Error("Project application does not match Drive application : Login and download first.");
                         return;
                     }
-                    seldelioSourceDown = new SourceDownloadEx(drive, selectedSeldelioDevice, appObjectGuid);
+                    sourceDownloadEx = new SourceDownloadEx(drive, selectedSeldelioDevice, appObjectGuid);
                     onlineDevice = SystemInstances.OnlineMgr.GetOnlineDevice(selectedSeldelioDevice.MetaObject.ObjectGuid) as IOnlineDevice2;
 
                     //if device is not already logged in 
                     if (!onlineDevice.IsConnected)
                     {
-                        isLoginAlreadyDone = true;
+                        loginDoneHere = true;
                         onlineDevice.Connect();
                     }
                     //onlyTheSelectedApplication : true -  Application Level Upload
-                    seldelioSourceDown.DownloadToSelectedDevice((IOnlineDevice2)onlineDevice, true, isLoginAlreadyDone);
+                    sourceDownloadEx.DownloadToSelectedDevice((IOnlineDevice2)onlineDevice, true, loginDoneHere);
                 }
             }
             catch (System.Exception e)
@@ -108,10 +108,10 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.CodeSys
             }
             finally
             {
-                iDriveNet = null;
+                driveNetwork = null;
                 selectedSeldelioDevice = null;
                 onlineDevice = null;
-                seldelioSourceDown = null;
+                sourceDownloadEx = null;
             }
         }
 
