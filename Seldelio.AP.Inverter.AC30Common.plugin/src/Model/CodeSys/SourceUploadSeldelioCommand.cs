@@ -66,23 +66,23 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.CodeSys
             // overwrites the last.
             string tempPath = Path.Combine(GetCreateDirForTemporaryFiles(), "ArchiveUpload.prj");
             Returnvalue = null;
-            bool showDialogBeforeOpenProject = false;
+            bool skipOpenProject = false;
             bool attemptOpenOfProject;
 
             try
             {
                 if (arguments.Length >0)
                 {
-                    Boolean.TryParse(arguments[0], out showDialogBeforeOpenProject);
+                    Boolean.TryParse(arguments[0], out skipOpenProject);
                 }
                 
 
                 if (arguments.Length >2) //start without dialog form
                 {
-                    string ip_address = arguments[1];
-                    string file_path = arguments[2];
+                    string ipAddress = arguments[1];
+                    string filePath = arguments[2];
                     ProjectArchivesVM projectArchivesVM = new ProjectArchivesVM(this, tempPath);
-                    attemptOpenOfProject = projectArchivesVM.OpenArchive(ip_address, file_path, "Archive.prj");
+                    attemptOpenOfProject = projectArchivesVM.OpenArchive(ipAddress, filePath, "Archive.prj");
                     projectArchivesVM.Dispose();
                 }
                 else
@@ -137,7 +137,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.CodeSys
                             {
                                 if ((iecPathName != null) && (SystemInstances.Engine.CommandManager is ICommandManager2))
                                 {
-                                    if (!showDialogBeforeOpenProject)
+                                    if (!skipOpenProject)
                                     {
                                         ((ICommandManager2)SystemInstances.Engine.CommandManager).ExecuteCommand(GUID_FILEOPENCOMMAND, new string[] { iecPathName });
                                     }
@@ -163,8 +163,8 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.CodeSys
 
         private void AddExtractFolderToNewFolders(string directoryName)
         {
-            ProjectDefaultLocation p_def_Loc = new ProjectDefaultLocation();
-            p_def_Loc.AddNewProjectLocation(directoryName);
+            ProjectDefaultLocation projectDefaultLocation = new ProjectDefaultLocation();
+            projectDefaultLocation.AddNewProjectLocation(directoryName);
 
         }
 
@@ -173,10 +173,10 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.CodeSys
         /// </summary>
         private static void SetDefaultExtractFolder()
         {
-            ProjectDefaultLocation p_def_Loc = new ProjectDefaultLocation();
-            if (p_def_Loc.NewProjectLocations != null && p_def_Loc.NewProjectLocations.Count > 0)
+            ProjectDefaultLocation projectDefaultLocation = new ProjectDefaultLocation();
+            if (projectDefaultLocation.NewProjectLocations != null && projectDefaultLocation.NewProjectLocations.Count > 0)
             {
-                OptionsHelperProjectArchive.ExtractProjectLocation = p_def_Loc.NewProjectLocations[0];
+                OptionsHelperProjectArchive.ExtractProjectLocation = projectDefaultLocation.NewProjectLocations[0];
             }
         }
 
