@@ -231,7 +231,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.CodeSys
         {
             if (projectArchiveSvcFactory != null)
             {
-                ((IDisposable)projectArchiveSvcFactory).Dispose();
+                projectArchiveSvcFactory.Dispose();
             }
             projectArchiveSvcFactory = null;
         }
