@@ -253,17 +253,17 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.CodeSys
             {
                 int projectHandle = Engine.Projects.PrimaryProject.Handle;
 
-                Guid[] gvlObjects = ObjectMgr.GetAllObjects(projectHandle);
+                Guid[] allObjectGuids = ObjectMgr.GetAllObjects(projectHandle);
 
-                foreach (Guid gvlObjectGuid in gvlObjects)
+                foreach (Guid objectGuid in allObjectGuids)
                 {
-                    IMetaObjectStub metaObjectStub = ObjectMgr.GetMetaObjectStub(projectHandle, gvlObjectGuid);
+                    IMetaObjectStub metaObjectStub = ObjectMgr.GetMetaObjectStub(projectHandle, objectGuid);
 
                     if (metaObjectStub.Name.ToUpperInvariant() == functionName.ToUpperInvariant())
                     {
-                        Guid signatureApplicationGuid = GetParentObjectGuid(metaObjectStub, typeof(IApplicationObject5), null);
+                        Guid objectApplicationGuid = GetParentObjectGuid(metaObjectStub, typeof(IApplicationObject5), null);
 
-                        if (applicationGuid.Equals(signatureApplicationGuid))
+                        if (applicationGuid.Equals(objectApplicationGuid))
                         {
                             exists = true;
 
@@ -591,7 +591,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.CodeSys
         /// </summary>
         private static Guid GetParentObjectGuid(IMetaObject childMo, Type objectType, string objectName)
         {
-            Guid childObjectGuid = Guid.Empty;
+            Guid parentObjectGuid = Guid.Empty;
             int projectHandle = Engine.Projects.PrimaryProject.Handle;
 
             IMetaObjectStub parentMo = ObjectMgr.GetMetaObjectStub(projectHandle, childMo.ParentObjectGuid);
@@ -599,22 +599,22 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.CodeSys
             {
                 if (objectName == null)
                 {
-                    childObjectGuid = parentMo.ObjectGuid;
+                    parentObjectGuid = parentMo.ObjectGuid;
                 }
                 else
                 {
                     if (parentMo.Name.ToLowerInvariant() == objectName.ToLowerInvariant())
                     {
-                        childObjectGuid = parentMo.ObjectGuid;
+                        parentObjectGuid = parentMo.ObjectGuid;
                     }
                 }
             }
             else
             {
-                childObjectGuid = GetParentObjectGuid(parentMo, objectType, objectName);
+                parentObjectGuid = GetParentObjectGuid(parentMo, objectType, objectName);
             }
 
-            return childObjectGuid;
+            return parentObjectGuid;
         }
 
         /// <summary>
@@ -623,7 +623,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.CodeSys
         /// </summary>
         private static Guid GetParentObjectGuid(IMetaObjectStub childMo, Type objectType, string objectName)
         {
-            Guid childObjectGuid = Guid.Empty;
+            Guid parentObjectGuid = Guid.Empty;
 
             int projectHandle = Engine.Projects.PrimaryProject.Handle;
 
@@ -632,22 +632,22 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.CodeSys
             {
                 if (objectName == null)
                 {
-                    childObjectGuid = parentMo.ObjectGuid;
+                    parentObjectGuid = parentMo.ObjectGuid;
                 }
                 else
                 {
                     if (parentMo.Name.ToLowerInvariant() == objectName.ToLowerInvariant())
                     {
-                        childObjectGuid = parentMo.ObjectGuid;
+                        parentObjectGuid = parentMo.ObjectGuid;
                     }
                 }
             }
             else
             {
-                childObjectGuid = GetParentObjectGuid(parentMo, objectType, objectName);
+                parentObjectGuid = GetParentObjectGuid(parentMo, objectType, objectName);
             }
 
-            return childObjectGuid;
+            return parentObjectGuid;
         }
 
         /// <summary>
@@ -794,18 +794,18 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.CodeSys
                         //  argument. However, insertion of the new declaration expects
                         //  a "\n" delimited list. Use Linq for the String.Split() and
                         //  convert back to a List once completed.
-                        List<string> listOfNonEmptyLines = textDocument.Text.Split('\n').ToList();
+                        List<string> lines = textDocument.Text.Split('\n').ToList();
 
                         int varGlobalLine = 0;
                         // The first header line that fits the requested section wins. The new
                         // declaration goes directly after that header.
-                        for (int line = 0; line < listOfNonEmptyLines.Count; line++)
+                        for (int line = 0; line < lines.Count; line++)
                         {
                             // The RETAIN and CONSTANT patterns are tested before the plain
                             // VAR_GLOBAL pattern. The plain pattern also matches "VAR_GLOBAL
                             // RETAIN", so testing it first would send retain or constant variables
                             // into the plain section.
-                            if (Regex.Matches(listOfNonEmptyLines[line], VAR_GLOBAL_RETAIN_PATTERN, options).Count == 1)
+                            if (Regex.Matches(lines[line], VAR_GLOBAL_RETAIN_PATTERN, options).Count == 1)
                             {
                                 if (isRetain)
                                 {
@@ -813,7 +813,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.CodeSys
                                     break;
                                 }
                             }
-                            else if (Regex.Matches(listOfNonEmptyLines[line], VAR_GLOBAL_CONSTANT_PATTERN, options).Count == 1)
+                            else if (Regex.Matches(lines[line], VAR_GLOBAL_CONSTANT_PATTERN, options).Count == 1)
                             {
                                 if (isConstant)
                                 {
@@ -821,7 +821,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.CodeSys
                                     break;
                                 }
                             }
-                            else if (Regex.Matches(listOfNonEmptyLines[line], VAR_GLOBAL_PATTERN, options).Count == 1)
+                            else if (Regex.Matches(lines[line], VAR_GLOBAL_PATTERN, options).Count == 1)
                             {
                                 if (!isRetain && !isConstant)
                                 {
@@ -837,19 +837,19 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.CodeSys
                         {
                             // The three inserts at index 0 run in reverse, so the final order is
                             // header, declaration, END_VAR.
-                            listOfNonEmptyLines.Insert(0, "END_VAR");
-                            listOfNonEmptyLines.Insert(0, declaration.ToString());
+                            lines.Insert(0, "END_VAR");
+                            lines.Insert(0, declaration.ToString());
                             // When both flags are set, the keywords are joined with no space,
                             // giving "VAR_GLOBAL CONSTANTRETAIN".
                             string varGlobalString = $"VAR_GLOBAL {(isConstant ? "CONSTANT" : String.Empty)}{(isRetain ? "RETAIN" : String.Empty)}";
-                            listOfNonEmptyLines.Insert(0, varGlobalString);
+                            lines.Insert(0, varGlobalString);
                         }
                         else
                         {
-                            listOfNonEmptyLines.Insert(varGlobalLine, declaration.ToString());
+                            lines.Insert(varGlobalLine, declaration.ToString());
                         }
 
-                        textVarDeclObject.TextDocument.Text = String.Join("\n", listOfNonEmptyLines);
+                        textVarDeclObject.TextDocument.Text = String.Join("\n", lines);
 
                         ObjectMgr.SetObject(metaObject, true, null);
 
@@ -902,17 +902,17 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.CodeSys
                     //  argument. However, removal of the new declaration expects
                     //  a "\n" delimited list. Use Linq for the String.Split() and
                     //  convert back to a List once completed.
-                    List<string> listOfNonEmptyLines = textDocument.Text.Split('\n').ToList();
+                    List<string> lines = textDocument.Text.Split('\n').ToList();
 
                     // Only the first matching line is used. When a name is declared twice, only
                     // the first declaration is removed.
                     int lineWithVariable = 0;
-                    for (int lineCounter = 0; lineCounter < listOfNonEmptyLines.Count; lineCounter++)
+                    for (int lineCounter = 0; lineCounter < lines.Count; lineCounter++)
                     {
                         //================================================
                         // Identify line with variable name and no comment
                         string pattern = $@"^(\t* *\t* *)({instanceName}) *:";
-                        if (Regex.Matches(listOfNonEmptyLines[lineCounter], pattern, options).Count >= 1)
+                        if (Regex.Matches(lines[lineCounter], pattern, options).Count >= 1)
                         {
                             lineWithVariable = lineCounter;
                             break;
@@ -922,12 +922,12 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.CodeSys
                     int lineWithDeclarationEnd = 0;
                     // The search for ';' starts on the declaration's own line, so a one-line
                     // declaration ends on the same line it starts.
-                    for (int lineCounter = lineWithVariable; lineCounter < listOfNonEmptyLines.Count; lineCounter++)
+                    for (int lineCounter = lineWithVariable; lineCounter < lines.Count; lineCounter++)
                     {
                         //================================
                         // Identify line with ';' character
                         string pattern = $@";";
-                        if (Regex.Matches(listOfNonEmptyLines[lineCounter], pattern, options).Count >= 1)
+                        if (Regex.Matches(lines[lineCounter], pattern, options).Count >= 1)
                         {
                             lineWithDeclarationEnd = lineCounter;
                             break;
@@ -943,10 +943,10 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.CodeSys
                         // (end - start + 1) times removes a declaration that spans several lines,
                         // up to the line holding ';'.
                         for (int lineCounter = lineWithVariable; lineCounter <= lineWithDeclarationEnd; lineCounter++)
-                            listOfNonEmptyLines.RemoveAt(lineWithVariable);
+                            lines.RemoveAt(lineWithVariable);
                     }
 
-                    textVarDeclObject.TextDocument.Text = String.Join("\n", listOfNonEmptyLines);
+                    textVarDeclObject.TextDocument.Text = String.Join("\n", lines);
 
                     ObjectMgr.SetObject(metaObject, true, null);
                 }
@@ -1151,15 +1151,15 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.CodeSys
         {
             IStructuredView sv = ObjectMgr.GetStructuredView(Engine.Projects.PrimaryProject.Handle, GUID_DEVICES_STRUCTUREDVIEW);
             ISVNode2 parentNode2 = (ISVNode2)sv.GetNode(applicationGuid);
-            ISVNode2 devicesTdiFolder = GetFolder(applicationGuid, "DSE", Engine.Projects.PrimaryProject.Handle);
+            ISVNode2 dseFolder = GetFolder(applicationGuid, "DSE", Engine.Projects.PrimaryProject.Handle);
             List<string> foldersToExclude = new List<string>();
-            if (devicesTdiFolder != null)
+            if (dseFolder != null)
             {
                 // Only the grandchildren of the DSE folder are collected, and only their names are
                 // used.
-                foreach (ISVNode2 tdiObj in devicesTdiFolder.Children)
+                foreach (ISVNode2 dseSubFolder in dseFolder.Children)
                 {
-                    foreach (ISVNode2 deviceObj in tdiObj.Children)
+                    foreach (ISVNode2 deviceObj in dseSubFolder.Children)
                     {
                         foldersToExclude.Add(deviceObj.Name);
                     }
@@ -1224,12 +1224,12 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.CodeSys
                         continue;
                     }
 
-                    VariableWrapper vw = new VariableWrapper(gvlSignatureVar, applicationGuid, gvlSignature.POUType.ToString());
-                    vw.KindOfCall = "Variable";
-                    vw.TreeParentItem = item;  // Only used for display purposes.
-                    vw.PouParentItem = item;   // Used in drag and drop operations in FbdEditor.cs
-                    vw.GvlObjectGuid = gvlSignature.ObjectGuid;
-                    item.Items.Add(vw);
+                    VariableWrapper variableWrapper = new VariableWrapper(gvlSignatureVar, applicationGuid, gvlSignature.POUType.ToString());
+                    variableWrapper.KindOfCall = "Variable";
+                    variableWrapper.TreeParentItem = item;  // Only used for display purposes.
+                    variableWrapper.PouParentItem = item;   // Used in drag and drop operations in FbdEditor.cs
+                    variableWrapper.GvlObjectGuid = gvlSignature.ObjectGuid;
+                    item.Items.Add(variableWrapper);
 
                     displayVariables = true;
                 }
@@ -1325,21 +1325,21 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.CodeSys
 
             IToken token;
             IScanner scanner = LanguageModelMgr.CreateScanner(textDocument.Text, true, false, false, false);
-            List<IToken> list = new List<IToken>();
+            List<IToken> tokens = new List<IToken>();
             while (scanner.GetNext(out token) != TokenType.EOF)
             {
-                list.Add(token);
+                tokens.Add(token);
             }
 
             int beginIndex = -1;
             // The loop stops one token early because each candidate identifier is checked together
             // with the operator token that follows it.
-            for (int i = 0; i < list.Count - 1; i++)
+            for (int i = 0; i < tokens.Count - 1; i++)
             {
                 // A declaration is an identifier, matched without regard to case, followed
                 // directly by ':' or by one of the two in-out operators. A bare use of the name
                 // elsewhere in the text does not match.
-                if (list[i].Type == TokenType.Identifier && string.Equals(scanner.GetIdentifier(list[i]), stIdentifier, StringComparison.OrdinalIgnoreCase) && list[i + 1].Type == TokenType.Operator && (scanner.GetOperator(list[i + 1]) == Operator.Colon || scanner.GetOperator(list[i + 1]) == Operator.VarInOut || scanner.GetOperator(list[i + 1]) == Operator.VarInOutAssign))
+                if (tokens[i].Type == TokenType.Identifier && string.Equals(scanner.GetIdentifier(tokens[i]), stIdentifier, StringComparison.OrdinalIgnoreCase) && tokens[i + 1].Type == TokenType.Operator && (scanner.GetOperator(tokens[i + 1]) == Operator.Colon || scanner.GetOperator(tokens[i + 1]) == Operator.VarInOut || scanner.GetOperator(tokens[i + 1]) == Operator.VarInOutAssign))
                 {
                     beginIndex = i;
                     break;
@@ -1350,18 +1350,18 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.CodeSys
                 return -1;
             }
             bool inOutVariable = false;
-            int beginIndex2 = -1;
+            int beginOffset = -1;
             // Walks backwards from the identifier to the nearest operator before it, normally the
             // ';' of the previous declaration or the end of a VAR keyword line. The removed range
             // starts just after that operator, and also after one whitespace token on the same
             // source line.
             for (int j = beginIndex; j >= 0; j--)
             {
-                if (list[j].Type == TokenType.Operator)
+                if (tokens[j].Type == TokenType.Operator)
                 {
                     // An in-out operator before the identifier marks an in-out variable. The scan
                     // keeps going past it to find the real start.
-                    if (scanner.GetOperator(list[j]) == Operator.VarInOut)
+                    if (scanner.GetOperator(tokens[j]) == Operator.VarInOut)
                     {
                         inOutVariable = true;
                         continue;
@@ -1369,31 +1369,31 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.CodeSys
                     // For example, with "a : INT; b : INT;" and stIdentifier "b", the operator is
                     // the ';' after INT. The whitespace token after it is on the same line, so the
                     // range starts at "b".
-                    if (j + 2 < list.Count && list[j + 1].Type == TokenType.Whitespace && list[j].SourceLine == list[j + 1].SourceLine)
+                    if (j + 2 < tokens.Count && tokens[j + 1].Type == TokenType.Whitespace && tokens[j].SourceLine == tokens[j + 1].SourceLine)
                     {
-                        beginIndex2 = list[j + 2].SourceOffset;
+                        beginOffset = tokens[j + 2].SourceOffset;
                     }
-                    else if (j + 1 < list.Count)
+                    else if (j + 1 < tokens.Count)
                     {
-                        beginIndex2 = list[j + 1].SourceOffset;
+                        beginOffset = tokens[j + 1].SourceOffset;
                     }
                     break;
                 }
             }
-            if (beginIndex2 < 0)
+            if (beginOffset < 0)
             {
                 return -1;
             }
-            int endIndex = -1;
+            int endOffset = -1;
             bool assignment = false;
             // Scans forward for the ';' that ends the declaration. A ':' or an assignment in-out
             // operator means the type part has begun, so any later in-out operator is not taken as
             // an in-out marker.
-            for (int k = beginIndex; k < list.Count; k++)
+            for (int k = beginIndex; k < tokens.Count; k++)
             {
-                if (list[k].Type == TokenType.Operator)
+                if (tokens[k].Type == TokenType.Operator)
                 {
-                    switch (scanner.GetOperator(list[k]))
+                    switch (scanner.GetOperator(tokens[k]))
                     {
                         case Operator.Colon:
                         case Operator.VarInOutAssign:
@@ -1408,16 +1408,16 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.CodeSys
                         case Operator.Semicolon:
                             // The end offset includes one same-line whitespace token after the
                             // ';', so the text that follows does not keep a leading gap.
-                            endIndex = ((k + 1 < list.Count && list[k + 1].Type == TokenType.Whitespace && list[k].SourceLine == list[k + 1].SourceLine) ? (list[k + 1].SourceOffset + list[k + 1].Length) : (list[k].SourceOffset + list[k].Length));
+                            endOffset = ((k + 1 < tokens.Count && tokens[k + 1].Type == TokenType.Whitespace && tokens[k].SourceLine == tokens[k + 1].SourceLine) ? (tokens[k + 1].SourceOffset + tokens[k + 1].Length) : (tokens[k].SourceOffset + tokens[k].Length));
                             break;
                     }
                 }
-                if (endIndex >= 0)
+                if (endOffset >= 0)
                 {
                     break;
                 }
             }
-            if (endIndex < 0)
+            if (endOffset < 0)
             {
                 return -1;
             }
@@ -1425,26 +1425,26 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.CodeSys
             // removed, not the whole statement up to the ';'.
             if (inOutVariable)
             {
-                beginIndex2 = list[beginIndex].SourceOffset;
-                if (beginIndex + 1 < list.Count && list[beginIndex + 1].Type == TokenType.Operator && scanner.GetOperator(list[beginIndex + 1]) == Operator.VarInOut)
+                beginOffset = tokens[beginIndex].SourceOffset;
+                if (beginIndex + 1 < tokens.Count && tokens[beginIndex + 1].Type == TokenType.Operator && scanner.GetOperator(tokens[beginIndex + 1]) == Operator.VarInOut)
                 {
-                    endIndex = list[beginIndex + 1].SourceOffset + list[beginIndex + 1].Length;
+                    endOffset = tokens[beginIndex + 1].SourceOffset + tokens[beginIndex + 1].Length;
                 }
-                else if (beginIndex > 0 && list[beginIndex - 1].Type == TokenType.Operator && scanner.GetOperator(list[beginIndex - 1]) == Operator.VarInOut)
+                else if (beginIndex > 0 && tokens[beginIndex - 1].Type == TokenType.Operator && scanner.GetOperator(tokens[beginIndex - 1]) == Operator.VarInOut)
                 {
-                    endIndex = beginIndex2 + list[beginIndex].Length;
-                    beginIndex2 = list[beginIndex - 1].SourceOffset;
+                    endOffset = beginOffset + tokens[beginIndex].Length;
+                    beginOffset = tokens[beginIndex - 1].SourceOffset;
                 }
                 else
                 {
-                    endIndex = beginIndex2 + list[beginIndex].Length;
+                    endOffset = beginOffset + tokens[beginIndex].Length;
                 }
             }
             // The removed text is read before Remove runs. After Remove, these offsets no longer
             // point at the same text.
-            originalLine = textDocument.GetText(beginIndex2, endIndex - beginIndex2);
-            textDocument.Remove(beginIndex2, endIndex - beginIndex2);
-            return beginIndex2;
+            originalLine = textDocument.GetText(beginOffset, endOffset - beginOffset);
+            textDocument.Remove(beginOffset, endOffset - beginOffset);
+            return beginOffset;
         }
     }
 }
