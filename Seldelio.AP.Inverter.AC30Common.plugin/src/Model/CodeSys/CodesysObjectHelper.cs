@@ -476,9 +476,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.CodeSys
                         {
                             Guid objectGuid = gvlSignature.ObjectGuid;
 
-                            IGVLObject gvlObject = ObjectMgr.GetObjectToRead(projectHandle, objectGuid).Object as IGVLObject;
-
-                            return gvlObject;
+                            return ObjectMgr.GetObjectToRead(projectHandle, objectGuid).Object as IGVLObject;
                         }
                     }
                 }
@@ -659,9 +657,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.CodeSys
             Guid foundObjectGuid = Guid.Empty;
             int projectHandle = Engine.Projects.PrimaryProject.Handle;
 
-            string uniqueName = ObjectMgr.GetUniqueName(projectHandle, parentMetaObject.ObjectGuid, parentMetaObject.Namespace, baseName, out foundObjectGuid);
-
-            return uniqueName;
+            return ObjectMgr.GetUniqueName(projectHandle, parentMetaObject.ObjectGuid, parentMetaObject.Namespace, baseName, out foundObjectGuid);
         }
 
         /// <summary>
@@ -728,8 +724,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.CodeSys
             IMetaObjectStub moStub = ObjectMgr.GetMetaObjectStub(projectHandle, deviceGuid);
             Guid libManGuid = GetChildObjectGuid(moStub, typeof(ILibManObject));
             IMetaObject metaobject = ObjectMgr.GetObjectToModify(projectHandle, libManGuid);
-            ILibManObject5 libManObj = (ILibManObject5)metaobject.Object;
-            return libManObj;
+            return (ILibManObject5)metaobject.Object;
         }
 
         public static ISVNode2 GetPeerFolder(Guid peerObjectGuid, string folderName, int projectHandle)
