@@ -97,8 +97,8 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.Factories
         /// </summary>
         public static void AddSTFBInstance(string instanceName, string instanceType, string description, ISVNode2 parentFolderNode)
         {
-            var instanceDeviceName = "DSE_" + instanceName;
-            var instanceNode = NodeNamePresent(instanceDeviceName, parentFolderNode);
+            var gvlName = "DSE_" + instanceName;
+            var instanceNode = NodeNamePresent(gvlName, parentFolderNode);
             if (instanceNode == null)
             {
                 var newGlobalVar = ComponentManager.Singleton.CreateInstance<IGVLObject3>(GUID_GVLOBJECT);
@@ -113,7 +113,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.Factories
                 globalVarText.AppendLine(instanceName + " : " + instanceType + ";");
                 globalVarText.AppendLine("END_VAR");
                 ((ITextVarDeclObject)((IGVLObject)newGlobalVar).Interface).TextDocument.Text = globalVarText.ToString();
-                ((ISVNode)parentFolderNode).AddObject(Guid.NewGuid(), (IObject)newGlobalVar, instanceDeviceName, -1);
+                ((ISVNode)parentFolderNode).AddObject(Guid.NewGuid(), (IObject)newGlobalVar, gvlName, -1);
             }
         }
 
@@ -123,8 +123,8 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.Factories
         /// </summary>
         public static IPOUObject CreateSTFBPOU(IToolBoxFunctionBlock toolBoxFunctionBlock, ISVNode2 dseEnumFolderNode)
         {
-            string outPutPinSuffix = "_";
-            var fbInterfaceText = CreateFBInterfaceText(toolBoxFunctionBlock, outPutPinSuffix, dseEnumFolderNode);
+            string localCopySuffix = "_";
+            var fbInterfaceText = CreateFBInterfaceText(toolBoxFunctionBlock, localCopySuffix, dseEnumFolderNode);
 
             var pou = ComponentManager.Singleton.CreateInstance<IPOUObject>(GUID_POUOBJECT);
             ((ITextVarDeclObject)((IPOUObject)pou).Interface).TextDocument.Text = fbInterfaceText;
@@ -135,37 +135,37 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.Factories
             var fbImplText = new StringBuilder();
             foreach (var inputPin in toolBoxFunctionBlock.InputPins)
             {
-                var n = inputPin.Node;
+                var node = inputPin.Node;
                 var pinName = ParameterNameGenerator.GetName(inputPin.Name);
                 // The sync call receives the address of both the input pin and the local copy
                 // named with the "_" suffix; CreateFBInterfaceText declares that copy with the
                 // same suffix, so the two must stay equal.
-                var syncName = ParameterNameGenerator.GetName(inputPin.Name) + outPutPinSuffix;
-                if (n.BaseType != null)
+                var syncName = ParameterNameGenerator.GetName(inputPin.Name) + localCopySuffix;
+                if (node.BaseType != null)
                 {
-                    if (n.BaseType.ToLowerInvariant().StartsWith("string"))
+                    if (node.BaseType.ToLowerInvariant().StartsWith("string"))
                     {
                        
-                        fbImplText.AppendLine("sync_STRING(" + n.ParameterId.ToString() + ", " + n.StringLength.ToString() + ", ADR(" + pinName + "), ADR(" + syncName + "));");
+                        fbImplText.AppendLine("sync_STRING(" + node.ParameterId.ToString() + ", " + node.StringLength.ToString() + ", ADR(" + pinName + "), ADR(" + syncName + "));");
                     }
                     else
                     {
                         // Underscores are removed from the type name, so TIME_OF_DAY calls
                         // sync_TIMEOFDAY.
-                        var sync = "sync_" + n.BaseType.ToUpperInvariant().Replace("_",string.Empty);
-                        fbImplText.AppendLine(sync + "(" + n.ParameterId.ToString() + ", ADR(" + pinName + "), ADR(" + syncName + "));");
+                        var sync = "sync_" + node.BaseType.ToUpperInvariant().Replace("_",string.Empty);
+                        fbImplText.AppendLine(sync + "(" + node.ParameterId.ToString() + ", ADR(" + pinName + "), ADR(" + syncName + "));");
                     }
                 }
             }
 
             foreach (var outputPin in toolBoxFunctionBlock.OutputPins)
             {
-                var n = outputPin.Node;
+                var node = outputPin.Node;
                 var pinName = ParameterNameGenerator.GetName(outputPin.Name);
-                if (n.BaseType != null)
+                if (node.BaseType != null)
                 {
                     var paramGet = "ParamGet";
-                    if (n.BaseType.ToLowerInvariant().StartsWith("string"))
+                    if (node.BaseType.ToLowerInvariant().StartsWith("string"))
                     {
                         paramGet += "String";
                     }
@@ -173,10 +173,10 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.Factories
                     {
                         // The getter name is built from the type in title case, so "udint" calls
                         // ParamGetUdint; the result depends on the current culture.
-                        paramGet += System.Globalization.CultureInfo.CurrentCulture.TextInfo.ToTitleCase(n.BaseType.ToLowerInvariant());
+                        paramGet += System.Globalization.CultureInfo.CurrentCulture.TextInfo.ToTitleCase(node.BaseType.ToLowerInvariant());
                     }
 
-                    fbImplText.AppendLine(pinName + " := " + paramGet + "(" + n.ParameterId.ToString() + ");");
+                    fbImplText.AppendLine(pinName + " := " + paramGet + "(" + node.ParameterId.ToString() + ");");
                 }
             }
             st.TextDocument.Text = fbImplText.ToString();
@@ -187,7 +187,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.Factories
         /// Declares the input pins twice: once in VAR with the suffix as local copies, and once in
         /// VAR_INPUT under their plain names.
         /// </summary>
-        public static string CreateFBInterfaceText(IToolBoxFunctionBlock toolBoxFunctionBlock, string outPutPinSuffix, ISVNode2 dseEnumFolderNode)
+        public static string CreateFBInterfaceText(IToolBoxFunctionBlock toolBoxFunctionBlock, string localCopySuffix, ISVNode2 dseEnumFolderNode)
         {
 
             StringBuilder sb = new StringBuilder();
@@ -208,7 +208,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.Factories
                 foreach (var param in toolBoxFunctionBlock.InputPins)
                 {
 
-                    CreateFunctionBlockVarText(sb, param, false, null, -1, outPutPinSuffix, dseEnumFolderNode);
+                    CreateFunctionBlockVarText(sb, param, false, null, -1, localCopySuffix, dseEnumFolderNode);
 
 
                 }
@@ -249,7 +249,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.Factories
         private static void CreateFunctionBlockVarText(StringBuilder sb, INameOverrideWrapper param, bool isChildElement, string parentName, int elementIndex, string suffix, ISVNode2 dseEnumFolderNode)
         {
 
-            GetComment(sb, param.Node);
+            AppendComment(sb, param.Node);
             var paramName = ParameterNameGenerator.GetName(param.Name);
             if (!string.IsNullOrEmpty(paramName))
             {
@@ -339,36 +339,36 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.Factories
 
         }
 
-        private static void GetComment(StringBuilder sb, IDataElementNode6 p)
+        private static void AppendComment(StringBuilder sb, IDataElementNode6 node)
         {
             // The parameter id is padded to at least four digits, so 42 is shown as (0042).
-            var visibleName = p.ParameterId.ToString().PadLeft(4, '0');
+            var paddedParameterId = node.ParameterId.ToString().PadLeft(4, '0');
             sb.Append("\t");
             sb.Append("(* ");
-            if (!string.IsNullOrEmpty(p.Unit))
+            if (!string.IsNullOrEmpty(node.Unit))
             {
-                var unit = p.Unit;
+                var unit = node.Unit;
                 // Only the units "a" and "v" are written out in full, and the check ignores case.
-                if (p.Unit.ToLowerInvariant() == "a")
+                if (node.Unit.ToLowerInvariant() == "a")
                 {
                     unit = "Amps";
                 }
-                if (p.Unit.ToLowerInvariant() == "v")
+                if (node.Unit.ToLowerInvariant() == "v")
                 {
                     unit = "Volts";
                 }
                 sb.Append(unit + @" ");
             }
-            sb.Append("(" + visibleName + ") ");
-            sb.Append(p.Description);
+            sb.Append("(" + paddedParameterId + ") ");
+            sb.Append(node.Description);
             sb.AppendLine(@" *)");
         }
 
-        private static void GetComment(StringBuilder sb, long parameterId)
+        private static void AppendComment(StringBuilder sb, long parameterId)
         {
-            var visibleName = parameterId.ToString().PadLeft(4, '0');
+            var paddedParameterId = parameterId.ToString().PadLeft(4, '0');
             sb.Append("\t");
-            sb.Append("(* (" + visibleName + ")");
+            sb.Append("(* (" + paddedParameterId + ")");
             sb.AppendLine(@" *)");
         }
 
@@ -376,21 +376,21 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.Factories
         /// Arrays, strings and the listed elementary types are accepted; anything else, and any
         /// exception, gives false.
         /// </summary>
-        private static bool IsBaseTypeAllowed(IDataElementNode6 p)
+        private static bool IsBaseTypeAllowed(IDataElementNode6 node)
         {
             try
             {
-                if (p.Type.ToLowerInvariant().StartsWith("array"))
+                if (node.Type.ToLowerInvariant().StartsWith("array"))
                 {
                     return true;
                 }
-                else if (p.BaseType != null && p.BaseType.ToLowerInvariant().StartsWith("string"))
+                else if (node.BaseType != null && node.BaseType.ToLowerInvariant().StartsWith("string"))
                 {
                     return true;
                 }
-                else if (p.BaseType != null)
+                else if (node.BaseType != null)
                 {
-                    switch (p.BaseType.ToLowerInvariant())
+                    switch (node.BaseType.ToLowerInvariant())
                     {
                         case "bool":
                         case "sint":
@@ -419,20 +419,20 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.Factories
             }
         }
 
-        private static string ParseBaseType(IDataElementNode6 p)
+        private static string ParseBaseType(IDataElementNode6 node)
         {
             // A string type is declared as STRING with the node's string length, when it has one.
-            if (p.BaseType != null && p.BaseType.ToLowerInvariant().StartsWith("string"))
+            if (node.BaseType != null && node.BaseType.ToLowerInvariant().StartsWith("string"))
             {
-                return p.StringLength > 0 ? "STRING(" + p.StringLength.ToString() + ")" : "STRING";
+                return node.StringLength > 0 ? "STRING(" + node.StringLength.ToString() + ")" : "STRING";
             }
-            else if (p.BaseType == null && p.HasChildren)
+            else if (node.BaseType == null && node.HasChildren)
             {
                 // A node without a base type but with children takes the base type of its first
                 // child.
-                return p.Children[0].DataElement.BaseType;
+                return node.Children[0].DataElement.BaseType;
             }
-            return p.BaseType;
+            return node.BaseType;
         }
     }
 }
