@@ -127,7 +127,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.Factories
             var fbInterfaceText = CreateFBInterfaceText(toolBoxFunctionBlock, localCopySuffix, dseEnumFolderNode);
 
             var pou = ComponentManager.Singleton.CreateInstance<IPOUObject>(GUID_POUOBJECT);
-            ((ITextVarDeclObject)((IPOUObject)pou).Interface).TextDocument.Text = fbInterfaceText;
+            ((ITextVarDeclObject)pou.Interface).TextDocument.Text = fbInterfaceText;
             var stImplObjFact = ComponentManager.Singleton.CreateInstance<IImplementationObjectFactory>(GUID_ST_IMPLEMENTATION_OBJFACTORY);
             var st = stImplObjFact.Create() as ISTImplementationObject;
             // Identifiers in the implementation text are issued by the shared static generator.
