@@ -124,17 +124,17 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.Factories
             {
                 try
                 {
-                    string s = Encoding.ASCII.GetString(this.RawValue);
-                    int i = 0;
-                    string j = string.Empty;
+                    string rawText = Encoding.ASCII.GetString(this.RawValue);
+                    int index = 0;
+                    string text = string.Empty;
                     // Reading stops at the first NUL, so trailing padding in the raw buffer is
                     // dropped.
-                    while ((i < s.Length) && (s[i] != 0))
+                    while ((index < rawText.Length) && (rawText[index] != 0))
                     {
-                        j += s[i].ToString();
-                        i++;
+                        text += rawText[index].ToString();
+                        index++;
                     }
-                    return j;
+                    return text;
                 }
                 catch
                 {
