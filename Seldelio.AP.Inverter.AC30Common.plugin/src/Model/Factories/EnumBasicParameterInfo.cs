@@ -28,8 +28,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.Factories
                     {
                         Array.Reverse(tmpArray);
                     }
-                    ushort result = BitConverter.ToUInt16(tmpArray, 0);
-                    return result;
+                    return BitConverter.ToUInt16(tmpArray, 0);
                 }
                 catch
                 {
