@@ -20,15 +20,15 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.Factories
                 {
                     // Only the first two bytes are read, so a raw value shorter than two bytes
                     // throws and falls to the catch.
-                    byte[] tmpArray = new byte[2];
-                    Array.Copy(RawValue, tmpArray, 2);
+                    byte[] rawBytes = new byte[2];
+                    Array.Copy(RawValue, rawBytes, 2);
                     // The raw bytes are big-endian, so on a little-endian host they are reversed
                     // first: bytes 0x01 0x02 give 258.
                     if (BitConverter.IsLittleEndian)
                     {
-                        Array.Reverse(tmpArray);
+                        Array.Reverse(rawBytes);
                     }
-                    return BitConverter.ToUInt16(tmpArray, 0);
+                    return BitConverter.ToUInt16(rawBytes, 0);
                 }
                 catch
                 {
@@ -45,13 +45,13 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.Factories
             {
                 try
                 {
-                    byte[] tmpArray = new byte[2];
-                    Array.Copy(RawValue, tmpArray, 2);
+                    byte[] rawBytes = new byte[2];
+                    Array.Copy(RawValue, rawBytes, 2);
                     if (BitConverter.IsLittleEndian)
                     {
-                        Array.Reverse(tmpArray);
+                        Array.Reverse(rawBytes);
                     }
-                    ushort result = BitConverter.ToUInt16(tmpArray, 0);
+                    ushort result = BitConverter.ToUInt16(rawBytes, 0);
                     // The numeric value is looked up as text, first as an enumeration index and
                     // then as a visible name.
                     var enumValue = GetIEnumerationValue(result.ToString());
@@ -82,13 +82,13 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.Factories
                 enumIndex = enumIndex.Replace("No Enum for index:", string.Empty).Trim();
             }
             int index = 0;
-            var tmpEnum = ((IEnumerationDataElement)parameter).GetEnumerationValue(enumIndex, out index);
-            if (tmpEnum == null)
+            var enumerationValue = ((IEnumerationDataElement)parameter).GetEnumerationValue(enumIndex, out index);
+            if (enumerationValue == null)
             {
                 // SingleOrDefault throws if two enumeration values share this visible name.
-                tmpEnum = ((IEnumerationDataElement)parameter).EnumerationValues.Where(en => en.VisibleName == enumIndex.ToString()).SingleOrDefault();
+                enumerationValue = ((IEnumerationDataElement)parameter).EnumerationValues.Where(en => en.VisibleName == enumIndex.ToString()).SingleOrDefault();
             }
-            return tmpEnum;
+            return enumerationValue;
         }
 
         public EnumBasicParameterInfo(IParameter parameter) : base(parameter.Id, (ushort)(parameter.GetBitSize() / 8), parameter.VisibleName)
