@@ -49,8 +49,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.CloneFile
         private string GetCloneFileVersion(byte[] cloneVersionBytes)
         {
              // Hyphen-separated hex, e.g. bytes 01 02 00 00 give "01-02-00-00".
-             string v = System.BitConverter.ToString(cloneVersionBytes);
-             return v;
+             return System.BitConverter.ToString(cloneVersionBytes);
         }
 
         /// <summary>
@@ -70,8 +69,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.CloneFile
         private string GetVersion(byte[] firmwareVersionBytes)
         {
             // The third part is big-endian and shown in hex: bytes 02 05 00 1A give "2.5.1A".
-            string version = firmwareVersionBytes[0] + "." + firmwareVersionBytes[1] + "." + System.BitConverter.ToUInt16(new byte[2] {firmwareVersionBytes[3], firmwareVersionBytes[2] },0).ToString("X");
-            return version;
+            return firmwareVersionBytes[0] + "." + firmwareVersionBytes[1] + "." + System.BitConverter.ToUInt16(new byte[2] {firmwareVersionBytes[3], firmwareVersionBytes[2] },0).ToString("X");
         }
         #region C to CS conversion
 

@@ -95,9 +95,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.CloneFile
 
         private string GetCloneFileVersion(byte[] cloneVersionBytes)
         {
-            var cloneFileVersion = BitConverter.ToString(cloneVersionBytes);
-
-            return cloneFileVersion;
+            return BitConverter.ToString(cloneVersionBytes);
         }
 
         private uint GetUint(byte[] bytes)
@@ -110,9 +108,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.CloneFile
 
         private string GetVersion(byte[] firmwareVersionBytes)
         {
-            var version = firmwareVersionBytes[0] + "." + firmwareVersionBytes[1] + "." + BitConverter.ToUInt16(new byte[2] { firmwareVersionBytes[3], firmwareVersionBytes[2] }, 0).ToString("X");
-
-            return version;
+            return firmwareVersionBytes[0] + "." + firmwareVersionBytes[1] + "." + BitConverter.ToUInt16(new byte[2] { firmwareVersionBytes[3], firmwareVersionBytes[2] }, 0).ToString("X");
         }
 
         /// <summary>
