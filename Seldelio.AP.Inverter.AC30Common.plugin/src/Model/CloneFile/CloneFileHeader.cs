@@ -26,8 +26,8 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.CloneFile
         {
             // Take yields fewer than 128 bytes for a short frame, which makes RawDataToObject
             // throw.
-            byte[] temp = frame.Take(128).ToArray();
-            Initialize(temp);
+            byte[] headerBytes = frame.Take(128).ToArray();
+            Initialize(headerBytes);
         }
         
         public virtual void Initialize(byte[] headerBytes) {
@@ -82,7 +82,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.CloneFile
             if (rawData.Length != dataTotalSize)
                 throw new Exception("Incorrect Data length in Message");
 
-            Object buffer = null;
+            Object structure = null;
 
             GCHandle dataHandle = GCHandle.Alloc(rawData, GCHandleType.Pinned);
 
@@ -91,7 +91,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.CloneFile
                 IntPtr rawDataPtr = dataHandle.AddrOfPinnedObject();
 
                 // perform the conversion
-                buffer = Marshal.PtrToStructure(rawDataPtr, overlayType);
+                structure = Marshal.PtrToStructure(rawDataPtr, overlayType);
             }
             finally
             {
@@ -99,7 +99,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.CloneFile
                 dataHandle.Free();
             }
 
-            return buffer;
+            return structure;
         }
 
         protected string GetString(char[] chars)
