@@ -30,19 +30,19 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.CloneFile
             if ((long)currentParameterValueSection.Start < 0 || (long)currentParameterValueSection.Size < 0 ||
                 (long)currentParameterValueSection.Start + (long)currentParameterValueSection.Size > frame.Length)
                 throw new System.ArgumentOutOfRangeException("currentParameterValueSection");
-            byte[] temp = new byte[currentParameterValueSection.Size];
-            System.Array.Copy(frame, currentParameterValueSection.Start, temp, 0, currentParameterValueSection.Size);
+            byte[] sectionBytes = new byte[currentParameterValueSection.Size];
+            System.Array.Copy(frame, currentParameterValueSection.Start, sectionBytes, 0, currentParameterValueSection.Size);
 
             //Extract halfword by halfword, for the size of the data
-		    for (int p = 0; p < temp.Length; )
+		    for (int offset = 0; offset < sectionBytes.Length; )
 		    {
-                // Skip(p).ToArray copies the remaining bytes for each record, so the cost grows
+                // Skip(offset).ToArray copies the remaining bytes for each record, so the cost grows
                 // with the square of the section size.
-                CloneParameterInfo cloneParameterInfo = new CloneParameterInfo(temp.Skip(p).ToArray(), parameterInformationProvider, cloneFileSavedSoftParameterValues);
+                CloneParameterInfo cloneParameterInfo = new CloneParameterInfo(sectionBytes.Skip(offset).ToArray(), parameterInformationProvider, cloneFileSavedSoftParameterValues);
                 CloneParameterInfosAll.Add(cloneParameterInfo);
                 if (cloneParameterInfo.TotalSize <= 0)
                     break;
-                p += cloneParameterInfo.TotalSize;
+                offset += cloneParameterInfo.TotalSize;
 		    }
 		}
 

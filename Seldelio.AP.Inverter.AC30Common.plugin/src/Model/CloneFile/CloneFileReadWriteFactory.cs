@@ -23,7 +23,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.CloneFile
             Dispose(true);
         }
 
-        protected virtual void Dispose(bool b)
+        protected virtual void Dispose(bool disposing)
         {
         }
     }

@@ -23,19 +23,19 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.CloneFile
             if ((long)currentParameterValueSection.Start < 0 || (long)currentParameterValueSection.Size < 0 ||
                 (long)currentParameterValueSection.Start + (long)currentParameterValueSection.Size > frame.Length)
                 throw new System.ArgumentOutOfRangeException("currentParameterValueSection");
-            byte[] temp = new byte[currentParameterValueSection.Size];
-            System.Array.Copy(frame, currentParameterValueSection.Start, temp, 0, currentParameterValueSection.Size);
+            byte[] sectionBytes = new byte[currentParameterValueSection.Size];
+            System.Array.Copy(frame, currentParameterValueSection.Start, sectionBytes, 0, currentParameterValueSection.Size);
 
             //Extract halfword by halfword, for the size of the data
-		    for (int p = 0; p < temp.Length; )
+		    for (int offset = 0; offset < sectionBytes.Length; )
 		    {
                 // Same variable-length walk as the current values; a non-positive TotalSize ends
                 // parsing.
-                ICloneParameterInfo cloneParameterInfo = new SoftParameterInfo(temp.Skip(p).ToArray(), parameterInformationProvider);
+                ICloneParameterInfo cloneParameterInfo = new SoftParameterInfo(sectionBytes.Skip(offset).ToArray(), parameterInformationProvider);
                 SoftParameterInfos.Add(cloneParameterInfo);
                 if (cloneParameterInfo.TotalSize <= 0)
                     break;
-                p += cloneParameterInfo.TotalSize;
+                offset += cloneParameterInfo.TotalSize;
 		    }
         }
     /// <summary>

@@ -101,9 +101,9 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.CloneFile
         private uint GetUint(byte[] bytes)
         {
             int i = 0;
-            byte[] firmwareUintBytes = new byte[4] { bytes[i + 3], bytes[i + 2], bytes[i + 1], bytes[i] };
+            byte[] reversedBytes = new byte[4] { bytes[i + 3], bytes[i + 2], bytes[i + 1], bytes[i] };
 
-            return BitConverter.ToUInt32(firmwareUintBytes, 0);
+            return BitConverter.ToUInt32(reversedBytes, 0);
         }
 
         private string GetVersion(byte[] firmwareVersionBytes)

@@ -9,12 +9,12 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.CloneFile
         {
             // Reads the first four bytes as a big-endian IEEE float, e.g. 3F 80 00 00 gives 1.0;
             // fewer bytes throw.
-            byte[] bytes1 = new byte[4];
-            Array.Copy(bytes, bytes1, 4);
+            byte[] valueBytes = new byte[4];
+            Array.Copy(bytes, valueBytes, 4);
             if (BitConverter.IsLittleEndian)
-                Array.Reverse(bytes1);
+                Array.Reverse(valueBytes);
 
-            return BitConverter.ToSingle(bytes1, 0);
+            return BitConverter.ToSingle(valueBytes, 0);
         }
     }
 }
