@@ -102,7 +102,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.DataElementNodeValidators
 		protected uint CalculateSignature()
 		{
 			List<byte> bytes = new List<byte>();
-			bytes.Add(1);
+			bytes.Add((byte)ParameterTypes.Bool);
 			// Fixed range: min 0 and max 1, each as four big-endian bytes.
 			bytes.AddRange(new byte[4]);
 			bytes.AddRange(new byte[] { 0, 0, 0, 1 });

@@ -114,12 +114,12 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.DataElementNodeValidators
 		{
 			List<byte> bytes = new List<byte>();
 			byte minValueByte = 0;
-			byte maxValueByte = 255;
+			byte maxValueByte = byte.MaxValue;
 
 			// Only USINT reads its range from the definition; BYTE always signs 0 to 255.
 			if (dataElement.BaseType.ToLowerInvariant() == "usint")
 			{
-				bytes.Add(5);
+				bytes.Add((byte)ParameterTypes.UnsignedInt8);
 				try
 				{
 					byte.TryParse(dataElement.MinValue, out minValueByte);
@@ -134,7 +134,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.DataElementNodeValidators
 			else
 			{
                 //must be a byte according to the rule
-				bytes.Add(8);
+				bytes.Add((byte)ParameterTypes.UnsignedBitfieldInt8);
 			}
 
 			// A byte bound fits in the last of four big-endian bytes, matching the 32-bit layout

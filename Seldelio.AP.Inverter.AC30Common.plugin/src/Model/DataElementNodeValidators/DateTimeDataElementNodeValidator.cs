@@ -346,24 +346,24 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.DataElementNodeValidators
 			{
 				case "date_and_time":
 					{
-						bytes.Add(19);
+						bytes.Add((byte)ParameterTypes.DateAndTime);
 						break;
 					}
 				case "date":
 					{
-						bytes.Add(18);
+						bytes.Add((byte)ParameterTypes.Date);
 						break;
 					}
 				case "time_of_day":
 					{
-						bytes.Add(17);
+						bytes.Add((byte)ParameterTypes.TimeOfDay);
 						// Last millisecond of a day: 24*3600*1000 - 1 = 86399999.
 						maxValueUint = 86399999;
 						break;
 					}
 				case "time":
 					{
-						bytes.Add(16);
+						bytes.Add((byte)ParameterTypes.Time);
 
 						try
 						{

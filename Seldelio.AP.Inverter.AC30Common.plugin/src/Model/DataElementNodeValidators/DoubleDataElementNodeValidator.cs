@@ -133,7 +133,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.DataElementNodeValidators
       var bytesToCrcFrom = new List<byte>();
 
       // Datentyp
-      bytesToCrcFrom.Add((byte)0);
+      bytesToCrcFrom.Add((byte)ParameterTypes.Float);
 
       // Min-/Maxwerte
       double minValueD = double.MinValue;

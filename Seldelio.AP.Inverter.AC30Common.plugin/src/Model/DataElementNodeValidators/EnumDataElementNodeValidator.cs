@@ -159,7 +159,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.DataElementNodeValidators
 			List<byte> bytes = new List<byte>();
 			// Type code 13, then every visible name in declaration order; reordering or renaming
 			// entries changes the signature.
-			bytes.Add(13);
+			bytes.Add((byte)ParameterTypes.Enumeration);
 			foreach (IEnumerationValue i in ((IEnumerationDataElement)dataElement).EnumerationValues)
 			{
 				bytes.AddRange(System.Text.Encoding.UTF8.GetBytes(i.VisibleName));

@@ -126,7 +126,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.DataElementNodeValidators
       var bytesToCrcFrom = new List<byte>();
 
       // Datentyp
-      bytesToCrcFrom.Add(3);
+      bytesToCrcFrom.Add((byte)ParameterTypes.SignedInt16);
 
       // Min-/Maxwerte
       int minValueI = short.MinValue;

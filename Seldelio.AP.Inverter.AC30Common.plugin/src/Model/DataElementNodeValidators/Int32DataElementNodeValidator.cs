@@ -123,7 +123,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.DataElementNodeValidators
       var bytesToCrcFrom = new List<byte>();
 
       // Datentyp
-      bytesToCrcFrom.Add(4);
+      bytesToCrcFrom.Add((byte)ParameterTypes.SignedInt32);
 
       // Min-/Maxwerte
       int minValueI = int.MinValue;

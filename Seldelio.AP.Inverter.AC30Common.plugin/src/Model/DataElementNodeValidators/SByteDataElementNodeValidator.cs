@@ -116,7 +116,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.DataElementNodeValidators
       var bytesToCrcFrom = new List<byte>();
 
       // Datentyp
-      bytesToCrcFrom.Add(2);
+      bytesToCrcFrom.Add((byte)ParameterTypes.SignedInt8);
 
       // Min-/Maxwerte
       sbyte minValueI = sbyte.MinValue;

@@ -142,7 +142,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.DataElementNodeValidators
       var bytesToCrcFrom = new List<byte>();
 
       // Datentyp
-      bytesToCrcFrom.Add((byte)0);
+      bytesToCrcFrom.Add((byte)ParameterTypes.Float);
 
       // Min-/Maxwerte
       float minValueF = float.MinValue;

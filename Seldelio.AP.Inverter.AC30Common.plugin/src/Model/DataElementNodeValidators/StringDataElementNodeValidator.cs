@@ -90,7 +90,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.DataElementNodeValidators
       var bytesToCrcFrom = new List<byte>();
 
       // Datentyp
-      bytesToCrcFrom.Add(12);
+      bytesToCrcFrom.Add((byte)ParameterTypes.String);
 
       // Min-/Maxwerte
       uint minValueI = 0;
