@@ -28,10 +28,10 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.DataElementNodeValidators
 
 			byte minValue = 0;
 			byte maxValue = byte.MaxValue;
-			byte tempValue;
+			byte parsedValue;
 			// Parsed with integer styles and the en-GB culture, so "1.0" or "0x10" is rejected as
 			// the wrong type.
-			bool parsed = byte.TryParse(objectToVerify.ToString(), styles, provider, out tempValue);
+			bool parsed = byte.TryParse(objectToVerify.ToString(), styles, provider, out parsedValue);
 			if (parsed)
 			{
 				if (dataElement.IsRangeType)
@@ -41,7 +41,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.DataElementNodeValidators
 					byte.TryParse(dataElement.MinValue, styles, provider, out minValue);
 					byte.TryParse(dataElement.MaxValue, styles, provider, out maxValue);
 				}
-				if (tempValue < minValue || tempValue > maxValue)
+				if (parsedValue < minValue || parsedValue > maxValue)
 				{
 					conversionStatus = ConversionStatus.RangeExceeded;
 				}

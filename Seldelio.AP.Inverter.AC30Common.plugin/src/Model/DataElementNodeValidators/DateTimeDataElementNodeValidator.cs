@@ -241,14 +241,14 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.DataElementNodeValidators
 							{
 								// The fraction is padded on the right, so ".5" means 500 ms and
 								// not 5.
-								string m = match.Groups["MilliSec"].Value.PadRight(3, '0');
-								msec = int.Parse(m);
+								string milliSecText = match.Groups["MilliSec"].Value.PadRight(3, '0');
+								msec = int.Parse(milliSecText);
 							}
-							TimeSpan hmsm = new TimeSpan(0, ParseTimePart(match, "Hour"), ParseTimePart(match, "Min"), ParseTimePart(match, "Sec"), msec);
+							TimeSpan timeOfDay = new TimeSpan(0, ParseTimePart(match, "Hour"), ParseTimePart(match, "Min"), ParseTimePart(match, "Sec"), msec);
 							DateTime convertTime = DateTime.MinValue;
 							// TOD is stored as a time on DateTime.MinValue so that DateTime
 							// comparisons only see the time of day.
-							preparedValue = convertTime.Add(hmsm);
+							preparedValue = convertTime.Add(timeOfDay);
 							break;
 						}
 					case "time":
@@ -266,23 +266,23 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.DataElementNodeValidators
 							{
 								int milliSecExplicit = ParseTimePart(matchTimeIec, "MilliSecExplicit");
 								string secondsString = matchTimeIec.Groups["Sec"].Value;
-								int mSec = 0;
+								int seconds = 0;
 								if (!string.IsNullOrEmpty(secondsString))
 								{
 									if (secondsString.Contains("."))
 									{
-										string[] splitter = secondsString.Split(new char[] { '.' });
-										mSec = int.Parse(splitter[0]);
+										string[] secondsParts = secondsString.Split(new char[] { '.' });
+										seconds = int.Parse(secondsParts[0]);
 										// Fractional seconds join the explicit milliseconds, e.g.
 										// "1.25s" gives 1 s plus 250 ms.
-										milliSecExplicit += int.Parse(splitter[1].PadRight(3, '0'));
+										milliSecExplicit += int.Parse(secondsParts[1].PadRight(3, '0'));
 									}
 									else
 									{
-										mSec = int.Parse(secondsString);
+										seconds = int.Parse(secondsString);
 									}
 								}
-								TimeSpan timeSpanExplicit = new TimeSpan(ParseTimePart(matchTimeIec, "Day"), ParseTimePart(matchTimeIec, "Hour"), ParseTimePart(matchTimeIec, "Min"), mSec, milliSecExplicit);
+								TimeSpan timeSpanExplicit = new TimeSpan(ParseTimePart(matchTimeIec, "Day"), ParseTimePart(matchTimeIec, "Hour"), ParseTimePart(matchTimeIec, "Min"), seconds, milliSecExplicit);
 								preparedValue = timeSpanExplicit.TotalMilliseconds;
 							}
 							else
@@ -501,9 +501,9 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.DataElementNodeValidators
 						{
 							if (secondsString.Contains("."))
 							{
-								string[] splitter = secondsString.Split(new char[] { '.' });
-								seconds = int.Parse(splitter[0]);
-								milliSecExplicit += int.Parse(splitter[1].PadRight(3, '0'));
+								string[] secondsParts = secondsString.Split(new char[] { '.' });
+								seconds = int.Parse(secondsParts[0]);
+								milliSecExplicit += int.Parse(secondsParts[1].PadRight(3, '0'));
 							}
 							else
 							{

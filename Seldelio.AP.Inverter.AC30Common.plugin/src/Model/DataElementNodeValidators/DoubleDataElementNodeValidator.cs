@@ -35,9 +35,9 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.DataElementNodeValidators
       double convertedValue;
       // A comma becomes a point before parsing, so "1,5" and "1.5" give the same value and the
       // returned text always uses a point.
-      var tmpStr = objectToVerify.ToString().Replace(",", ".");
+      var normalisedText = objectToVerify.ToString().Replace(",", ".");
       bool success = false;
-      success = double.TryParse(tmpStr, styles, provider, out convertedValue);
+      success = double.TryParse(normalisedText, styles, provider, out convertedValue);
 
       //ein spezielles Problem: falls es eine Konvertierung nach einem 0-Wert gab, und der originale Wert ist vorzeichenbehaftet, 
       //da stimmt etwas nicht, da TryParse() den Vorzeichenteil des Strings zu ignorieren scheint
@@ -63,12 +63,12 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.DataElementNodeValidators
         }
         // The normalised text is returned even when the value is out of range; only the status
         // marks the failure.
-        return tmpStr;
+        return normalisedText;
       }
       else
       {
         conversionStatus = ConversionStatus.WrongType;
-        return tmpStr;
+        return normalisedText;
       }
     }
 

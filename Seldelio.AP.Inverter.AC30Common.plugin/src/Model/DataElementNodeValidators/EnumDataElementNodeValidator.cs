@@ -109,13 +109,13 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.DataElementNodeValidators
 			if (enumValue != null)
 			{
 				string enumIndex = null;
-				IEnumerationValue ie = enumValue as IEnumerationValue;
-				if (ie == null)
-					ie = (dataElement as IEnumerationDataElement).EnumerationValues.Where(en => en.VisibleName == enumValue.ToString()).SingleOrDefault();
+				IEnumerationValue enumerationValue = enumValue as IEnumerationValue;
+				if (enumerationValue == null)
+					enumerationValue = (dataElement as IEnumerationDataElement).EnumerationValues.Where(en => en.VisibleName == enumValue.ToString()).SingleOrDefault();
 
 				try
 				{
-					enumIndex =  (dataElement as IEnumerationDataElement).GetValueForEnumeration(ie);
+					enumIndex =  (dataElement as IEnumerationDataElement).GetValueForEnumeration(enumerationValue);
 
 					if (string.IsNullOrEmpty(enumIndex))
 						enumIndex = null;
@@ -160,9 +160,9 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.DataElementNodeValidators
 			// Type code 13, then every visible name in declaration order; reordering or renaming
 			// entries changes the signature.
 			bytes.Add((byte)ParameterTypes.Enumeration);
-			foreach (IEnumerationValue i in ((IEnumerationDataElement)dataElement).EnumerationValues)
+			foreach (IEnumerationValue enumerationValue in ((IEnumerationDataElement)dataElement).EnumerationValues)
 			{
-				bytes.AddRange(System.Text.Encoding.UTF8.GetBytes(i.VisibleName));
+				bytes.AddRange(System.Text.Encoding.UTF8.GetBytes(enumerationValue.VisibleName));
 			}
 			bytes.AddRange(System.Text.Encoding.UTF8.GetBytes(dataElement.VisibleName));
 			return CalculateSignatureUsingCrc32(bytes.ToArray());

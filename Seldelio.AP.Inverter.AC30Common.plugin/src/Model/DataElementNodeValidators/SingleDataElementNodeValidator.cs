@@ -38,9 +38,9 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.DataElementNodeValidators
       float convertedValue;
       // Commas are turned into points so culture-specific input parses the same with the fixed
       // provider.
-      var tmpStr = objectToVerify.ToString().Replace(",", ".");
+      var normalisedText = objectToVerify.ToString().Replace(",", ".");
       bool success = false;
-      success = float.TryParse(tmpStr, styles, provider, out convertedValue);
+      success = float.TryParse(normalisedText, styles, provider, out convertedValue);
 
       //ein spezielles Problem: falls es eine Konvertierung nach einem 0-Wert gab, und der originale Wert ist vorzeichenbehaftet, 
       //da stimmt etwas nicht, da TryParse() den Vorzeichenteil des Strings zu ignorieren scheint
@@ -60,7 +60,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.DataElementNodeValidators
         else
           conversionStatus = ConversionStatus.Passed;
         // Normalised text is returned for both in-range and out-of-range values.
-        return tmpStr;
+        return normalisedText;
       }
       else
       {
@@ -68,11 +68,11 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.DataElementNodeValidators
         System.Diagnostics.Trace.WriteLine("AC30:Verify fail " + styles.ToString());
         System.Diagnostics.Trace.WriteLine("AC30:Verify fail " + provider.EnglishName);
         System.Diagnostics.Trace.WriteLine("AC30:Verify fail " + objectToVerify.ToString());
-        System.Diagnostics.Trace.WriteLine("AC30:Verify fail " + tmpStr.ToString());                
+        System.Diagnostics.Trace.WriteLine("AC30:Verify fail " + normalisedText.ToString());                
         System.Diagnostics.Trace.WriteLine("AC30:Verify fail " + objectToVerify.GetType().Name);
 
         conversionStatus = ConversionStatus.WrongType;
-        return tmpStr;
+        return normalisedText;
       }
     }
 
@@ -87,10 +87,10 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.DataElementNodeValidators
       {
         float originalValueFloat, newValueFloat;
         // Both sides are normalised the same way, so "1,5" and "1.5" count as equal.
-        string orVal = originalValue.ToString().Replace(",", ".");
-        string neVal = newValue.ToString().Replace(",", ".");
-        float.TryParse(orVal, styles, provider, out originalValueFloat);
-        float.TryParse(neVal, styles, provider, out newValueFloat);
+        string originalText = originalValue.ToString().Replace(",", ".");
+        string newText = newValue.ToString().Replace(",", ".");
+        float.TryParse(originalText, styles, provider, out originalValueFloat);
+        float.TryParse(newText, styles, provider, out newValueFloat);
 
         return originalValueFloat != newValueFloat;
       }

@@ -59,15 +59,15 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.DataElementNodeValidators
 
     public object BytesToObjectValue(byte[] bytes)
     {
-      var stack = new List<byte>();
+      var textBytes = new List<byte>();
       foreach (var b in bytes)
       {
         // The device string is treated as NUL-terminated; anything after the first zero byte is
         // dropped.
         if (b == 0) break;
-        stack.Add(b);
+        textBytes.Add(b);
       }
-      var asciiString = Encoding.ASCII.GetString(stack.ToArray());
+      var asciiString = Encoding.ASCII.GetString(textBytes.ToArray());
 
       return "'" + asciiString + "'";
     }

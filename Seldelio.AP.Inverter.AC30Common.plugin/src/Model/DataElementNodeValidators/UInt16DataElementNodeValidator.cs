@@ -39,9 +39,9 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.DataElementNodeValidators
 
             ushort minval = ushort.MinValue;
             ushort maxval = ushort.MaxValue;
-            ushort dec;
-            var returnNum = ushort.TryParse(objectToVerify.ToString(), this.styles, this.provider, out dec);
-            if (returnNum)
+            ushort parsedValue;
+            var isNumber = ushort.TryParse(objectToVerify.ToString(), this.styles, this.provider, out parsedValue);
+            if (isNumber)
             {
                 // If a configured bound fails to parse, TryParse leaves it at 0, so an unparsable
                 // MaxValue makes every value but 0 out of range.
@@ -51,7 +51,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.DataElementNodeValidators
                     ushort.TryParse(dataElement.MaxValue, styles, provider, out maxval);
                 }
 
-                if (dec < minval || dec > maxval)
+                if (parsedValue < minval || parsedValue > maxval)
                 {
                     conversionStatus = ConversionStatus.OutOfRange;
                 }
@@ -132,16 +132,16 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.DataElementNodeValidators
             // are returned as they are.
             if (bytes.Length >= 2)
             {
-                var v = new byte[2];
+                var valueBytes = new byte[2];
 
-                Array.Copy(bytes, v, 2);
+                Array.Copy(bytes, valueBytes, 2);
 
                 if (BitConverter.IsLittleEndian)
                 {
-                    Array.Reverse(v);
+                    Array.Reverse(valueBytes);
                 }
 
-                return BitConverter.ToUInt16(v, 0);
+                return BitConverter.ToUInt16(valueBytes, 0);
             }
 
             return bytes;
@@ -156,23 +156,23 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.DataElementNodeValidators
 
         protected uint CalculateSignature(IDataElementNode5 node)
         {
-            var signaturePlaceholder = new List<byte>();
+            var signatureBytes = new List<byte>();
 
             // Any base type other than "word" is tagged as a string parameter in the signature.
             if (dataElement.BaseType.ToLowerInvariant() == "word")
             {
                 if (node.IsBitfield)
                 {
-                    signaturePlaceholder.Add((byte)ParameterTypes.UnsignedBitfieldInt16);
+                    signatureBytes.Add((byte)ParameterTypes.UnsignedBitfieldInt16);
                 }
                 else
                 {
-                    signaturePlaceholder.Add((byte)ParameterTypes.UnsignedInt16);
+                    signatureBytes.Add((byte)ParameterTypes.UnsignedInt16);
                 }
             }
             else
             {
-                signaturePlaceholder.Add((byte)ParameterTypes.String);
+                signatureBytes.Add((byte)ParameterTypes.String);
             }
 
             uint minval = ushort.MinValue;
@@ -187,14 +187,14 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.DataElementNodeValidators
 
             // Each bound is written as four big-endian bytes, min before max; 65535 becomes 00 00
             // FF FF. Changing this order or width changes every signature.
-            signaturePlaceholder.AddRange(BitConverter.GetBytes(minval).Reverse());
-            signaturePlaceholder.AddRange(BitConverter.GetBytes(maxval).Reverse());
+            signatureBytes.AddRange(BitConverter.GetBytes(minval).Reverse());
+            signatureBytes.AddRange(BitConverter.GetBytes(maxval).Reverse());
             // Name and unit text follow the bounds; renaming a parameter or its unit changes the
             // signature.
-            signaturePlaceholder.AddRange(System.Text.Encoding.UTF8.GetBytes(dataElement.VisibleName));
-            signaturePlaceholder.AddRange(System.Text.Encoding.UTF8.GetBytes(dataElement.Unit));
+            signatureBytes.AddRange(System.Text.Encoding.UTF8.GetBytes(dataElement.VisibleName));
+            signatureBytes.AddRange(System.Text.Encoding.UTF8.GetBytes(dataElement.Unit));
 
-            return this.CalculateSignatureUsingCrc32(signaturePlaceholder.ToArray());
+            return this.CalculateSignatureUsingCrc32(signatureBytes.ToArray());
         }
     }
 }

@@ -39,9 +39,9 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.DataElementNodeValidators
 
             uint minval = uint.MinValue;
             uint maxval = uint.MaxValue;
-            uint dec;
-            var returnNum = uint.TryParse(objectToVerify.ToString(), this.styles, this.provider, out dec);
-            if (returnNum)
+            uint parsedValue;
+            var isNumber = uint.TryParse(objectToVerify.ToString(), this.styles, this.provider, out parsedValue);
+            if (isNumber)
             {
                 // If a configured bound fails to parse, TryParse leaves it at 0, so an unparsable
                 // MaxValue makes every value but 0 out of range.
@@ -51,7 +51,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.DataElementNodeValidators
                     uint.TryParse(dataElement.MaxValue, styles, provider, out maxval);
                 }
 
-                if (dec < minval || dec > maxval)
+                if (parsedValue < minval || parsedValue > maxval)
                 {
                     conversionStatus = ConversionStatus.OutOfRange;
                 }
@@ -132,14 +132,14 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.DataElementNodeValidators
             // arrays are returned as they are.
             if (bytes.Length >= 4)
             {
-                var v = new byte[4];
-                Array.Copy(bytes, v, 4);
+                var valueBytes = new byte[4];
+                Array.Copy(bytes, valueBytes, 4);
                 if (BitConverter.IsLittleEndian)
                 {
-                    Array.Reverse(v);
+                    Array.Reverse(valueBytes);
                 }
 
-                return BitConverter.ToUInt32(v, 0);
+                return BitConverter.ToUInt32(valueBytes, 0);
             }
 
             return bytes;
@@ -154,7 +154,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.DataElementNodeValidators
 
         protected uint CalculateSignature(IDataElementNode5 node)
         {
-            var signaturePlaceholder = new List<byte>();
+            var signatureBytes = new List<byte>();
 
             // The IP address check runs before the bitfield check, so a node flagged as both is
             // tagged as an IP address.
@@ -162,21 +162,21 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.DataElementNodeValidators
             {
                 if (node.IsIpAddress)
                 {
-                    signaturePlaceholder.Add((byte)ParameterTypes.UnsignedIpAddress);
+                    signatureBytes.Add((byte)ParameterTypes.UnsignedIpAddress);
                 }
                 else if (node.IsBitfield)
                 {
-                    signaturePlaceholder.Add((byte)ParameterTypes.UnsignedBitfieldInt32);
+                    signatureBytes.Add((byte)ParameterTypes.UnsignedBitfieldInt32);
                 }
                 else
                 {
-                    signaturePlaceholder.Add((byte)ParameterTypes.UnsignedInt32);
+                    signatureBytes.Add((byte)ParameterTypes.UnsignedInt32);
                 }
             }
             else
             {
                 // Any base type other than "dword" is tagged as a signed 32-bit parameter.
-                signaturePlaceholder.Add((byte)ParameterTypes.SignedInt32);
+                signatureBytes.Add((byte)ParameterTypes.SignedInt32);
             }
 
             uint minval = uint.MinValue;
@@ -189,14 +189,14 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.DataElementNodeValidators
 
             // Each bound is written as four big-endian bytes, min before max; 4294967295 becomes
             // FF FF FF FF. Changing this order changes every signature.
-            signaturePlaceholder.AddRange(BitConverter.GetBytes(minval).Reverse());
-            signaturePlaceholder.AddRange(BitConverter.GetBytes(maxval).Reverse());
+            signatureBytes.AddRange(BitConverter.GetBytes(minval).Reverse());
+            signatureBytes.AddRange(BitConverter.GetBytes(maxval).Reverse());
             // Name and unit text follow the bounds; renaming a parameter or its unit changes the
             // signature.
-            signaturePlaceholder.AddRange(System.Text.Encoding.UTF8.GetBytes(dataElement.VisibleName));
-            signaturePlaceholder.AddRange(System.Text.Encoding.UTF8.GetBytes(dataElement.Unit));
+            signatureBytes.AddRange(System.Text.Encoding.UTF8.GetBytes(dataElement.VisibleName));
+            signatureBytes.AddRange(System.Text.Encoding.UTF8.GetBytes(dataElement.Unit));
 
-            return this.CalculateSignatureUsingCrc32(signaturePlaceholder.ToArray());
+            return this.CalculateSignatureUsingCrc32(signatureBytes.ToArray());
         }
     }
 }
