@@ -411,24 +411,24 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.DataElementNodeValidators
 					if (timeSpan == TimeSpan.Zero)
 					{
 						// Zero is always written as "T#0s".
-						string iec = $"T#{((TimeSpan)timeSpan).Seconds:D}s";
+						string iec = $"T#{timeSpan.Seconds:D}s";
 						return iec;
 					}
 					else if (timeSpan.TotalSeconds < 1)
 					{
-						string iec = $"T#{((TimeSpan)timeSpan).Milliseconds:D}ms";
+						string iec = $"T#{timeSpan.Milliseconds:D}ms";
 						return iec;
 					}
 					else if (timeSpan.TotalSeconds < 60)
 					{
 						if (timeSpan.Milliseconds != 0)
 						{
-							string iec = $"T#{((TimeSpan)timeSpan).Seconds:D}.{((TimeSpan)timeSpan).Milliseconds:D3}s";
+							string iec = $"T#{timeSpan.Seconds:D}.{timeSpan.Milliseconds:D3}s";
 							return iec;
 						}
 						else
 						{
-							string iec = $"T#{((TimeSpan)timeSpan).Seconds:D}s";
+							string iec = $"T#{timeSpan.Seconds:D}s";
 							return iec;
 						}
 					}
@@ -436,12 +436,12 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.DataElementNodeValidators
 					{
 						if (timeSpan.Milliseconds != 0)
 						{
-							string iec = $"T#{((TimeSpan)timeSpan).Minutes:D}m{((TimeSpan)timeSpan).Seconds:D}.{((TimeSpan)timeSpan).Milliseconds:D3}s";
+							string iec = $"T#{timeSpan.Minutes:D}m{timeSpan.Seconds:D}.{timeSpan.Milliseconds:D3}s";
 							return iec;
 						}
 						else
 						{
-							string iec = $"T#{((TimeSpan)timeSpan).Minutes:D}m{((TimeSpan)timeSpan).Seconds:D}s";
+							string iec = $"T#{timeSpan.Minutes:D}m{timeSpan.Seconds:D}s";
 							return iec;
 						}
 					}
@@ -451,12 +451,12 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.DataElementNodeValidators
 						{
 							// Days are folded into hours through TotalHours so that no "d" unit
 							// appears.
-							string iec = $"T#{(int)((TimeSpan)timeSpan).TotalHours:D}h{((TimeSpan)timeSpan).Minutes:D}m{((TimeSpan)timeSpan).Seconds:D}.{((TimeSpan)timeSpan).Milliseconds:D3}s";
+							string iec = $"T#{(int)timeSpan.TotalHours:D}h{timeSpan.Minutes:D}m{timeSpan.Seconds:D}.{timeSpan.Milliseconds:D3}s";
 							return iec;
 						}
 						else
 						{
-							string iec = $"T#{(int)((TimeSpan)timeSpan).TotalHours:D}h{((TimeSpan)timeSpan).Minutes:D}m{((TimeSpan)timeSpan).Seconds:D}s";
+							string iec = $"T#{(int)timeSpan.TotalHours:D}h{timeSpan.Minutes:D}m{timeSpan.Seconds:D}s";
 							return iec;
 						}
 					}
@@ -464,12 +464,12 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.DataElementNodeValidators
 					{
 						if (timeSpan.Milliseconds != 0)
 						{
-							string iec = $"T#{(int)((TimeSpan)timeSpan).TotalHours:D}h{((TimeSpan)timeSpan).Minutes:D}m{((TimeSpan)timeSpan).Seconds:D}.{((TimeSpan)timeSpan).Milliseconds:D3}s";
+							string iec = $"T#{(int)timeSpan.TotalHours:D}h{timeSpan.Minutes:D}m{timeSpan.Seconds:D}.{timeSpan.Milliseconds:D3}s";
 							return iec;
 						}
 						else
 						{
-							string iec = $"T#{(int)((TimeSpan)timeSpan).TotalHours:D}h{((TimeSpan)timeSpan).Minutes:D}m{((TimeSpan)timeSpan).Seconds:D}.{((TimeSpan)timeSpan).Milliseconds:D3}s";
+							string iec = $"T#{(int)timeSpan.TotalHours:D}h{timeSpan.Minutes:D}m{timeSpan.Seconds:D}.{timeSpan.Milliseconds:D3}s";
 							return iec;
 						}
 					}
