@@ -411,38 +411,32 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.DataElementNodeValidators
 					if (timeSpan == TimeSpan.Zero)
 					{
 						// Zero is always written as "T#0s".
-						string iec = $"T#{timeSpan.Seconds:D}s";
-						return iec;
+						return $"T#{timeSpan.Seconds:D}s";
 					}
 					else if (timeSpan.TotalSeconds < 1)
 					{
-						string iec = $"T#{timeSpan.Milliseconds:D}ms";
-						return iec;
+						return $"T#{timeSpan.Milliseconds:D}ms";
 					}
 					else if (timeSpan.TotalSeconds < 60)
 					{
 						if (timeSpan.Milliseconds != 0)
 						{
-							string iec = $"T#{timeSpan.Seconds:D}.{timeSpan.Milliseconds:D3}s";
-							return iec;
+							return $"T#{timeSpan.Seconds:D}.{timeSpan.Milliseconds:D3}s";
 						}
 						else
 						{
-							string iec = $"T#{timeSpan.Seconds:D}s";
-							return iec;
+							return $"T#{timeSpan.Seconds:D}s";
 						}
 					}
 					else if (timeSpan.TotalMinutes < 60)
 					{
 						if (timeSpan.Milliseconds != 0)
 						{
-							string iec = $"T#{timeSpan.Minutes:D}m{timeSpan.Seconds:D}.{timeSpan.Milliseconds:D3}s";
-							return iec;
+							return $"T#{timeSpan.Minutes:D}m{timeSpan.Seconds:D}.{timeSpan.Milliseconds:D3}s";
 						}
 						else
 						{
-							string iec = $"T#{timeSpan.Minutes:D}m{timeSpan.Seconds:D}s";
-							return iec;
+							return $"T#{timeSpan.Minutes:D}m{timeSpan.Seconds:D}s";
 						}
 					}
 					else if (timeSpan.TotalHours < 24)
@@ -451,26 +445,22 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.DataElementNodeValidators
 						{
 							// Days are folded into hours through TotalHours so that no "d" unit
 							// appears.
-							string iec = $"T#{(int)timeSpan.TotalHours:D}h{timeSpan.Minutes:D}m{timeSpan.Seconds:D}.{timeSpan.Milliseconds:D3}s";
-							return iec;
+							return $"T#{(int)timeSpan.TotalHours:D}h{timeSpan.Minutes:D}m{timeSpan.Seconds:D}.{timeSpan.Milliseconds:D3}s";
 						}
 						else
 						{
-							string iec = $"T#{(int)timeSpan.TotalHours:D}h{timeSpan.Minutes:D}m{timeSpan.Seconds:D}s";
-							return iec;
+							return $"T#{(int)timeSpan.TotalHours:D}h{timeSpan.Minutes:D}m{timeSpan.Seconds:D}s";
 						}
 					}
 					else
 					{
 						if (timeSpan.Milliseconds != 0)
 						{
-							string iec = $"T#{(int)timeSpan.TotalHours:D}h{timeSpan.Minutes:D}m{timeSpan.Seconds:D}.{timeSpan.Milliseconds:D3}s";
-							return iec;
+							return $"T#{(int)timeSpan.TotalHours:D}h{timeSpan.Minutes:D}m{timeSpan.Seconds:D}.{timeSpan.Milliseconds:D3}s";
 						}
 						else
 						{
-							string iec = $"T#{(int)timeSpan.TotalHours:D}h{timeSpan.Minutes:D}m{timeSpan.Seconds:D}.{timeSpan.Milliseconds:D3}s";
-							return iec;
+							return $"T#{(int)timeSpan.TotalHours:D}h{timeSpan.Minutes:D}m{timeSpan.Seconds:D}.{timeSpan.Milliseconds:D3}s";
 						}
 					}
 			}

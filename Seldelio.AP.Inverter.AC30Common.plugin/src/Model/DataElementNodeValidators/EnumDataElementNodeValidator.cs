@@ -58,8 +58,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.DataElementNodeValidators
 
 				try
 				{
-					IEnumerationValue enumValue = GetIEnumerationValue(stringValue.ToString());
-					return enumValue;
+					return GetIEnumerationValue(stringValue.ToString());
 				}
 				catch { }
 			}
