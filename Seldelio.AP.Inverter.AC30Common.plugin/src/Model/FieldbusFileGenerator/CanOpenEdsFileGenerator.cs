@@ -72,10 +72,10 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.FieldbusFileGenerator
         {
             // Maps parameter ids mapped in either process data list to the name of the mapping
             // entry. Only the keys are read later, to pick "rww" access and PDOMapping=1.
-            Dictionary<long, string> hmParamToNameMap = new Dictionary<long, string>();
+            Dictionary<long, string> mappedParameterNames = new Dictionary<long, string>();
 
-            AddMappingParameters(hmParamToNameMap, parameters.GetDataElement(55));
-            AddMappingParameters(hmParamToNameMap, parameters.GetDataElement(120));
+            AddMappingParameters(mappedParameterNames, parameters.GetDataElement(55));
+            AddMappingParameters(mappedParameterNames, parameters.GetDataElement(120));
 
             StringBuilder file = new StringBuilder();
 
@@ -106,25 +106,25 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.FieldbusFileGenerator
             //____________________ Start Device Info Block ____________________ 
             try
             {
-                Stream TxtFileStream = Assembly.GetExecutingAssembly().GetManifestResourceStream("Seldelio.AP.Inverter.AC30Common.plugin.Resources.EDS_DeviceInfo.txt");
-                using (StreamReader reader = new StreamReader(TxtFileStream))
+                Stream resourceStream = Assembly.GetExecutingAssembly().GetManifestResourceStream("Seldelio.AP.Inverter.AC30Common.plugin.Resources.EDS_DeviceInfo.txt");
+                using (StreamReader reader = new StreamReader(resourceStream))
                 {
-                    string sText;
-                    while ((sText = reader.ReadLine()) != null)
+                    string line;
+                    while ((line = reader.ReadLine()) != null)
                     {
                         // Replaces any line starting with RevisionNumber with the selected major
                         // version as eight hex digits, so version 3.0 gives
                         // RevisionNumber=0x00000003.
-                        if (sText.StartsWith("RevisionNumber"))
+                        if (line.StartsWith("RevisionNumber"))
                         {
-                            sText = "RevisionNumber=0x" + SelectedVersion.Major.ToString("X8");
+                            line = "RevisionNumber=0x" + SelectedVersion.Major.ToString("X8");
                         }
-                        file.AppendLine(sText);
+                        file.AppendLine(line);
                     }
                 }
                 file.AppendLine();
-                TxtFileStream.Close();
-                TxtFileStream.Dispose();
+                resourceStream.Close();
+                resourceStream.Dispose();
             }
             catch
             {
@@ -136,33 +136,33 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.FieldbusFileGenerator
             try
             {
                 // After the "Revision Number" object header is seen, the next DefaultValue line is
-                // rewritten to the major version and the switch turns off, so only that one
-                // DefaultValue changes.
-                bool bSwitchOn = false;
-                Stream TxtFileStream = Assembly.GetExecutingAssembly().GetManifestResourceStream("Seldelio.AP.Inverter.AC30Common.plugin.Resources.EDS.txt");
-                using (StreamReader reader = new StreamReader(TxtFileStream))
+                // rewritten to the major version and rewriteNextDefaultValue is cleared, so only
+                // that one DefaultValue changes.
+                bool rewriteNextDefaultValue = false;
+                Stream resourceStream = Assembly.GetExecutingAssembly().GetManifestResourceStream("Seldelio.AP.Inverter.AC30Common.plugin.Resources.EDS.txt");
+                using (StreamReader reader = new StreamReader(resourceStream))
                 {
-                    string sText;
-                    while ((sText = reader.ReadLine()) != null)
+                    string line;
+                    while ((line = reader.ReadLine()) != null)
                     {
-                        if (sText.StartsWith("ParameterName=Revision Number"))
+                        if (line.StartsWith("ParameterName=Revision Number"))
                         {
-                            bSwitchOn = true;
+                            rewriteNextDefaultValue = true;
                         }
-                        if (bSwitchOn)
+                        if (rewriteNextDefaultValue)
                         {
-                            if (sText.StartsWith("DefaultValue"))
+                            if (line.StartsWith("DefaultValue"))
                             {
-                                sText = "DefaultValue=0x" + SelectedVersion.Major.ToString("X8");
-                                bSwitchOn = false;
+                                line = "DefaultValue=0x" + SelectedVersion.Major.ToString("X8");
+                                rewriteNextDefaultValue = false;
                             }
                         }
-                        file.AppendLine(sText);
+                        file.AppendLine(line);
                     }
                 }
                 file.AppendLine();
-                TxtFileStream.Close();
-                TxtFileStream.Dispose();
+                resourceStream.Close();
+                resourceStream.Dispose();
             }
             catch
             {
@@ -173,9 +173,9 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.FieldbusFileGenerator
             int paramCount = 1;
 
             StringBuilder sb = new StringBuilder();
-            StringBuilder idx = new StringBuilder();
+            StringBuilder indexList = new StringBuilder();
 
-            int iCalSupportedObjects = 0;
+            int supportedObjectCount = 0;
 
             ObservableCollection<IDataElementNode> dataElementNodeList = new ObservableCollection<IDataElementNode>();
 
@@ -183,8 +183,8 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.FieldbusFileGenerator
             // write (120) mappings are listed. A parameter present in both lists is added twice.
             if (Options[0].OptionValue == false)
             {
-                IDataElementNode Read_Node = parameters.GetDataElement(55);
-                foreach (IDataElementNode node in Read_Node.Children)
+                IDataElementNode readMappingNode = parameters.GetDataElement(55);
+                foreach (IDataElementNode node in readMappingNode.Children)
                 {
                     long paramId;
                     // A value that does not parse leaves paramId at 0, and the check below then
@@ -197,9 +197,9 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.FieldbusFileGenerator
                     }
                 }
 
-                IDataElementNode WriteNode = parameters.GetDataElement(120);
+                IDataElementNode writeMappingNode = parameters.GetDataElement(120);
 
-                foreach (IDataElementNode node in WriteNode.Children)
+                foreach (IDataElementNode node in writeMappingNode.Children)
                 {
                     long paramId;
                     long.TryParse(node.Value.ToString(), out paramId);
@@ -218,44 +218,44 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.FieldbusFileGenerator
             // Cyclic-write and reserved parameters are left out of the dictionary. paramCount
             // still increases for every node, including skipped and failed ones, so the numbers in
             // the index list can have gaps.
-            foreach (IDataElementNode io in dataElementNodeList)
+            foreach (IDataElementNode parameterNode in dataElementNodeList)
             {
                 try
                 {
-                    IHasWriteLevel WriteLevel = io as IHasWriteLevel;
-                    if (WriteLevel != null && WriteLevel.WriteLevel == Common.SoftParameters.WriteLevel.CYCLIC_WRITE)
+                    IHasWriteLevel hasWriteLevel = parameterNode as IHasWriteLevel;
+                    if (hasWriteLevel != null && hasWriteLevel.WriteLevel == Common.SoftParameters.WriteLevel.CYCLIC_WRITE)
                     {
                         continue;
                     }
 
-                    IHasIsReserved reserved = io as IHasIsReserved;
+                    IHasIsReserved reserved = parameterNode as IHasIsReserved;
                     if (reserved != null && reserved.IsReserved == true) continue;
 
                     // SupportedObjects counts only the objects actually written. It is incremented
                     // before ProcessNode, so a node that throws afterwards is still counted.
-                    iCalSupportedObjects++;
-                    idx.Append(paramCount.ToString());
-                    idx.Append("=0x2");
+                    supportedObjectCount++;
+                    indexList.Append(paramCount.ToString());
+                    indexList.Append("=0x2");
                     // Object index is 0x2000 plus the parameter id written as three hex digits, so
                     // parameter 100 becomes 0x2064. An id above 0xFFF produces more digits and a
                     // longer index.
-                    idx.AppendLine(io.ParameterId.ToString("X3"));
+                    indexList.AppendLine(parameterNode.ParameterId.ToString("X3"));
 
                     sb.Append("[2");
-                    sb.Append(io.ParameterId.ToString("X3"));
+                    sb.Append(parameterNode.ParameterId.ToString("X3"));
                     sb.AppendLine("]");
 
                     sb.Append("ParameterName=(");
-                    sb.Append(io.ParameterId.ToString("0000"));
+                    sb.Append(parameterNode.ParameterId.ToString("0000"));
                     sb.Append(")");
-                    sb.AppendLine(io.VisibleName);
+                    sb.AppendLine(parameterNode.VisibleName);
 
-                    ProcessNode(sb, io, hmParamToNameMap);
-                    if (io.HasChildren && !io.IsBitfield)
+                    ProcessNode(sb, parameterNode, mappedParameterNames);
+                    if (parameterNode.HasChildren && !parameterNode.IsBitfield)
                     {
                         // Array parameters (with children and not a bitfield) get extra sub-index
                         // sections after their header section.
-                        ProcessArray(paramCount, ref sb, io, hmParamToNameMap);
+                        ProcessArray(paramCount, ref sb, parameterNode, mappedParameterNames);
                     }
                 }
                 catch (Exception)
@@ -268,8 +268,8 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.FieldbusFileGenerator
 
             file.AppendLine("[ManufacturerObjects]");
             file.Append("SupportedObjects=");
-            file.AppendLine(iCalSupportedObjects.ToString());
-            file.Append(idx.ToString());
+            file.AppendLine(supportedObjectCount.ToString());
+            file.Append(indexList.ToString());
             file.Append(sb.ToString());
             file.AppendLine(";----------------------------------------");
             file.AppendLine(";END OF EDS FILE");
@@ -282,13 +282,13 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.FieldbusFileGenerator
         {
             if (node != null && readWriteMappings != null)
             {
-                foreach (IDataElementNode n in node.Children)
+                foreach (IDataElementNode mappingEntry in node.Children)
                 {
                     long paramId;
-                    long.TryParse(n.Value.ToString(), out paramId);
+                    long.TryParse(mappingEntry.Value.ToString(), out paramId);
                     if (!readWriteMappings.ContainsKey(paramId) && paramId > 0)
                     {
-                        readWriteMappings.Add(paramId, n.VisibleName);
+                        readWriteMappings.Add(paramId, mappingEntry.VisibleName);
                     }
                 }
             }
@@ -298,38 +298,38 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.FieldbusFileGenerator
         /// Writes the body of one object. Arrays get only ObjectType 0x08 and SubNumber, while
         /// single values get a type, access, default, limits and PDO flag.
         /// </summary>
-        private void ProcessNode(StringBuilder sb2, IDataElementNode node, Dictionary<long,string> readWriteMappings)
+        private void ProcessNode(StringBuilder sb, IDataElementNode node, Dictionary<long,string> readWriteMappings)
         {
             bool isTime = false;
 
-            sb2.Append("ObjectType=0x");
+            sb.Append("ObjectType=0x");
             if (node.HasChildren && !node.IsBitfield)
             {
-                sb2.AppendLine("08");
+                sb.AppendLine("08");
             }
             else
             {
-                sb2.AppendLine("07");
+                sb.AppendLine("07");
             }
 
             if (node.HasChildren && !node.IsBitfield)
             {
-                sb2.Append("SubNumber=");
+                sb.Append("SubNumber=");
                 // The count includes sub-index 0, so an array with 4 elements gives SubNumber=5.
-                sb2.AppendLine((node.Children.Count + 1).ToString());
-                sb2.AppendLine("");
+                sb.AppendLine((node.Children.Count + 1).ToString());
+                sb.AppendLine("");
             }
             else
             {
                 if (node.DataElement.HasBaseType)
                 {
-                    sb2.Append("DataType=");
-                    sb2.AppendLine(GetType(node));
+                    sb.Append("DataType=");
+                    sb.AppendLine(GetEdsDataType(node));
 
                     isTime = IsDateOrTimeType(node);
                 }
 
-                sb2.Append("AccessType=");
+                sb.Append("AccessType=");
 
                 // This cast assumes every non-array node implements IHasWriteLevel. Any exception
                 // here is caught by the caller and drops the rest of the object.
@@ -339,24 +339,24 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.FieldbusFileGenerator
                     {
                         // "rww" marks writable parameters that are also mapped in the process
                         // data.
-                        sb2.AppendLine("rww");
+                        sb.AppendLine("rww");
                     }
                     else
                     {
-                        sb2.AppendLine("rw");
+                        sb.AppendLine("rw");
                     }
 
                 }
                 else
                 {
-                    sb2.AppendLine("ro");
+                    sb.AppendLine("ro");
                 }
 
                 // Date and time types get no DefaultValue or limits. Values containing '#' are
                 // skipped too, leaving a bare "DefaultValue=" line.
                 if (node.OriginalValue != null && isTime == false)
                 {
-                    sb2.Append("DefaultValue=");
+                    sb.Append("DefaultValue=");
                     if (node.IsEnum)
                     {
                         // If the enum lookup throws, the default value falls back to index 0.
@@ -369,21 +369,21 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.FieldbusFileGenerator
                         {
                         }
 
-                        sb2.AppendLine(enumIndex);
+                        sb.AppendLine(enumIndex);
                     }
                     else if (node.Type.ToUpperInvariant() == "BOOL")
                     {
                         if (node.OriginalValue.ToString().ToUpperInvariant() == "TRUE")
                         {
-                            sb2.AppendLine("1");
+                            sb.AppendLine("1");
                         }
                         else
                         {
-                            sb2.AppendLine("0");
+                            sb.AppendLine("0");
                         }
 
-                        sb2.AppendLine("LowLimit=0");
-                        sb2.AppendLine("HighLimit=1");
+                        sb.AppendLine("LowLimit=0");
+                        sb.AppendLine("HighLimit=1");
                     }
                     else
                     {
@@ -393,7 +393,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.FieldbusFileGenerator
                         }
                         else
                         {
-                            sb2.AppendLine(node.OriginalValue.ToString());
+                            sb.AppendLine(node.OriginalValue.ToString());
                         }
                     }
                 }
@@ -409,8 +409,8 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.FieldbusFileGenerator
                         }
                         else
                         {
-                            sb2.Append("LowLimit=");
-                            sb2.AppendLine(node.Min);
+                            sb.Append("LowLimit=");
+                            sb.AppendLine(node.Min);
                         }
 
                         if (node.Max.ToString().Contains("#"))
@@ -419,8 +419,8 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.FieldbusFileGenerator
                         }
                         else
                         {
-                            sb2.Append("HighLimit=");
-                            sb2.AppendLine(node.Max);
+                            sb.Append("HighLimit=");
+                            sb.AppendLine(node.Max);
                         }
                     }
                 }
@@ -428,65 +428,65 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.FieldbusFileGenerator
                 if (node != null && node.DataElement.IsEnumeration)
                 {
                     // Enumerations always get the fixed range 0 to 255, matching the USINT
-                    // (0x0005) type chosen in GetType.
-                    sb2.AppendLine("LowLimit=0");
-                    sb2.AppendLine("HighLimit=255");
+                    // (0x0005) type chosen in GetEdsDataType.
+                    sb.AppendLine("LowLimit=0");
+                    sb.AppendLine("HighLimit=255");
                 }
 
                 if (readWriteMappings.ContainsKey(node.ParameterId) == true)
                 {
-                    sb2.AppendLine("PDOMapping=1");
+                    sb.AppendLine("PDOMapping=1");
                 }
                 else
                 {
-                    sb2.AppendLine("PDOMapping=0");
+                    sb.AppendLine("PDOMapping=0");
                 }
 
-                sb2.AppendLine("");
+                sb.AppendLine("");
             }
         }
 
-        private void ProcessArray(int paramCount, ref StringBuilder sb2, IDataElementNode node, Dictionary<long, string> readWriteMappings)
+        private void ProcessArray(int paramCount, ref StringBuilder sb, IDataElementNode node, Dictionary<long, string> readWriteMappings)
         {
-            sb2.Append("[2");
-            sb2.Append(node.ParameterId.ToString("X3"));
+            sb.Append("[2");
+            sb.Append(node.ParameterId.ToString("X3"));
             // Sub-index 0 holds the element count as an unsigned byte (0x0005) and is read only.
-            sb2.AppendLine("sub0]");
+            sb.AppendLine("sub0]");
 
-            sb2.AppendLine("ParameterName=Number of Entries");
-            sb2.AppendLine("ObjectType=0x07");
-            sb2.AppendLine("DataType=0x0005");
-            sb2.AppendLine("AccessType=ro");
-            sb2.Append("DefaultValue=");
-            sb2.AppendLine(node.Children.Count.ToString());
-            sb2.AppendLine("PDOMapping=0");
-            sb2.AppendLine("");
+            sb.AppendLine("ParameterName=Number of Entries");
+            sb.AppendLine("ObjectType=0x07");
+            sb.AppendLine("DataType=0x0005");
+            sb.AppendLine("AccessType=ro");
+            sb.Append("DefaultValue=");
+            sb.AppendLine(node.Children.Count.ToString());
+            sb.AppendLine("PDOMapping=0");
+            sb.AppendLine("");
 
             int subparamCount = 1;
-            foreach (IDataElementNode n in node.Children)
+            foreach (IDataElementNode element in node.Children)
             {
-                sb2.Append("[2");
-                sb2.Append(node.ParameterId.ToString("X3"));
-                sb2.Append("sub");
+                sb.Append("[2");
+                sb.Append(node.ParameterId.ToString("X3"));
+                sb.Append("sub");
                 // Element sub-indices start at 1 and are written in hex. The visible name shows a
                 // zero-based index, so sub-index 1 is named "[0]".
-                sb2.Append(subparamCount.ToString("X"));
-                sb2.AppendLine("]");
+                sb.Append(subparamCount.ToString("X"));
+                sb.AppendLine("]");
 
-                sb2.Append("ParameterName=(");
-                sb2.Append(node.ParameterId.ToString("0000"));
-                sb2.Append(")");
-                sb2.Append(node.VisibleName);
-                sb2.Append("[");
-                sb2.Append((subparamCount - 1).ToString());
-                sb2.AppendLine("]");
+                sb.Append("ParameterName=(");
+                sb.Append(node.ParameterId.ToString("0000"));
+                sb.Append(")");
+                sb.Append(node.VisibleName);
+                sb.Append("[");
+                sb.Append((subparamCount - 1).ToString());
+                sb.AppendLine("]");
 
-                ProcessNode(sb2, n, readWriteMappings);
+                ProcessNode(sb, element, readWriteMappings);
                 subparamCount++;
             }
         }
 
-        private string GetType(IDataElementNode node)
+        private string GetEdsDataType(IDataElementNode node)
         {
             string type = node.DataElement.BaseType.ToUpperInvariant();
 
