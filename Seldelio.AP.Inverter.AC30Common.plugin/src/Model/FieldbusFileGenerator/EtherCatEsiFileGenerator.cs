@@ -146,21 +146,21 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.FieldbusFileGenerator
             objectListBuilder.Append("<Dictionary>");
             objectListBuilder.Append("<Objects>");
 
-            foreach (EtherCatObject o in Objects)
+            foreach (EtherCatObject etherCatObject in Objects)
             {
                 objectListBuilder.AppendLine("<Object>");
 
-                objectListBuilder.AppendLine("<Index>" + o.Index + "</Index>");
+                objectListBuilder.AppendLine("<Index>" + etherCatObject.Index + "</Index>");
                 // Names are inserted without XML escaping, so they rely on the underscore
                 // replacement done in EtherCatEsiEntry.
-                objectListBuilder.AppendLine("<Name>" + o.Name + "</Name>");
-                objectListBuilder.AppendLine("<Type>" + o.DataType + "</Type>");
-                objectListBuilder.AppendLine(string.Format("<BitSize>{0}</BitSize>", o.BitLen));
+                objectListBuilder.AppendLine("<Name>" + etherCatObject.Name + "</Name>");
+                objectListBuilder.AppendLine("<Type>" + etherCatObject.DataType + "</Type>");
+                objectListBuilder.AppendLine(string.Format("<BitSize>{0}</BitSize>", etherCatObject.BitLen));
                 objectListBuilder.AppendLine("<Flags>");
-                objectListBuilder.AppendLine("<Access>" + o.Access + "</Access>");
-                objectListBuilder.AppendLine("<PdoMapping>" + o.PdoMapping + "</PdoMapping>");
-                objectListBuilder.AppendLine(string.Format("<Backup>{0}</Backup>", o.Backup));
-                objectListBuilder.AppendLine(string.Format("<Setting>{0}</Setting>", o.Setting));
+                objectListBuilder.AppendLine("<Access>" + etherCatObject.Access + "</Access>");
+                objectListBuilder.AppendLine("<PdoMapping>" + etherCatObject.PdoMapping + "</PdoMapping>");
+                objectListBuilder.AppendLine(string.Format("<Backup>{0}</Backup>", etherCatObject.Backup));
+                objectListBuilder.AppendLine(string.Format("<Setting>{0}</Setting>", etherCatObject.Setting));
                 objectListBuilder.AppendLine("</Flags>");
 
                 objectListBuilder.AppendLine("</Object>");
@@ -226,10 +226,10 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.FieldbusFileGenerator
 
             foreach (IDataElementNode ioMapping in parentPdoElement.Children)
             {
-                long ioMappingLong;
-                if (long.TryParse(ioMapping.Value?.ToString(), out ioMappingLong))
+                long mappedParameterId;
+                if (long.TryParse(ioMapping.Value?.ToString(), out mappedParameterId))
                 {
-                    IDataElementNode6 node = parameters.GetDataElement(ioMappingLong) as IDataElementNode6;
+                    IDataElementNode6 node = parameters.GetDataElement(mappedParameterId) as IDataElementNode6;
 
                     if (node != null)
                     {
@@ -243,14 +243,14 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.FieldbusFileGenerator
         {
             StringBuilder entries = new StringBuilder();
 
-            foreach (EtherCatEsiEntry e in Entries)
+            foreach (EtherCatEsiEntry entry in Entries)
             {
                 entries.AppendLine("<Entry>");
-                entries.AppendLine("<Index>" + e.Index + "</Index>");
-                entries.AppendLine(string.Format("<SubIndex>{0}</SubIndex>", e.SubIndex));
-                entries.AppendLine(string.Format("<BitLen>{0}</BitLen>", e.BitLen));
-                entries.AppendLine("<Name>" + e.Name + "</Name>");
-                entries.AppendLine("<DataType>" + e.DataType + "</DataType>");
+                entries.AppendLine("<Index>" + entry.Index + "</Index>");
+                entries.AppendLine(string.Format("<SubIndex>{0}</SubIndex>", entry.SubIndex));
+                entries.AppendLine(string.Format("<BitLen>{0}</BitLen>", entry.BitLen));
+                entries.AppendLine("<Name>" + entry.Name + "</Name>");
+                entries.AppendLine("<DataType>" + entry.DataType + "</DataType>");
                 entries.AppendLine("</Entry>");
             }
 
