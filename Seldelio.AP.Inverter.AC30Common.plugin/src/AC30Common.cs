@@ -91,7 +91,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin
                         // only try to replace the devices when there are less than 200 parameters
                         // in the device: there seems to be a WeakReference Bug preventing Codesys from cleanly
                         // reinitializing the parameter list devices...
-                        if (((IParameterSetProvider)parameterSet).GetDataElements().Count < 200)
+                        if (parameterSet.GetDataElements().Count < 200)
                         {
                             IDeviceIdentification deviceIdentification = device.DeviceIdentification;
                             String[] commandString = { "device", "replace"}; 
@@ -487,7 +487,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin
                                                                           messageService,
                                                                           parameterSetProvider,
                                                                           this.firmwareVersionManager,
-                                                                          cached) as IDriveNetwork;
+                                                                          cached);
                             this.driveNetworkDictionary.Add(deviceGuid, driveNetwork as IDriveNetwork4);
                         }
                         if (this.driveNetworkDictionary.ContainsKey(deviceGuid)) {
@@ -748,10 +748,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin
                 return null;
             }
 
-            IDeviceObject device = deviceMetaObject.Object as IDeviceObject;
-
-
-            return device;
+            return deviceMetaObject.Object as IDeviceObject;
         }
 
         private IDeviceObject FindDeviceObject(IMetaObjectStub childMos) {
