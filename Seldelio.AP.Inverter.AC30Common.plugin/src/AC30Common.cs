@@ -334,17 +334,17 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin
         }
 
         private void CloseDeviceEditor(Guid deviceEditorGuid) {
-            List<IEditorView> theList = null;
+            List<IEditorView> editorViews = null;
             IDeviceEditorFrame deviceEditorFrame = null;
             //This doesn't appear to be updatable any longer since the device editor is detached
-            theList = SystemInstances.Engine.Frame.GetEditorViews().ToList();
-            if (theList != null) {
-                foreach (IEditorView retValue in theList) {
-                    if (retValue is IDeviceEditorFrame) {
-                        deviceEditorFrame = retValue as IDeviceEditorFrame;
+            editorViews = SystemInstances.Engine.Frame.GetEditorViews().ToList();
+            if (editorViews != null) {
+                foreach (IEditorView editorView in editorViews) {
+                    if (editorView is IDeviceEditorFrame) {
+                        deviceEditorFrame = editorView as IDeviceEditorFrame;
                         if (deviceEditorFrame.GetDeviceObject(false).MetaObject.ObjectGuid == deviceEditorGuid) {
                             //This has the potential to fail in the Compact version where the device editor is a modal screen
-                            SystemInstances.Engine.Frame.CloseView(retValue);
+                            SystemInstances.Engine.Frame.CloseView(editorView);
                         }
                     }
                 }
@@ -435,8 +435,8 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin
                                                     IParameterSetProvider parameterSetProvider) {
             return new DataElementNode(parameter, dataElementNodeValidatorFactory, parameterSetProvider);
         }
-        public IValidityRuleManager CreateValidityRuleManager(IParameterSetProvider parameterSetProivder) {
-            return new ValidityRuleManager(parameterSetProivder);
+        public IValidityRuleManager CreateValidityRuleManager(IParameterSetProvider parameterSetProvider) {
+            return new ValidityRuleManager(parameterSetProvider);
         }
         public IDriveNetwork CreateDriveNetwork(IOnlineManager onlineManager,
                                                 IObjectManager objectManager,
@@ -604,9 +604,9 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin
                                                                         subGuid).Object;
                 }
 
-                T type = GetObjectType<T>(projectHandle, childMetaObjectStub);
-                if (type != null) {
-                    return type;
+                T childObject = GetObjectType<T>(projectHandle, childMetaObjectStub);
+                if (childObject != null) {
+                    return childObject;
                 }
             }
             return default(T);
