@@ -39,33 +39,33 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin
             GC.SuppressFinalize(this);
         }
 
-        protected virtual void Dispose(bool b)
+        protected virtual void Dispose(bool disposing)
         {
         }
 
         /// <summary>
         /// Detach a collection and view 
         /// </summary>
-        /// <param name="cv">the view to detach from its source collection</param>
-        internal void DetachCollectionAndView(ICollectionView cv)
+        /// <param name="collectionView">the view to detach from its source collection</param>
+        internal void DetachCollectionAndView(ICollectionView collectionView)
         {
             try
             {
-                var sc = cv.SourceCollection as INotifyCollectionChanged;
-                if (sc == null) return;
+                var sourceCollection = collectionView.SourceCollection as INotifyCollectionChanged;
+                if (sourceCollection == null) return;
 
                 // Looks up the view's non-public handler by exact signature; if absent, method is
                 // null and CreateDelegate throws into the empty catch.
-                var method = cv.GetType().GetMethod("OnCollectionChanged",
+                var method = collectionView.GetType().GetMethod("OnCollectionChanged",
                     BindingFlags.Instance | BindingFlags.NonPublic, null, new Type[]
                         { typeof(object), typeof(NotifyCollectionChangedEventArgs) }, null);
 
                 var handler = (NotifyCollectionChangedEventHandler)Delegate.CreateDelegate(
-                    typeof(NotifyCollectionChangedEventHandler), cv, method);
+                    typeof(NotifyCollectionChangedEventHandler), collectionView, method);
 
                 // Removes a delegate equal to one bound to this view and method; removing one
                 // never subscribed changes nothing.
-                sc.CollectionChanged -= handler;
+                sourceCollection.CollectionChanged -= handler;
             }
             catch
             {
