@@ -48,9 +48,9 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin
         {
             // This is a case-insensitive suffix match on the full path of the host executable. A
             // renamed executable counts as the non-PDQ host.
-            string executableName = Assembly.GetEntryAssembly().Location;
-            if(executableName.ToLowerInvariant().EndsWith(@"seldelio drive quicktool.exe") ||
-               executableName.ToLowerInvariant().EndsWith(@"pdq.exe"))
+            string executablePath = Assembly.GetEntryAssembly().Location;
+            if(executablePath.ToLowerInvariant().EndsWith(@"seldelio drive quicktool.exe") ||
+               executablePath.ToLowerInvariant().EndsWith(@"pdq.exe"))
             {
                 this.isPDQ = true;
             }
@@ -93,8 +93,8 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin
                     // A failed cast here, a null from the "as" below, or any other exception lands
                     // in the catch. The host then gets an empty toolbox instead of the exception.
                     var ac30Common = (IAC30Common5)systemInstance.GetAC30Common();
-                    var seldelioCfcCustomToolBoxManger = ac30Common.CreateParameterSetProvider(null, deviceObject) as ICFCCustomToolBoxManagerFactory;
-                    var customToolboxManager = seldelioCfcCustomToolBoxManger.CFCCustomToolBoxManager;
+                    var customToolBoxManagerFactory = ac30Common.CreateParameterSetProvider(null, deviceObject) as ICFCCustomToolBoxManagerFactory;
+                    var customToolboxManager = customToolBoxManagerFactory.CFCCustomToolBoxManager;
 
                     // Return "CustomToolBoxItems" from module installation manager
                     return customToolboxManager.CustomToolBoxItems;
