@@ -16,10 +16,10 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.ProjectTemplateSvc {
 
         string GetTemplateFolder() {
             string retValue = null;
-            string str = ComponentManager.Singleton.CommonFolder;
+            string commonFolder = ComponentManager.Singleton.CommonFolder;
             // Whole path is lowercased before replacing, e.g. "C:\Tool\Common" becomes
             // "c:\tool\templates".
-            var templateFolder = str.ToLowerInvariant().Replace(@"common", @"templates");
+            var templateFolder = commonFolder.ToLowerInvariant().Replace(@"common", @"templates");
             if(Directory.Exists(Path.Combine(templateFolder, "seldelio"))) {
                 retValue = Path.Combine(templateFolder, "seldelio");
             }
@@ -30,7 +30,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.ProjectTemplateSvc {
             Dispose(true);
             GC.SuppressFinalize(this);
         }
-        protected virtual void Dispose(bool b) {
+        protected virtual void Dispose(bool disposing) {
             if(projectTemplateService != null) {
                 ((IDisposable)projectTemplateService).Dispose();
                 // Cleared so a second Dispose does nothing and a later request builds a fresh
