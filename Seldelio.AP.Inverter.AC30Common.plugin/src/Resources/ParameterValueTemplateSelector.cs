@@ -123,7 +123,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Resources
             {
                 // Uppercased so every comparison below ignores case. StartsWith also catches sized
                 // or dimensioned forms such as STRING(80) or ARRAY[..] OF.
-                string dataType = ((_3S.CoDeSys.DeviceObject.IDataElement)p.DataElement).BaseType.ToUpperInvariant();
+                string dataType = p.DataElement.BaseType.ToUpperInvariant();
 
                 // The ARRAY base-type template is chosen regardless of IsReadOnly.
                 if (dataType.StartsWith("ARRAY"))

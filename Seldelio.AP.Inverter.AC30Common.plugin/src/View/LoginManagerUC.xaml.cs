@@ -36,7 +36,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.View
             var canVisibleTab = allTabs.FirstOrDefault(t => t.Visibility == Visibility.Visible);
 
             // Make sure we have a visible tab we can go to before overriding the selection
-            if (canVisibleTab != null && (allTabs[tc.SelectedIndex] as TabItem).Visibility == Visibility.Collapsed)
+            if (canVisibleTab != null && allTabs[tc.SelectedIndex].Visibility == Visibility.Collapsed)
             {                
                 // Only a Collapsed selection moves. Example: tab 0 selected and collapsed, tab 2
                 // first visible, index becomes 2.

@@ -154,7 +154,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.ViewModel
 
                 // Subsections are added before the section's own parameters, so they come first
                 // among its children.
-                AddSections(sectionVm, ((_3S.CoDeSys.DeviceObject.IParameterSection2)section).SubSections);
+                AddSections(sectionVm, section.SubSections);
 
                 var parametersToAdd = parameterList.Where(p => ((_3S.CoDeSys.DeviceObject.IParameterSection3)p.Section).Id == section.Id);
 
@@ -349,7 +349,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.ViewModel
 
                     if (pw.IsReadOnly) { return true; }
 
-                    if (((IHasWriteLevel)pw).WriteLevel == SoftParameters.WriteLevel.Appl) { return true; }
+                    if (pw.WriteLevel == SoftParameters.WriteLevel.Appl) { return true; }
 
                     if (((IHasIsReserved)pw).IsReserved) { return true; }
                 }

@@ -430,13 +430,13 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.PouTreeBrowser
             this.InstanceType   = variable.Type.ToString();
             this.Variable       = variable;
             this.Comment        = variable.Comment?.Trim();
-            this.IsRetain       = ((IVariable)variable).GetFlag(VarFlag.retain);
+            this.IsRetain       = variable.GetFlag(VarFlag.retain);
 
-            Flags |= (((IVariable)variable).GetFlag(VarFlag.retain) ? ((long)VarFlag.retain) : 0);
-            Flags |= (((IVariable)variable).GetFlag(VarFlag.persistent) ? ((long)VarFlag.persistent) : 0);
-            Flags |= (((IVariable)variable).GetFlag(VarFlag.constant) ? ((long)VarFlag.constant) : 0);
-            Flags |= (((IVariable)variable).GetFlag(VarFlag.mapping) ? ((long)VarFlag.mapping) : 0);
-            Flags |= (((IVariable)variable).GetFlag(VarFlag.abstractFlag) ? ((long)VarFlag.abstractFlag) : 0);
+            Flags |= (variable.GetFlag(VarFlag.retain) ? ((long)VarFlag.retain) : 0);
+            Flags |= (variable.GetFlag(VarFlag.persistent) ? ((long)VarFlag.persistent) : 0);
+            Flags |= (variable.GetFlag(VarFlag.constant) ? ((long)VarFlag.constant) : 0);
+            Flags |= (variable.GetFlag(VarFlag.mapping) ? ((long)VarFlag.mapping) : 0);
+            Flags |= (variable.GetFlag(VarFlag.abstractFlag) ? ((long)VarFlag.abstractFlag) : 0);
 
             this.applicationGuid = applicationGuid;
 

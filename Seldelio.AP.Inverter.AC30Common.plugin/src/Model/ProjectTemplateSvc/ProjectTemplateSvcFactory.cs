@@ -32,7 +32,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.ProjectTemplateSvc {
         }
         protected virtual void Dispose(bool disposing) {
             if(projectTemplateService != null) {
-                ((IDisposable)projectTemplateService).Dispose();
+                projectTemplateService.Dispose();
                 // Cleared so a second Dispose does nothing and a later request builds a fresh
                 // service.
                 projectTemplateService = null;
