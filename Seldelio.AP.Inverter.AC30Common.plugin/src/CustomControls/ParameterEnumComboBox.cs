@@ -50,9 +50,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.CustomControls
         /// </summary>
         protected override DependencyObject GetContainerForItemOverride()
         {
-            CustomComboBoxItem item = new CustomComboBoxItem();
-
-            return item;
+            return new CustomComboBoxItem();
         }
 
         /// <summary>

@@ -173,8 +173,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Resources
         {
             try
             {
-                int val = string.IsNullOrEmpty(match.Groups[groupName].Value) ? 0 : int.Parse(match.Groups[groupName].Value);
-                return val;
+                return string.IsNullOrEmpty(match.Groups[groupName].Value) ? 0 : int.Parse(match.Groups[groupName].Value);
             }
             catch
             {

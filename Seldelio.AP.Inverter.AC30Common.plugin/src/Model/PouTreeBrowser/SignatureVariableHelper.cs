@@ -80,9 +80,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.PouTreeBrowser
         /// </summary>
         public ISignature GetSignatureForType(string typeName)
         {
-            var signature = precompiledContextForApp.FindSignature(typeName).FirstOrDefault();
-
-            return signature;
+            return precompiledContextForApp.FindSignature(typeName).FirstOrDefault();
         }
 
         /// <summary>
