@@ -197,9 +197,9 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.PouTreeBrowser
                     // that type.
                     if (variable.Type.Class == _3S.CoDeSys.Core.LanguageModel.TypeClass.ENUM)
                     {
-                        bool isSignature = false;
-                        ISignature enumSig = helper.GetSignatureForTypeAndTestForEnum(variable.OrgName, variable.Type.ToString(), out isSignature);
-                        if (!isSignature)
+                        bool isEnum = false;
+                        ISignature enumSig = helper.GetSignatureForTypeAndTestForEnum(variable.OrgName, variable.Type.ToString(), out isEnum);
+                        if (!isEnum)
                         {
                             continue;
                         }
@@ -262,9 +262,9 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.PouTreeBrowser
 
                         if (variable.Type.Class == _3S.CoDeSys.Core.LanguageModel.TypeClass.ENUM)
                         {
-                            bool isSignature = false;
-                            ISignature enumSig = helper.GetSignatureForTypeAndTestForEnum(variable.OrgName, variable.Type.ToString(), out isSignature);
-                            if (!isSignature)
+                            bool isEnum = false;
+                            ISignature enumSig = helper.GetSignatureForTypeAndTestForEnum(variable.OrgName, variable.Type.ToString(), out isEnum);
+                            if (!isEnum)
                             {
                                 continue;
                             }
@@ -507,29 +507,29 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.PouTreeBrowser
         private int GetArrayLowerBorder(IArrayType array)
         {
             // Defaults to 0 when the bound cannot be parsed or resolved.
-            int minElements = 0;
+            int lowerBorder = 0;
 
             try
             {
                 if (array.Dimensions[0].LowerBorder.IsLiteral)
                 {
-                    minElements = int.Parse(array.Dimensions[0].LowerBorder.ToString());
+                    lowerBorder = int.Parse(array.Dimensions[0].LowerBorder.ToString());
                 }
                 else
                 {
                     SignatureVariableHelper helper = new SignatureVariableHelper(applicationGuid);
-                    bool isSignature = false;
-                    string typeClass = string.Empty;
-                    string typeClassGuid = string.Empty;
-                    IVariable indxVariable = helper.GetVariable(array.Dimensions[0].LowerBorder.ToString(), out isSignature, out typeClass, out typeClassGuid);
+                    bool isVarGlobal = false;
+                    string variableType = string.Empty;
+                    string initialValue = string.Empty;
+                    IVariable boundVariable = helper.GetVariable(array.Dimensions[0].LowerBorder.ToString(), out isVarGlobal, out variableType, out initialValue);
                     // A non-literal bound is looked up as a variable and its initial value is
                     // parsed as an int; a negated name like -i is passed through as written.
-                    minElements = int.Parse(indxVariable.Initial.ToString());
+                    lowerBorder = int.Parse(boundVariable.Initial.ToString());
                 }
             }
             catch
             { }
-            return minElements;
+            return lowerBorder;
         }
 
         /// <summary>
@@ -546,27 +546,27 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.PouTreeBrowser
         {
             // Defaults to 10 when the bound cannot be parsed or resolved, so an unresolved array
             // shows elements up to index 10.
-            int maxElements = 10;
+            int upperBorder = 10;
 
             try
             {
                 if (array.Dimensions[0].UpperBorder.IsLiteral)
                 {
-                    maxElements = int.Parse(array.Dimensions[0].UpperBorder.ToString());
+                    upperBorder = int.Parse(array.Dimensions[0].UpperBorder.ToString());
                 }
                 else
                 {
                     SignatureVariableHelper helper = new SignatureVariableHelper(applicationGuid);
-                    bool isSignature = false;
-                    string typeClass = string.Empty;
-                    string typeClassGuid = string.Empty;
-                    IVariable indxVariable = helper.GetVariable(array.Dimensions[0].UpperBorder.ToString(), out isSignature, out typeClass, out typeClassGuid);
-                    maxElements = int.Parse(indxVariable.Initial.ToString());
+                    bool isVarGlobal = false;
+                    string variableType = string.Empty;
+                    string initialValue = string.Empty;
+                    IVariable boundVariable = helper.GetVariable(array.Dimensions[0].UpperBorder.ToString(), out isVarGlobal, out variableType, out initialValue);
+                    upperBorder = int.Parse(boundVariable.Initial.ToString());
                 }
             }
             catch { }
 
-            return maxElements;
+            return upperBorder;
         }
 
         public void Initialize()
