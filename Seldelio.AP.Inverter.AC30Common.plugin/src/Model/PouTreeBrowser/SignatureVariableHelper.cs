@@ -47,13 +47,13 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.PouTreeBrowser
             {
                 var wrapper = new SignatureVariableWrapper(signatures, instanceName);
 
-                var res = wrapper.Variable;
+                var variable = wrapper.Variable;
 
                 variableType = wrapper.VariableType;
                 initialValue = wrapper.VariableInitialValue;
                 isVarGlobal = wrapper.IsVarGlobal;
 
-                return res as IVariable3;
+                return variable as IVariable3;
             }
             return null;
         }
@@ -105,12 +105,12 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.PouTreeBrowser
         public ISignature GetSignatureForTypeAndTestForEnum(string instanceName, string typeName, out bool isEnum)
         {
             isEnum = false;
-            var var = precompiledContextForApp.FindSignature(typeName).FirstOrDefault();
-            if (var != null && var.All.Count() > 0 && var.All[0].GetFlag(VarFlag.enum_var))
+            var signature = precompiledContextForApp.FindSignature(typeName).FirstOrDefault();
+            if (signature != null && signature.All.Count() > 0 && signature.All[0].GetFlag(VarFlag.enum_var))
             {
                 isEnum = true;
             }
-            return var;
+            return signature;
         }
 
         #endregion
