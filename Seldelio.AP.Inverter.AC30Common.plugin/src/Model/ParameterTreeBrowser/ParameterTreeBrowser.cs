@@ -62,12 +62,12 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.ParameterTreeBrowser
         public IParameterTreeNode BrowseForParameter(string browserTitle, bool showAllParameters, bool hideReadOnlyParameters, bool isModbusMapping, long preselectedTag = -1)
         {
             IParameterTreeNode ret = null;
-            Popup pt = new Popup(browserTitle, false);
+            Popup popup = new Popup(browserTitle, false);
             ParameterTreeBrowserVM vm = new ParameterTreeBrowserVM(parameterSetProvider, showAllParameters, hideReadOnlyParameters, isModbusMapping, preselectedTag);
-            pt.DataContext = vm;
+            popup.DataContext = vm;
             // ShowDialog returns a nullable bool; .Value assumes the dialog always reports a
             // result.
-            if (pt.ShowDialog().Value)
+            if (popup.ShowDialog().Value)
             {
                 ret = vm.SelectedItem as IParameterTreeNode;
             }
@@ -79,11 +79,11 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.ParameterTreeBrowser
         {
             // The handler is attached only while the dialog is open and detached afterwards, so
             // the view model holds no reference to the caller once it closes.
-            Popup pt = new Popup(browserTitle, true);
+            Popup popup = new Popup(browserTitle, true);
             ParameterTreeBrowserVM vm = new ParameterTreeBrowserVM(parameterSetProvider, preselectedTag);
             vm.AddTreeNodeEvent += eventHandler;
-            pt.DataContext = vm;
-            pt.ShowDialog();
+            popup.DataContext = vm;
+            popup.ShowDialog();
             vm.AddTreeNodeEvent -= eventHandler;
         }
     }
