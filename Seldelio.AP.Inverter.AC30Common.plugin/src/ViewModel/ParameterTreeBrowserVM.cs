@@ -161,14 +161,14 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.ViewModel
                 foreach (_3S.CoDeSys.DeviceObject.IParameter16 parameter16 in parametersToAdd)
                 {
                     // Parameters with no IDataElementNode6 data element are left out.
-                    if (!(parameterSetProvider.GetDataElement(parameter16.Id) is IDataElementNode6 pw))
+                    if (!(parameterSetProvider.GetDataElement(parameter16.Id) is IDataElementNode6 dataElementNode))
                     {
                         continue;
                     }
 
                     if (!showAllParameters)
                     {
-                        if (CommsMappingExclusions(pw))
+                        if (CommsMappingExclusions(dataElementNode))
                         {
                             continue;
                         }
@@ -176,21 +176,21 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.ViewModel
 
                     // A null default is shown as empty text. An enumeration default is replaced by
                     // its value from the enumeration data element.
-                    object value = pw.DefaultValue != null ? pw.DefaultValue : string.Empty;
+                    object value = dataElementNode.DefaultValue != null ? dataElementNode.DefaultValue : string.Empty;
 
                     if (value is _3S.CoDeSys.DeviceObject.IEnumerationValue)
                     {
-                        value = ((_3S.CoDeSys.DeviceObject.IEnumerationDataElement)pw.DataElement).GetValueForEnumeration(value as _3S.CoDeSys.DeviceObject.IEnumerationValue);
+                        value = ((_3S.CoDeSys.DeviceObject.IEnumerationDataElement)dataElementNode.DataElement).GetValueForEnumeration(value as _3S.CoDeSys.DeviceObject.IEnumerationValue);
                     }
 
-                    var parameterVM = new ParameterTreeNodeVM(pw.VisibleName, pw.Description, value.ToString(), pw.ParameterId, pw.TypeTerse, pw.Unit, ((IHasViewLevel)pw).ViewLevel.ToString(), sectionVm);
+                    var parameterVM = new ParameterTreeNodeVM(dataElementNode.VisibleName, dataElementNode.Description, value.ToString(), dataElementNode.ParameterId, dataElementNode.TypeTerse, dataElementNode.Unit, ((IHasViewLevel)dataElementNode).ViewLevel.ToString(), sectionVm);
 
                     sectionVm.Add(parameterVM);
 
                     // The field is set without notification, which is enough because this runs
                     // inside the constructor. If several parameters carry the tag, the last one
                     // found stays selected.
-                    if (pw.ParameterId == preSelectedTag)
+                    if (dataElementNode.ParameterId == preSelectedTag)
                     {
                         selectedItem = parameterVM;
                         ExpandSelectedNode();
@@ -214,12 +214,12 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.ViewModel
         {
             if (selectedItem != null)
             {
-                var tn = selectedItem.ParentNode;
+                var ancestor = selectedItem.ParentNode;
 
-                while (tn != null)
+                while (ancestor != null)
                 {
-                    tn.IsExpanded = true;
-                    tn = tn.ParentNode;
+                    ancestor.IsExpanded = true;
+                    ancestor = ancestor.ParentNode;
                 }
             }
         }
@@ -255,13 +255,13 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.ViewModel
                     node.ShowTreeItem = node.Id.ToString().Length == 4 && (node.Id.ToString().StartsWith("19") || node.Id.ToString().StartsWith("2"));
                     if (node.ShowTreeItem)
                     {
-                        var tn = node.ParentNode;
+                        var ancestor = node.ParentNode;
 
-                        while (tn != null)
+                        while (ancestor != null)
                         {
-                            tn.ShowTreeItem = true;
-                            tn.IsExpanded = true;
-                            tn = tn.ParentNode;
+                            ancestor.ShowTreeItem = true;
+                            ancestor.IsExpanded = true;
+                            ancestor = ancestor.ParentNode;
                         }
                     }
                 }
@@ -293,12 +293,12 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.ViewModel
                         node.ShowTreeItem = node.Name.ToLowerInvariant().Contains(SearchText.ToLowerInvariant()) || node.Id.ToString().StartsWith(SearchText.ToLowerInvariant());
                         if (node.ShowTreeItem)
                         {
-                            var tn = node.ParentNode;
+                            var ancestor = node.ParentNode;
 
-                            while (tn != null)
+                            while (ancestor != null)
                             {
-                                tn.ShowTreeItem = true;
-                                tn = tn.ParentNode;
+                                ancestor.ShowTreeItem = true;
+                                ancestor = ancestor.ParentNode;
                             }
                         }
                     }
@@ -328,30 +328,30 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.ViewModel
         /// <summary>
         /// Returns true to leave a parameter out.
         /// </summary>
-        private bool CommsMappingExclusions(IDataElementNode pw)
+        private bool CommsMappingExclusions(IDataElementNode dataElementNode)
         {
             try
             {
-                if (pw != null)
+                if (dataElementNode != null)
                 {
                     // Text parameters are excluded except for Modbus mapping. Under Modbus
                     // mapping, parameters with children are excluded instead, unless they are
                     // bitfields.
-                    if (pw.StringLength > 0 && !isModbusMapping) { return true; }
+                    if (dataElementNode.StringLength > 0 && !isModbusMapping) { return true; }
 
-                    if (isModbusMapping && pw.HasChildren && !pw.IsBitfield) { return true; }
+                    if (isModbusMapping && dataElementNode.HasChildren && !dataElementNode.IsBitfield) { return true; }
 
                     // Passwords are always excluded. The checks after this apply only when
                     // hideReadOnlyParameters is set.
-                    if (((IHasIsPassword)pw).IsPassword) { return true; }
+                    if (((IHasIsPassword)dataElementNode).IsPassword) { return true; }
 
                     if (!hideReadOnlyParameters) { return false; }
 
-                    if (pw.IsReadOnly) { return true; }
+                    if (dataElementNode.IsReadOnly) { return true; }
 
-                    if (pw.WriteLevel == SoftParameters.WriteLevel.Appl) { return true; }
+                    if (dataElementNode.WriteLevel == SoftParameters.WriteLevel.Appl) { return true; }
 
-                    if (((IHasIsReserved)pw).IsReserved) { return true; }
+                    if (((IHasIsReserved)dataElementNode).IsReserved) { return true; }
                 }
             }
             catch { }
