@@ -43,17 +43,17 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Resources
         public override DataTemplate SelectTemplate(object item, DependencyObject container)
         {
             FrameworkElement element = container as FrameworkElement;
-            Seldelio.AP.Common.IDataElementNode p = item as Seldelio.AP.Common.IDataElementNode;
+            Seldelio.AP.Common.IDataElementNode node = item as Seldelio.AP.Common.IDataElementNode;
             // A non-node item, or a container that is not a FrameworkElement, always gets the
             // read-only default.
-            if (p == null || element == null)
+            if (node == null || element == null)
             {
                 return DefaultDataTemplateReadOnly;
             }
 
-            if (p.IsBitfield)
+            if (node.IsBitfield)
             {
-                if (p.IsReadOnly && BitFieldTypeDataTemplateReadOnly != null)
+                if (node.IsReadOnly && BitFieldTypeDataTemplateReadOnly != null)
                 {
                     return BitFieldTypeDataTemplateReadOnly;
                 }
@@ -65,11 +65,11 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Resources
 
             // The IP address flag counts only for nodes implementing IHasIsIpAddress. Read-only
             // and editable nodes each use only their own template, with no crossover.
-            if (p is IHasIsIpAddress)
+            if (node is IHasIsIpAddress)
             {
-                if (((IHasIsIpAddress)p).IsIpAddress)
+                if (((IHasIsIpAddress)node).IsIpAddress)
                 {
-                    if (p.IsReadOnly)
+                    if (node.IsReadOnly)
                     {
                         if (IpAddressDataTemplateReadOnly != null)
                         {
@@ -86,9 +86,9 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Resources
                 }
             }
 
-            if (p is IHasIsPref)
+            if (node is IHasIsPref)
             {
-                if (((IHasIsPref)p).IsPref)
+                if (((IHasIsPref)node).IsPref)
                 {
                     // One pref template serves both read-only and editable nodes.
                     if (PrefDataTemplate != null)
@@ -100,9 +100,9 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Resources
 
             // Any node with children takes the array-type template before its base type is
             // examined.
-            if (p.HasChildren)
+            if (node.HasChildren)
             {
-                if (p.IsReadOnly)
+                if (node.IsReadOnly)
                 {
                     if (ArrayTypeDataTemplateReadOnly != null)
                     {
@@ -119,11 +119,11 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Resources
             }
 
             // A node without a base type ends at the read-only default.
-            if (p.DataElement.HasBaseType)
+            if (node.DataElement.HasBaseType)
             {
                 // Uppercased so every comparison below ignores case. StartsWith also catches sized
                 // or dimensioned forms such as STRING(80) or ARRAY[..] OF.
-                string dataType = p.DataElement.BaseType.ToUpperInvariant();
+                string dataType = node.DataElement.BaseType.ToUpperInvariant();
 
                 // The ARRAY base-type template is chosen regardless of IsReadOnly.
                 if (dataType.StartsWith("ARRAY"))
@@ -136,7 +136,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Resources
 
                 // Read-only nodes have no enum, numeric or BOOL template, so those types reach the
                 // default.
-                if (p.IsReadOnly)
+                if (node.IsReadOnly)
                 {
                     if (dataType.StartsWith("STRING"))
                     {
@@ -196,7 +196,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Resources
                             return StringDataTemplate;
                         }
                     }
-                    else if (p.IsEnum)
+                    else if (node.IsEnum)
                     {
                         if (EnumDataTemplate != null)
                         {
