@@ -42,15 +42,14 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.ViewModel {
         }
 
         /// <summary>
-        /// The backing field holds the enabled state, despite its name: true means the checkbox can
-        /// be changed.
+        /// True means the checkbox can be changed.
         /// </summary>
         public bool EnableUseFirmwareWithAppCheckBox {
             get {
-                return disableUseFirmwareWithAppCheckBox;
+                return enableUseFirmwareWithAppCheckBox;
             }
             set {
-                disableUseFirmwareWithAppCheckBox = value;
+                enableUseFirmwareWithAppCheckBox = value;
                 OnPropertyChanged("EnableUseFirmwareWithAppCheckBox");
             }
         }
@@ -247,7 +246,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.ViewModel {
         private bool compatibleFirmware = false;
         System.Version currentFwVersion;
         private bool isEnabled;
-        private bool disableUseFirmwareWithAppCheckBox;
+        private bool enableUseFirmwareWithAppCheckBox;
 
         public InstallDriveFirmwareVM(ISimpleDriveInfo3 selectedDrive, IFirmwareUpgrader fwUpgrader, IDriveFirmwareManager driveFirmwareManager) {
             IsEnabled = true;
@@ -274,8 +273,8 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.ViewModel {
             UseFirmwareWithApp = false;
             EnableUseFirmwareWithAppCheckBox = true;
             // SelectedFirmware.Version must start with an integer before the first dot.
-            var fw_ver = int.Parse(SelectedFirmware.Version.Split('.')[0]);
-            if (currentFwVersion.Major != fw_ver) {
+            var selectedFirmwareMajor = int.Parse(SelectedFirmware.Version.Split('.')[0]);
+            if (currentFwVersion.Major != selectedFirmwareMajor) {
                 UseFirmwareWithApp = true;
                 EnableUseFirmwareWithAppCheckBox = false;
             }
