@@ -155,11 +155,11 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.ViewModel
             try
             {
                 string defaultName = CodesysObjectHelper.GetUniqueName(applicationMetaObject, "NewGVL");
-                TextBoxDialogCW tb = new TextBoxDialogCW("New Global Variable List (GVL)", defaultName);
+                TextBoxDialogCW textBoxDialog = new TextBoxDialogCW("New Global Variable List (GVL)", defaultName);
 
-                if (tb.ShowDialog().GetValueOrDefault())
+                if (textBoxDialog.ShowDialog().GetValueOrDefault())
                 {
-                    Guid newGvlGuid = CodesysObjectHelper.CreateGVL(tb.ResponseText, applicationMetaObject.ObjectGuid, applicationMetaObject.ProjectHandle);
+                    Guid newGvlGuid = CodesysObjectHelper.CreateGVL(textBoxDialog.ResponseText, applicationMetaObject.ObjectGuid, applicationMetaObject.ProjectHandle);
                     // Selects the new GVL by guid. SelectedVariable is cleared.
                     GetGvlNames(newGvlGuid);
                 }
