@@ -30,13 +30,13 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.ViewModel
             DiskVolume = diskVolume;
             IsEnabled = true;
 
-            ImageSourceConverter imgsrc = new ImageSourceConverter();
+            ImageSourceConverter imageSourceConverter = new ImageSourceConverter();
             try
             {
                 // The icon path is relative to this assembly's component root. "Icons/x.png"
                 // becomes ".../Seldelio.AP.Inverter.AC30Common.plugin;component/Icons/x.png". If
                 // conversion fails, IconPath stays null and the disk is still listed.
-                IconPath = (ImageSource)imgsrc.ConvertFromString("pack://application:,,,/Seldelio.AP.Inverter.AC30Common.plugin;component/" + iconPath);
+                IconPath = (ImageSource)imageSourceConverter.ConvertFromString("pack://application:,,,/Seldelio.AP.Inverter.AC30Common.plugin;component/" + iconPath);
             }
             catch { }
         }
