@@ -284,8 +284,8 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.ViewModel {
                             // Blocks the UI thread for 5 seconds after the install window closes,
                             // before the drive is re-read.
                             System.Threading.Thread.Sleep(5000);
-                            var unique_id = SelectedDrive.MacIdString;
-                            ((IDriveBrowser3)driveBrowser).ForceDriveRefresh(unique_id);
+                            var macId = SelectedDrive.MacIdString;
+                            ((IDriveBrowser3)driveBrowser).ForceDriveRefresh(macId);
                         } else
                             System.Windows.MessageBox.Show("Your drive failed to enter BootMode. " +
                                 "It may not support Firmware upgrading via ethernet, please use the onboard SD card to install your firmware");
