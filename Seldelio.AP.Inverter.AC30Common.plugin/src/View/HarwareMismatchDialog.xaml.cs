@@ -13,24 +13,24 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.View
         public HarwareMismatchDialog()
         {
             this.InitializeComponent();
-            this.Loaded += new RoutedEventHandler(this.LoginManagerDialog_Loaded);
+            this.Loaded += new RoutedEventHandler(this.HarwareMismatchDialog_Loaded);
         }
 
         #endregion
 
         #region UI Event Handlers
 
-        private void LoginManagerDialog_Loaded(object sender, RoutedEventArgs e)
+        private void HarwareMismatchDialog_Loaded(object sender, RoutedEventArgs e)
         {
             // Only a view model that implements IRequestCloseViewModel can close this dialog. With
             // any other DataContext only the buttons close it.
             if (this.DataContext is IRequestCloseViewModel)
             {
-                ((IRequestCloseViewModel)this.DataContext).RequestClose += new RoutedEventHandler(this.LoginManagerDialog_RequestClose);
+                ((IRequestCloseViewModel)this.DataContext).RequestClose += new RoutedEventHandler(this.HarwareMismatchDialog_RequestClose);
             }
         }
 
-        private void LoginManagerDialog_RequestClose(object sender, RoutedEventArgs e)
+        private void HarwareMismatchDialog_RequestClose(object sender, RoutedEventArgs e)
         {
             // Closes without setting DialogResult, unlike the OK and Cancel handlers.
             this.Close();

@@ -26,10 +26,10 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.View
         public LoginManagerPdqCW()
         {
             InitializeComponent();
-            Loaded += new System.Windows.RoutedEventHandler(MainWindow_Loaded);
+            Loaded += new System.Windows.RoutedEventHandler(LoginManagerPdqCW_Loaded);
         }
 
-        private void MainWindow_Loaded(object sender, System.Windows.RoutedEventArgs e)
+        private void LoginManagerPdqCW_Loaded(object sender, System.Windows.RoutedEventArgs e)
         {
             System.IntPtr hwnd = new System.Windows.Interop.WindowInteropHelper(this).Handle;
             // The handle only exists once the window is loaded, so the style is changed here and
@@ -42,12 +42,12 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.View
                 vm = this.DataContext as Seldelio.Common.Interfaces.IRequestCloseViewModel;
                 if (vm != null)
                 {
-                    vm.RequestClose += ExtractDriveParametersCW_RequestClose;
+                    vm.RequestClose += LoginManagerPdqCW_RequestClose;
                 }
             }
         }
 
-        private void ExtractDriveParametersCW_RequestClose(object sender, System.Windows.RoutedEventArgs e)
+        private void LoginManagerPdqCW_RequestClose(object sender, System.Windows.RoutedEventArgs e)
         {
             // A close requested by the view model counts as a confirmed result, unlike the
             // buttons, which close without setting DialogResult.
@@ -84,7 +84,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.View
             {
                 if (vm != null)
                 {
-                    vm.RequestClose -= ExtractDriveParametersCW_RequestClose;
+                    vm.RequestClose -= LoginManagerPdqCW_RequestClose;
                 }
             }
             // Clearing the field means a later Loaded subscribes whatever view model is the

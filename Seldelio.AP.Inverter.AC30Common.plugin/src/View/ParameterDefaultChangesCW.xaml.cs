@@ -29,11 +29,11 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.View
         {
             this.InitializeComponent();
             this.WindowStartupLocation = WindowStartupLocation.CenterScreen;
-            this.Loaded += this.MainWindow_Loaded;
+            this.Loaded += this.ParameterDefaultChangesCW_Loaded;
         }
 
         // Remove the close button from the window 
-        private void MainWindow_Loaded(object sender, RoutedEventArgs e)
+        private void ParameterDefaultChangesCW_Loaded(object sender, RoutedEventArgs e)
         {
             var hwnd = new System.Windows.Interop.WindowInteropHelper(this).Handle;
             // Clearing WS_SYSMENU from the style removes the system menu and with it the close

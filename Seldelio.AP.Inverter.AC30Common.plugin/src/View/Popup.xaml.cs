@@ -23,7 +23,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.View
             Title = message;
             Loaded += new RoutedEventHandler(this.PopupCW_Loaded);
 
-            KeyDown += new KeyEventHandler(this.NewEditNeedCW_KeyDown);
+            KeyDown += new KeyEventHandler(this.Popup_KeyDown);
 
             if (hideOkButton)
             {
@@ -55,7 +55,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.View
         /// </summary>
         /// <param name="sender">Sender is the sender of the KeyDown event.</param>
         /// <param name="e">eventArgs is the details of the KeyDown event.</param>
-        private void NewEditNeedCW_KeyDown(object sender, KeyEventArgs e)
+        private void Popup_KeyDown(object sender, KeyEventArgs e)
         {
 #pragma warning disable SA1118
             if (e.Key == Key.Escape)
