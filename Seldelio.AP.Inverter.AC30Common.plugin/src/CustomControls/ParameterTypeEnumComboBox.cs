@@ -19,16 +19,16 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.CustomControls
             FieldInfo[] fieldInfoArray =
                 type.GetFields(BindingFlags.Static | BindingFlags.Public);
 
-            List<ParameterType> valueFormats = new List<ParameterType>();
+            List<ParameterType> parameterTypes = new List<ParameterType>();
 
             foreach (FieldInfo fi in fieldInfoArray)
             {
-                ParameterType vFormatValue = (ParameterType)fi.GetValue(null);
-                valueFormats.Add(vFormatValue);
+                ParameterType parameterType = (ParameterType)fi.GetValue(null);
+                parameterTypes.Add(parameterType);
             }
 
 
-            ItemsSource = valueFormats;
+            ItemsSource = parameterTypes;
 
         }
     }

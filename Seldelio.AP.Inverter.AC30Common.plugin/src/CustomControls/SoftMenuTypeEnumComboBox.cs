@@ -19,15 +19,15 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.CustomControls
 			FieldInfo[] fieldInfoArray =
 					type.GetFields(BindingFlags.Static | BindingFlags.Public);
 
-			List<SoftMenuType> valueFormats = new List<SoftMenuType>();
+			List<SoftMenuType> softMenuTypes = new List<SoftMenuType>();
 
 			foreach (FieldInfo fi in fieldInfoArray)
 			{
-				SoftMenuType sMenuValue = (SoftMenuType)fi.GetValue(null);
-				valueFormats.Add(sMenuValue);
+				SoftMenuType softMenuType = (SoftMenuType)fi.GetValue(null);
+				softMenuTypes.Add(softMenuType);
 			}
 
-			ItemsSource = valueFormats;
+			ItemsSource = softMenuTypes;
 		}
 	}
 }

@@ -23,8 +23,8 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.CustomControls
 
 			foreach (FieldInfo fi in fieldInfoArray)
 			{
-				ValueFormat vFormatValue = (ValueFormat)fi.GetValue(null);
-				valueFormats.Add(vFormatValue);
+				ValueFormat valueFormat = (ValueFormat)fi.GetValue(null);
+				valueFormats.Add(valueFormat);
 			}
 
 			ItemsSource = valueFormats;

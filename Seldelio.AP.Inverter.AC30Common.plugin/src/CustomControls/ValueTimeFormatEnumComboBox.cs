@@ -19,15 +19,15 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.CustomControls
 			FieldInfo[] fieldInfoArray =
 					type.GetFields(BindingFlags.Static | BindingFlags.Public);
 
-			List<TimeFormat> valueFormats = new List<TimeFormat>();
+			List<TimeFormat> timeFormats = new List<TimeFormat>();
 
 			foreach (FieldInfo fi in fieldInfoArray)
 			{
-				TimeFormat vFormatValue = (TimeFormat)fi.GetValue(null);
-				valueFormats.Add(vFormatValue);
+				TimeFormat timeFormat = (TimeFormat)fi.GetValue(null);
+				timeFormats.Add(timeFormat);
 			}
 
-			ItemsSource = valueFormats;
+			ItemsSource = timeFormats;
 		}
 	}
 }

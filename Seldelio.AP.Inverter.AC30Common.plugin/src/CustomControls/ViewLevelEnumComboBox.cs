@@ -23,8 +23,8 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.CustomControls
 
             foreach (FieldInfo fi in fieldInfoArray)
             {
-                ViewLevel vLevelValue = (ViewLevel)fi.GetValue(null);
-                viewLevels.Add(vLevelValue);
+                ViewLevel viewLevel = (ViewLevel)fi.GetValue(null);
+                viewLevels.Add(viewLevel);
             }
 
 

@@ -19,16 +19,16 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.CustomControls
             FieldInfo[] fieldInfoArray =
                     type.GetFields(BindingFlags.Static | BindingFlags.Public);
 
-            List<WriteQualifier> writeLevels = new List<WriteQualifier>();
+            List<WriteQualifier> writeQualifiers = new List<WriteQualifier>();
 
             foreach (FieldInfo fi in fieldInfoArray)
             {
-                WriteQualifier sWriteValue = (WriteQualifier)fi.GetValue(null);
-                writeLevels.Add(sWriteValue);
+                WriteQualifier writeQualifier = (WriteQualifier)fi.GetValue(null);
+                writeQualifiers.Add(writeQualifier);
             }
 
 
-            ItemsSource = writeLevels;
+            ItemsSource = writeQualifiers;
 
         }
     }
