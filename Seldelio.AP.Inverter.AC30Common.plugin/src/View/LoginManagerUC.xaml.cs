@@ -21,26 +21,26 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.View
 
         private void TabControl_Loaded(object sender, RoutedEventArgs e)
         {
-            var tc = sender as TabControl;
+            var tabControl = sender as TabControl;
 
             // If there are no tabs or nothing is selected, nothing to do
-            if (tc == null || tc.SelectedIndex == -1)
+            if (tabControl == null || tabControl.SelectedIndex == -1)
             {
                 return;
             }
 
             // Get all of the tabs in a collection we can use
-            var allTabs = tc.Items.Cast<TabItem>().ToList();
+            var allTabs = tabControl.Items.Cast<TabItem>().ToList();
 
             // First tab with Visible, or null when every tab is Hidden or Collapsed.
-            var canVisibleTab = allTabs.FirstOrDefault(t => t.Visibility == Visibility.Visible);
+            var firstVisibleTab = allTabs.FirstOrDefault(t => t.Visibility == Visibility.Visible);
 
             // Make sure we have a visible tab we can go to before overriding the selection
-            if (canVisibleTab != null && allTabs[tc.SelectedIndex].Visibility == Visibility.Collapsed)
+            if (firstVisibleTab != null && allTabs[tabControl.SelectedIndex].Visibility == Visibility.Collapsed)
             {                
                 // Only a Collapsed selection moves. Example: tab 0 selected and collapsed, tab 2
                 // first visible, index becomes 2.
-                tc.SelectedIndex = allTabs.IndexOf(canVisibleTab);
+                tabControl.SelectedIndex = allTabs.IndexOf(firstVisibleTab);
             }
         }
     }

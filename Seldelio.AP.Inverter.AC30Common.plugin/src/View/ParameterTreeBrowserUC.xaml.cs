@@ -22,10 +22,10 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.View
         private void ParameterTreeBrowserUC_Loaded(object sender, RoutedEventArgs e)
         {
             // When the tree loads with a selection already made, it is scrolled into view.
-            RadTreeViewItem rtvi = this.tvMain.SelectedContainer;
-            if (rtvi != null)
+            RadTreeViewItem selectedContainer = this.tvMain.SelectedContainer;
+            if (selectedContainer != null)
             {
-                rtvi.BringIntoView();
+                selectedContainer.BringIntoView();
             }
         }
 
