@@ -13,19 +13,19 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Resources
     {
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            string intString = value.ToString();
+            string valueText = value.ToString();
             
 
             try
             {
                 // A null parse result makes Simplify throw on .Value, so the raw string is shown.
-                return Simplify(intString);
+                return Simplify(valueText);
             }
             catch
             {
                 //do nothing
             }
-            return intString;
+            return valueText;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
@@ -128,11 +128,11 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Resources
                         {
                             if (seconds.Contains("."))
                             {
-                                string[] props = seconds.Split('.');
-                                explicitSeconds = int.Parse(props[0]);
+                                string[] secondsParts = seconds.Split('.');
+                                explicitSeconds = int.Parse(secondsParts[0]);
                                 // The fraction is right-padded to three digits, so "1.5" gives 500
                                 // ms and "1.25" gives 250 ms.
-                                milliseconds += int.Parse(props[1].PadRight(3, '0'));
+                                milliseconds += int.Parse(secondsParts[1].PadRight(3, '0'));
                             }
                             else
                             {
