@@ -212,15 +212,15 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.ProjectTemplateSvc
                         foreach (var pType in tempVersions.EnumerateDirectories())
                         {
                             DirectoryInfo tempPtype = new DirectoryInfo(pType.FullName);
-                            foreach (var projectFiles in tempPtype.EnumerateFiles("*" + PROJECT_EXTENSION))
+                            foreach (var projectFile in tempPtype.EnumerateFiles("*" + PROJECT_EXTENSION))
                             {
                                 IProjectTypeWrapper projectTypeWrapper = new ProjectTypeWrapper();
                                 projectTypeWrapper.FwVersion = tempVersion;
-                                projectTypeWrapper.ProjectFileName = projectFiles.Name;
-                                projectTypeWrapper.ProjectPath = projectFiles.FullName;
+                                projectTypeWrapper.ProjectFileName = projectFile.Name;
+                                projectTypeWrapper.ProjectPath = projectFile.FullName;
                                 projectTypeWrapper.ProjectType = pType.Name;
 
-                                string tempTemplatePath = projectFiles.FullName.Replace(PROJECT_EXTENSION, TEMPLATE_EXTENSION);
+                                string tempTemplatePath = projectFile.FullName.Replace(PROJECT_EXTENSION, TEMPLATE_EXTENSION);
                                 // A project file is listed only when its matching .template file
                                 // exists. A template that cannot be deserialized throws out of
                                 // this method.
@@ -232,7 +232,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.ProjectTemplateSvc
                             }
                         }
                     }
-                    // Sort relies on the version wrapper being comparable. ProjectTypeWrapper's
+                    // Sort relies on the version wrapper being comparable. ProjectVersionWrapper's
                     // CompareTo orders newer versions first.
                     tempProduct.ProjectVersions.Sort();
                     projectTemplateWrappers.Add(tempProduct);
@@ -249,9 +249,9 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.ProjectTemplateSvc
                 XmlSerializer serializer = new XmlSerializer(typeof(ProjectTemplate));
                 using (XmlTextReader reader = new XmlTextReader(templateFileName) { XmlResolver = null })
                 {
-                    ProjectTemplate pj = (ProjectTemplate)serializer.Deserialize(reader);
+                    ProjectTemplate projectTemplate = (ProjectTemplate)serializer.Deserialize(reader);
                     // Only the first description entry is used. An empty description array throws.
-                    projectTypeWrapper.Description = pj.Description[0].DefaultString;
+                    projectTypeWrapper.Description = projectTemplate.Description[0].DefaultString;
                 }
                 return true;
             }
