@@ -30,7 +30,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.ProjectTemplateSvc
         {
             get
             {
-                List<string> tempList = new List<string>();
+                List<string> existingLocations = new List<string>();
                 foreach (var location in _NewProjectLocations)
                 {
                     if (location != null)
@@ -39,12 +39,12 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.ProjectTemplateSvc
                         // in storage, so the list can be shorter than the stored count.
                         if (Directory.Exists(location.ToString()))
                         {
-                            tempList.Add(location.ToString());
+                            existingLocations.Add(location.ToString());
                         }
                     }
                 }
 
-                return tempList;
+                return existingLocations;
             }
         }
 
