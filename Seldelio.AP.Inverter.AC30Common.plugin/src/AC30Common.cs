@@ -673,16 +673,16 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin
                 IOnlineDevice2 onlineDevice = SystemInstances.OnlineMgr.GetOnlineDevice(device.MetaObject.ObjectGuid) as IOnlineDevice2;
 
                 IParameterSetProvider parameterSetProvider = this.CreateParameterSetProvider(null, device);
-                IDataElementNode d = parameterSetProvider.GetDataElement(1001);
+                IDataElementNode dataElementNode = parameterSetProvider.GetDataElement(1001);
 
                 driveReadWriteService = new DriveReadWriteService(onlineDevice,
                                                                   SystemInstances.Engine.MessageService);
-                d.PreparedOnlineValue = false;
-                driveReadWriteService.WriteParameterValue(d);
-                d.PreparedOnlineValue = true;
-                driveReadWriteService.WriteParameterValue(d);
-                d.PreparedOnlineValue = false;
-                driveReadWriteService.WriteParameterValue(d);
+                dataElementNode.PreparedOnlineValue = false;
+                driveReadWriteService.WriteParameterValue(dataElementNode);
+                dataElementNode.PreparedOnlineValue = true;
+                driveReadWriteService.WriteParameterValue(dataElementNode);
+                dataElementNode.PreparedOnlineValue = false;
+                driveReadWriteService.WriteParameterValue(dataElementNode);
             }
             catch {
             }
