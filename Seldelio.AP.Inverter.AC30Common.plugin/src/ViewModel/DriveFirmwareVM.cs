@@ -28,8 +28,8 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.ViewModel {
                     // The view wraps the manager's live FirmwareVersions collection. After adding
                     // or removing a file, Refresh must be called to regroup it.
                     availableFirmwareVersions = new CollectionViewSource() { Source = driveFirmwareManager.FirmwareVersions }.View;
-                    var groupDescriptions = new PropertyGroupDescription("DriveType");
-                    availableFirmwareVersions.GroupDescriptions.Add(groupDescriptions);
+                    var groupDescription = new PropertyGroupDescription("DriveType");
+                    availableFirmwareVersions.GroupDescriptions.Add(groupDescription);
                 }
                 return availableFirmwareVersions;
             }

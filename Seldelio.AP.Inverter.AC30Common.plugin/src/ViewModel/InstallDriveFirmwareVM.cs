@@ -62,8 +62,8 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.ViewModel {
             get {
                 if (availableFirmwareVersions == null) {
                     availableFirmwareVersions = new CollectionViewSource() { Source = driveFirmwareManager.FirmwareVersions }.View;
-                    var groupDescriptions = new PropertyGroupDescription("DriveType");
-                    availableFirmwareVersions.GroupDescriptions.Add(groupDescriptions);
+                    var groupDescription = new PropertyGroupDescription("DriveType");
+                    availableFirmwareVersions.GroupDescriptions.Add(groupDescription);
                     // Only this view is filtered. It shows the drive's own family and always hides
                     // files that have a factory application included.
                     availableFirmwareVersions.Filter = new Predicate<object>(FilterByDriveType);
