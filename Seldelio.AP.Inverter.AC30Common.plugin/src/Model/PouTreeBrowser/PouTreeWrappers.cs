@@ -99,23 +99,23 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.PouTreeBrowser
                         ICFCElement3 childCfcElement = item as ICFCElement3;
                         if (kindOfCalls.Contains(childCfcElement.KindOfCall))
                         {
-                            CFCVarCollection pouParams = new CFCVarCollection(childCfcElement, this.deviceMos, this.applicationGuid, this.kindOfCalls);
+                            CFCVarCollection childCollection = new CFCVarCollection(childCfcElement, this.deviceMos, this.applicationGuid, this.kindOfCalls);
                             ISignature signature = null;
 
-                            pouParams.TreeParentItem = this;
+                            childCollection.TreeParentItem = this;
                             // checkForParentType is never set in this branch, so here children get
                             // no PouParentItem and no POUType.
                             if (checkForParentType)
                             {
-                                pouParams.PouParentItem = this;
+                                childCollection.PouParentItem = this;
                             }// else child item is an input referencing the parent pou's variable
 
                             if (signature != null)
-                                pouParams.POUType = signature.POUType.ToString();
+                                childCollection.POUType = signature.POUType.ToString();
 
-                            pouParams.KindOfCall = childCfcElement.KindOfCall.ToString();
+                            childCollection.KindOfCall = childCfcElement.KindOfCall.ToString();
 
-                            childItems.Add(pouParams);
+                            childItems.Add(childCollection);
                         }
                     }
                 }
@@ -141,23 +141,23 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.PouTreeBrowser
                                         ICFCElement3 childCfcElement = item as ICFCElement3;
                                         if (kindOfCalls.Contains(childCfcElement.KindOfCall))
                                         {
-                                            CFCVarCollection pouParams = new CFCVarCollection(childCfcElement, this.deviceMos, this.applicationGuid, this.kindOfCalls);
+                                            CFCVarCollection childCollection = new CFCVarCollection(childCfcElement, this.deviceMos, this.applicationGuid, this.kindOfCalls);
 
                                             // A child is linked as PouParentItem only when the
                                             // helper says its instance belongs to this block's
                                             // type; otherwise it is treated as an input
                                             // referencing the parent's variable.
-                                            checkForParentType = helper.CheckParentTypeForInstance(pouParams.InstanceName, this.InstanceType);
-                                            pouParams.TreeParentItem = this;
+                                            checkForParentType = helper.CheckParentTypeForInstance(childCollection.InstanceName, this.InstanceType);
+                                            childCollection.TreeParentItem = this;
                                             if (checkForParentType)
                                             {
-                                                pouParams.PouParentItem = this;
+                                                childCollection.PouParentItem = this;
                                             }// else child item is an input referencing the parent pou's variable
-                                            ISignature signature = helper.GetSignatureForType(pouParams.InstanceType);
+                                            ISignature signature = helper.GetSignatureForType(childCollection.InstanceType);
                                             if (signature != null)
-                                                pouParams.POUType = signature.POUType.ToString();
-                                            pouParams.KindOfCall = childCfcElement.KindOfCall.ToString();
-                                            childItems.Add(pouParams);
+                                                childCollection.POUType = signature.POUType.ToString();
+                                            childCollection.KindOfCall = childCfcElement.KindOfCall.ToString();
+                                            childItems.Add(childCollection);
                                         }
                                     }
                                 }
