@@ -44,8 +44,8 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.PouTreeBrowser
             try
             {
                 View.GlobalVariableListCW globalVarCW = new View.GlobalVariableListCW();
-                ViewModel.GlobalVariableListVM globalVar = new ViewModel.GlobalVariableListVM(this);
-                globalVarCW.DataContext = globalVar;
+                ViewModel.GlobalVariableListVM globalVariableListVM = new ViewModel.GlobalVariableListVM(this);
+                globalVarCW.DataContext = globalVariableListVM;
                 globalVarCW.ShowDialog();
 
             }
