@@ -64,32 +64,32 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.View
             this.Close();
         }
 
-        private void ExpandFirstGroup(ListView listView1)
+        private void ExpandFirstGroup(ListView listView)
         {
             try
             {
                 // Takes the first StackPanel found and treats its children as the group items. If
                 // any element is missing, the exception is swallowed and the group stays
                 // collapsed.
-                var stackPanel = (StackPanel)GetDescendantByType(listView1, typeof(StackPanel));
-                var groupItem1 = stackPanel.Children[0] as GroupItem;
-                var expander1 = (Expander)GetDescendantByType(groupItem1, typeof(Expander));
-                expander1.IsExpanded = true;
+                var stackPanel = (StackPanel)GetDescendantByType(listView, typeof(StackPanel));
+                var groupItem = stackPanel.Children[0] as GroupItem;
+                var expander = (Expander)GetDescendantByType(groupItem, typeof(Expander));
+                expander.IsExpanded = true;
             }
             catch
             {
             }
         }
 
-        private void ExpandSecondGroup(ListView listView1)
+        private void ExpandSecondGroup(ListView listView)
         {
             try
             {
-                var stackPanel = (StackPanel)GetDescendantByType(listView1, typeof(StackPanel));
+                var stackPanel = (StackPanel)GetDescendantByType(listView, typeof(StackPanel));
                 // With fewer than two groups the index throws and nothing is expanded.
-                var groupItem1 = stackPanel.Children[1] as GroupItem;
-                var expander1 = (Expander)GetDescendantByType(groupItem1, typeof(Expander));
-                expander1.IsExpanded = true;
+                var groupItem = stackPanel.Children[1] as GroupItem;
+                var expander = (Expander)GetDescendantByType(groupItem, typeof(Expander));
+                expander.IsExpanded = true;
             }
             catch
             {
