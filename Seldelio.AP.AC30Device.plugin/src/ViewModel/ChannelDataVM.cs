@@ -339,11 +339,11 @@ namespace Seldelio.AP.AC30Device.plugin.ViewModel
         /// </summary>
         public void QuickSetMinMax(string minMaxString)
         {
-            string[] mmString = minMaxString.Split(':');
+            string[] minMaxParts = minMaxString.Split(':');
             try
             {
-                double min = double.Parse(mmString[0]);
-                double max = double.Parse(mmString[1]);
+                double min = double.Parse(minMaxParts[0]);
+                double max = double.Parse(minMaxParts[1]);
 
                 // The order of the two assignments depends on how the new min compares with the
                 // current max, so that Min and Max are never left crossed in between. For example,
