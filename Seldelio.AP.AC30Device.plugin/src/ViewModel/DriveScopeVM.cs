@@ -701,8 +701,7 @@ namespace Seldelio.AP.AC30Device.plugin.ViewModel
                     // XPath 1.0 has no lower-case function. translate maps A–Z and Æ, Ø and Å to
                     // lower case, so that the name matches the search text, which is lowercased
                     // with ToLowerInvariant.
-                    var nodeList = driveMenuXmlDocument.SelectNodes("//parameter[contains(translate(@name,'ABCDEFGHIJKLMNOPQRSTUVWXYZÆØÅ','abcdefghijklmnopqrstuvwxyzæøå')," + ToXPathLiteral(ParameterSearchString.ToLowerInvariant()) + ") or contains(@pno," + ToXPathLiteral(ParameterSearchString.ToLowerInvariant()) + ")]");
-                    return nodeList;
+                    return driveMenuXmlDocument.SelectNodes("//parameter[contains(translate(@name,'ABCDEFGHIJKLMNOPQRSTUVWXYZÆØÅ','abcdefghijklmnopqrstuvwxyzæøå')," + ToXPathLiteral(ParameterSearchString.ToLowerInvariant()) + ") or contains(@pno," + ToXPathLiteral(ParameterSearchString.ToLowerInvariant()) + ")]");
                 }
                 else return driveMenuXmlDocument.ChildNodes[1].ChildNodes;
             }
