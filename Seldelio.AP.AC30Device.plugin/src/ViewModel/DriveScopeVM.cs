@@ -1369,10 +1369,10 @@ namespace Seldelio.AP.AC30Device.plugin.ViewModel
         public void ExportChartToExcel()
         {
             // Make sure decimal separator is '.' !!!!
-            var currentCulture = (CultureInfo)Thread.CurrentThread.CurrentCulture.Clone();
-            var englishCulture = (CultureInfo)Thread.CurrentThread.CurrentCulture.Clone();
-            englishCulture.NumberFormat.NumberDecimalSeparator = ".";
-            Thread.CurrentThread.CurrentCulture = englishCulture;
+            var originalCulture = (CultureInfo)Thread.CurrentThread.CurrentCulture.Clone();
+            var pointDecimalCulture = (CultureInfo)Thread.CurrentThread.CurrentCulture.Clone();
+            pointDecimalCulture.NumberFormat.NumberDecimalSeparator = ".";
+            Thread.CurrentThread.CurrentCulture = pointDecimalCulture;
 
             Dictionary<string, List<IChartDataObject>> scopeChannelsData = new Dictionary<string, List<IChartDataObject>>();
             foreach (ChannelDataVM channelDataVM in ChannelDataVMCollection)
@@ -1406,7 +1406,7 @@ namespace Seldelio.AP.AC30Device.plugin.ViewModel
 
             printService.ExportToExcel(scopeChannelsData);
             // Set back original culture
-            Thread.CurrentThread.CurrentCulture = currentCulture;
+            Thread.CurrentThread.CurrentCulture = originalCulture;
         }
 
         bool CanExportChartToExcel { get { return true; } }
