@@ -526,8 +526,7 @@ namespace Seldelio.AP.AC30Device.plugin
 
                 if (metaObjectIO.GetProperty(prop_guid) != null)
                 {
-                    var configs = metaObjectIO.GetProperty(prop_guid) as ScopeChannelConfigs;
-                    return configs;
+                    return metaObjectIO.GetProperty(prop_guid) as ScopeChannelConfigs;
                 }
             }
             catch (System.Exception except)
