@@ -138,14 +138,14 @@ namespace Seldelio.AP.AC30Device.plugin
             {
                 _3S.CoDeSys.Core.Objects.IMetaObjectStub deviceMos = _3S.CoDeSys.Core.SystemInstances.ObjectMgr.GetMetaObjectStub(deviceObject.MetaObject.ProjectHandle, deviceObject.MetaObject.ObjectGuid);
                 this.appGuid = FindApplicationObjectGuid(deviceMos);
-                _3S.CoDeSys.DeviceObject.IDriverInfo2 dd = (_3S.CoDeSys.DeviceObject.IDriverInfo2)(object)(device2.DriverInfo);
-                if (dd != null)
+                _3S.CoDeSys.DeviceObject.IDriverInfo2 driverInfo = (_3S.CoDeSys.DeviceObject.IDriverInfo2)(object)(device2.DriverInfo);
+                if (driverInfo != null)
                 {
                     // An IO application that is already set is kept. Only an empty one is pointed
                     // at the found application, and that may itself be Guid.Empty.
-                    if (dd.IoApplication == System.Guid.Empty)    // not set
+                    if (driverInfo.IoApplication == System.Guid.Empty)    // not set
                     {
-                        dd.IoApplication = this.appGuid;
+                        driverInfo.IoApplication = this.appGuid;
                     }
                 }
             }
