@@ -496,8 +496,8 @@ namespace Seldelio.AP.AC30Device.plugin
                     _3S.CoDeSys.Core.Objects.IMetaObjectStub mos = _3S.CoDeSys.Core.SystemInstances.ObjectMgr.GetMetaObjectStub(ProjectHandle, parentDeviceMos.SubObjectGuids[0]);
                     foreach (Guid deviceChildGuid in mos.SubObjectGuids)
                     {
-                        _3S.CoDeSys.Core.Objects.IMetaObjectStub o = _3S.CoDeSys.Core.SystemInstances.ObjectMgr.GetMetaObjectStub(ProjectHandle, deviceChildGuid);
-                        if (typeof(_3S.CoDeSys.ApplicationObject.IApplicationObject).IsAssignableFrom(o.ObjectType))
+                        _3S.CoDeSys.Core.Objects.IMetaObjectStub childMos = _3S.CoDeSys.Core.SystemInstances.ObjectMgr.GetMetaObjectStub(ProjectHandle, deviceChildGuid);
+                        if (typeof(_3S.CoDeSys.ApplicationObject.IApplicationObject).IsAssignableFrom(childMos.ObjectType))
                         {
                             _3S.CoDeSys.Core.Objects.IMetaObject myMetaObject = _3S.CoDeSys.Core.SystemInstances.ObjectMgr.GetObjectToRead(ProjectHandle, deviceChildGuid);
                             return myMetaObject.Object.MetaObject.ObjectGuid;
