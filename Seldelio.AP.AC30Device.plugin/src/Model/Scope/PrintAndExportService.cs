@@ -194,11 +194,11 @@ namespace Seldelio.AP.AC30Device.plugin.Model.Scope
                         // the image fills the printable area less a 20-unit margin on each side.
                         // For example, an extent width of 1000 gives a rectangle 960 wide starting
                         // at 20.
-                        double yScale = capabilities.PageImageableArea.ExtentWidth / rtb.Width;
-                        double xScale = capabilities.PageImageableArea.ExtentHeight / rtb.Height;
+                        double widthScale = capabilities.PageImageableArea.ExtentWidth / rtb.Width;
+                        double heightScale = capabilities.PageImageableArea.ExtentHeight / rtb.Height;
                         drawingContext.DrawImage(rtb, new Rect(20, 20,
-                            (rtb.Width * yScale) - 40,
-                            (rtb.Height * xScale) - 40));
+                            (rtb.Width * widthScale) - 40,
+                            (rtb.Height * heightScale) - 40));
                     }
                     pDialog.PrintVisual(drawingVisual, "AC30 Scope Print");
                 }
