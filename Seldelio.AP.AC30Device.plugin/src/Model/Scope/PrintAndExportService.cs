@@ -185,7 +185,7 @@ namespace Seldelio.AP.AC30Device.plugin.Model.Scope
                 pDialog.PrintTicket.PageOrientation = System.Printing.PageOrientation.Landscape;
                 System.Printing.PrintCapabilities capabilities =
                    pDialog.PrintQueue.GetPrintCapabilities(pDialog.PrintTicket);
-                if ((bool)pDialog.ShowDialog().GetValueOrDefault())
+                if (pDialog.ShowDialog().GetValueOrDefault())
                 {
                     DrawingVisual drawingVisual = new DrawingVisual();
                     using (DrawingContext drawingContext = drawingVisual.RenderOpen())
