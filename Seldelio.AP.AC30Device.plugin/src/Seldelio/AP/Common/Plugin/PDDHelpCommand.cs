@@ -101,10 +101,10 @@ namespace Seldelio.AP.Common.Plugin
             try
             {
                 PlugInCache picCache = ComponentManager.Singleton.PlugInCache;
-                Guid[] pluginGuides = picCache.GetPlugIns();
-                foreach (Guid pluginGuide in pluginGuides)     // for each plugin
+                Guid[] pluginGuids = picCache.GetPlugIns();
+                foreach (Guid pluginGuid in pluginGuids)     // for each plugin
                 {
-                    ExaminePluginForSeldelioInterface(data, picCache, pluginGuide);
+                    ExaminePluginForSeldelioInterface(data, picCache, pluginGuid);
                 }
             }
             catch (Exception)
