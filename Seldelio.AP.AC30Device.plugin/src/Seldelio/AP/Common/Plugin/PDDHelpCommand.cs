@@ -135,7 +135,7 @@ namespace Seldelio.AP.Common.Plugin
             IEnumerable<String> ifaceNames;
             ifaceNames = typeInformation.ItfTypesFast;
             string seldelioString = (typeof(Seldelio.AP.Common.IAmSeldelio).Name);
-            bool bRet = false;
+            bool seldelioInterfaceFound = false;
             foreach (string iface in ifaceNames)
             {
                 // This is a case-insensitive suffix match on the interface name, so a
@@ -148,11 +148,11 @@ namespace Seldelio.AP.Common.Plugin
                     string detail = pluginInformation.Company + "\n" + pluginInformation.Product +
                         " - V" + pluginInformation.Name.Version?.ToString() + "\n" + pluginInformation.Copyright;
                     data.Components.Add(new stringPair() { Message = pluginInformation.Title.ToString(), Detail = detail});
-                    bRet = true;
+                    seldelioInterfaceFound = true;
                     break;
                 }
             }
-            return bRet;
+            return seldelioInterfaceFound;
         }
 
         private void SetApplicationDetails(CommonAboutBoxModel data)
