@@ -134,7 +134,7 @@ namespace Seldelio.AP.Common.Plugin
         {
             IEnumerable<String> ifaceNames;
             ifaceNames = typeInformation.ItfTypesFast;
-            string seldelioString = (typeof(Seldelio.AP.Common.IAmSeldelio).Name);
+            string seldelioInterfaceName = (typeof(Seldelio.AP.Common.IAmSeldelio).Name);
             bool seldelioInterfaceFound = false;
             foreach (string iface in ifaceNames)
             {
@@ -142,7 +142,7 @@ namespace Seldelio.AP.Common.Plugin
                 // namespace-qualified name still matches. An interface name shorter than
                 // "IAmSeldelio" gives a negative start index, and String.Compare then throws
                 // ArgumentOutOfRangeException.
-                if (String.Compare(iface, iface.Length - seldelioString.Length, seldelioString, 0, seldelioString.Length, true) == 0)
+                if (String.Compare(iface, iface.Length - seldelioInterfaceName.Length, seldelioInterfaceName, 0, seldelioInterfaceName.Length, true) == 0)
                 {
                     // Version can be null; in that case the line reads just " - V".
                     string detail = pluginInformation.Company + "\n" + pluginInformation.Product +
