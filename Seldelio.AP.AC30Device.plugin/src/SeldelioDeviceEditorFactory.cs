@@ -60,9 +60,9 @@ namespace Seldelio.AP.AC30Device.plugin
         private void ObjectMgr_ProjectSaving(object sender, _3S.CoDeSys.Core.Objects.ProjectSavingEventArgs e)
         {
             // Every open editor saves its parameter set with the project.
-            foreach( SeldelioDeviceEditor pde in seldelioDeviceEditorDictionary.Values)
+            foreach( SeldelioDeviceEditor deviceEditor in seldelioDeviceEditorDictionary.Values)
             {
-                pde.Save(true);
+                deviceEditor.Save(true);
             }
         }
         private void ObjectMgr_ProjectClosed(object sender, _3S.CoDeSys.Core.Objects.ProjectClosedEventArgs e)
@@ -77,16 +77,16 @@ namespace Seldelio.AP.AC30Device.plugin
                 _3S.CoDeSys.Core.SystemInstances.Engine.Projects.PrimaryProject.Handle == e.ProjectHandle)
             {
                 //  purpose: to maintain ownership of the save when the WPF control are open
-                foreach( SeldelioDeviceEditor pde in seldelioDeviceEditorDictionary.Values)
+                foreach( SeldelioDeviceEditor deviceEditor in seldelioDeviceEditorDictionary.Values)
                 {
                     // Saving must come before CloseProject, which drops each editor's view model.
-                    pde.Save(true);
+                    deviceEditor.Save(true);
                 }
 
                 // stop monitoring/do a last update
-                foreach (SeldelioDeviceEditor pde in seldelioDeviceEditorDictionary.Values)
+                foreach (SeldelioDeviceEditor deviceEditor in seldelioDeviceEditorDictionary.Values)
                 {
-                    pde.CloseProject();
+                    deviceEditor.CloseProject();
                 }
 
                 // done post project save, ensures no more updates to the original ParameterSetProvider
