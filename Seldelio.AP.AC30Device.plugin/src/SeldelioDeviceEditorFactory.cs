@@ -44,14 +44,14 @@ namespace Seldelio.AP.AC30Device.plugin
         {
             if (e.View is _3S.CoDeSys.DeviceEditor.IDeviceEditorFrame)
             {
-                _3S.CoDeSys.DeviceEditor.IDeviceEditorFrame editor = e.View as _3S.CoDeSys.DeviceEditor.IDeviceEditorFrame;
+                _3S.CoDeSys.DeviceEditor.IDeviceEditorFrame frame = e.View as _3S.CoDeSys.DeviceEditor.IDeviceEditorFrame;
                 if (seldelioDeviceEditorDictionary != null)
                 {
                     // The device GUID is read from the frame, so the frame must still have its
                     // device object when the view closes.
-                    if (seldelioDeviceEditorDictionary.ContainsKey(editor.GetDeviceObject(false).MetaObject.ObjectGuid))
+                    if (seldelioDeviceEditorDictionary.ContainsKey(frame.GetDeviceObject(false).MetaObject.ObjectGuid))
                     {
-                        seldelioDeviceEditorDictionary.Remove(editor.GetDeviceObject(false).MetaObject.ObjectGuid);
+                        seldelioDeviceEditorDictionary.Remove(frame.GetDeviceObject(false).MetaObject.ObjectGuid);
                     }
                 }
             }
