@@ -780,11 +780,11 @@ namespace Seldelio.AP.Scope.Plugin
             }
         }
 
-        private static void GetSubObjects(int nProjectHandle, Guid[] guid, int indent)
+        private static void GetSubObjects(int nProjectHandle, Guid[] subObjectGuids, int indent)
         {
-            foreach (Guid gid in guid)
+            foreach (Guid subObjectGuid in subObjectGuids)
             {
-                IMetaObjectStub metaObjectStub = SystemInstances.ObjectMgr.GetMetaObjectStub(nProjectHandle, gid);
+                IMetaObjectStub metaObjectStub = SystemInstances.ObjectMgr.GetMetaObjectStub(nProjectHandle, subObjectGuid);
                 GetSubObjects(nProjectHandle, metaObjectStub.SubObjectGuids, indent + 1);
             }
         }
