@@ -1069,27 +1069,27 @@ namespace Seldelio.AP.Scope.Plugin
 
                 if (data != null)
                 {
-                    IInputAssistantCategory2 ca1 = ComponentManager.Singleton.CreateInstance<IInputAssistantCategory2>(Seldelio.Common.CoDeSysGuids.GUID_CATEGORY_TRACE_VARIABLES);
-                    IInputAssistantCategory2 ca2 = ComponentManager.Singleton.CreateInstance<IInputAssistantCategory2>(Seldelio.Common.CoDeSysGuids.GUID_CATEGORY_PARAMETER);
-                    IInputAssistantCategory2 ca3 = ComponentManager.Singleton.CreateInstance<IInputAssistantCategory2>(Seldelio.Common.CoDeSysGuids.GUID_CATEGORY_GLOBAL_VARIABLES);
+                    IInputAssistantCategory2 traceVariablesCategory = ComponentManager.Singleton.CreateInstance<IInputAssistantCategory2>(Seldelio.Common.CoDeSysGuids.GUID_CATEGORY_TRACE_VARIABLES);
+                    IInputAssistantCategory2 parameterCategory = ComponentManager.Singleton.CreateInstance<IInputAssistantCategory2>(Seldelio.Common.CoDeSysGuids.GUID_CATEGORY_PARAMETER);
+                    IInputAssistantCategory2 globalVariablesCategory = ComponentManager.Singleton.CreateInstance<IInputAssistantCategory2>(Seldelio.Common.CoDeSysGuids.GUID_CATEGORY_GLOBAL_VARIABLES);
 
                     // Restricts the parameter category to variables only.
-                    ca2.SetFlag(CategoryFlags.OnlyVariables, true);
+                    parameterCategory.SetFlag(CategoryFlags.OnlyVariables, true);
 
                     // Only the parameter category is offered to the assistant.
-                    IInputAssistantCategory[] cs = new IInputAssistantCategory[1];
-                    cs[0] = ca2;
+                    IInputAssistantCategory[] categories = new IInputAssistantCategory[1];
+                    categories[0] = parameterCategory;
 
 
                     int nProjectHandle = -1;
                     nProjectHandle = SystemInstances.Engine.Projects.PrimaryProject.Handle;
                     Guid guid = SystemInstances.ObjectMgr.GetObjectToRead(nProjectHandle, SystemInstances.Engine.Projects.PrimaryProject.ActiveApplication).ObjectGuid;
 
-                    IInputAssistantService serv = ComponentManager.Singleton.CreateInstance<IInputAssistantService>(Seldelio.Common.CoDeSysGuids.GUID_INPUTASSISTANTSERVICE);
+                    IInputAssistantService inputAssistantService = ComponentManager.Singleton.CreateInstance<IInputAssistantService>(Seldelio.Common.CoDeSysGuids.GUID_INPUTASSISTANTSERVICE);
 
-                    if (serv != null)
+                    if (inputAssistantService != null)
                     {
-                        string variable = serv.Invoke(cs, null, null, null, null, null, nProjectHandle, guid, SystemInstances.FrameForm);
+                        string variable = inputAssistantService.Invoke(categories, null, null, null, null, null, nProjectHandle, guid, SystemInstances.FrameForm);
 
                         // If parameter:1147:Name
                         if (variable.ToUpperInvariant().StartsWith("PARAM"))
@@ -1118,9 +1118,9 @@ namespace Seldelio.AP.Scope.Plugin
                             // then TtIdentifierMember eg. inst.pou1
                             // eg. if variable == inst.pou1 scanner.GetNext then gives (omitting tokens) TtIdentifierMember with text inst.
 
-                            ICompileContext icc = SystemInstances.LanguageModelMgr.GetCompileContext(SystemInstances.Engine.Projects.PrimaryProject.ActiveApplication);
+                            ICompileContext compileContext = SystemInstances.LanguageModelMgr.GetCompileContext(SystemInstances.Engine.Projects.PrimaryProject.ActiveApplication);
 
-                            if (icc == null)
+                            if (compileContext == null)
                                 return;
 
                             Guid guidPou = Guid.Empty;
@@ -1133,7 +1133,7 @@ namespace Seldelio.AP.Scope.Plugin
                             {
                                 // assume identifier is top level pou and try and get signature
                                 string name = scanner.GetIdentifier(token1);
-                                ISignature top = icc.GetSignature(name);
+                                ISignature top = compileContext.GetSignature(name);
                                 if (top != null)
                                     guidPou = top.ObjectGuid;
 
@@ -1148,13 +1148,13 @@ namespace Seldelio.AP.Scope.Plugin
 
                                 string remain = sb.ToString();
 
-                                ISignature ns = icc.GetSignature(guidPou);
-                                if (ns == null)
+                                ISignature pouSignature = compileContext.GetSignature(guidPou);
+                                if (pouSignature == null)
                                     return;
 
                                 // A watch is created only when the member exists in that scope.
                                 // Otherwise the line keeps its previous variable.
-                                if (ns[remain] != null // check if variable exists in this scope
+                                if (pouSignature[remain] != null // check if variable exists in this scope
                                     )
                                 {
                                     IVarRef varRef = SystemInstances.LanguageModelMgr.GetVarReference(SystemInstances.Engine.Projects.PrimaryProject.ActiveApplication, name, remain);
