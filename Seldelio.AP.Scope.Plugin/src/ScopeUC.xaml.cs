@@ -876,7 +876,7 @@ namespace Seldelio.AP.Scope.Plugin
                 int node = 0;
                 // The scope lines are already cleared at this point. A value that does not parse
                 // as an integer therefore leaves the scope empty without reading from the drive.
-                if (int.TryParse(((object)channelNode.Value).ToString(), out node))
+                if (int.TryParse(channelNode.Value.ToString(), out node))
                 {
                     // Get data from drive
                     highSpeedDriveData.GetDataFromDrive(node, DriveNetwork.SelectedDrive.IPAddress.ToString(), scopeLines);
