@@ -873,13 +873,13 @@ namespace Seldelio.AP.Scope.Plugin
                     line.Clear();
                 }
 
-                int node = 0;
+                int numberOfChannels = 0;
                 // The scope lines are already cleared at this point. A value that does not parse
                 // as an integer therefore leaves the scope empty without reading from the drive.
-                if (int.TryParse(channelNode.Value.ToString(), out node))
+                if (int.TryParse(channelNode.Value.ToString(), out numberOfChannels))
                 {
                     // Get data from drive
-                    highSpeedDriveData.GetDataFromDrive(node, DriveNetwork.SelectedDrive.IPAddress.ToString(), scopeLines);
+                    highSpeedDriveData.GetDataFromDrive(numberOfChannels, DriveNetwork.SelectedDrive.IPAddress.ToString(), scopeLines);
                 }
             }
         }
