@@ -18,14 +18,14 @@ namespace Seldelio.AP.Scope.Plugin
         /// Any request or read failure is swallowed. The lines keep whatever samples were added
         /// before it.
         /// </summary>
-        public void GetDataFromDrive(Int32 numberOfChannels, String IPAddress, List<Line> lines)
+        public void GetDataFromDrive(Int32 numberOfChannels, String ipAddress, List<Line> lines)
         {
             //Read data from drive via TraceBin file.
             try
             {
-                WebResponse Response = WebRequest.Create(@"http://" + IPAddress + "/restricted/trace.bin").GetResponse();
+                WebResponse response = WebRequest.Create(@"http://" + ipAddress + "/restricted/trace.bin").GetResponse();
 
-                ReadFromStream(lines, Response.GetResponseStream(), numberOfChannels);
+                ReadFromStream(lines, response.GetResponseStream(), numberOfChannels);
             }
             catch
             {
@@ -42,9 +42,9 @@ namespace Seldelio.AP.Scope.Plugin
         {
             BinaryReader br = new BinaryReader(fs);
             Int32 position = 0;
-            String strBits = "";
+            String hexText = "";
 
-            byte bit;
+            byte byteRead;
             Boolean finished = false;
             while (!finished)
             {
@@ -52,12 +52,12 @@ namespace Seldelio.AP.Scope.Plugin
                 {
                     for (int j = 1; j < 5; j++)
                     {
-                        bit = br.ReadByte();
-                        strBits = strBits + bit.ToString("X2");
+                        byteRead = br.ReadByte();
+                        hexText = hexText + byteRead.ToString("X2");
                         position++;
                     }
 
-                    float time = HexToFloat(strBits);
+                    float time = HexToFloat(hexText);
                     if (this.minTime < 0)
                     {
                         this.minTime = time;
@@ -66,18 +66,18 @@ namespace Seldelio.AP.Scope.Plugin
                     {
                         this.minTime = time;
                     }
-                    strBits = "";
+                    hexText = "";
 
                     for (int j = 0; j <= numberOfChannels - 1; j++)
                     {
                         for (int i = 1; i < 5; i++)
                         {
-                            bit = br.ReadByte();
-                            strBits = strBits + bit.ToString("X2");
+                            byteRead = br.ReadByte();
+                            hexText = hexText + byteRead.ToString("X2");
                             position++;
                         }
-                        lines[j].Add(time, HexToFloat(strBits));
-                        strBits = "";
+                        lines[j].Add(time, HexToFloat(hexText));
+                        hexText = "";
                     }
                 }
                 catch
