@@ -88,17 +88,17 @@ namespace Seldelio.AP.Scope.Plugin
         /// </summary>
         private bool CheckForDeviceTypeMatch(IDeviceObject deviceObject)
         {
-            bool bIsRight = false;
+            bool isMatch = false;
             string[] typeArray = Properties.Settings.Default.DeviceTypeIdentification;
             foreach (string deviceType in typeArray)
             {
                 if (deviceType == deviceObject.DeviceIdentification.Type.ToString())
                 {
-                    bIsRight = true;
+                    isMatch = true;
                     break;
                 }
             }
-            return bIsRight;
+            return isMatch;
         }
     }
 }
