@@ -120,28 +120,28 @@ namespace Seldelio.AP.Scope.Plugin
         /// The localised file is preferred and English is the fallback. If neither exists, nothing
         /// is shown. An empty or null keyword opens the file at its default page.
         /// </summary>
-        private static void ShowHelpFile(string enHelp, String enLocal, string keyword)
+        private static void ShowHelpFile(string englishHelpFile, String localisedHelpFile, string keyword)
         {
-            if (File.Exists(enLocal))
+            if (File.Exists(localisedHelpFile))
             {
                 if (keyword != null && keyword != string.Empty)
                 {
-                    System.Windows.Forms.Help.ShowHelp(null, enLocal, System.Windows.Forms.HelpNavigator.KeywordIndex, keyword);
+                    System.Windows.Forms.Help.ShowHelp(null, localisedHelpFile, System.Windows.Forms.HelpNavigator.KeywordIndex, keyword);
                 }
                 else
                 {
-                    System.Windows.Forms.Help.ShowHelp(null, enLocal);
+                    System.Windows.Forms.Help.ShowHelp(null, localisedHelpFile);
                 }
             }
-            else if (File.Exists(enHelp))
+            else if (File.Exists(englishHelpFile))
             {
                 if (keyword != null && keyword != string.Empty)
                 {
-                    System.Windows.Forms.Help.ShowHelp(null, enHelp, System.Windows.Forms.HelpNavigator.KeywordIndex, keyword);
+                    System.Windows.Forms.Help.ShowHelp(null, englishHelpFile, System.Windows.Forms.HelpNavigator.KeywordIndex, keyword);
                 }
                 else
                 {
-                    System.Windows.Forms.Help.ShowHelp(null, enHelp);
+                    System.Windows.Forms.Help.ShowHelp(null, englishHelpFile);
                 }
             }
         }
