@@ -63,17 +63,17 @@ namespace Seldelio.AP.Scope.Plugin.Resources
         {
             try {
                 var itemContainer = container as FrameworkElement;
-                var paraType = item as IDataElementNode;
+                var dataElementNode = item as IDataElementNode;
 
         
                 // Templates are only picked for items shown inside a ContentPresenter whose data
                 // element declares a base type; any other item gets null, which leaves the choice
                 // to WPF.
-                if ( itemContainer != null && item != null && itemContainer is ContentPresenter && paraType.DataElement.HasBaseType){
+                if ( itemContainer != null && item != null && itemContainer is ContentPresenter && dataElementNode.DataElement.HasBaseType){
                     var contentControl = ((ContentPresenter)itemContainer).Content as FrameworkElement;
                     // Type names are compared upper-cased, so "dword" and "DWord" both reach the
                     // DWORD case.
-                    switch (paraType.DataElement.BaseType.ToUpperInvariant())
+                    switch (dataElementNode.DataElement.BaseType.ToUpperInvariant())
                     {
                         case "WORD":
                         case "UINT":
