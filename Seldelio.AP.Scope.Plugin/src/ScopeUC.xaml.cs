@@ -1010,8 +1010,8 @@ namespace Seldelio.AP.Scope.Plugin
         private float HexToFloat(string hexString)
         {
             Int32 intValue = Int32.Parse(hexString, System.Globalization.NumberStyles.AllowHexSpecifier);
-            byte[] floatVals = BitConverter.GetBytes(intValue);
-            return BitConverter.ToSingle(floatVals, 0);
+            byte[] floatBytes = BitConverter.GetBytes(intValue);
+            return BitConverter.ToSingle(floatBytes, 0);
         }
 
 
