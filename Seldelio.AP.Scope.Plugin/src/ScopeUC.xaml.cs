@@ -341,22 +341,22 @@ namespace Seldelio.AP.Scope.Plugin
         /// </summary>
         public double LeftMin
         {
-            get { return (double)tChartChart.Axes.Left.Minimum; }
+            get { return tChartChart.Axes.Left.Minimum; }
             set { tChartChart.Axes.Left.Minimum = value; }
         }
         public double LeftMax
         {
-            get { return (double)tChartChart.Axes.Left.Maximum; }
+            get { return tChartChart.Axes.Left.Maximum; }
             set { tChartChart.Axes.Left.Maximum = value; }
         }
         public double RightMin
         {
-            get { return (double)tChartChart.Axes.Right.Minimum; }
+            get { return tChartChart.Axes.Right.Minimum; }
             set { tChartChart.Axes.Right.Minimum = value; }
         }
         public double RightMax
         {
-            get { return (double)tChartChart.Axes.Right.Maximum; }
+            get { return tChartChart.Axes.Right.Maximum; }
             set { tChartChart.Axes.Right.Maximum = value; }
         }
 
