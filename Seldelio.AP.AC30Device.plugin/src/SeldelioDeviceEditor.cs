@@ -493,13 +493,13 @@ namespace Seldelio.AP.AC30Device.plugin
                 // a lookup fails.
                 if (parentDeviceMos.SubObjectGuids.Count<Guid>() > 0)
                 {
-                    _3S.CoDeSys.Core.Objects.IMetaObjectStub mos = _3S.CoDeSys.Core.SystemInstances.ObjectMgr.GetMetaObjectStub(ProjectHandle, parentDeviceMos.SubObjectGuids[0]);
-                    foreach (Guid deviceChildGuid in mos.SubObjectGuids)
+                    _3S.CoDeSys.Core.Objects.IMetaObjectStub firstSubObjectMos = _3S.CoDeSys.Core.SystemInstances.ObjectMgr.GetMetaObjectStub(ProjectHandle, parentDeviceMos.SubObjectGuids[0]);
+                    foreach (Guid subObjectChildGuid in firstSubObjectMos.SubObjectGuids)
                     {
-                        _3S.CoDeSys.Core.Objects.IMetaObjectStub childMos = _3S.CoDeSys.Core.SystemInstances.ObjectMgr.GetMetaObjectStub(ProjectHandle, deviceChildGuid);
+                        _3S.CoDeSys.Core.Objects.IMetaObjectStub childMos = _3S.CoDeSys.Core.SystemInstances.ObjectMgr.GetMetaObjectStub(ProjectHandle, subObjectChildGuid);
                         if (typeof(_3S.CoDeSys.ApplicationObject.IApplicationObject).IsAssignableFrom(childMos.ObjectType))
                         {
-                            _3S.CoDeSys.Core.Objects.IMetaObject myMetaObject = _3S.CoDeSys.Core.SystemInstances.ObjectMgr.GetObjectToRead(ProjectHandle, deviceChildGuid);
+                            _3S.CoDeSys.Core.Objects.IMetaObject myMetaObject = _3S.CoDeSys.Core.SystemInstances.ObjectMgr.GetObjectToRead(ProjectHandle, subObjectChildGuid);
                             return myMetaObject.Object.MetaObject.ObjectGuid;
                         }
                     }
