@@ -573,10 +573,10 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                 try
                 {
                     defaults.Clear();
-                    Default defEntry = null;
+                    Default requiredStackEntry = null;
+                    Default requiredStackExtendedEntry = null;
+                    Default applicEnhancements2Entry = null;
                     Default motorTypeEntry = null;
-                    Default autotuneEntry = null;
-                    Default matchDriveEntry = null;
                     // The last entry seen for each tag wins. A parse failure keeps whatever fields
                     // were read before the failure, and a Default with ParentTag 0 is dropped.
                     foreach (var defaultElement in xmlFragment.Elements("Default"))
@@ -610,28 +610,28 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
 
                         // limited order of defaults to resolve
                         if (Default.ParentTag == 986) // Required_Stack_Extended
-                            motorTypeEntry = Default;
+                            requiredStackExtendedEntry = Default;
                         if (Default.ParentTag == 987) // Required_Stack
-                            defEntry = Default;
+                            requiredStackEntry = Default;
                         if (Default.ParentTag == 985) // Required_Applic_Enhancements2
-                            autotuneEntry = Default;
+                            applicEnhancements2Entry = Default;
                         if (Default.ParentTag == 976) // Motor_Type
-                            matchDriveEntry = Default;
+                            motorTypeEntry = Default;
                     }
 
                     // The order of the list sets the order of evaluation, with Required_Stack
                     // always first. When a Motor_Type Default exists, only 987 and 976 are kept,
                     // and 986 and 985 are dropped.
-                    if (matchDriveEntry == null)
+                    if (motorTypeEntry == null)
                     {                        
-                        if (defEntry != null) defaults.Add(defEntry);
-                        if (motorTypeEntry != null) defaults.Add(motorTypeEntry);
-                        if (autotuneEntry != null) defaults.Add(autotuneEntry);
+                        if (requiredStackEntry != null) defaults.Add(requiredStackEntry);
+                        if (requiredStackExtendedEntry != null) defaults.Add(requiredStackExtendedEntry);
+                        if (applicEnhancements2Entry != null) defaults.Add(applicEnhancements2Entry);
                     }
                     else
                     {
-                        if (defEntry != null) defaults.Add(defEntry);
-                        if (matchDriveEntry != null) defaults.Add(matchDriveEntry);
+                        if (requiredStackEntry != null) defaults.Add(requiredStackEntry);
+                        if (motorTypeEntry != null) defaults.Add(motorTypeEntry);
 
                     }
                 }
