@@ -15,7 +15,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
         private List<IDataElementNode6> allDefaultParameters = new List<IDataElementNode6>();
         private IParameterSetProvider parameterSetProvider;
         Dictionary<long, object> valueCache = new Dictionary<long, object>();
-        System.Threading.Timer _dateTimer = null;
+        System.Threading.Timer undoTimer = null;
         IDataElementNode6 requiredStack = null;
         private bool initialised = false;
         private bool nonDefaultValueSetByUser = false;
@@ -85,18 +85,18 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
        
         public void UndoAllChanges()
         {
-            tmpChildDefaultChangeList = AllDefaultParameters;
+            undoChildList = AllDefaultParameters;
             // The undo is deferred by 500 ms on a one-shot timer. Calling undo again before the
             // timer fires replaces the stored timer and the stored list, so only the latest list
             // is restored by the last-created timer's callback.
-            _dateTimer = new System.Threading.Timer(_dateTimer_Tick, System.Windows.Threading.Dispatcher.CurrentDispatcher, 500, System.Threading.Timeout.Infinite);
+            undoTimer = new System.Threading.Timer(undoTimer_Tick, System.Windows.Threading.Dispatcher.CurrentDispatcher, 500, System.Threading.Timeout.Infinite);
         }
 
-        List<IDataElementNode6> tmpChildDefaultChangeList;
+        List<IDataElementNode6> undoChildList;
         public void UndoAllChanges(IDataElementNode6 defaultParent, List<IDataElementNode6> childDefaultChangeList)
         {    
-            tmpChildDefaultChangeList = childDefaultChangeList;
-            _dateTimer = new System.Threading.Timer(_dateTimer_Tick, System.Windows.Threading.Dispatcher.CurrentDispatcher, 500, System.Threading.Timeout.Infinite);
+            undoChildList = childDefaultChangeList;
+            undoTimer = new System.Threading.Timer(undoTimer_Tick, System.Windows.Threading.Dispatcher.CurrentDispatcher, 500, System.Threading.Timeout.Infinite);
         }
 
         /// <summary>
@@ -104,10 +104,10 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
         /// back to the dispatcher captured when the undo was requested, because the nodes are bound
         /// to the WPF UI.
         /// </summary>
-        private void _dateTimer_Tick(object state)
+        private void undoTimer_Tick(object state)
         {
-            _dateTimer.Dispose();
-            _dateTimer = null;
+            undoTimer.Dispose();
+            undoTimer = null;
             ((System.Windows.Threading.Dispatcher)state).BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, new Action(() =>
             {
                 // The manager is switched off during the undo so that restoring a parent value
@@ -137,7 +137,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                 // Children are restored after their parents. A parent change made while the
                 // manager is off only pushes 986 from 987, so the restored child values are not
                 // overwritten.
-                foreach (var de in tmpChildDefaultChangeList)
+                foreach (var de in undoChildList)
                 {
                     de.Value = de.OriginalValue;
                     ((IHasValueChanged)de).SetOriginalValueToValue();
@@ -177,14 +177,14 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
             }
         }
 
-        private void AddValueToCache(IDataElementNode d)
+        private void AddValueToCache(IDataElementNode node)
         {
             // The cache keeps only the latest undone value per parameter id, so redo restores the
             // most recent undo.
-            if (!valueCache.ContainsKey(d.ParameterId))
-                valueCache.Add(d.ParameterId, d.Value);
+            if (!valueCache.ContainsKey(node.ParameterId))
+                valueCache.Add(node.ParameterId, node.Value);
             else
-                valueCache[d.ParameterId] = d.Value;
+                valueCache[node.ParameterId] = node.Value;
         }
 
         private void SetValueFromCache(IDataElementNode dataElementNode)
@@ -232,7 +232,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
 
         void dataElementNode_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            IDataElementNode n = sender as IDataElementNode;
+            IDataElementNode node = sender as IDataElementNode;
             if (EnableDefaultManager)
             {
                 // If a parent data element node's value has changed, we need to update our child nodes
@@ -240,7 +240,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                 {
                     foreach (IDefault Default in Defaults)
                         if (Default.ParentParameter != null)
-                            if (Default.ParentParameter.ParameterId == n.ParameterId)
+                            if (Default.ParentParameter.ParameterId == node.ParameterId)
                             {
                                 ParentValueChanged(Default);
                             }
@@ -251,7 +251,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                 {
                     foreach (IDefault Default in Defaults)
                         if (Default.ParentParameter != null)
-                            if (Default.ParentParameter.ParameterId == n.ParameterId)
+                            if (Default.ParentParameter.ParameterId == node.ParameterId)
                             {
                                 ParentValueToWriteChanged(Default, e.PropertyName == "ParameterSyncMode");
                             }
@@ -262,7 +262,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                 // still need to handle motor type selection
                 if (e.PropertyName == "Value")
                 {
-                    if (n.ParameterId == 987)// Required_Stack
+                    if (node.ParameterId == 987)// Required_Stack
                     {
                         // Required_Stack still pushes its extended stack child while the manager
                         // is disabled. This is the path used during undo.
@@ -738,10 +738,10 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
         {
             // A pending undo timer is cancelled before the handlers are detached, so no undo runs
             // after disposal.
-            if (_dateTimer != null)
+            if (undoTimer != null)
             {
-                _dateTimer.Dispose();
-                _dateTimer = null;
+                undoTimer.Dispose();
+                undoTimer = null;
             }
             DetachParentChangedEvents();
             parameterSetProvider = null;
