@@ -410,7 +410,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
             // duration count as equal, for example T#1s and T#1000ms.
             if (node.BaseType.ToLowerInvariant() == "time")
             {
-                var actual = IecTimeToMilliSeconds(((object)node.Value).ToString());
+                var actual = IecTimeToMilliSeconds(node.Value.ToString());
                 var Default = IecTimeToMilliSeconds(((_3S.CoDeSys.DeviceObject.IDataElement)node.DataElement).DefaultValue);
 
                 return actual == Default;
@@ -420,7 +420,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
             // Numeric values are compared as decimals, so "1.50" and "1.5" match. A value or
             // default that does not parse, such as an enum text, counts as not matching its
             // default.
-            if (decimal.TryParse(((object)node.Value).ToString(), out dActual))
+            if (decimal.TryParse(node.Value.ToString(), out dActual))
             {
                 decimal dDefault;
                 if (decimal.TryParse(((_3S.CoDeSys.DeviceObject.IDataElement)node.DataElement).DefaultValue, out dDefault))
