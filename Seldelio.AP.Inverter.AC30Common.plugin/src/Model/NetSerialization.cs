@@ -13,16 +13,16 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
         /// </summary>
         public static object Deserialize(Type type, XElement xmlFragment)
         {
-            object orderRuleSet = null;
+            object result = null;
             try
             {
                 XmlSerializer serializer = new XmlSerializer(type);
-                System.Xml.XmlReader r = xmlFragment.CreateReader();
-                orderRuleSet = serializer.Deserialize(r);
+                System.Xml.XmlReader reader = xmlFragment.CreateReader();
+                result = serializer.Deserialize(reader);
             }
             catch
             { }
-            return orderRuleSet;
+            return result;
         }
         /// <summary>
         /// Overwrites the file. Failures, including a failed open, are swallowed without any signal
