@@ -5,11 +5,11 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
         /// <summary>
         /// Reads the DseToolBoxItems fragment of the device.
         /// </summary>
-        private void GetWizardItemsFromXml()
+        private void GetDseToolBoxItemsFromXml()
         {
             foreach (var fragment in CustomItemFragments.Get(this.parameterSetProvider.GetDevice(false), "dsetoolboxitems"))
             {
-                this.AddParameterMenuItems(fragment);
+                this.AddDseToolBoxItems(fragment);
             }
         }
     }

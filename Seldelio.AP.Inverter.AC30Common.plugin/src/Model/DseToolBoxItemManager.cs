@@ -19,7 +19,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
         public DseToolBoxItemManager(IParameterSetProvider parameterSetProvider)
         {
             this.parameterSetProvider = parameterSetProvider;
-            GetWizardItemsFromXml();
+            GetDseToolBoxItemsFromXml();
 
         }
 
@@ -27,7 +27,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
         /// Only a root element named "dsetoolboxitems" is handled, compared case-insensitively. Any
         /// failure is swallowed, which can leave the list cleared or only partly linked.
         /// </summary>
-        private void AddParameterMenuItems(XElement xmlFragment)
+        private void AddDseToolBoxItems(XElement xmlFragment)
         {
             if (xmlFragment.Name.LocalName.ToLowerInvariant() == "dsetoolboxitems")
             {
