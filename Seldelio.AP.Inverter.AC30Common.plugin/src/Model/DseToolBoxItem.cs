@@ -208,10 +208,10 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
             {
                 try
                 {
-                    int idValue;
-                    if (int.TryParse(this.IndexString, out idValue))
+                    int indexValue;
+                    if (int.TryParse(this.IndexString, out indexValue))
                     {
-                        return idValue;
+                        return indexValue;
                     }
                 }
                 catch
