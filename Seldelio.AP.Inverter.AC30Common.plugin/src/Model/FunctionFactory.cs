@@ -36,8 +36,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
 
             // Compilation happens on every call, so callers that reuse a function should keep the
             // returned delegate.
-            Delegate result = Expression.Lambda(body, argumentExpressions).Compile();
-            return result;
+            return Expression.Lambda(body, argumentExpressions).Compile();
         }
 
         public static Func<TReturn> Create<TReturn>(string expression, string[] argumentNames = null)
