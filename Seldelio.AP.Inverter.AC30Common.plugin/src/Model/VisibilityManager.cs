@@ -16,10 +16,10 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
     public class VisibilityManager : IVisibilityManager1
     {
         /// <summary> List of all active IVisibilityModifiers</summary>
-        List<IVisibilityModifier> vmList = new List<IVisibilityModifier>();
+        List<IVisibilityModifier> visibilityModifiers = new List<IVisibilityModifier>();
         /// <summary> A dictionary for all the visibility managed objects. This allows the manager
         /// to directly access each item for changes. Without this the manager would poll all objects.
-        /// with this member it directly accesses, then polls all vmList members for the calculated visibility
+        /// with this member it directly accesses, then polls all visibilityModifiers members for the calculated visibility
         /// </summary>
         Dictionary<long, IHasIsVisibleProperty> objectDictionary = new Dictionary<long, IHasIsVisibleProperty>();
         #region IVisibilityManager1 Members
@@ -30,14 +30,14 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
         /// <param name="visibilityModifier">IVisibilityModifier to track</param>
         public void AddVisibilityModifier(IVisibilityModifier visibilityModifier)
         {
-            // A null modifier is ignored rather than added, so vmList never holds null entries
+            // A null modifier is ignored rather than added, so visibilityModifiers never holds null entries
             // that the loops below would trip over.
             if (visibilityModifier != null)
             {
                 // The handler is attached before the modifier joins the list; Dispose detaches it
-                // again, so every added modifier must stay in vmList until then.
+                // again, so every added modifier must stay in visibilityModifiers until then.
                 visibilityModifier.VisibleChanged += new EventHandler<VisibilityChangedEventArgs>(visibilityModifier_VisibleChanged);
-                vmList.Add(visibilityModifier);
+                visibilityModifiers.Add(visibilityModifier);
             }
         }
         // recieve the Visibility changed events from the IVisibilityModifiers
@@ -45,7 +45,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
         {
             // The sender is expected to be a modifier registered through AddVisibilityModifier,
             // since only those get this handler attached.
-            IVisibilityModifier vm = sender as IVisibilityModifier;
+            IVisibilityModifier modifier = sender as IVisibilityModifier;
             // if we have a "ALL" change, re-calculate everything
             if (!e.Identifier.HasValue)
             {
@@ -53,7 +53,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                 // is refreshed for all managed objects before the full recalculation.
                 foreach (IHasIsVisibleProperty item in objectDictionary.Values)
                 {
-                    vm.SetIsVisible(item);
+                    modifier.SetIsVisible(item);
                 }
                 // The final state needs every modifier's answer, not just the sender's, so all
                 // objects are recalculated across the whole list.
@@ -66,7 +66,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                 {
                     // Identifiers that are not managed here are ignored; only a known object is
                     // refreshed and recalculated.
-                    vm.SetIsVisible(objectDictionary[e.Identifier.Value]);
+                    modifier.SetIsVisible(objectDictionary[e.Identifier.Value]);
                     CalculateIsVisible(objectDictionary[e.Identifier.Value]);
                 }
             }
@@ -88,9 +88,9 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                     objectDictionary.Add(objectToManage.Identifier, objectToManage);
                     // Each modifier is cast to IVisibilityModifier1 here, so every modifier in the
                     // list must implement it or this loop throws InvalidCastException.
-                    foreach (IVisibilityModifier1 vm in vmList)
+                    foreach (IVisibilityModifier1 modifier in visibilityModifiers)
                     {
-                        vm.AddObjectToManage(objectToManage);
+                        modifier.AddObjectToManage(objectToManage);
                     }
                     // The object is evaluated straight away so it shows the combined state from
                     // the moment it is added.
@@ -112,9 +112,9 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                 // remove him from our dictionary and each modifier
                 objectDictionary.Remove(objectToManage.Identifier);
                 // Same cast to IVisibilityModifier1 as in AddObjectToManage.
-                foreach (IVisibilityModifier1 vm in vmList)
+                foreach (IVisibilityModifier1 modifier in visibilityModifiers)
                 {
-                    vm.RemoveObjectToManage(objectToManage);
+                    modifier.RemoveObjectToManage(objectToManage);
                 }
             }
         }
@@ -148,11 +148,11 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                     }
                 }
                 // recieve our managed objects on each modifier
-                foreach (IVisibilityModifier vm in vmList)
+                foreach (IVisibilityModifier modifier in visibilityModifiers)
                 {
                     // Modifiers get the original, unfiltered sequence, so it may be enumerated
                     // once per modifier plus once above.
-                    vm.Initialise(objectsToManage);
+                    modifier.Initialise(objectsToManage);
                 }
                 CalculateIsVisible();
             }
@@ -170,15 +170,15 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                 // The rule is a logical AND: an object is visible only if every modifier allows
                 // it, and with no modifiers it is visible. For example, answers true, false, true
                 // give false.
-                bool isizisvisible = true;
-                foreach (IVisibilityModifier vm in vmList)
+                bool isVisible = true;
+                foreach (IVisibilityModifier modifier in visibilityModifiers)
                 {
-                    isizisvisible &= vm.GetIsVisibleForIdentifier(item.Identifier);
+                    isVisible &= modifier.GetIsVisibleForIdentifier(item.Identifier);
                 }
                 // IsVisible is only written when the value changes, which avoids extra change
                 // notifications from the setter.
-                if (isizisvisible != item.IsVisible)
-                { item.IsVisible = isizisvisible; }
+                if (isVisible != item.IsVisible)
+                { item.IsVisible = isVisible; }
             }
         }
 
@@ -189,14 +189,14 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
         private void CalculateIsVisible(IHasIsVisibleProperty obj)
         {
             // if we match our cached version its done for us already, no need to proceed
-            bool isizisvisible = true;
-            foreach (IVisibilityModifier vm in vmList)
+            bool isVisible = true;
+            foreach (IVisibilityModifier modifier in visibilityModifiers)
             {
                 // Same AND rule as the full recalculation, applied to one object.
-                isizisvisible &= vm.GetIsVisibleForIdentifier(obj.Identifier);
+                isVisible &= modifier.GetIsVisibleForIdentifier(obj.Identifier);
             }
-            if (isizisvisible != obj.IsVisible)
-            { obj.IsVisible = isizisvisible; }
+            if (isVisible != obj.IsVisible)
+            { obj.IsVisible = isVisible; }
         }
         #endregion
         #region IDisposable Members
@@ -223,24 +223,24 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
         private void Dispose(bool disposing)
         {
             // Remove the event from each modifier, and dispose of them if they can be
-            foreach (IVisibilityModifier vm in vmList)
+            foreach (IVisibilityModifier modifier in visibilityModifiers)
             {
                 // A new delegate for the same instance method compares equal, so this removes the
                 // handler added in AddVisibilityModifier.
-                vm.VisibleChanged -= new EventHandler<VisibilityChangedEventArgs>(visibilityModifier_VisibleChanged);
-                if (vm is IDisposable)
+                modifier.VisibleChanged -= new EventHandler<VisibilityChangedEventArgs>(visibilityModifier_VisibleChanged);
+                if (modifier is IDisposable)
                 {
-                    ((IDisposable)vm).Dispose();
+                    ((IDisposable)modifier).Dispose();
                 }
             }
             // remove them from list
-            for (int i = vmList.Count - 1; i >= 0; i--)
+            for (int i = visibilityModifiers.Count - 1; i >= 0; i--)
             {
-                vmList.RemoveAt(i);
+                visibilityModifiers.RemoveAt(i);
             }
-            // After Dispose the list is null, so any later call that uses vmList throws
+            // After Dispose the list is null, so any later call that uses visibilityModifiers throws
             // NullReferenceException.
-            vmList = null;
+            visibilityModifiers = null;
         }
         #endregion
         #endregion
