@@ -27,34 +27,34 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
             this.functionBlockType = ParameterNameGenerator.GetName(dseToolBoxItem.Name);
 
 
-            foreach (var dp in dseToolBoxItem.ParameterChildren.OrderBy(dp => dp.Index))
+            foreach (var parameterItem in dseToolBoxItem.ParameterChildren.OrderBy(parameterItem => parameterItem.Index))
             {
-                var dataElementNode = dp.DataElementNode as IDataElementNode6;
+                var dataElementNode = parameterItem.DataElementNode as IDataElementNode6;
 
                 // Parameters without an IDataElementNode6 give no pin.
                 if (dataElementNode == null)
                     continue;
 
 
-                var nameOverride = new NameOverrideWrapper(dataElementNode, dp.Name, dp.OverrideName, false);
+                var nameOverride = new NameOverrideWrapper(dataElementNode, parameterItem.Name, parameterItem.OverrideName, false);
 
 
                 // A parameter is an output if it is shown as output only, is read-only, or has a
                 // read-only write level. Otherwise it is an input.
-                var isOutputBitfieldParameter = (dp.ShowAsOutputOnly || dataElementNode.IsReadOnly ||
+                var isOutputParameter = (parameterItem.ShowAsOutputOnly || dataElementNode.IsReadOnly ||
                                                  dataElementNode.WriteLevel == WriteLevel.ReadOnly);
 
                 // A parameter with children gets a single whole-value pin only when its display
                 // mode is Bitfield or Bitfield_Or_ArrayElements. A parameter without children
                 // always gets one pin.
-                if (isOutputBitfieldParameter)
+                if (isOutputParameter)
                 {
                     if (dataElementNode.HasChildren)
                     {
                         if (dataElementNode.IsBitfield)
                         {
-                            if (dp.BitFieldDisplayMode == ArrayBitFieldDisplayMode.Bitfield ||
-                                dp.BitFieldDisplayMode == ArrayBitFieldDisplayMode.Bitfield_Or_ArrayElements)
+                            if (parameterItem.BitFieldDisplayMode == ArrayBitFieldDisplayMode.Bitfield ||
+                                parameterItem.BitFieldDisplayMode == ArrayBitFieldDisplayMode.Bitfield_Or_ArrayElements)
                             {
                                 //BitField with no Bitfield elements
                                 this.childDataElementNodes.Add(dataElementNode);
@@ -63,8 +63,8 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                         }
                         else
                         {
-                            if (dp.ArrayDisplayMode == ArrayBitFieldDisplayMode.Bitfield ||
-                                dp.ArrayDisplayMode == ArrayBitFieldDisplayMode.Bitfield_Or_ArrayElements)
+                            if (parameterItem.ArrayDisplayMode == ArrayBitFieldDisplayMode.Bitfield ||
+                                parameterItem.ArrayDisplayMode == ArrayBitFieldDisplayMode.Bitfield_Or_ArrayElements)
                             {
                                 this.childDataElementNodes.Add(dataElementNode);
                                 this.outputPins.Add(nameOverride);
@@ -86,8 +86,8 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                     {
                         if (dataElementNode.IsBitfield)
                         {
-                            if (dp.BitFieldDisplayMode == ArrayBitFieldDisplayMode.Bitfield ||
-                                dp.BitFieldDisplayMode == ArrayBitFieldDisplayMode.Bitfield_Or_ArrayElements)
+                            if (parameterItem.BitFieldDisplayMode == ArrayBitFieldDisplayMode.Bitfield ||
+                                parameterItem.BitFieldDisplayMode == ArrayBitFieldDisplayMode.Bitfield_Or_ArrayElements)
                             {
                                 //BitField with no Bitfield elements
                                 this.childDataElementNodes.Add(dataElementNode);
@@ -96,8 +96,8 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                         }
                         else
                         {
-                            if (dp.ArrayDisplayMode == ArrayBitFieldDisplayMode.Bitfield ||
-                                dp.ArrayDisplayMode == ArrayBitFieldDisplayMode.Bitfield_Or_ArrayElements)
+                            if (parameterItem.ArrayDisplayMode == ArrayBitFieldDisplayMode.Bitfield ||
+                                parameterItem.ArrayDisplayMode == ArrayBitFieldDisplayMode.Bitfield_Or_ArrayElements)
                             {
                                 this.childDataElementNodes.Add(dataElementNode);
                                 this.inputPins.Add(nameOverride);
@@ -120,7 +120,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                     var createChildren = false;
                     if (dataElementNode.IsBitfield)
                     {
-                        if (dp.BitFieldDisplayMode != ArrayBitFieldDisplayMode.Bitfield)
+                        if (parameterItem.BitFieldDisplayMode != ArrayBitFieldDisplayMode.Bitfield)
                         {
                             createChildren = true;
                         }
@@ -128,7 +128,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                     }
                     else
                     {
-                        if (dp.ArrayDisplayMode != ArrayBitFieldDisplayMode.Bitfield)
+                        if (parameterItem.ArrayDisplayMode != ArrayBitFieldDisplayMode.Bitfield)
                         {
                             createChildren = true;
                         }
@@ -141,7 +141,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                             // Children with an empty visible name get no pin.
                             if (!string.IsNullOrEmpty(child.VisibleName))
                             {
-                                var pinName = dp.Name;
+                                var pinName = parameterItem.Name;
                                 var overrideName = false;
                                 // Bitfield children never take the override name and keep their
                                 // own names. Array elements take the parameter name plus
@@ -149,22 +149,22 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                                 // overriding is on.
                                 if (!dataElementNode.IsBitfield)
                                 {
-                                    pinName = dp.Name + child.ChildIndex;
-                                    overrideName = dp.OverrideName;
+                                    pinName = parameterItem.Name + child.ChildIndex;
+                                    overrideName = parameterItem.OverrideName;
                                 }
-                                var auxNameOverride = new NameOverrideWrapper(child, pinName, overrideName, true);
+                                var childNameOverride = new NameOverrideWrapper(child, pinName, overrideName, true);
 
 
                                 this.childDataElementNodes.Add(child);
 
                                 // Child pins go in the same direction as their parent parameter.
-                                if (isOutputBitfieldParameter)
+                                if (isOutputParameter)
                                 {
-                                    this.outputPins.Add(auxNameOverride);
+                                    this.outputPins.Add(childNameOverride);
                                 }
                                 else
                                 {
-                                    this.inputPins.Add(auxNameOverride);
+                                    this.inputPins.Add(childNameOverride);
                                 }
 
                             }
