@@ -152,8 +152,8 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                 String expressionToEvaluate = stringBuilder.ToString();
 
                 // Compile the string expression into a compact function and evaluate it
-                Func<bool> myFunc = FunctionFactory.Create<bool>(expressionToEvaluate, null);
-                return myFunc();
+                Func<bool> ruleFunction = FunctionFactory.Create<bool>(expressionToEvaluate, null);
+                return ruleFunction();
             }
         }
 
