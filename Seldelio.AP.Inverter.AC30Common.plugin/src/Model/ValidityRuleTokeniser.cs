@@ -28,11 +28,11 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
         {
             Regex regex = new Regex(pattern);
             MatchCollection matches = regex.Matches(ruleString);
-            List<IToken> returnValue = new List<IToken>();
+            List<IToken> tokens = new List<IToken>();
 
             foreach (Match match in matches)
             {
-                int i = 0;
+                int groupNumber = 0;
                 foreach (Group matchedGroup in match.Groups)
                 {
                     string value = matchedGroup.Value;
@@ -40,15 +40,15 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                     // unnamed group inside Decimal, since .NET numbers unnamed groups before named
                     // ones. Every other successful group, including nested ones such as Ignore and
                     // String, yields its own token.
-                    if ((matchedGroup.Success == true) & (i > 1))
+                    if ((matchedGroup.Success == true) & (groupNumber > 1))
                     {
-                        string name = regex.GroupNameFromNumber(i);
+                        string name = regex.GroupNameFromNumber(groupNumber);
                         if (name == "Parameter")
                         {
                             // The token value is the digits after the leading "T", e.g. "T42"
                             // gives a Parameter token "42".
                             Token token = new Token(name, value.TrimStart('T'));
-                            returnValue.Add(token);
+                            tokens.Add(token);
                         }
                         else if (name == "Hex")
                         {
@@ -57,18 +57,18 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                             // "0x" or "#" with no digits, and on a comma, which the class allows;
                             // it also throws on values above 32 bits.
                             Token token = new Token("Integer", Convert.ToInt32(value, 16).ToString());
-                            returnValue.Add(token);
+                            tokens.Add(token);
                         }
                         else
                         {
                             Token token = new Token(name, value);
-                            returnValue.Add(token);
+                            tokens.Add(token);
                         }
                     }
-                    i++;
+                    groupNumber++;
                 }
             }
-            return returnValue;
+            return tokens;
         }
     }
 }
