@@ -462,7 +462,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
         /// </summary>
         private bool CheckForDriveNOTStopped()
         {
-            bool driveStopped = true;
+            bool driveNotStopped = true;
 
             try
             {
@@ -478,16 +478,16 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                 if ((statusBitmap & 0x4) != 0x0)
                 {
                     SystemInstances.Engine.MessageService.Error("Cannot Write. Drive is not STOPPED.");
-                    driveStopped = true;
+                    driveNotStopped = true;
                 }
                 else
                 {
-                    driveStopped = false;
+                    driveNotStopped = false;
                 }
             }
             catch { }
 
-            return driveStopped;
+            return driveNotStopped;
         }
 
         public bool GetBytesFromDrive(uint address, ushort bytesToRead, out byte[] readBytes)
