@@ -497,7 +497,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
 
         public byte[] GetTraceBinBytesFromDrive()
         {
-            byte[] imageDataInBytes = new byte[0];
+            byte[] traceBinBytes = new byte[0];
             // Any missing network, drive or IP address returns the empty array rather than null.
             if (driveNetwork != null && driveNetwork.SelectedDrive != null && driveNetwork.SelectedDrive.IPAddress != null)
             {
@@ -515,9 +515,9 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                         // Proxy set to null makes the request go straight to the drive on the
                         // local network.
                         client.Proxy = null;
-                        string imageLocationUrl = String.Format("http://{0}:8080/_buf/trace.bin", hostName);
+                        string traceBinUrl = String.Format("http://{0}:8080/_buf/trace.bin", hostName);
                         // A failed download is swallowed and the empty array is returned.
-                        imageDataInBytes = client.DownloadData(new Uri(imageLocationUrl));
+                        traceBinBytes = client.DownloadData(new Uri(traceBinUrl));
                     }
                     catch
                     {
@@ -537,17 +537,17 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                     // Fixed 32768-byte read from the device address; the result of
                     // GetBytesFromDrive is ignored, so readBytes is whatever the service produced.
                     UInt16 bytesToRead = 32768;
-                    GetBytesFromDrive(address, bytesToRead, out imageDataInBytes);
+                    GetBytesFromDrive(address, bytesToRead, out traceBinBytes);
                 }
             }
 
-            return imageDataInBytes;
+            return traceBinBytes;
         }
 
         public byte[] GetTraceBinBytesFromDrive(TraceBinBufferSection traceBinBufferSection)
         {
-            byte[] imageDataInBytes = new byte[0];
-            string sectionToUse = string.Empty;
+            byte[] traceBinBytes = new byte[0];
+            string sectionUrl = string.Empty;
             if (driveNetwork != null && driveNetwork.SelectedDrive != null && driveNetwork.SelectedDrive.IPAddress != null)
             {
                 WebClient client = null;
@@ -560,14 +560,14 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                     // Any section other than Section0 maps to trace2.bin.
                     if(traceBinBufferSection == TraceBinBufferSection.Section0)
                     {
-                        sectionToUse = String.Format("http://{0}:8080/_buf/trace1.bin", hostName);
+                        sectionUrl = String.Format("http://{0}:8080/_buf/trace1.bin", hostName);
                     }
                     else
                     {
-                        sectionToUse = String.Format("http://{0}:8080/_buf/trace2.bin", hostName);
+                        sectionUrl = String.Format("http://{0}:8080/_buf/trace2.bin", hostName);
                     }
                         
-                    imageDataInBytes = client.DownloadData(new Uri(sectionToUse));
+                    traceBinBytes = client.DownloadData(new Uri(sectionUrl));
                 }
                 catch
                 {
@@ -580,7 +580,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                     }
                 }
             }
-            return imageDataInBytes;
+            return traceBinBytes;
         }
 
         public void GetParameterSignatures(IEnumerable<IDataElementNode> dataElementCollection)
