@@ -61,20 +61,20 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.Managers
                {
                   if (view is IHasOnlineMode)
                   {
-                     IHasOnlineMode iHOM = (IHasOnlineMode)view;
+                     IHasOnlineMode onlineModeView = (IHasOnlineMode)view;
                      // Views already bound to an online application are left untouched.
-                     if (iHOM.OnlineState.OnlineApplication == Guid.Empty)
+                     if (onlineModeView.OnlineState.OnlineApplication == Guid.Empty)
                      {
                         if (view is IHasOnlineMode2)
                         {
-                           IHasOnlineMode2 ihos = (IHasOnlineMode2)iHOM;
+                           IHasOnlineMode2 onlineMode2 = (IHasOnlineMode2)onlineModeView;
                            // Views that only need notification get the application set on their
                            // current state and skip the instance path lookup.
-                           if (ihos != null && ihos.NotifyOnly())
+                           if (onlineMode2 != null && onlineMode2.NotifyOnly())
                            {
-                              OnlineState os = ihos.OnlineState;
+                              OnlineState os = onlineMode2.OnlineState;
                               os.OnlineApplication = appObjectGuid;
-                              SetOnlineState(ihos, os);
+                              SetOnlineState(onlineMode2, os);
                               continue;
                            }
                         }
@@ -95,8 +95,8 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.Managers
                               if (!ExistsView(mos, onlineState))
                               {
                                  // The created switch record is not stored or returned.
-                                 OnlineStateAutoSwitch autoSwitch = new OnlineStateAutoSwitch(view, iHOM.OnlineState, onlineState);
-                                 SetOnlineState(iHOM, onlineState);
+                                 OnlineStateAutoSwitch autoSwitch = new OnlineStateAutoSwitch(view, onlineModeView.OnlineState, onlineState);
+                                 SetOnlineState(onlineModeView, onlineState);
                               }
                            }
                         }
@@ -123,8 +123,8 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.Managers
             {
                if (view is IHasOnlineMode)
                {
-                  IHasOnlineMode iHOM = (IHasOnlineMode)view;
-                  if (onlineState.Equals(iHOM.OnlineState))
+                  IHasOnlineMode onlineModeView = (IHasOnlineMode)view;
+                  if (onlineState.Equals(onlineModeView.OnlineState))
                   {
                      return true;
                   }
@@ -149,19 +149,19 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.Managers
             hom.OnlineState = state;
          }
 
-         IHasOnlineMode3 iho = hom as IHasOnlineMode3;
-         if(iho != null)
+         IHasOnlineMode3 onlineMode3 = hom as IHasOnlineMode3;
+         if(onlineMode3 != null)
          {
             if (state.OnlineApplication != Guid.Empty)
             {
                IOnlineApplication12 onlineApp = SystemInstances.OnlineMgr.GetApplication(state.OnlineApplication) as IOnlineApplication12;
                // Flow control is on only when the application can be resolved as
                // IOnlineApplication12 and has it enabled; otherwise it is switched off.
-               iho.FlowControlEnabled = onlineApp != null && onlineApp.FlowControlEnabled;
+               onlineMode3.FlowControlEnabled = onlineApp != null && onlineApp.FlowControlEnabled;
             }
             else
             {
-               iho.FlowControlEnabled = false;
+               onlineMode3.FlowControlEnabled = false;
             }
          }
       }
@@ -195,8 +195,8 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.Managers
          {
             if (metaObject.Object is IOnlineApplicationObject)
             {
-               IOnlineApplicationObject ioao = (IOnlineApplicationObject)metaObject.Object;
-               appObjGuidsArr.Add(ioao.ApplicationGuid);
+               IOnlineApplicationObject onlineApplicationObject = (IOnlineApplicationObject)metaObject.Object;
+               appObjGuidsArr.Add(onlineApplicationObject.ApplicationGuid);
             }
             else if (metaObject.ParentObjectGuid != Guid.Empty)
             {
@@ -233,13 +233,13 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.Managers
 
                IMetaObjectStub appObjStub = SystemInstances.ObjectMgr.GetMetaObjectStub(projectHandle, appObjGuid);
                string name = GetSignatureName(appObjStub);
-               ICompileContext comcon = (SystemInstances.LanguageModelMgr as ILanguageModelManager2).GetReferenceContextIfAvailable(appObjGuid);
-               ISignature sig = comcon != null ? FindSignature(comcon, mos) : null;
+               ICompileContext compileContext = (SystemInstances.LanguageModelMgr as ILanguageModelManager2).GetReferenceContextIfAvailable(appObjGuid);
+               ISignature sig = compileContext != null ? FindSignature(compileContext, mos) : null;
                if (sig != null)
                {
                   IVariable[] vars;
                   ISignature[] sigs;
-                  string[] curSigPaths = comcon.InstancePaths(sig, out vars, out sigs);
+                  string[] curSigPaths = compileContext.InstancePaths(sig, out vars, out sigs);
                   if (curSigPaths != null)
                   {
                      foreach (string path in curSigPaths)
@@ -266,9 +266,9 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.Managers
       /// Looks first for a direct signature; otherwise looks for a sub-signature with the object's
       /// guid under each ancestor in turn.
       /// </summary>
-      private static ISignature FindSignature(ICompileContext comcon, IMetaObjectStub mos)
+      private static ISignature FindSignature(ICompileContext compileContext, IMetaObjectStub mos)
       {
-         ISignature sig = GetSignature(comcon, mos);
+         ISignature sig = GetSignature(compileContext, mos);
          if (sig != null)
          {
             return sig;
@@ -279,7 +279,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.Managers
          {
             int projectHandle = SystemInstances.Engine.Projects.PrimaryProject.Handle;
             mos = SystemInstances.ObjectMgr.GetMetaObjectStub(projectHandle, mos.ParentObjectGuid);
-            ISignature parentSig = GetSignature(comcon, mos);
+            ISignature parentSig = GetSignature(compileContext, mos);
             if (parentSig != null)
             {
                ISignature[] subSigs = parentSig.SubSignatures;
@@ -312,13 +312,13 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.Managers
          collToFill.Clear();
          Guid[] guids = SystemInstances.ObjectMgr.GetAllObjects(nProjectHandle);
 
-         foreach (Guid gd in guids)
+         foreach (Guid objectGuid in guids)
          {
-            IMetaObjectStub mos = SystemInstances.ObjectMgr.GetMetaObjectStub(nProjectHandle, gd);
+            IMetaObjectStub mos = SystemInstances.ObjectMgr.GetMetaObjectStub(nProjectHandle, objectGuid);
             // Keeps only objects whose type implements IApplicationObject.
             if (typeof(IApplicationObject).IsAssignableFrom(mos.ObjectType))
             {
-               collToFill.Add(gd);
+               collToFill.Add(objectGuid);
             }
          }
       }
@@ -337,8 +337,8 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.Managers
                IProject prj = SystemInstances.Engine.Projects.PrimaryProject;
                if (prj != null)
                {
-                  IMetaObject blackboxApp = SystemInstances.ObjectMgr.GetObjectToRead(prj.Handle, appObjectGuid);
-                  IOnlineApplicationObject appObject = blackboxApp.Object as IOnlineApplicationObject;
+                  IMetaObject appMetaObject = SystemInstances.ObjectMgr.GetObjectToRead(prj.Handle, appObjectGuid);
+                  IOnlineApplicationObject appObject = appMetaObject.Object as IOnlineApplicationObject;
                   if (appObject==null)
                   {
                      return Guid.Empty;
@@ -358,7 +358,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.Managers
          return resultGuid;
       }
 
-      private static ISignature GetSignature(ICompileContext comcon, IMetaObjectStub mos)
+      private static ISignature GetSignature(ICompileContext compileContext, IMetaObjectStub mos)
       {
          IProject project = SystemInstances.Engine.Projects.GetProjectByHandle(mos.ProjectHandle);
          if (project != null)
@@ -366,7 +366,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.Managers
             // Objects of the main project are matched only against signatures with an empty
             // library path; library objects are matched by the library id.
             string id = project.Library ? project.Id : string.Empty;
-            foreach (ISignature sig in comcon.AllSignatures)
+            foreach (ISignature sig in compileContext.AllSignatures)
             {
                if (sig.ObjectGuid == mos.ObjectGuid && IsLibraryPathMatch(sig.LibraryPath, id))
                {
@@ -382,13 +382,13 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.Managers
          IProject proj = SystemInstances.Engine.Projects.GetProjectByHandle(nProjectHandle);
          if (proj != null)
          {
-            foreach (IPreCompileContext cont in SystemInstances.LanguageModelMgr.AllPreCompileContexts(true, true))
+            foreach (IPreCompileContext preCompileContext in SystemInstances.LanguageModelMgr.AllPreCompileContexts(true, true))
             {
                // The primary project's contexts are the ones with an empty library path.
-               if (cont.LibraryPath == proj.Id ||
-                  (proj.Handle == SystemInstances.Engine.Projects.PrimaryProject.Handle && cont.LibraryPath == ""))
+               if (preCompileContext.LibraryPath == proj.Id ||
+                  (proj.Handle == SystemInstances.Engine.Projects.PrimaryProject.Handle && preCompileContext.LibraryPath == ""))
                {
-                  ISignature signature = cont.GetSignature(gdObject);
+                  ISignature signature = preCompileContext.GetSignature(gdObject);
                   if (signature != null)
                   {
                      return signature.OrgName;
