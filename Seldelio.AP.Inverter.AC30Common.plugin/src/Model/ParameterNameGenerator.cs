@@ -64,55 +64,55 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
 
         public static string TidyString(string sourceString)
         {
-            var temp = sourceString.Replace("%", "PCNT");
+            var tidyName = sourceString.Replace("%", "PCNT");
             // Puts an underscore in front of a leading digit.
-            temp = Regex.Replace(temp, "(^[0-9])", "_$1");
+            tidyName = Regex.Replace(tidyName, "(^[0-9])", "_$1");
             // Removes the space between a number and a unit, so "10 V" becomes "10V" and then
             // "10V" rather than "10_V".
-            temp = Regex.Replace(temp, "([0-9])\\s(?=V\\b)", "$1", RegexOptions.IgnoreCase);
-            temp = Regex.Replace(temp, "([0-9])\\s(?=ma\\b)", "$1", RegexOptions.IgnoreCase);
-            temp = Regex.Replace(temp, "([0-9])\\s(?=a\\b)", "$1", RegexOptions.IgnoreCase);
-            temp = Regex.Replace(temp, "([0-9])\\s(?=hz\\b)", "$1", RegexOptions.IgnoreCase);
-            temp = Regex.Replace(temp, "([0-9])\\s(?=bps\\b)", "$1", RegexOptions.IgnoreCase);
-            temp = Regex.Replace(temp, "([0-9])\\s(?=kbps\\b)", "$1", RegexOptions.IgnoreCase);
-            temp = Regex.Replace(temp, "([0-9])\\s(?=pcnt\\b)", "$1", RegexOptions.IgnoreCase);
+            tidyName = Regex.Replace(tidyName, "([0-9])\\s(?=V\\b)", "$1", RegexOptions.IgnoreCase);
+            tidyName = Regex.Replace(tidyName, "([0-9])\\s(?=ma\\b)", "$1", RegexOptions.IgnoreCase);
+            tidyName = Regex.Replace(tidyName, "([0-9])\\s(?=a\\b)", "$1", RegexOptions.IgnoreCase);
+            tidyName = Regex.Replace(tidyName, "([0-9])\\s(?=hz\\b)", "$1", RegexOptions.IgnoreCase);
+            tidyName = Regex.Replace(tidyName, "([0-9])\\s(?=bps\\b)", "$1", RegexOptions.IgnoreCase);
+            tidyName = Regex.Replace(tidyName, "([0-9])\\s(?=kbps\\b)", "$1", RegexOptions.IgnoreCase);
+            tidyName = Regex.Replace(tidyName, "([0-9])\\s(?=pcnt\\b)", "$1", RegexOptions.IgnoreCase);
             // Marks a sign in front of a digit so it turns into a word: "-5" becomes "_MINUS_5",
             // while any other '-' becomes '_'.
-            temp = Regex.Replace(temp, "([-][0-9])", "#$1", RegexOptions.IgnoreCase);
-            temp = temp.Replace("#-", "_MINUS_");
-            temp = temp.Replace("-", "_");
-            temp = Regex.Replace(temp, "([+][0-9])", "#$1", RegexOptions.IgnoreCase);
-            temp = temp.Replace("#+", "_PLUS_");
-            temp = temp.Replace("+", "_");
-            temp = temp.Replace("[", "");
-            temp = temp.Replace("]", "");
+            tidyName = Regex.Replace(tidyName, "([-][0-9])", "#$1", RegexOptions.IgnoreCase);
+            tidyName = tidyName.Replace("#-", "_MINUS_");
+            tidyName = tidyName.Replace("-", "_");
+            tidyName = Regex.Replace(tidyName, "([+][0-9])", "#$1", RegexOptions.IgnoreCase);
+            tidyName = tidyName.Replace("#+", "_PLUS_");
+            tidyName = tidyName.Replace("+", "_");
+            tidyName = tidyName.Replace("[", "");
+            tidyName = tidyName.Replace("]", "");
             // ".." must be replaced before "." so that ranges become "TO" and decimal points
             // become "P", e.g. "0..1.5" gives "0TO1P5".
-            temp = temp.Replace("..", "TO");
-            temp = temp.Replace(".", "P");
-            temp = temp.Replace("\\", "_");
-            temp = temp.Replace("/", "_");
-            temp = temp.Replace(" ", "_");
+            tidyName = tidyName.Replace("..", "TO");
+            tidyName = tidyName.Replace(".", "P");
+            tidyName = tidyName.Replace("\\", "_");
+            tidyName = tidyName.Replace("/", "_");
+            tidyName = tidyName.Replace(" ", "_");
             // Any character still invalid becomes '_'. Runs of underscores are then collapsed.
-            temp = Regex.Replace(temp, "[^A-Za-z0-9_]", "_");
-            temp = RemoveDoubleUnderScores(temp);
-            return temp;
+            tidyName = Regex.Replace(tidyName, "[^A-Za-z0-9_]", "_");
+            tidyName = RemoveDoubleUnderScores(tidyName);
+            return tidyName;
         }
 
         public static string RemoveKeyWords(string sourceString)
         {
-            var temp = sourceString;
+            var result = sourceString;
             foreach (var keyword in keywordList)
             {
                 // The match ignores case and the whole name must equal the keyword, e.g. "Time"
                 // gives "Time_param" but "Timer" is left alone.
                 if (sourceString.ToLowerInvariant() == keyword.ToLowerInvariant())
                 {
-                    temp = sourceString + "_param";
+                    result = sourceString + "_param";
                 }
             }
 
-            return temp;
+            return result;
 
         }
     }
