@@ -37,15 +37,15 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                 {
                     foreach (GenericObject element in enumerable)
                     {
-                        XElement xdoc = XElement.Parse(element.GetSerializableValue("Data").ToString());
-                        string localName = xdoc.Name.LocalName.ToLowerInvariant();
+                        XElement xmlFragment = XElement.Parse(element.GetSerializableValue("Data").ToString());
+                        string localName = xmlFragment.Name.LocalName.ToLowerInvariant();
 
                         switch (localName)
                         {
                             // Element names are compared in lower case, so "ParameterGroup" and
                             // "parametergroup" both match.
                             case "parametergroup":
-                                AddParameterGroup(xdoc);
+                                AddParameterGroup(xmlFragment);
                                 break;
                         }
                     }
@@ -90,7 +90,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                         // Parameters are serialized as a list of IDs
                         List<string> parameterIds = container.ParameterIds.Split(',').ToList();
 
-                        foreach (string ParameterId in parameterIds)
+                        foreach (string parameterId in parameterIds)
                         {
                             // Each ID is parsed on its own, so an ID that is not numeric or an
                             // empty entry from a trailing comma is skipped without dropping the
@@ -98,7 +98,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                             try
                             {
                                 // Get the full element from the serializable id
-                                IDownloadToDrive element = this.parameterSetProvider.GetDataElements().Where(p => p.ParameterId == long.Parse(ParameterId)).FirstOrDefault() as IDownloadToDrive;
+                                IDownloadToDrive element = this.parameterSetProvider.GetDataElements().Where(p => p.ParameterId == long.Parse(parameterId)).FirstOrDefault() as IDownloadToDrive;
 
                                 // Add to our list
                                 if (element is IDownloadToDrive downloadToDriveObject)
