@@ -61,11 +61,11 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                     {
                         // Versions that do not parse as System.Version are still listed as
                         // supported but never become the maximum.
-                        Version maxFirmwareTmp = Version.Parse(firmware.Attribute("version").Value);
+                        Version firmwareVersion = Version.Parse(firmware.Attribute("version").Value);
 
-                        if (maxFirmwareTmp > maxFirmwareVersion)
+                        if (firmwareVersion > maxFirmwareVersion)
                         {
-                            maxFirmwareVersion = maxFirmwareTmp;
+                            maxFirmwareVersion = firmwareVersion;
                         }
                     }
                     catch
@@ -118,11 +118,11 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
             {
                 if (SupportedFirmwares.ContainsKey(firmware))
                 {
-                    foreach (var v in SupportedFirmwares[firmware])
+                    foreach (var project in SupportedFirmwares[firmware])
                     {
-                        if (v.Industry.ToUpperInvariant() == industry.ToUpperInvariant())
+                        if (project.Industry.ToUpperInvariant() == industry.ToUpperInvariant())
                         {
-                            return v.ApplicationName;
+                            return project.ApplicationName;
                         }
                     }
                 }
@@ -142,11 +142,11 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                         // key the dictionary lacks, returns empty through the catch.
                         Version matchedVersion = GetMaxSupportedVersionForMajMinVersion(version);
 
-                        foreach (var v in SupportedFirmwares[matchedVersion.ToString()])
+                        foreach (var project in SupportedFirmwares[matchedVersion.ToString()])
                         {
-                            if (v.Industry.ToUpperInvariant() == industry.ToUpperInvariant())
+                            if (project.Industry.ToUpperInvariant() == industry.ToUpperInvariant())
                             {
-                                return v.ApplicationName;
+                                return project.ApplicationName;
                             }
                         }
                     }
@@ -157,11 +157,11 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
             }
             else
             {
-                foreach (var v in SupportedFirmwares[maxFirmwareVersion.ToString()])
+                foreach (var project in SupportedFirmwares[maxFirmwareVersion.ToString()])
                 {
-                    if (v.Industry.ToUpperInvariant() == industry.ToUpperInvariant())
+                    if (project.Industry.ToUpperInvariant() == industry.ToUpperInvariant())
                     {
-                        return v.ApplicationName;
+                        return project.ApplicationName;
                     }
                 }
             }
@@ -237,11 +237,11 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
             // throws.
             if (SupportedFirmwares.ContainsKey(firmware))
             {
-                foreach (var v in SupportedFirmwares[firmware])
+                foreach (var project in SupportedFirmwares[firmware])
                 {
-                    if (v.Industry.ToUpperInvariant() == industry.ToUpperInvariant())
+                    if (project.Industry.ToUpperInvariant() == industry.ToUpperInvariant())
                     {
-                        return v.ApplicationVersion;
+                        return project.ApplicationVersion;
                     }
                 }
             }
