@@ -137,10 +137,10 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                 // Children are restored after their parents. A parent change made while the
                 // manager is off only pushes 986 from 987, so the restored child values are not
                 // overwritten.
-                foreach (var de in undoChildList)
+                foreach (var childNode in undoChildList)
                 {
-                    de.Value = de.OriginalValue;
-                    ((IHasValueChanged)de).SetOriginalValueToValue();
+                    childNode.Value = childNode.OriginalValue;
+                    ((IHasValueChanged)childNode).SetOriginalValueToValue();
                 }
                 EnableDefaultManager = defaultmanagerState;
                 SetDataElementDefaultValues();
@@ -327,18 +327,18 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
 
                                     // if normal ac induction motor, don't set values for wound field stuff
                                     if (!(dataElementNode.ParameterId == 985 && dataElementNode.ParameterId == 985 && motorTypeParameter.Value.ToString() == motorTypeParameter.EnumerationValues[0].ToString()))
-                                        foreach (IChildValues childValue1 in Default.ChildValuesList)
+                                        foreach (IChildValues grandchildValue in Default.ChildValuesList)
                                         {
                                             if (Default.ParentParameter.IsEnum)
                                             {
-                                                IDataElementNode6 dataElementNode1 = childValue1.ChildParameter as IDataElementNode6;
-                                                if (!DefaultEqualsValue(dataElementNode1))
+                                                IDataElementNode6 grandchildNode = grandchildValue.ChildParameter as IDataElementNode6;
+                                                if (!DefaultEqualsValue(grandchildNode))
                                                 {
                                                     nonDefaultValueSetByUser = true;
-                                                    ((IHasValueChanged)dataElementNode1).SetOriginalValueToValue();
+                                                    ((IHasValueChanged)grandchildNode).SetOriginalValueToValue();
                                                 }
                                                 else
-                                                    childValue1.SetValue(Default.ParentParameter.GetEnumIndex(Default.ParentParameter.Value));
+                                                    grandchildValue.SetValue(Default.ParentParameter.GetEnumIndex(Default.ParentParameter.Value));
                                             }
                                         }
                                 }
@@ -411,21 +411,21 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
             if (node.BaseType.ToLowerInvariant() == "time")
             {
                 var actual = IecTimeToMilliSeconds(node.Value.ToString());
-                var Default = IecTimeToMilliSeconds(((_3S.CoDeSys.DeviceObject.IDataElement)node.DataElement).DefaultValue);
+                var defaultValue = IecTimeToMilliSeconds(((_3S.CoDeSys.DeviceObject.IDataElement)node.DataElement).DefaultValue);
 
-                return actual == Default;
+                return actual == defaultValue;
             }
 
-            decimal dActual;
+            decimal actualDecimal;
             // Numeric values are compared as decimals, so "1.50" and "1.5" match. A value or
             // default that does not parse, such as an enum text, counts as not matching its
             // default.
-            if (decimal.TryParse(node.Value.ToString(), out dActual))
+            if (decimal.TryParse(node.Value.ToString(), out actualDecimal))
             {
-                decimal dDefault;
-                if (decimal.TryParse(((_3S.CoDeSys.DeviceObject.IDataElement)node.DataElement).DefaultValue, out dDefault))
+                decimal defaultDecimal;
+                if (decimal.TryParse(((_3S.CoDeSys.DeviceObject.IDataElement)node.DataElement).DefaultValue, out defaultDecimal))
                 {
-                    return dActual == dDefault;
+                    return actualDecimal == defaultDecimal;
                 }
             }
 
