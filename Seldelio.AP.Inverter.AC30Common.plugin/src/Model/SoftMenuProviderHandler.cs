@@ -104,11 +104,11 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                 CreateSoftHierarchy(childMenuItem.Id, child, repository, softMenuType);
             }
 
-            foreach (ISoftMenu sm in parent.ParameterChildren)
+            foreach (ISoftMenu parameterChild in parent.ParameterChildren)
             {
                 // A parameter child is recorded in the alias map only if the repository has a
                 // matching ISoftParameter2, but it gets a menu item either way.
-                if ((repository.SoftParameters.Where(s => s.Tag == sm.ParameterTag).FirstOrDefault()) is ISoftParameter2 param)
+                if ((repository.SoftParameters.Where(s => s.Tag == parameterChild.ParameterTag).FirstOrDefault()) is ISoftParameter2 param)
                 {
                     if (param.IsAliasParameter || param.Tag == 1900)
                     {
@@ -120,7 +120,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                     }
                 }
                 
-                MenuItem menu = new MenuItem(sm, softMenuType, this.menuManager.softMenuMenuItemStartId++, parentId);
+                MenuItem menu = new MenuItem(parameterChild, softMenuType, this.menuManager.softMenuMenuItemStartId++, parentId);
 
                 this.menuManager.softParameterMenuItems.Add(menu);
             }
