@@ -107,9 +107,9 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                             {
                                 // The cast to MenuItem throws for other IMenuItem types. The catch
                                 // then leaves the earlier stored value unchanged.
-                                foreach (MenuItem m in menuItem.MenuChildren)
+                                foreach (MenuItem childMenu in menuItem.MenuChildren)
                                 {
-                                    if (m.IsVisible)
+                                    if (childMenu.IsVisible)
                                         visible = true;
                                 }
                             }
