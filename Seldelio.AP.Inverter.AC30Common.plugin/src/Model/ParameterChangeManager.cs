@@ -112,8 +112,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
         /// </summary>
         private void SetUpChangedEvent(IDataElementNode node)
         {
-            // Nodes without IHasValueChanged are neither tracked nor subscribed, and a node that
-            // has it must also implement INotifyPropertyChanged or the cast below throws.
+            // Nodes without IHasValueChanged are neither tracked nor subscribed.
             IHasValueChanged hasValueChangedInterface = node as IHasValueChanged;
 
             if (hasValueChangedInterface != null)
@@ -131,7 +130,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
 
 
                 // Using the DataElementNode we are getting notified of a value change
-                (node as INotifyPropertyChanged).PropertyChanged += new PropertyChangedEventHandler(node_PropertyChanged);
+                node.PropertyChanged += new PropertyChangedEventHandler(node_PropertyChanged);
             }
         }
 
@@ -406,7 +405,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
 
 
                 // Using the DataElementNode we are getting notified of a value change
-                (node as INotifyPropertyChanged).PropertyChanged -= node_PropertyChanged;
+                node.PropertyChanged -= node_PropertyChanged;
             }
         }
     }
