@@ -72,9 +72,9 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.Managers
                            // current state and skip the instance path lookup.
                            if (onlineMode2 != null && onlineMode2.NotifyOnly())
                            {
-                              OnlineState os = onlineMode2.OnlineState;
-                              os.OnlineApplication = appObjectGuid;
-                              SetOnlineState(onlineMode2, os);
+                              OnlineState notifyState = onlineMode2.OnlineState;
+                              notifyState.OnlineApplication = appObjectGuid;
+                              SetOnlineState(onlineMode2, notifyState);
                               continue;
                            }
                         }
