@@ -36,7 +36,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
             this.parameterDefaultsManager = parameterDefaultsManager as IParameterDefaultsManager4;
             if (this.parameterDefaultsManager != null)
             {
-                this.parameterDefaultsManager.ChildDefaultValuesChanged += new EventHandler<ChildDefaultValueChangedEventArgs>(ParameterDefaultsManager_ChildDefaultsChanged);
+                this.parameterDefaultsManager.ChildDefaultValuesChanged += new EventHandler<ChildDefaultValueChangedEventArgs>(ParameterDefaultsManager_ChildDefaultValuesChanged);
             }
             if (onlineDevice is IOnlineDevice10 onlineDevice10)
             {

@@ -54,7 +54,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
             get { return driveReadWriteService.DriveReadErrors; }
         }
 
-        private void ParameterDefaultsManager_ChildDefaultsChanged(object sender, ChildDefaultValueChangedEventArgs e)
+        private void ParameterDefaultsManager_ChildDefaultValuesChanged(object sender, ChildDefaultValueChangedEventArgs e)
         {
             bool nonDefaultValueSetByUser = e.NonDefaultValueSetByUser;
 
@@ -873,7 +873,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
             parameterChangeManager = null;
             if(parameterDefaultsManager != null)
             {
-                parameterDefaultsManager.ChildDefaultValuesChanged -= new EventHandler<ChildDefaultValueChangedEventArgs>(ParameterDefaultsManager_ChildDefaultsChanged);
+                parameterDefaultsManager.ChildDefaultValuesChanged -= new EventHandler<ChildDefaultValueChangedEventArgs>(ParameterDefaultsManager_ChildDefaultValuesChanged);
                 parameterDefaultsManager = null;
             }
             driveNetwork = null;
