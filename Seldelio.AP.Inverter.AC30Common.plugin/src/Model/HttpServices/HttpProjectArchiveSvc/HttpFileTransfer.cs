@@ -71,7 +71,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.HttpProjectA
             webClient.DownloadDataCompleted += WebClient_DownloadDataCompleted;
             string address = string.Format(DOWNLOAD_FILE, ipaddress.ToString(), sourceDisk.ToLower(), HttpUtility.UrlEncode(sourceFolder + sourceFilename));
             transferStartTime = DateTime.Now.TimeOfDay;
-            object copyDetails = new CopyObject() { ipAddress = ipaddress, DestinationDisk = destinationDisk, DestinationFolder = destinationFolder, DestinationFileName = destinationFilename };
+            object copyDetails = new CopyObject() { IpAddress = ipaddress, DestinationDisk = destinationDisk, DestinationFolder = destinationFolder, DestinationFileName = destinationFilename };
             // The destination details travel as user state so the completion handler can forward
             // the bytes without any other shared fields.
             webClient.DownloadDataAsync(new Uri(address),copyDetails);
@@ -106,7 +106,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.HttpProjectA
                 return;
             }
 
-            WriteToDrive(copyDetails.ipAddress, copyDetails.DestinationDisk, bytes, copyDetails.DestinationFolder + copyDetails.DestinationFileName);
+            WriteToDrive(copyDetails.IpAddress, copyDetails.DestinationDisk, bytes, copyDetails.DestinationFolder + copyDetails.DestinationFileName);
 
         }
 
@@ -117,7 +117,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.HttpProjectA
             public string DestinationFolder { get; set; }
             public string DestinationFileName { get; set; }
 
-            public IPAddress ipAddress { get; set; }
+            public IPAddress IpAddress { get; set; }
         }
 
         public void WriteToDriveUsingPort80(IPAddress ipaddress, byte[] fileBytes, string filename)
