@@ -28,7 +28,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
         /// Skips subscription, so the caller must call InitialiseChangedParameters later or no
         /// changes are tracked.
         /// </summary>
-        public ParameterChangeManager(IParameterSetProvider parameterSetProvider, bool DelayInitialisation)
+        public ParameterChangeManager(IParameterSetProvider parameterSetProvider, bool delayInitialisation)
         {
             this.parameterSetProvider = parameterSetProvider;
         }

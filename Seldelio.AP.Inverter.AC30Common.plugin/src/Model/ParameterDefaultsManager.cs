@@ -644,16 +644,16 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
 
         #region IRequiresSelectedDrive Members
 
-        public void SetSelectedDrive(IInverterDrive SelectedDrive)
+        public void SetSelectedDrive(IInverterDrive selectedDrive)
         {
             try
             {
-                if (SelectedDrive != null)
+                if (selectedDrive != null)
                     foreach (IDefault Default in Defaults)
                     {
                         // A parent whose ParentParameter was never resolved throws, and the catch
                         // abandons the remaining parents.
-                        IBasicParameterInfo basicParameterInfo = SelectedDrive.GetBasicParameterInfo(Default.ParentTag);
+                        IBasicParameterInfo basicParameterInfo = selectedDrive.GetBasicParameterInfo(Default.ParentTag);
                         if ( basicParameterInfo  != null)
                             Default.ParentParameter.Value = basicParameterInfo.Value;
                     }

@@ -28,7 +28,7 @@ namespace Seldelio.AP.Common
 
         IDataElementNode CreateDataElementNode(_3S.CoDeSys.DeviceObject.IParameter parameter, IDataElementNodeValidatorFactory dataElementNodeValidatorFactory, IParameterSetProvider parameterSetProvider);
 
-        IValidityRuleManager CreateValidityRuleManager(IParameterSetProvider parameterSetProivder);
+        IValidityRuleManager CreateValidityRuleManager(IParameterSetProvider parameterSetProvider);
 
         IDriveNetwork CreateDriveNetwork(IOnlineManager onlineManager, IObjectManager objectManager, IMessageService messageService, IEngine engine, IParameterSetProvider parameterSetProvider);
 
