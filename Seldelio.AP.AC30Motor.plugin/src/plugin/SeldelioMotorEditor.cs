@@ -111,7 +111,7 @@ namespace Seldelio.AP.AC30Motor.plugin
         protected virtual void Dispose(bool ManagedAndNative) 
         {
             // Make sure to delete (Dispose) all pages
-            if (ManagedAndNative && !EditorOpen && pages != null)
+            if (ManagedAndNative && EditorOpen && pages != null)
             {
                 // Each page is cast to WpfFormWrapper, so any other page type here would throw.
                 foreach (WpfFormWrapper page in pages)
