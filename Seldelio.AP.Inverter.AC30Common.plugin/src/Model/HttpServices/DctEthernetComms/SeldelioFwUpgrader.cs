@@ -280,12 +280,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.DctEthernetC
         /// </summary>
         private void RaiseTcpMessage(string message)
         {
-            if (TcpReceivedMessage != null)
-            {
-                MessageReceivedEventArgs args = new MessageReceivedEventArgs();
-                args.Message = message;
-                TcpReceivedMessage(this, args);
-            }
+            RaiseTcpErrorMessage(message);
             SendNextDriveMessage();
         }
 
