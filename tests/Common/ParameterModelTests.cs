@@ -88,6 +88,14 @@ namespace Seldelio.Tests.Common
             Assert.Equal((short)42, reloaded.GetDataElement(1).Value);
             Assert.Equal("PMAC", reloaded.GetDataElement(976).Value.ToString());
             Assert.Equal((ushort)6, reloaded.GetDataElement(697).Value);
+
+            // A save that fails (here with no device) leaves the later saves working.
+            provider.SetDevice(null);
+            Assert.Throws<System.NullReferenceException>(() => provider.Save());
+            provider.SetDevice(device);
+            provider.GetDataElement(1).Value = "43";
+            provider.Save();
+            Assert.Equal("43", device.DeviceParameterSet.GetParameter(1).UserComment);
         }
 
         private class SoftEnum : ISoftParameterEnum
@@ -104,6 +112,9 @@ namespace Seldelio.Tests.Common
             var types = ((IDeviceObject14)provider.GetDeviceObjectToModify().Object).TypeDefinitions.Types;
 
             Assert.True(provider.AddSoftParameterEnum(new SoftEnum()));
+            var added = types["local:Speeds"];
+            Assert.True(provider.AddSoftParameterEnum(new SoftEnum()));
+            Assert.Same(added, types["local:Speeds"]);
             Assert.Equal(new[] { "Low", "High" }, ((ITypeEnum)types["local:Speeds"]).TypeComponents.Select(c => c.Identifier));
             provider.RemoveSoftParameterEnum(new SoftEnum());
 

@@ -678,7 +678,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
 
                 foreach (var type in deviceObj.TypeDefinitions.Types)
                 {
-                    if (type.Key == softParameterEnum.DeviceXmlTypeName && type.Value is ITypeEnum)
+                    if (type.Key == deviceName + ":" + softParameterEnum.DeviceXmlTypeName && type.Value is ITypeEnum)
                     {
                         softParameterEnumType = type.Value as ITypeEnum;
                     }
@@ -942,99 +942,105 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
             {
                 saving = true;
 
-				if (isDirty)
+				try
 				{
-					IParameterSet parameterSet = GetParameterSet(true);
-
-					// The current node values are written into the UserComment of each parameter
-					// in the to-modify set. Nodes with no matching parameter are skipped.
-					foreach (IDataElementNode node in GetDataElements())
+					if (isDirty)
 					{
-						IParameter par = parameterSet.GetParameter(node.ParameterId);
-						if (par != null)
+						IParameterSet parameterSet = GetParameterSet(true);
+
+						// The current node values are written into the UserComment of each parameter
+						// in the to-modify set. Nodes with no matching parameter are skipped.
+						foreach (IDataElementNode node in GetDataElements())
 						{
-							IDataElement8 dataElement = par as IDataElement8;
-							try
+							IParameter par = parameterSet.GetParameter(node.ParameterId);
+							if (par != null)
 							{
-								if (node.IsEnum)
+								IDataElement8 dataElement = par as IDataElement8;
+								try
 								{
-									uint val = 0;
-									// An enum value that parses as an unsigned integer is stored
-									// as it is. Any other value is first turned into its enum
-									// index, so what gets stored is always the numeric form.
-									if (!uint.TryParse(node.Value?.ToString(), out val))
+									if (node.IsEnum)
 									{
-										string index = node.GetEnumIndex(node.Value);
-										dataElement.UserComment = index;
+										uint val = 0;
+										// An enum value that parses as an unsigned integer is stored
+										// as it is. Any other value is first turned into its enum
+										// index, so what gets stored is always the numeric form.
+										if (!uint.TryParse(node.Value?.ToString(), out val))
+										{
+											string index = node.GetEnumIndex(node.Value);
+											dataElement.UserComment = index;
+										}
+										else
+											dataElement.UserComment = node.Value != null ? node.Value.ToString() : null;
+									}
+									else if (node.HasChildren)
+									{
+										//add the child values
+										try
+										{
+											int i = 0;
+											// Child values are matched to SubElements by position. If
+											// there are more sub-elements than children, the index
+											// access throws, the inner catch traces it, and the header
+											// value below is still written.
+											foreach (IDataElement el in par.SubElements)
+											{
+												el.UserComment = node.Children[i].Value != null ? node.Children[i].Value.ToString() : null;
+												i++;
+											}
+										}
+										catch (Exception ex)
+										{
+											Trace.WriteLine(ex);
+										}
+
+										dataElement.UserComment = node.Value != null ? node.Value.ToString() : null; //default value is on the header node
 									}
 									else
-										dataElement.UserComment = node.Value != null ? node.Value.ToString() : null;
+										dataElement.UserComment = node.Value != null ? node.Value.ToString() : null; //default value is on the header node
 								}
-								else if (node.HasChildren)
+								catch (Exception ex)
 								{
-									//add the child values
-									try
-									{
-										int i = 0;
-										// Child values are matched to SubElements by position. If
-										// there are more sub-elements than children, the index
-										// access throws, the inner catch traces it, and the header
-										// value below is still written.
-										foreach (IDataElement el in par.SubElements)
-										{
-											el.UserComment = node.Children[i].Value != null ? node.Children[i].Value.ToString() : null;
-											i++;
-										}
-									}
-									catch (Exception ex)
-									{
-										Trace.WriteLine(ex);
-									}
-
-									dataElement.UserComment = node.Value != null ? node.Value.ToString() : null; //default value is on the header node
+									Trace.WriteLine(ex);
 								}
-								else
-									dataElement.UserComment = node.Value != null ? node.Value.ToString() : null; //default value is on the header node
-							}
-							catch (Exception ex)
-							{
-								Trace.WriteLine(ex);
 							}
 						}
 					}
-				}
 
-				if (isDirty)
-				{
-					// When there is no editor frame, for example during a build, the device object
-					// is committed through ObjectMgr instead of through the editor.
-					if (deviceEditorFrame != null && deviceEditorFrame.Editor != null) //don't try and save the document if there isnt one - this happens when building
-                    {
-						try
-						{
-							deviceEditorFrame.Editor.Save(true);
-						}
-						catch
-						{
-
-						}
-					}
-					else
+					if (isDirty)
 					{
-						if (GetDeviceObjectToModify() != null)
-						{
-							if (deviceMetaObject.IsToModify)
+						// When there is no editor frame, for example during a build, the device object
+						// is committed through ObjectMgr instead of through the editor.
+						if (deviceEditorFrame != null && deviceEditorFrame.Editor != null) //don't try and save the document if there isnt one - this happens when building
+                        {
+							try
 							{
-								SystemInstances.ObjectMgr.SetObject(deviceMetaObject, true, null);
+								deviceEditorFrame.Editor.Save(true);
 							}
-							// The cached meta object is cleared after committing, so the next
-							// GetDeviceObjectToModify fetches a new to-modify object instead of
-							// reusing the one just stored.
-							deviceMetaObject = null;
+							catch
+							{
+
+							}
+						}
+						else
+						{
+							if (GetDeviceObjectToModify() != null)
+							{
+								if (deviceMetaObject.IsToModify)
+								{
+									SystemInstances.ObjectMgr.SetObject(deviceMetaObject, true, null);
+								}
+								// The cached meta object is cleared after committing, so the next
+								// GetDeviceObjectToModify fetches a new to-modify object instead of
+								// reusing the one just stored.
+								deviceMetaObject = null;
+							}
 						}
 					}
 				}
-				saving = false;
+				finally
+				{
+					saving = false;
+				}
 			}
 			// This always returns true, including when nothing was saved or the editor save threw
 			// an exception.
