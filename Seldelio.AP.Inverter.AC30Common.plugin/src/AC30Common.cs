@@ -684,7 +684,8 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin
                 dataElementNode.PreparedOnlineValue = false;
                 driveReadWriteService.WriteParameterValue(dataElementNode);
             }
-            catch {
+            catch (Exception ex) {
+                SystemInstances.Engine.MessageService.Error(ex.Message);
             }
             finally {
                 if (driveReadWriteService != null) {

@@ -83,6 +83,13 @@ namespace Seldelio.Tests.Common
             var nodes = new[] { trim, provider.GetDataElement(3), provider.GetDataElement(1224), provider.GetDataElement(2) };
             service.GetParameterSignatures(nodes);
             Assert.All(nodes, n => Assert.True(n.IsSignatureMatching));
+
+            // Saving all on a device that has no save parameter (1001) tells the user.
+            Host.Managed(device);
+            var errors = ((HostEngine.HostMessageService)SystemInstances.Engine.MessageService).Errors;
+            errors.Clear();
+            Host.Common().SaveAllParametersForActiveApplication();
+            Assert.NotEmpty(errors);
         }
 
         [Fact]
