@@ -101,6 +101,9 @@ namespace Seldelio.Tests.Firmware
                     Assert.True(install.ShowSendFirmware);
                     Assert.False(install.CompatibleFirmware);
                     Assert.Equal("Error: This Firmware is not compatible with the selected drive", install.FwWarningMessage);
+                    install.NewFwVersion = "(BootLoader) 2.15.0";
+                    Assert.True(install.ShowSendFirmware);
+                    Assert.True(install.CompatibleFirmware);
                     Assert.True(upgrader.GotoBootMode(true));
                     Assert.True(drive.InBootMode);
                     upgrader.SendFwStream(new FirmwareFile(image));
@@ -125,9 +128,13 @@ namespace Seldelio.Tests.Firmware
                 var file = new FirmwareFile(notFirmware);
                 using (var upgrader = new SeldelioFwUpgrader(Found(browser)))
                 {
+                    var install = new InstallDriveFirmwareVM(Found(browser), upgrader, new DriveFirmwareManager(folder, browser));
+                    bool closed = false;
+                    install.CloseWindow += (sender, e) => closed = true;
                     Assert.True(upgrader.GotoBootMode(true));
                     upgrader.SendFwStream(file);
-                    WaitFor(() => upgrader.DriveState == DriveState.Bootloader_Error);
+                    WaitFor(() => install.DriveStateString == DriveState.Bootloader_Error.ToString());
+                    Assert.False(closed);
                 }
 
                 Assert.False(file.ValidFirmware);

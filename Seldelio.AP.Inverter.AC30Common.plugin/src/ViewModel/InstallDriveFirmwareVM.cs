@@ -170,11 +170,12 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.ViewModel {
 
             get {
                 if (NewFwVersion != null) {
-                    // Requires NewFwVersion to start with two dot-separated integers. Otherwise
-                    // int.Parse throws.
+                    // The version after a bootloader-only file's "(BootLoader) " prefix must start
+                    // with two dot-separated integers. Otherwise int.Parse throws.
+                    string newFwNumber = NewFwVersion.Substring(NewFwVersion.LastIndexOf(' ') + 1);
                     System.Version newFw = new System.Version(
-                        int.Parse(NewFwVersion.Split('.')[0]),
-                        int.Parse(NewFwVersion.Split('.')[1]));
+                        int.Parse(newFwNumber.Split('.')[0]),
+                        int.Parse(newFwNumber.Split('.')[1]));
 
                     CompatibleFirmware = true;
                     if (currentFwVersion.Major == newFw.Major) {
@@ -383,12 +384,15 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.ViewModel {
                     case DriveState.Bootloader_Uploading:
                         DriveStateString = "Uploading Firmware";
                         break;
-                    // Complete, Error and Timeout all end the dialog through CloseWindow.
+                    // Complete ends the dialog through CloseWindow. Error and Timeout are shown
+                    // and leave the dialog open.
                     case DriveState.Bootloader_Complete:
-                    case DriveState.Bootloader_Error:
-                    case DriveState.Bootloader_Timeout:
                         DriveStateString = "Uploading Firmware Complete";
                         DoCloseWindow();
+                        break;
+                    case DriveState.Bootloader_Error:
+                    case DriveState.Bootloader_Timeout:
+                        DriveStateString = fwUpgrader.DriveState.ToString();
                         break;
                     default:
                         break;
