@@ -139,6 +139,11 @@ namespace Seldelio.Tests.Common
             Assert.Equal(System.IO.Hashing.Crc32.HashToUInt32(layout), node.ParameterSignatureInTool);
             parameter.Unit = "ms";
             Assert.NotEqual(System.IO.Hashing.Crc32.HashToUInt32(layout), node.ParameterSignatureInTool);
+
+            // A SINT's limits are sign-extended: a minimum of 0 is 00 00 00 00.
+            var offset = new Parameter { Id = 8, BaseType = "SINT", MinValue = "0", MaxValue = "100", VisibleName = "Offset", Unit = "%", Value = "1" };
+            layout = new byte[] { (byte)ParameterTypes.SignedInt8, 0, 0, 0, 0, 0, 0, 0, 100 }.Concat(Encoding.UTF8.GetBytes("Offset%")).ToArray();
+            Assert.Equal(System.IO.Hashing.Crc32.HashToUInt32(layout), new DataElementNode(offset, new DataElementNodeValidatorFactory(), null).ParameterSignatureInTool);
         }
     }
 }

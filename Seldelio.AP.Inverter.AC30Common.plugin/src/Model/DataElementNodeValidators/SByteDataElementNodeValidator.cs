@@ -1,6 +1,7 @@
 using _3S.CoDeSys;
 using _3S.CoDeSys.DeviceObject;
 using Seldelio.AP.Common;
+using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
@@ -126,10 +127,10 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.DataElementNodeValidators
         sbyte.TryParse(dataElement.MinValue, styles, provider, out minValueI);
         sbyte.TryParse(dataElement.MaxValue, styles, provider, out maxValueI);
       }
-      // Limits are hashed as 4 bytes: min with FF padding, max with 00 padding. For min -5 this
-      // gives FF FF FF FB; a non-negative min still gets FF padding.
-      bytesToCrcFrom.AddRange(new byte[] { 0xff, 0xff, 0xff, (byte)minValueI });
-      bytesToCrcFrom.AddRange(new byte[] { 0x00, 0x00, 0x00, (byte)maxValueI });
+      // Limits are hashed as 4 big-endian bytes, sign-extended: min -5 gives FF FF FF FB and
+      // min 0 gives 00 00 00 00.
+      bytesToCrcFrom.AddRange(BitConverter.GetBytes((int)minValueI).Reverse());
+      bytesToCrcFrom.AddRange(BitConverter.GetBytes((int)maxValueI).Reverse());
 
       // Name/Visible Name
       bytesToCrcFrom.AddRange(Encoding.UTF8.GetBytes(dataElement.VisibleName));
