@@ -25,6 +25,11 @@ namespace Seldelio.Tests.Common
                 tokens.ConvertAll(t => t.Name));
             Assert.Equal("12", tokens[1].Value);
             Assert.Equal("31", tokens[3].Value);
+
+            tokens = new ValidityRuleTokeniser().GetValues("#1F == #x2 + 0x + 0x1,2");
+            Assert.Equal(new[] { "Integer", "Equals", "Id", "Plus", "Integer", "Variable", "Plus", "Integer", "Comma", "Integer" },
+                tokens.ConvertAll(t => t.Name));
+            Assert.Equal(("31", "#x2", "1"), (tokens[0].Value, tokens[2].Value, tokens[7].Value));
         }
     }
 }

@@ -14,7 +14,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
         /// so "T12" is a Parameter, "==" is Equals rather than two Assignments, and "+=" beats "+".
         /// Reordering changes token kinds.
         /// </summary>
-        private static string pattern = @"(?<Parameter>T[0-9]+)|(?<Hex>0x[0-9,a-f,A-F]*)|(?<Variable>[a-zA-Z_$][a-zA-Z0-9_$]*)|(?<Decimal>([0-9]+\.[0-9]*)|([0-9]*\.[0-9]+))|(?<Integer>[0-9]+)|(?<Equals>==)|(?<BitwiseComplement>~)|(?<Assignment>=)|(?<NotEquals>!=)|(?<Not>!)|(?<Increment>\+\+)|(?<Decrement>--)|(?<Ignore>""(?<String>(?<Ignore>""""|[^""\n\r])*)"")|(?<Template>##.*)|(?<Template>#\+#.*)|(?<Hex>#[0-9,a-f,A-F]*)|(?<Id>#[a-z,A-Z][0-9,a-e,A-Z]*)|(?<CommentTriple>///.*)|(?<CommentDouble>//.*)|(?<CommentMulti>/\*.*\*/)|(?<CommentMultiOpen>/\*.*)|(?<CommentMultiClose>^.*\*/)|(?<AssignmentPlus>\+=)|(?<AssignmentMinus>\-=)|(?<AssignmentMultiply>\*=)|(?<AssignmentDivide>/=)|(?<AssignmentRemainder>%=)|(?<Plus>\+)|(?<Minus>\-)|(?<Multiply>\*)|(?<Divide>/)|(?<Remainder>%)|(?<Question>\?)|(?<Colon>\:)|(?<AssignmentShiftLeft>\<\<=)|(?<AssignmentShiftRight>\>\>=)|(?<ShiftLeft>\<\<)|(?<ShiftRight>\>\>)|(?<LessThanOrEquals>\<=)|(?<GreaterThanOrEquals>\>=)|(?<LessThan>\<)|(?<GreaterThan>\>)|(?<AssignmentAnd>&=)|(?<AssignmentOr>\|=)|(?<AssignmentXOr>\^=)|(?<ConditionalAnd>&&)|(?<ConditionalOr>\|\|)|(?<BitwiseAnd>&)|(?<BitwiseOr>\|)|(?<BitwiseXOr>\^)|(?<Comma>,)|(?<Dot>\.)|(?<Terminal>;)|(?<ArrayDeclaration>\[\s*\])|(?<OpenSqBracket>\[)|(?<CloseSqBracket>\])|(?<OpenCurlyBracket>\{)|(?<CloseCurlyBracket>\})|(?<OpenBracket>\()|(?<CloseBracket>\))|(?<Invalid>[^\s;\>=\<\+\*$\-0-9a-zA-Z"".\)\(&\|]+)|(?<Invalid>[.""]+)";
+        private static string pattern = @"(?<Parameter>T[0-9]+)|(?<Hex>0x[0-9a-fA-F]+)|(?<Variable>[a-zA-Z_$][a-zA-Z0-9_$]*)|(?<Decimal>([0-9]+\.[0-9]*)|([0-9]*\.[0-9]+))|(?<Integer>[0-9]+)|(?<Equals>==)|(?<BitwiseComplement>~)|(?<Assignment>=)|(?<NotEquals>!=)|(?<Not>!)|(?<Increment>\+\+)|(?<Decrement>--)|(?<Ignore>""(?<String>(?<Ignore>""""|[^""\n\r])*)"")|(?<Template>##.*)|(?<Template>#\+#.*)|(?<Hex>#[0-9a-fA-F]+)|(?<Id>#[a-z,A-Z][0-9,a-e,A-Z]*)|(?<CommentTriple>///.*)|(?<CommentDouble>//.*)|(?<CommentMulti>/\*.*\*/)|(?<CommentMultiOpen>/\*.*)|(?<CommentMultiClose>^.*\*/)|(?<AssignmentPlus>\+=)|(?<AssignmentMinus>\-=)|(?<AssignmentMultiply>\*=)|(?<AssignmentDivide>/=)|(?<AssignmentRemainder>%=)|(?<Plus>\+)|(?<Minus>\-)|(?<Multiply>\*)|(?<Divide>/)|(?<Remainder>%)|(?<Question>\?)|(?<Colon>\:)|(?<AssignmentShiftLeft>\<\<=)|(?<AssignmentShiftRight>\>\>=)|(?<ShiftLeft>\<\<)|(?<ShiftRight>\>\>)|(?<LessThanOrEquals>\<=)|(?<GreaterThanOrEquals>\>=)|(?<LessThan>\<)|(?<GreaterThan>\>)|(?<AssignmentAnd>&=)|(?<AssignmentOr>\|=)|(?<AssignmentXOr>\^=)|(?<ConditionalAnd>&&)|(?<ConditionalOr>\|\|)|(?<BitwiseAnd>&)|(?<BitwiseOr>\|)|(?<BitwiseXOr>\^)|(?<Comma>,)|(?<Dot>\.)|(?<Terminal>;)|(?<ArrayDeclaration>\[\s*\])|(?<OpenSqBracket>\[)|(?<CloseSqBracket>\])|(?<OpenCurlyBracket>\{)|(?<CloseCurlyBracket>\})|(?<OpenBracket>\()|(?<CloseBracket>\))|(?<Invalid>[^\s;\>=\<\+\*$\-0-9a-zA-Z"".\)\(&\|]+)|(?<Invalid>[.""]+)";
 
         public ValidityRuleTokeniser()
         {
@@ -52,11 +52,9 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model
                         }
                         else if (name == "Hex")
                         {
-                            // Hex tokens become Integer tokens in decimal text, e.g. "0x1F" gives
-                            // "31". Convert.ToInt32 throws on "#..." hex forms, on values such as
-                            // "0x" or "#" with no digits, and on a comma, which the class allows;
-                            // it also throws on values above 32 bits.
-                            Token token = new Token("Integer", Convert.ToInt32(value, 16).ToString());
+                            // Hex tokens become Integer tokens in decimal text, e.g. "0x1F" or
+                            // "#1F" gives "31". Convert.ToInt32 throws on values above 32 bits.
+                            Token token = new Token("Integer", Convert.ToInt32(value.TrimStart('#'), 16).ToString());
                             tokens.Add(token);
                         }
                         else
