@@ -75,7 +75,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.HttpProjectA
 
     /// <summary>
     /// Behaves like the name collection: lookups fall back to an invalid placeholder, and additions
-    /// persist only while Parameters is null.
+    /// through ParameterList persist only while Parameters is null.
     /// </summary>
     internal class ParameterValueInfoCollection : IParameterValueInfoCollection
     {
@@ -115,6 +115,11 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.HttpProjectA
 
         public void AddParameters(List<IParameterValueInfo1> parameters)
         {
+            if (this.Parameters != null)
+            {
+                this.parameterList = this.ParameterList;
+                this.Parameters = null;
+            }
             this.ParameterList.AddRange(parameters.Where(p => p.ValidTag));
         }
     }
