@@ -59,10 +59,10 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.Scope
                 SavedChannelSetupCollection chartChannelSetupsAll;
                 XmlSerializer serializer = new XmlSerializer(typeof(SavedChannelSetupCollection));
 
-                FileStream file = new FileStream(this.setupFileName, FileMode.Open);
-                chartChannelSetupsAll = (SavedChannelSetupCollection)serializer.Deserialize(file);
-
-                file.Close();
+                using (FileStream file = new FileStream(this.setupFileName, FileMode.Open))
+                {
+                    chartChannelSetupsAll = (SavedChannelSetupCollection)serializer.Deserialize(file);
+                }
 
                 this.savedChannelSetups = chartChannelSetupsAll.ScopeChannelSetups.Cast<ISaveChannelSetup>().ToList();
 
@@ -99,10 +99,10 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.Scope
                 {
                     serializer = new XmlSerializer(typeof(SavedChannelSetupCollection));
 
-                    FileStream file = new FileStream(this.setupFileName, FileMode.Open);
-                    chartChannelSetupsAll = (SavedChannelSetupCollection)serializer.Deserialize(file);
-
-                    file.Close();
+                    using (FileStream file = new FileStream(this.setupFileName, FileMode.Open))
+                    {
+                        chartChannelSetupsAll = (SavedChannelSetupCollection)serializer.Deserialize(file);
+                    }
                 }
                 catch
                 {
@@ -146,10 +146,10 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.Scope
             {
                 serializer = new XmlSerializer(typeof(SavedChannelSetupCollection));
 
-                FileStream file = new FileStream(this.setupFileName, FileMode.Open);
-                chartChannelSetupsAll = (SavedChannelSetupCollection)serializer.Deserialize(file);
-
-                file.Close();
+                using (FileStream file = new FileStream(this.setupFileName, FileMode.Open))
+                {
+                    chartChannelSetupsAll = (SavedChannelSetupCollection)serializer.Deserialize(file);
+                }
             }
             catch
             {
@@ -313,7 +313,7 @@ namespace Seldelio.AP.Inverter.AC30Common.plugin.Model.HttpServices.Scope
                 }
                 catch
                 {
-
+                    file.Close();
                 }
             }
 
